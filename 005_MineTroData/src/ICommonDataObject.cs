@@ -1,0 +1,9 @@
+using MineTro.Utils;
+
+namespace MineTro.Data
+{
+	public interface ICommonDataObject: IUndoSource
+	{
+		string FriendlyName { get; }
+	}
+}

@@ -1,0 +1,17 @@
+namespace MineTro.Data
+{
+    public enum NMImageLocation
+    {
+        Unknown,
+
+        Left,
+
+        Right,
+
+        Top,
+
+        Bottom,
+
+    }
+
+}

@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using ICSharpCode.SharpZipLib.Zip;
+using MineTro;
+using MineTro.Data;
+using MineTro.Data.Resources;
+using MineTro.Utils.IO;
+using MineTro.Utils.Logging;
+using MineTro.Utils.Web;
+
+internal static class ResourcePackager
+{
+	private static string ArchivePrefix = PayloadLoader.LookupString(4620);
+
+	internal static void SaveManifest(Stream target, Resource[] resources)
+	{
+		XElement xElement = new XElement(PayloadLoader.LookupString(490));
+		XElement xElement2 = new XElement(PayloadLoader.LookupString(509));
+		Resource[] array = resources;
+		for (int i = 0; i < array.Length; i++)
+		{
+			Resource resource = array[i];
+			xElement2.Add(resource.ToXElement());
+		}
+		xElement.Add(xElement2);
+		XmlWriterSettings settings = new XmlWriterSettings
+		{
+			Indent = true
+		};
+		XmlWriter xmlWriter = XmlWriter.Create(target, settings);
+		try
+		{
+			xElement.WriteTo(xmlWriter);
+		}
+		finally
+		{
+			if (xmlWriter != null)
+			{
+				((IDisposable)xmlWriter).Dispose();
+			}
+		}
+	}
+
+	internal static Resource[] LoadManifest(Stream sourceStream)
+	{
+		List<Resource> list = new List<Resource>();
+		using (XmlReader reader = XmlReader.Create(sourceStream))
+		{
+			XElement xElement = XElement.Load(reader);
+			XElement xElement2 = xElement.Element(PayloadLoader.LookupString(509));
+			if (xElement2 != null)
+			{
+				XElement xElement3;
+				Resource item;
+				foreach (XElement item2 in xElement2.Elements(PayloadLoader.LookupString(342)))
+				{
+					xElement3 = XElement.Parse(item2.ToString());
+					item = new Resource();
+					item.FromXElement(xElement3);
+					list.Add(item);
+				}
+			}
+		}
+		return list.ToArray();
+	}
+
+	internal static void FetchResources(ZipArchiveReader archive, Resource[] resources)
+	{
+		Resource[] array = resources;
+		string text = string.Empty;
+		for (int i = 0; i < array.Length; i++)
+		{
+			Resource resource = array[i];
+			text = ArchivePrefix + resource.Url;
+			if (!string.IsNullOrEmpty(resource.Sha1Hash))
+			{
+				Resource resourceWithHash = ResourceManager.GetResourceWithHash(resource.Sha1Hash);
+				if (resourceWithHash != null)
+				{
+					resource.Label = resourceWithHash.Label;
+					resource.Note = resourceWithHash.Note;
+					ResourceManager.RegisterResource(resource);
+					continue;
+				}
+			}
+			Stream stream = archive.OpenEntry(text);
+			if (stream == null)
+			{
+				stream = archive.OpenEntry(HttpUtility.UrlDecode(text));
+				if (stream == null)
+				{
+					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { text }) });
+				}
+			}
+			if (stream != null)
+			{
+				using (stream)
+				{
+					ResourceManager.SaveVerifiedResourceStream(resource, resource.Url, stream);
+				}
+			}
+			if (string.IsNullOrEmpty(resource.FallbackUrl))
+			{
+				continue;
+			}
+			text = ArchivePrefix + resource.FallbackUrl;
+			using (Stream stream2 = archive.OpenEntry(text))
+			{
+				if (stream2 == null)
+				{
+					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { text }) });
+				}
+				else
+				{
+					ResourceManager.SaveResourceStream(resource, resource.FallbackUrl, stream2);
+				}
+			}
+		}
+	}
+
+	internal static void WriteResourceArchive(ZipOutputStream zipStream, Resource[] resources)
+	{
+		List<string> list = new List<string>();
+		Resource[] array = resources;
+		string text = string.Empty;
+		for (int i = 0; i < array.Length; i++)
+		{
+			Resource resource = array[i];
+			if (resource == null)
+			{
+				continue;
+			}
+			string entryName = resource.Url;
+			string originalFilename = resource.OriginalFilename;
+			if (originalFilename != null)
+			{
+				originalFilename = SafeEntryName(originalFilename, resource.Id);
+			}
+			if (entryName == null)
+			{
+				if (originalFilename != null)
+				{
+					entryName = ArchivePrefix + originalFilename;
+					resource.Url = originalFilename;
+				}
+			}
+			else
+			{
+				entryName = ArchivePrefix + entryName;
+			}
+			if (entryName == null || list.Any((string name) => string.Equals(name, entryName, StringComparison.OrdinalIgnoreCase)))
+			{
+				string text2 = Guid.NewGuid().ToString();
+				if (!string.IsNullOrEmpty(originalFilename))
+				{
+					text2 = text2 + PayloadLoader.LookupString(3885) + originalFilename;
+				}
+				entryName = ArchivePrefix + text2;
+				resource.Url = text2;
+			}
+			list.Add(entryName);
+			zipStream.PutNextEntry(new ZipEntry(entryName));
+			try
+			{
+				using (FileStream fileStream = File.OpenRead(resource.Label))
+				{
+					resource.Sha1Hash = StreamHelper.CopyAndComputeSha1Hash(fileStream, zipStream);
+				}
+			}
+			finally
+			{
+				zipStream.CloseEntry();
+			}
+			if (string.IsNullOrEmpty(resource.Note))
+			{
+				continue;
+			}
+			text = resource.FallbackUrl;
+			string fileName = Path.GetFileName(resource.Note);
+			fileName = SafeEntryName(fileName, Guid.NewGuid().ToString());
+			if (text == null)
+			{
+				text = ArchivePrefix + fileName;
+				resource.FallbackUrl = fileName;
+			}
+			else
+			{
+				text = ArchivePrefix + text;
+			}
+			if (list.Contains(text))
+			{
+				string text3 = string.Concat(Guid.NewGuid(), PayloadLoader.LookupString(3885), fileName);
+				text = ArchivePrefix + text3;
+				resource.FallbackUrl = text3;
+			}
+			list.Add(text);
+			zipStream.PutNextEntry(new ZipEntry(text));
+			try
+			{
+				using (FileStream fileStream2 = File.OpenRead(resource.Note))
+				{
+					StreamHelper.Copy(fileStream2, zipStream);
+				}
+			}
+			finally
+			{
+				zipStream.CloseEntry();
+			}
+		}
+	}
+
+	private static string SafeEntryName(string fileName, string replacement)
+	{
+		if (fileName.Any((char c) => Convert.ToInt32(c) > 127))
+		{
+			string extension = Path.GetExtension(fileName);
+			if (extension.Any((char c) => Convert.ToInt32(c) > 127))
+			{
+				return replacement;
+			}
+			return replacement + extension;
+		}
+		return fileName;
+	}
+}

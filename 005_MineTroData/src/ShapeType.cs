@@ -1,0 +1,35 @@
+namespace MineTro.Data
+{
+    public enum ShapeType
+    {
+
+        Rectangle,
+
+        Line,
+
+        Flexiline,
+
+        Oval,
+
+        Cloud,
+
+        ParallelogramLeft,
+
+        ParallelogramRight,
+
+        RoundedRectangle,
+
+        ChamferedRectangle,
+
+        AngledRectangle,
+
+        ArrowLeft,
+
+        ArrowRight,
+
+        Custom,
+
+        Default
+    }
+
+}

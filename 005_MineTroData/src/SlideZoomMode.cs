@@ -1,0 +1,9 @@
+namespace MineTro.Data
+{
+    public enum SlideZoomMode
+    {
+        Normal,
+        Distant,
+        CloseUp
+    }
+}

@@ -1,0 +1,7 @@
+namespace MineTro.Data.Styles
+{
+    public enum CornerType
+    {
+        Square,Rounded,Chamfered,AngledLeft,AngledRight
+    }
+}

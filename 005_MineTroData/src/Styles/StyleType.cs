@@ -1,0 +1,9 @@
+namespace MineTro.Data.Styles
+{
+	public enum StyleType
+	{
+		Graphic,
+		Map,
+		LinkLines
+	}
+}

@@ -1,0 +1,19 @@
+namespace MineTro.Data
+{
+    public enum TopicNodeType
+    {
+        Topic,
+
+        Shape,
+
+        Callout,
+
+        FloatingTopic,
+
+        Boundary,
+
+        LinkLine
+        
+    }
+
+}

@@ -1,0 +1,3 @@
+namespace MineTro.Data.Utils {
+    public delegate T Getter<T>();
+}

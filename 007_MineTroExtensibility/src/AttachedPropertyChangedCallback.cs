@@ -1,0 +1,8 @@
+#region
+
+
+#endregion
+
+namespace MineTro.Extensibility {
+    public delegate void AttachedPropertyChangedCallback(object sender, AttachedPropertyChangedEventArgs e);
+}

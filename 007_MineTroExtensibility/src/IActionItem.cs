@@ -1,0 +1,11 @@
+#region
+
+using System.Windows;
+
+#endregion
+
+namespace MineTro.Extensibility {
+    public interface IActionItem : ITopicNodeVisualPart {
+        UIElement Element { get; }
+    }
+}

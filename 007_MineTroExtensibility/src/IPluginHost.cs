@@ -1,0 +1,11 @@
+#region
+
+using System.Collections.Generic;
+
+#endregion
+
+namespace MineTro.Extensibility {
+    public interface IPluginHost {
+        IEnumerable<IPlugin> EnabledPlugins { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MineTro.Extensibility {
+    public interface IRibbonTab {
+        void Activate();
+        void AddRibbonBar(IRibbonBar bar);
+    }
+}

@@ -1,0 +1,5 @@
+namespace MineTro.Extensibility {
+    public interface ISidePanel {
+        void Activate();
+    }
+}

@@ -1,0 +1,6 @@
+namespace MineTro.Extensibility {
+    public interface ITopicNodeVisualPart {
+        ITopicNodeVisual Visual { get; }
+        void Remove();
+    }
+}

@@ -1,0 +1,6 @@
+namespace MineTro.Extensibility {
+    public enum PluginPanelLocation {
+        Top,
+        Bottom
+    }
+}

@@ -1,0 +1,5 @@
+namespace MineTro.Extensibility.Resources {
+    public interface IResource {
+        string Id { get; }
+    }
+}

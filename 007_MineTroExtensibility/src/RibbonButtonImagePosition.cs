@@ -1,0 +1,8 @@
+namespace MineTro.Extensibility {
+    public enum RibbonButtonImagePosition {
+        Left,
+        Top,
+        Right,
+        Bottom
+    }
+}

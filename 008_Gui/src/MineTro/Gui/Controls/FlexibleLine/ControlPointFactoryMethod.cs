@@ -1,0 +1,5 @@
+namespace MineTro.Gui.Controls.FlexibleLine
+{
+    public delegate MineTro.Data.FlexibleLineControlPoint ControlPointFactoryMethod();
+
+}

@@ -1,0 +1,4 @@
+namespace MineTro.GUI {
+    public delegate void EmptyAction();
+    public delegate OUT Translator<IN, OUT>(IN value);
+}

@@ -1,0 +1,6 @@
+namespace MineTro.GUI.ImportExports {
+    public enum ImageExportType {
+        Jpeg,
+        Png,
+    }
+}

@@ -1,0 +1,57 @@
+using System.Windows;
+using System.Windows.Media;
+
+namespace MineTro.Gui.LinkLines.Terminators
+{
+    public class Terminator13 : ILineTerminatorProvider
+    {
+        #region Ctors
+
+        public Terminator13()
+        {
+        }
+
+        #endregion //Ctors
+
+        #region Public Properties
+
+        public string TerminatorName { get { return "Terminator13"; } }
+
+        #endregion //Public Properties
+
+        #region Public Methods and Operators
+
+        public Geometry CreateTerminator(double scale, out Point connectPoint)
+        {
+            // create geometry 
+            var termSize = new Size(7 * scale, 10 * scale);
+
+            // define end point
+            connectPoint = new Point(0, termSize.Height);
+
+            // create sides path figure
+            var side1 = new PathFigure { StartPoint = new Point(-termSize.Width / 2, termSize.Height) };
+            foreach (PathFigure side in new[] { side1 })
+            {
+                side.IsClosed = false;
+                side.IsFilled = false;
+                side.Segments.Add(new LineSegment(new Point(0, 0), true));
+            }
+
+            // create base path figure
+            var side3 = new PathFigure
+            {
+                StartPoint = new Point(0, 0),
+                IsClosed = false,
+                IsFilled = false
+            };
+            side3.Segments.Add(new LineSegment(connectPoint, true));
+
+            // create terminator geometry
+            var termGeom = new PathGeometry(new[] { side1, side3 });
+            return termGeom;
+        }
+
+        #endregion //Public Methods and Operators
+    }
+}

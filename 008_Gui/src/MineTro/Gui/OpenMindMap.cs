@@ -1,0 +1,3 @@
+namespace MineTro.GUI {
+    public delegate void OpenMindMap(string file, string branchToSelect);
+}

@@ -1,0 +1,9 @@
+namespace MineTro.GUI.Printing
+{
+	public enum MarginUnit
+	{
+		Inch,
+		Centimetre,
+		Points
+	}
+}

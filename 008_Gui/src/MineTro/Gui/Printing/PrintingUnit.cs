@@ -1,0 +1,8 @@
+namespace MineTro.GUI.Printing {
+    public enum PrintingUnit {
+        Inch,
+        Centimetre,
+        TypoGraphicPoints,
+        PrinterPoints,
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Windows.Data;
+using MineTro.Data;
+
+namespace MineTro.Gui.ProjectManager
+{
+    public class NullableBoolToCheckStateConverter : IValueConverter
+    {
+        #region IValueConverter Members
+        
+        public object Convert(object value, Type targetType, object parameter,
+            System.Globalization.CultureInfo culture)
+        {
+            var nullableBool = (ThreeState)value;
+            return nullableBool == ThreeState.Null? (bool?)null : (nullableBool == ThreeState.True);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter,
+            System.Globalization.CultureInfo culture)
+        {
+            var b = value as bool?;
+            if (!b.HasValue) return ThreeState.Null;
+            return b.Value? ThreeState.True : ThreeState.False;
+        }
+
+        #endregion IValueConverter Members
+    }
+}

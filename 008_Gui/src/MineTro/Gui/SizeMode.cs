@@ -1,0 +1,6 @@
+namespace MineTro.GUI {
+    public enum SizeMode {
+        Scrollable,
+        RatioStretch,
+    };
+}

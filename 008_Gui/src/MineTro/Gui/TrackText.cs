@@ -1,0 +1,12 @@
+using PowerGui.Controls;
+
+namespace MineTro.GUI
+{
+    public class TrackText : PowerGui.Controls.TrackText
+    {
+        public TrackText()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using MineTro.Data;
+using MineTro.Extensibility;
+using MineTro.Gui.LinkLines;
+using System.Windows.Controls.Primitives;
+using MineTro.Gui.Gallery;
+using MineTro.Gui.View.Diagram.ManagedAdorners;
+
+namespace MineTro.Gui.View
+{
+    public interface ITopicContainerVisual
+    {
+        MapVisual.CorrectScrollCallBackDelegate CorrectScrollCallBack { get; set; }
+
+        void AddConnectorVisual(UIElement visual);
+
+        void SetZIndexForConnectorVisual(UIElement uIElement, TopicNode topicNode);
+
+        void RemoveConectorVisual(UIElement uiElement);
+
+        bool EnableUserInteraction { get; }
+
+        TopicNodeVisual GetTopicNodeVisual(TopicNode topicNode);
+        void AddTopLayerChild(UIElement child);               
+        void RemoveTopLayerChild(UIElement child);        
+    }
+}

@@ -1,0 +1,6 @@
+namespace MineTro.GUI {
+    public enum ViewMode {
+        Default,
+        PresentationMode,
+    };
+}

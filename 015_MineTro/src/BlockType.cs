@@ -1,0 +1,6 @@
+internal enum BlockType : byte
+{
+    Stored = 0,
+    Fixed = 1,
+    Dynamic = 2
+}

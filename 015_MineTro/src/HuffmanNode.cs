@@ -1,0 +1,10 @@
+internal sealed class HuffmanNode
+{
+    internal bool isLeaf;
+
+    internal ushort symbol;
+
+    internal HuffmanNode left;
+
+    internal HuffmanNode right;
+}

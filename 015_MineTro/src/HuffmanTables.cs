@@ -1,0 +1,6 @@
+internal sealed class HuffmanTables
+{
+    internal HuffmanNode lengthTree;
+
+    internal HuffmanNode distanceTree;
+}

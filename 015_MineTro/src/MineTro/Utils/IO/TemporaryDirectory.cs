@@ -1,0 +1,7 @@
+namespace MineTro.Utils.IO
+{
+    public class TemporaryDirectory : TemporaryFileSystemItem
+    {
+        public TemporaryDirectory() : base(true) { }
+    }
+}

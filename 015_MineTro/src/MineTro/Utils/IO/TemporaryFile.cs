@@ -1,0 +1,7 @@
+namespace MineTro.Utils.IO
+{
+    public class TemporaryFile : TemporaryFileSystemItem
+    {
+        public TemporaryFile() : base (false) {} 
+    }
+}

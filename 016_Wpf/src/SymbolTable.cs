@@ -1,0 +1,4 @@
+internal class SymbolTable
+{
+	internal static System.Collections.Generic.Dictionary<string, int> NameIndex;
+}
