@@ -8,6 +8,7 @@
  */
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace MineTro.Extensibility
 {
@@ -170,7 +171,7 @@ namespace MineTro.Extensibility
 
         public event PropertyChangedEventHandler PropertyChanged;
         
-        protected virtual void OnPropertyChanged(string name)
+        protected virtual void OnPropertyChanged([CallerMemberName] string name = null)
         {
             if (_ignorePropertyChangedEventsCounter != 0)
             {

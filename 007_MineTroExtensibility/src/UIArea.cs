@@ -1,6 +1,9 @@
 namespace MineTro.Extensibility {
     public enum UIArea {
         TopicElements,
-        TopicContextMenu
+        TopicContextMenu,
+        Ribbon,
+        PluginsMenu,
+        ApplicationAreaMenu
     }
 }

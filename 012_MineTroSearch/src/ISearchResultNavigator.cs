@@ -5,10 +5,10 @@
 namespace MineTro.Search
 {
     /*
-     * INavigator
+     * ISearchResultNavigator
      * Used to implement a mechanism to navigate to a result result window when the user hits the result.
      */
-    public interface INavigator
+    public interface ISearchResultNavigator
     {
         // Determine whether it is possible to navigate to the given result
         // param:obj - the result to check
