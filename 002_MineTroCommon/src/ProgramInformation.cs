@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Xml.XPath;
 using MineTro.Utils;
+using Environment = System.Environment;
 
 namespace MineTro.Common
 {

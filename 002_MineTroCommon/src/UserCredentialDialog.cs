@@ -1,7 +1,6 @@
 using System.Net;
 using System.Windows;
 using MineTro.Utils;
-using MineTro.Utils.Business_Logic;
 
 namespace MineTro.Common
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Net;
 using System.Text;
 using System.IO;
@@ -48,7 +49,7 @@ namespace MineTro.Subscription
 
         private static string SendRequest(string path, APIParam[] pars)
         {
-            var fullURL = string.Format("{0}{1}", BaseURL, path);
+            var fullURL = string.Format("{0}{1}", ConfigurationManager.AppSettings["SubscriptionApiUrl"] ?? BaseURL, path);
             var content = ParamsToPostContent(pars);
 
             var data = Encoding.ASCII.GetBytes(content);

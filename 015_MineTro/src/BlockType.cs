@@ -2,5 +2,6 @@ internal enum BlockType : byte
 {
     Stored = 0,
     Fixed = 1,
-    Dynamic = 2
+    Dynamic = 2,
+    Left, Right, Middle, Root
 }

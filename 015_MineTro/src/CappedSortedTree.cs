@@ -39,7 +39,7 @@ internal class CappedSortedTree<T> : SortedTree<T>
             return mMaxCount;
         }
         set {
-            if (mMaxCount < 8)
+            if (value < 8)
                 throw new ArgumentOutOfRangeException(ResourceLoader.LookupString(21235));
             mMaxCount = value;
 

@@ -15,13 +15,36 @@ namespace MineTro.Utils
             return s;
         }
 
-        public static T ToValue<T>(object obj)
+        public static T ToValue<T>(this object obj)
         {
             T t;
             if (! TryGetTValue<T>(obj, out t)) 
                 throw new ArgumentException("Unknown Instance for conversion");
 
             return t;
+        }
+
+        public static bool TryGetTValue<T>(object obj, out T ret)
+        {
+            if (obj is T)
+            {
+                ret = (T)obj;
+                return true;
+            }
+            ret = default(T);
+            if (obj == null)
+                return false;
+            try
+            {
+                TypeConverter conv = getTypeConverter(typeof(T));
+                ret = obj is string ? (T)conv.ConvertFromInvariantString((string)obj) : (T)conv.ConvertFrom(obj);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger.Shared.Log(LogSeverity.Error, string.Format("Failed converting {0} to {1}", obj, typeof(T)), ex);
+                return false;
+            }
         }
 
         private static TypeConverter getTypeConverter(Type t)

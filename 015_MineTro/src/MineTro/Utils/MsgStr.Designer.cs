@@ -117,5 +117,11 @@ namespace MineTro.Utils {
                 return ResourceManagerInstance.GetString(ResourceLoader.LookupString(21627), resourceCulture);
             }
         }
+        
+        internal static string g {
+            get {
+                return ResourceManagerInstance.GetString("g", resourceCulture);
+            }
+        }
     }
 }

@@ -3,7 +3,6 @@
  */
 using System;
 using System.Windows;
-using MineTro.Utils.WPF;
 
 namespace MineTro.Utils
 {

@@ -3,7 +3,6 @@
  * that it can serve as a dictionary or set key. Instances are built only inside this assembly.
  */
 using System;
-using MineTro.Utils.WPF;
 
 namespace MineTro.Utils
 {

@@ -62,7 +62,7 @@ namespace MineTro.Utils
 			return Convert.ChangeType(value, targetType);
 		}
 
-		public static T ConvertTo<T>(object value)
+		public static T ConvertTo<T>(this object value)
 		{
 			return (T) ConvertTo(value, typeof (T));
 		}

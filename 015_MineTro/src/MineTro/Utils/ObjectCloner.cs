@@ -127,7 +127,7 @@ namespace MineTro.Utils {
                         var list = field.GetValue( clone ) as IList;
 
                         if( list == null )
-                            Logger.Shared.Log( LogSeverity.O5_Error, new object[] { string.Format( "deepcloning object - trying to populate the list field {0} in class {1} with values but the list is null", field.Name, tempObjType.Name ), "ignoring list field" } );
+                            Logger.Shared.Log( LogSeverity.Error, new object[] { string.Format( "deepcloning object - trying to populate the list field {0} in class {1} with values but the list is null", field.Name, tempObjType.Name ), "ignoring list field" } );
                         else
                             ObjectCloner.CloneList( sourceList, list, deepClone );
                     }
@@ -166,7 +166,7 @@ namespace MineTro.Utils {
 
                     if( !prop.CanRead || !prop.CanWrite )
                     {
-                        Logger.Shared.Log( LogSeverity.O5_Error, new object[] { "property defines ClonePropertyAttribute but is not read AND writeable", prop.ToString(), "ignoring property" } );
+                        Logger.Shared.Log( LogSeverity.Error, new object[] { "property defines ClonePropertyAttribute but is not read AND writeable", prop.ToString(), "ignoring property" } );
                         continue;
                     }
 
@@ -187,7 +187,7 @@ namespace MineTro.Utils {
                         var list = prop.GetValue( clone, null ) as IList;
 
                         if( list == null )
-                            Logger.Shared.Log( LogSeverity.O5_Error, new object[] { string.Format( "deepcloning object - trying to populate the list field {0} in class {1} with values but the list is null", prop.Name, tempObjType.Name ), "ignoring list field" } );
+                            Logger.Shared.Log( LogSeverity.Error, new object[] { string.Format( "deepcloning object - trying to populate the list field {0} in class {1} with values but the list is null", prop.Name, tempObjType.Name ), "ignoring list field" } );
                         else
                             ObjectCloner.CloneList( sourceList, list, deepClone );
                     }

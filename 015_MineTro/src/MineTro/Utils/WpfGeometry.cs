@@ -356,7 +356,7 @@ namespace MineTro.Utils
         /// </summary>
         /// <param name="poly">The polygon to produce a convex hull from.</param>
         /// <returns>The vertices of the convex hull of the polygon.</returns>
-        public static IEnumerable<Point> GetConvexHull(IEnumerable<Point> poly)
+        public static IEnumerable<Point> GetConvexHull(this IEnumerable<Point> poly)
         {
             // The input is converted lazily to PointF for Geometry.GetOutline and the result back
             // to Point. poly is enumerated again by the orientation check, so it must be
@@ -402,7 +402,7 @@ namespace MineTro.Utils
         /// "Inflates" the polygon by offsetting its edges by the specified width.
         /// Only works with convex polygons whose vertices are in counter-clockwise order.
         /// </summary>
-        public static List<Point> GetWiderPolygon(IEnumerable<Point> convexPoly, double buffer)
+        public static List<Point> GetWiderPolygon(this IEnumerable<Point> convexPoly, double buffer)
         {
             // Uses the counter-clockwise setting (isClockwise false).
             return GetWiderPolygon(convexPoly, buffer, false);
@@ -478,7 +478,7 @@ namespace MineTro.Utils
         /// <param name="radius">The radius amount of the rounding.</param>
         /// <param name="isFilled">Is the geometry to be filled or not</param>
         /// <param name="isClosed">Is the geometry to be closed or not</param>
-        public static StreamGeometry GetRoundedOutline(IEnumerable<Point> poly, double radius, bool isFilled, bool isClosed)
+        public static StreamGeometry GetRoundedOutline(this IEnumerable<Point> poly, double radius, bool isFilled = true, bool isClosed = true)
         {
             // With EvenOdd fill, overlapping parts of the figure are left unfilled.
             StreamGeometry geometry = new StreamGeometry();
@@ -926,6 +926,21 @@ namespace MineTro.Utils
             // Nonzero fills them.
             geom.FillRule = fillRule;
             return geom;
+        }
+
+        /// <summary>
+        /// Finds where the line through a1 and a2 meets the line through b1 and b2.
+        /// </summary>
+        /// <returns>False when the lines are parallel or a line has no direction.</returns>
+        public static bool LinesIntersect(Point a1, Point a2, Point b1, Point b2, out Point intersection)
+        {
+            intersection = new Point();
+            Vector a = a2 - a1, b = b2 - b1;
+            double denominator = Vector.CrossProduct(a, b);
+            if (denominator == 0)
+                return false;
+            intersection = a1 + a * (Vector.CrossProduct(b1 - a1, b) / denominator);
+            return true;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace MineTro.Utils.Drawing
         /// </summary>
         /// <param name="color">The <see cref="System.Windows.Media.Color"/> to convert.</param>
         /// <returns>Converted <see cref="Color"/>.</returns>
-        public static Color ToColor(System.Windows.Media.Color color)
+        public static Color ToColor(this System.Windows.Media.Color color)
         {
             // Copies all four channel bytes unchanged, so a round trip through both overloads
             // returns the same ARGB values.
@@ -42,7 +42,7 @@ namespace MineTro.Utils.Drawing
         /// </summary>
         /// <param name="color">The <see cref="Color"/> to convert.</param>
         /// <returns>Converted <see cref="System.Windows.Media.Color"/>.</returns>
-        public static System.Windows.Media.Color ToColor(Color color)
+        public static System.Windows.Media.Color ToColor(this Color color)
         {
             return System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
         }

@@ -18,7 +18,8 @@ namespace MineTro.Utils.Drawing
                 color.Hue,
                 color.Saturation,
                 color.Value,
-                color.Alpha );
+                color.Alpha,
+                color.ScalingMode );
         }
 
         /// <summary>

@@ -100,12 +100,12 @@ namespace MineTro.Utils.Drawing
 			}
 			return null;
 		}
-		public static Utils.LOGFONT GetLogFont(string fontFamilyName)
+		public static LOGFONT GetLogFont(string fontFamilyName)
 		{
 			System.Drawing.FontFamily fontFamily = new System.Drawing.FontFamily(fontFamilyName);
 			System.Drawing.FontStyle fontStyle = fontFamily.GetAvailableStyle();
 			System.Drawing.Font font = new System.Drawing.Font(fontFamily.Name, 12, fontStyle);
-			Utils.LOGFONT logfont = new Utils.LOGFONT();
+			LOGFONT logfont = new LOGFONT();
 			font.ToLogFont(logfont);
 			return logfont;
 		}

@@ -29,9 +29,9 @@ namespace MineTro.Utils.Logging
 		public abstract void WriteLine(string s);
 
 		/// <summary>
-		/// Sinks start at O2_Info; nothing here compares messages against it.
+		/// Sinks start at Info; nothing here compares messages against it.
 		/// </summary>
-		LogSeverity _severity = LogSeverity.O2_Info;
+		LogSeverity _severity = LogSeverity.Info;
 		public LogSeverity SeverityTreshHold
 		{
 			get { return _severity; }

@@ -17,8 +17,8 @@ namespace MineTro.Wpf.Controls {
     /// <summary>
     /// A slider that records each drag operation as one undo group.
     /// </summary>
-    public class NMSlider : Slider {
-        public NMSlider() {
+    public class CommandSlider : Slider {
+        public CommandSlider() {
             // Passing true means the handlers run even after the track or thumb has marked the
             // mouse events as handled. Without it, the undo groups would not open or close during
             // thumb drags.
@@ -30,7 +30,7 @@ namespace MineTro.Wpf.Controls {
 
         public static readonly DependencyProperty UndoSourceProperty =
             DependencyProperty.Register( "UndoSource", typeof( IUndoSource ),
-                                                typeof( NMSlider ), new UIPropertyMetadata( null ) );
+                                                typeof( CommandSlider ), new UIPropertyMetadata( null ) );
         /// <summary>
         /// Gets or sets an <see cref="IUndoSource"/> which records changes on this slider.
         /// </summary>

@@ -8,10 +8,6 @@ namespace MineTro.Wpf.Controls
     using System.Windows.Controls.Primitives;
     using System.Windows.Shapes;
     
-    using MineTro.Wpf.Core.Geometry2D;
-    using MineTro.Wpf.Core.Input;
-    using MineTro.Wpf.Core.Threading;
-    using MineTro.Wpf.Render;
     using System.Globalization;
     using System.Threading;
     using System.Collections.Generic;
@@ -19,7 +15,6 @@ namespace MineTro.Wpf.Controls
 	
 	
 	using MineTro.Wpf;
-    using MineTro.Wpf.Controls.Internal;
 	
 	using Color = System.Windows.Media.Color;
 	using Point = System.Windows.Point;

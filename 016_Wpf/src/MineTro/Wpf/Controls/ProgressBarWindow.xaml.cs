@@ -55,7 +55,7 @@ namespace MineTro.Wpf.Controls
             get { return cancelButton; } 
         }
 
-        public ProgressBar ProgressBar
+        public System.Windows.Controls.ProgressBar ProgressBar
         {
             get { return progressBar; }
         }

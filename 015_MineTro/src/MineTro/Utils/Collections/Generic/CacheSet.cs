@@ -17,13 +17,13 @@ namespace MineTro.Utils.Collections.Generic {
 		}
 
 		public int MaxSize {
-			get { return ((CappedSortedTree<T>)base._tree).Capacity; }
+			get { return ((CappedSortedTree<T>)base.Tree).Capacity; }
 			set {
 				if (this.IsReadOnly) {
 					throw new InvalidOperationException();
 				}
 
-				((CappedSortedTree<T>)base._tree).Capacity = value;
+				((CappedSortedTree<T>)base.Tree).Capacity = value;
 			}
 		}
 	}

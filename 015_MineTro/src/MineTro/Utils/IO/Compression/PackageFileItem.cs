@@ -21,7 +21,7 @@ namespace MineTro.Utils.IO.Compression
         /// </summary>
         public Stream OpenStream ()
         {
-            return File.OpenRead(_fileProperty);
+            return System.IO.File.OpenRead(_fileProperty);
         }
 
         public string Name {

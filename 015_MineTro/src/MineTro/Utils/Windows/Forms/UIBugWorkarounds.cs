@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using MineTro.Utils.Reflection;
-using MineTro.Utils.User32;
+using MineTro.Utils.Win32;
 using MineTro.Utils.Windows.Forms;
 
 namespace MineTro.Utils.Windows.Forms
@@ -19,7 +19,7 @@ namespace MineTro.Utils.Windows.Forms
 
 			#pragma warning disable 162
 
-			if (Environment.OSVersion.Version >= OS.WindowsXP)
+			if (System.Environment.OSVersion.Version >= OS.WindowsXP)
 			{
 				uint flags = WindowNative.GetWindowLong(form.Handle, ExtendedWindowStyles.GWL_EXSTYLE);
 

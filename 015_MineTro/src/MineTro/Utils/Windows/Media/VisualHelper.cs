@@ -38,7 +38,7 @@ namespace MineTro.Utils.Windows.Media
 		
 		public static IEnumerable<Point> GetPoints(this Visual visual)
 		{
-			return visual.GetPoints(Geometry.StandardFlatteningTolerance, ToleranceType.Absolute);
+			return visual.GetPoints(System.Windows.Media.Geometry.StandardFlatteningTolerance, ToleranceType.Absolute);
 		}
 		
 		public static IEnumerable<Point> GetPoints(this Visual visual, double toleranceValue, ToleranceType toleranceType)
