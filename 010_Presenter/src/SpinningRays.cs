@@ -34,7 +34,7 @@ internal class SpinningRays : XCanvas, ILayerAnimation
     public SpinningRays()
     {
         Background = Brushes.Transparent;
-        using (AnimationScopes.vq())
+        using (AnimationScopes.BeginSmoothedAnimationContext())
         {
             ClipToBounds = true;
             Background = Brushes.Transparent;
@@ -50,19 +50,19 @@ internal class SpinningRays : XCanvas, ILayerAnimation
 
             // spinning stacks.
             var spin = new HueRotator(-dustToTime, dustToTime, SurfaceRotateCenterPoint, 1d, 1d);
-            spin.afz = dustFromTime * 2d;
-            spin.aga = 0d;
+            spin.smootingFactor = dustFromTime * 2d;
+            spin.damping = 0d;
 
             // every layer thats not 0 or 1 swings on its own.
             for (var a = 2; a < polygonStackcount; a++)
             {
                 var angleI = a;
                 var tween = new HueRotator(-dustToTime, dustToTime, o => ((RotateTransform)surfaces[angleI].RenderTransform).Angle = o, 1d, 1d);
-                tween.afz = dustFromTime;
-                tween.aga = 0.5;
+                tween.smootingFactor = dustFromTime;
+                tween.damping = 0.5;
             }
 
-            disposables = AnimationScopes.vr();
+            disposables = AnimationScopes.CommitSmoothedAnimationContext();
         }
     }
 
@@ -120,8 +120,8 @@ internal class SpinningRays : XCanvas, ILayerAnimation
                     new GradientStop(CreateColorInAlphaFromColor((byte) (alpha * 170), white), 0.5),
                     new Func<GradientStop>( () => { var gs = new GradientStop(CreateColorInAlphaFromColor((byte)(alpha*0), white), 1.0);
                         var tween = new HueRotator(.7, 1, o => gs.Offset = o, 1d, 1d);
-                        tween.afz = 5;
-                        tween.aga = 0.5;
+                        tween.smootingFactor = 5;
+                        tween.damping = 0.5;
                         return gs;
                     } )()
         });

@@ -43,6 +43,7 @@ namespace MineTro.Presenter
                 this.SizeChanged += OnSizeChanged;
 
                 CreateShape();
+                UpdateColorOffset();
             }
         }
 

@@ -41,6 +41,7 @@ namespace MineTro.Presenter
                 this.SizeChanged += OnSizeChanged;
 
                 CreateShape();
+                UpdateColorOffset();
             }
         }
 

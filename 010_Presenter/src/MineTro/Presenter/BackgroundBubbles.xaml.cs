@@ -125,13 +125,13 @@ namespace MineTro.Presenter
         {
             _timer.Stop();
             var timeout = new Artefact.Animation.Timeout(30000);
-            timeout.Complete += (s) => Stopped.RaiseEvent(this);
+            timeout.Complete += (s) => Stopped.RaiseEvent(this, EventArgs.Empty);
         }
 
         public void Terminate()
         {
             _timer.Stop();
-            this.AlphaTo(0, 1).Complete += (e, f) => Stopped.RaiseEvent(this);
+            this.AlphaTo(0, 1).Complete += (e, f) => Stopped.RaiseEvent(this, EventArgs.Empty);
         }
 
         public bool UseFadeInOut => false;

@@ -1,7 +1,5 @@
 using MineTro.Wpf.Controls;
 
-using MineTro.Wpf.Controls.Common;
-
 namespace MineTro.Presenter
 {
     /// <summary>

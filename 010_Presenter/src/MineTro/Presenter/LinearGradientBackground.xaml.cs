@@ -8,9 +8,9 @@ namespace MineTro.Presenter
         public LinearGradientBackground()
         {
             InitializeComponent();
-            new ColorAnimator(StopStart.Color, false, x => StopStart.Color = x, 1d, 1d, null).xy(false);
-            new ColorAnimator(StopMiddle.Color, false, x => StopMiddle.Color = x, 1d, 1d, null).xy(false);
-            new ColorAnimator(StopEnd.Color, false, x => StopEnd.Color = x, 1d, 1d, null).xy(false);
+            new ColorAnimator(StopStart.Color, false, x => StopStart.Color = x, 1d, 1d, null).Start(false);
+            new ColorAnimator(StopMiddle.Color, false, x => StopMiddle.Color = x, 1d, 1d, null).Start(false);
+            new ColorAnimator(StopEnd.Color, false, x => StopEnd.Color = x, 1d, 1d, null).Start(false);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using MineTro.Wpf.Controls;
-using MineTro.Wpf.Controls.Common;
 using System.Windows.Threading;
 
 using System.Linq;

@@ -16,7 +16,7 @@ namespace MineTro.Presenter
         public void Stop()
         {
             _animator.Dispose();
-            Stopped.RaiseEvent(this);
+            Stopped.RaiseEvent(this, EventArgs.Empty);
         }
 
         public void Terminate()

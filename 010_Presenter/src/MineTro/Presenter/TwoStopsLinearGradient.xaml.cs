@@ -50,7 +50,7 @@ namespace MineTro.Presenter
 
             #endregion
 
-            using (AnimationScopes.Create())
+            using (AnimationScopes.BeginSmoothedAnimationContext())
             {
                 #region set gradient stop color
 
@@ -72,7 +72,7 @@ namespace MineTro.Presenter
 
                 #endregion
 
-                this.disposables = AnimationScopes.GetDisposables();
+                this.disposables = AnimationScopes.CommitSmoothedAnimationContext();
             }
         }
 
