@@ -105,9 +105,9 @@ namespace MineTro.Data
 			if(FillColorChanged != null) FillColorChanged(this, e); 
 		}
 
-		private LineStyle _lineStyle;
+		private Graphics.LineStyle _lineStyle;
 		/// <summary>The style that the boundary's line is drawn using.</summary>
-		public virtual LineStyle LineStyle 
+		public virtual Graphics.LineStyle LineStyle 
 		{
 			get { return _lineStyle; }
 			set
@@ -118,10 +118,10 @@ namespace MineTro.Data
 				using(UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "LineStyle")))
 				{
 					IsDirty = true;
-					LineStyle oldValue = _lineStyle;
+					Graphics.LineStyle oldValue = _lineStyle;
 					UndoManager.Add(this, delegate { LineStyle = oldValue; });
 					_lineStyle = value;
-					OnLineStyleChanged(new GenericEventArgs<LineStyle>(value));
+					OnLineStyleChanged(new GenericEventArgs<Graphics.LineStyle>(value));
 					OnBoundarySettingsChanged();
 				}
 			}
@@ -130,13 +130,13 @@ namespace MineTro.Data
 		/// <summary>
 		/// Occurs when the <see cref="LineStyle"/> property is changed.
 		/// </summary>
-		public event EventHandler<GenericEventArgs<LineStyle>> LineStyleChanged;
+		public event EventHandler<GenericEventArgs<Graphics.LineStyle>> LineStyleChanged;
 
 		/// <summary>
 		/// Raises the <see cref="LineStyleChanged"/> event.
 		/// </summary>
 		/// <param name="e">A <see cref="GenericEventArgs&lt;LineStyle&gt;"/> that contains the event data.</param>
-		protected virtual void OnLineStyleChanged(GenericEventArgs<LineStyle> e) 
+		protected virtual void OnLineStyleChanged(GenericEventArgs<Graphics.LineStyle> e) 
 		{
 			if(LineStyleChanged != null) LineStyleChanged(this, e); 
 		}

@@ -85,7 +85,7 @@ namespace MineTro.Data
                     x => string.IsNullOrEmpty(x.Name));
                 if (a == null)
                 {
-                    using (Utils.UndoManager.DisableRegistrations(this))
+                    using (MineTro.Utils.UndoManager.DisableRegistrations(this))
                     {
                         // The new group's Name is left unset, which is exactly what the search
                         // above matches, so the next read finds this group and does not create
@@ -118,7 +118,7 @@ namespace MineTro.Data
                     string.Equals(x.Name, PayloadLoader.LookupString(3702), StringComparison.OrdinalIgnoreCase));
                 if (a == null)
                 {
-                    using (Utils.UndoManager.DisableRegistrations(this))
+                    using (MineTro.Utils.UndoManager.DisableRegistrations(this))
                     {
                         a = CreateChildObject(typeof(LayoutGroupState),
                             PayloadLoader.LookupString(61)) as LayoutGroupState;
@@ -153,7 +153,7 @@ namespace MineTro.Data
         /// </summary>
         /// <param name="undoSource">The undo manager.</param>
         /// <param name="store">The XML backed dictionary.</param>
-        public ChildrenLayoutState(Utils.IUndoSource undoSource,
+        public ChildrenLayoutState(MineTro.Utils.IUndoSource undoSource,
             XmlBackedDictionary store)
             : base(undoSource, store)
         {

@@ -32,6 +32,8 @@ namespace MineTro.Data
         /// <summary>
         /// Internal constructor.
         /// </summary>
+        private const string AttachedPropertyName = "ChildrenOutlineNumberingStyle";
+
         internal ChildrenOutlineNumberingStyle()
             : this(AttachedPropertyName)
         {

@@ -38,6 +38,11 @@ namespace MineTro.Data
         /// </summary>
         private const string ThemeNameFormat = "C{0}V{1}";
 
+        /// <summary>
+        ///   The value of a colour that is chosen automatically instead of taken from the set.
+        /// </summary>
+        public const string AUTOMATIC = "Automatic";
+
         #endregion
 
         #region Statics
@@ -366,7 +371,7 @@ namespace MineTro.Data
         public void Save(string filePath)
         {
             CommitPluginData();
-            PersistedData.XmlNode.Save(filePath);
+            PersistedData.Element.Save(filePath);
         }
 
         /// <summary>
@@ -378,7 +383,7 @@ namespace MineTro.Data
             CommitPluginData();
             using (var writer = XmlWriter.Create(stream))
             {
-                PersistedData.XmlNode.Save(writer);
+                PersistedData.Element.Save(writer);
             }
         }
 
@@ -416,7 +421,7 @@ namespace MineTro.Data
             var convertedH = h/360.0*255.0;
             var convertedS = s*255.0;
             var convertedV = v*255.0;
-            return new HsvaColor((float) convertedH, (float) convertedS, (float) convertedV).ToMediaColor();
+            return new HsvaColor((float) convertedH, (float) convertedS, (float) convertedV, 255f, HsvScalingMode.H255_S255_V255).ToMediaColor();
         }
 
         /// <summary>
@@ -544,7 +549,7 @@ namespace MineTro.Data
 
         public static Color GetColorVariation(byte baseR, byte baseG, byte baseB, int variation)
         {
-            var hsvColor = ColorspaceConvertor.RgbaToHsva(baseR, baseG, baseB);
+            var hsvColor = ColorspaceConvertor.RgbaToHsva(baseR, baseG, baseB, 255f, HsvScalingMode.H255_S255_V255);
 
             var h = hsvColor.Hue/255f;
             var s = hsvColor.Saturation/255f;
@@ -556,7 +561,7 @@ namespace MineTro.Data
             var newV = (float) ColorSet.CorrectedBrightness(v, variation, colorBrightness);
 
 
-            var resultColor = new HsvaColor(newH*255f, newS*255f, newV*255f);
+            var resultColor = new HsvaColor(newH*255f, newS*255f, newV*255f, 255f, HsvScalingMode.H255_S255_V255);
 
             float a, r, g, b;
             resultColor.GetArgb(out a, out r, out g, out b);

@@ -12,6 +12,7 @@ using System.Xml.Schema;
 using System.Xml;
 using System.Xml.XPath;
 using MineTro.Utils;
+using Environment = System.Environment;
 
 namespace MineTro.Data
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Xml.Linq;
-using MineTro.Data.Xml;
 using MineTro.Extensibility;
 using MineTro.Utils;
 

@@ -180,7 +180,7 @@ namespace MineTro.Data
         public void Save(string filePath)
         {
             CommitPluginData();
-            PersistedData.DocumentClient.Save(filePath);
+            PersistedData.Element.Save(filePath);
         }
 
         public FontSet Clone()

@@ -32,6 +32,11 @@ public class GenericApplicationStyle<T>: IApplicationStyle
 	public string Name {get; private set;}
 	public bool UseCurrentColorSetForPreview {get; set;}
 
+	public bool CanApply(object obj)
+	{
+		return obj is T && (CanApplyDelegate == null || CanApplyDelegate((T)obj));
+	}
+
 	public void Apply(object obj)
 	{
 		if (obj is T)

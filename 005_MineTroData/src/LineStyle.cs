@@ -7,6 +7,8 @@ namespace MineTro.Data
 {
     public class LineStyle : Style
     {
+        private const string DEFAULT_ID = "LineStyle";
+
         internal LineStyle() : this(DEFAULT_ID)
         {
         }

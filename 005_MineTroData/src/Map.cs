@@ -499,7 +499,8 @@ namespace MineTro.Data
 				{
 					using (UndoManager.DisableRegistrations(this))
 					{
-						fill = new FillStyle("#FFFFFF"); // default background style is white
+						fill = new FillStyle(Map.BackgroundStyleProperty.XmlElementName);
+						fill.SolidFillColor = new SolidColor(new NMColor(System.Windows.Media.Colors.White)); // default background style is white
 						fill.Parent = this;
 						BackgroundStyle = fill;
 					}
@@ -984,7 +985,7 @@ namespace MineTro.Data
 			// parse all topics as their new representation
 			var allTopics = new Dictionary<string, Topic>();
 
-			foreach (var t in PastedXml.Element("AllTopics").Elements("Topic"))
+			foreach (var t in PastedXml.Element("AllTopics").Elements())
 			{
 				XElement e = t;
 				// Parses each topic from a fresh copy of its element, so the topic is independent

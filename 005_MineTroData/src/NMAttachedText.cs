@@ -216,16 +216,16 @@ namespace MineTro.Data {
 
 		public event EventHandler FilterTextChanged;
 	
-		public System.Collections.Generic.IEnumerable<TextReader> GetTextChunks(FilterOptions options) {
+		public System.Collections.Generic.IEnumerable<TextChunk> GetTextChunks(FilterOptions options) {
 			if(Text.Length > 0)
-				yield return new StringReader( Text.String );
+				yield return new TextChunk { Text = new StringReader( Text.String ), Category = SearchCategory.Note };
 		}
 	
 		public System.Collections.Generic.IEnumerable<IFilter> GetChildFilters(FilterOptions options) {
 			yield break;
 		}
 
-		public void Replace(int index, int length, string newValue) {
+		public void Replace(SearchCategory category, int index, int length, string newValue) {
 			Text.Text.Replace( index, length, newValue );
 		}
 

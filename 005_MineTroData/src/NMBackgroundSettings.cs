@@ -110,7 +110,7 @@ namespace MineTro.Data
                     if (value != null && value.Length > 0)
                     {
                         Random rnd = new Random();
-                        filename = string.Format("Images\\BackgroundImage{0}", rnd.Next());
+                        filename = string.Format("Images/BackgroundImage{0}", rnd.Next());
                         if (GetResourceProvider() != null)
                         {
                             GetResourceProvider().SaveData(filename, value);
@@ -151,7 +151,7 @@ namespace MineTro.Data
                         if (value != null)
                         {
                             Random rnd = new Random();
-                            filename = string.Format("Images\\BackgroundImage{0}", rnd.Next());
+                            filename = string.Format("Images/BackgroundImage{0}", rnd.Next());
                             if (GetResourceProvider() != null)
                             {
                                 GetResourceProvider().SaveData(filename, MineTro.Data.Utils.ImageUtil.GetData(value));

@@ -4,7 +4,6 @@ using System.ComponentModel;
 
 using MineTro.Utils;
 using System.Collections;
-using MineTro.Utils.Generic;
 using System.Drawing;
 using MineTro.Search;
 using System.Windows.Forms;

@@ -17,7 +17,6 @@ using MineTro.Utils.IO;
 using MineTro.Utils.IO.Compression;
 using MineTro.Utils.Logging;
 using System.ComponentModel;
-using MineTro.Utils.Converters;
 using File = System.IO.File;
 using Path = System.IO.Path;
 
@@ -131,7 +130,7 @@ namespace MineTro.Data
 
         private void CheckVersion()
         {
-            // The version comes from the MineTro\fileVersion.txt file inside the archive. A missing
+            // The version comes from the MineTro/fileVersion.txt file inside the archive. A missing
             // file makes ReadAllText throw, so an archive without it cannot be opened.
             float packageVersion = NumericConverter.ConvertTo<float>(File.ReadAllText(GetFileVersionFilePath()));
 
@@ -351,7 +350,7 @@ namespace MineTro.Data
 
         private string GetContentsFilePath()
         {
-            return Path.Combine(FolderPath, @"MineTro\Contents.xml");
+            return Path.Combine(FolderPath, "MineTro/Contents.xml");
         }
 
         //returns the full path of a resource, or null if it lies outside the package folder
@@ -371,7 +370,7 @@ namespace MineTro.Data
 
         private string GetFileVersionFilePath()
         {
-            return Path.Combine(FolderPath, @"MineTro\fileVersion.txt");
+            return Path.Combine(FolderPath, "MineTro/fileVersion.txt");
         }
 
         private void progressStream_ProgressChanged(object sender, ProgressChangedEventArgs e)

@@ -189,6 +189,8 @@ namespace MineTro.Data
         private string _fontFamilyString { get { return GetValue<string>(_fontFamilyAttachedProperty); } }
         private string _thirdPartyFontFamilyString { get { return GetValue<string>(_thirdPartyFontFamilyAttachedProperty); } }
 
+        internal AllocationState AllocationState { get; set; }
+
         public string FontSetName
         {
             get { return GetValue<string>(_fontSetNameAttachedProperty); }

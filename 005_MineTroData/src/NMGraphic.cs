@@ -45,8 +45,8 @@ namespace MineTro.Data
 		private float _strokeWidth;
 		public event EventHandler<GenericEventArgs<float>> StrokeWidthChanged;
 
-		private LineStyle _strokeStyle;
-		public event EventHandler<GenericEventArgs<LineStyle>> StrokeStyleChanged;
+		private Graphics.LineStyle _strokeStyle;
+		public event EventHandler<GenericEventArgs<Graphics.LineStyle>> StrokeStyleChanged;
 
 		private Color _strokeColor;
 		public event EventHandler<GenericEventArgs<Color>> StrokeColorChanged;
@@ -132,7 +132,7 @@ namespace MineTro.Data
 		public NMGraphic()
 		{
 			_drawsStroke = true;
-			this._strokeStyle = LineStyle.Solid;
+			this._strokeStyle = Graphics.LineStyle.Solid;
 			this._strokeWidth = NMPreferences.Instance.LineWidth;
 
 			this._drawsFill = true;
@@ -206,7 +206,7 @@ namespace MineTro.Data
                         result = new NMCircle();
 						break;
 					case "NMImage":
-						result = new NMImage();
+						result = new Graphics.NMImage();
 						break;
 					case "NMLine":
 						result = new NMLine();
@@ -222,7 +222,7 @@ namespace MineTro.Data
 					case "NMScribble":
 					case "NMCheckbox":
 						Logger.Shared.Log(
-							LogSeverity.Assert,
+							LogSeverity.Error,
 							string.Format("NMGraphic subclass not implemented: {0}", node.Value));
 						break;
 					case "NMCustomBranchShape":
@@ -236,7 +236,7 @@ namespace MineTro.Data
 						break;
 					default:
 						Logger.Shared.Log(
-							LogSeverity.Assert,
+							LogSeverity.Error,
 							string.Format("Unknown NMGraphic subclass: {0}", node.Value));
 						break;
 				}
@@ -477,7 +477,7 @@ namespace MineTro.Data
 		}
         #endregion
         #region StrokeStyle   
-        public virtual LineStyle StrokeStyle
+        public virtual Graphics.LineStyle StrokeStyle
 		{
 			get { return _strokeStyle; }
 			set
@@ -489,7 +489,7 @@ namespace MineTro.Data
 				{
 					IsDirty = true;
 
-					LineStyle oldValue = _strokeStyle;
+					Graphics.LineStyle oldValue = _strokeStyle;
 					UndoManager.Add(
 						this,
 						delegate
@@ -498,12 +498,12 @@ namespace MineTro.Data
 						});
 
 					_strokeStyle = value;
-					OnStrokeStyleChanged(new GenericEventArgs<LineStyle>(value));
+					OnStrokeStyleChanged(new GenericEventArgs<Graphics.LineStyle>(value));
 					OnInvalidateArea(DrawingBounds());
 				}
 			}
 		}
-		protected virtual void OnStrokeStyleChanged(GenericEventArgs<LineStyle> e)
+		protected virtual void OnStrokeStyleChanged(GenericEventArgs<Graphics.LineStyle> e)
 		{
 			if (StrokeStyleChanged != null)
 				StrokeStyleChanged(this, e);
@@ -1525,7 +1525,7 @@ namespace MineTro.Data
 
 				node = navigator.SelectSingleNode("NMGraphic/strokeStyle");
 				if (node != null)
-					StrokeStyle = Utils.NMXmlHelper.EnumReader<LineStyle>.Read(node.ValueAsInt);
+					StrokeStyle = Utils.NMXmlHelper.EnumReader<Graphics.LineStyle>.Read(node.ValueAsInt);
 
 				node = navigator.SelectSingleNode("NMGraphic/strokeColor");
 				if (node != null)
@@ -1782,7 +1782,7 @@ namespace MineTro.Data
 				TextureImageFilename = newName;
 		}
 		
-		public virtual IEnumerable<TextReader> GetTextChunks(FilterOptions options)
+		public virtual IEnumerable<TextChunk> GetTextChunks(FilterOptions options)
 		{
 			yield break;
 		}
@@ -1822,7 +1822,7 @@ namespace MineTro.Data
 				case GRAPHIC_CLASS.TEXT:
 					return new NMTextArea();
 				case GRAPHIC_CLASS.IMAGE:
-					return new NMImage();
+					return new Graphics.NMImage();
                 case GRAPHIC_CLASS.CUSTOM:
 					return new NMCustomBranchShape();
 	            default:
@@ -2788,11 +2788,4 @@ namespace MineTro.Data
 	}
 
 
-	public enum RectSide
-	{
-		Left,
-		Right,
-		Top,
-		Bottom
-	}
 }

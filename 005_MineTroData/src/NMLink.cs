@@ -8,6 +8,9 @@ namespace MineTro.Data
 {
     public class NMLink
     {
+        // the address that Topic gives a link to another topic
+        internal const string INTERNAL_HREF = "nm://go?topic=";
+
         private string _name;
         private string _url;
 
@@ -48,7 +51,7 @@ namespace MineTro.Data
         {
             get
             {
-                return Url != null && Url.StartsWith(NMDocument.INTERNAL_HREF);
+                return Url != null && Url.StartsWith(INTERNAL_HREF);
             }
         }
 
@@ -65,7 +68,7 @@ namespace MineTro.Data
             if (!IsInternalHyperlink)
                 return null;
 
-            return Url.Substring(NMDocument.INTERNAL_HREF.Length);
+            return Url.Substring(INTERNAL_HREF.Length);
         }
 
         public TopicNode GetInternalLinkTarget(TopicNode origin)

@@ -15,25 +15,6 @@ using MineTro.Data.Utils;
 
 namespace MineTro.Data
 {
-    [Flags]
-    public enum GraphicEnumFlags
-    {
-        None = 0,
-
-        MainGraphics = 1,
-        LinkLines = 2,
-        Boundaries = 4,
-        Adornments = 8,
-        AttachedGraphics = 16,
-
-        AllGraphics = MainGraphics | LinkLines | Boundaries | Adornments | AttachedGraphics,
-
-        IncludeHidden = 1024,
-        IncludeSubbranch = 2048,
-        FrontToBack = 4096,
-    }
-
-
     public partial class NMMap
     {
 
@@ -550,7 +531,7 @@ namespace MineTro.Data
 				if (Object.Equals(_pageViewMode, value))
 					return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "PageViewMode")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "PageViewMode")))
                 {
                     IsDirty = true;
                     bool oldValue = _pageViewMode;
@@ -595,7 +576,7 @@ namespace MineTro.Data
 				if (Object.Equals(_canvasSize, value))
 					return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "CanvasSize")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "CanvasSize")))
                 {
                     IsDirty = true;
                     SizeF oldValue = _canvasSize;
@@ -692,12 +673,12 @@ namespace MineTro.Data
 
                 newSize += gap;
 
-                if (newSize.IsAlmostEquals(CanvasSize, FLOATING_ERROR_MARGIN) && canvasDeplacement.IsAlmostEmpty(FLOATING_ERROR_MARGIN))
+                if (Geometry.IsAlmostEquals(newSize, CanvasSize, FLOATING_ERROR_MARGIN) && Geometry.IsAlmostEquals(canvasDeplacement, SizeF.Empty, FLOATING_ERROR_MARGIN))
                 {
                     return;
                 }
 
-                using (UndoManagerGroup group2 = UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "CanvasSize")))
+                using (UndoManagerGroup group2 = UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "CanvasSize")))
                 {
                     _isUpdatingMapCanvas++;
                     try
@@ -801,12 +782,12 @@ namespace MineTro.Data
             if (onlyOnePage)
                 deplacement = Geometry.Deplacement(zoomedBounds.Middle(), new RectangleF(new PointF(0, 0), canvasSize).Middle());
 
-            if (canvasSize.IsAlmostEquals(CanvasSize, FLOATING_ERROR_MARGIN) && deplacement.IsAlmostEmpty(FLOATING_ERROR_MARGIN))
+            if (Geometry.IsAlmostEquals(canvasSize, CanvasSize, FLOATING_ERROR_MARGIN) && Geometry.IsAlmostEquals(deplacement, SizeF.Empty, FLOATING_ERROR_MARGIN))
             {
                 return;
             }
 
-            using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "CanvasSize")))
+            using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "CanvasSize")))
             {
                 _isUpdatingMapCanvas++;
                 try
@@ -893,7 +874,7 @@ namespace MineTro.Data
             SizeF deplacement = Geometry.Deplacement(origBounds.Location, preZoomPoint);
 
 
-            using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "CanvasSize")))
+            using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "CanvasSize")))
             {
                 _isUpdatingMapCanvas++;
                 try
@@ -970,8 +951,8 @@ namespace MineTro.Data
             }
         }
 
-        Theme _theme;
-        public Theme Theme
+        Styles.Theme _theme;
+        public Styles.Theme Theme
         {
             get
             {
@@ -982,7 +963,7 @@ namespace MineTro.Data
                     {
                         using (MemoryStream stream = new MemoryStream(data))
                         {
-                            _theme = Theme.Load(stream);
+                            _theme = Styles.Theme.Load(stream);
                         }
                     }
                 }
@@ -1045,7 +1026,7 @@ namespace MineTro.Data
             if (Theme == null)
                 return;
 
-            Style s = this.Theme.GetGraphicStyle(level);
+            Styles.Style s = this.Theme.GetGraphicStyle(level);
             if (s != null)
                 s.ApplyStyle(new object[] { graphic });
         }

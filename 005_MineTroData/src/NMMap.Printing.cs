@@ -9,7 +9,7 @@ namespace MineTro.Data
         private Dictionary<string, object> _keyvalues;
         private IUndoSource _undo;
 
-        private Stack<Utils.UndoManagerGroup> _undoGroups = new Stack<Utils.UndoManagerGroup>();
+        private Stack<MineTro.Utils.UndoManagerGroup> _undoGroups = new Stack<MineTro.Utils.UndoManagerGroup>();
 
         public PrintDictionary()
         {

@@ -257,7 +257,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showBoundaries, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowBoundaries")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowBoundaries")))
                 {
                     IsDirty = true;
                     bool oldValue = _showBoundaries;
@@ -343,7 +343,7 @@ namespace MineTro.Data
                 if (Object.Equals(_textMaxWidth, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "TextMaxWidth")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "TextMaxWidth")))
                 {
                     IsDirty = true;
                     float oldValue = _textMaxWidth;
@@ -409,7 +409,7 @@ namespace MineTro.Data
                 if (object.Equals(_zoomAmount, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ZoomAmount")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ZoomAmount")))
                 {
                     float oldValue = _zoomAmount;
                     UndoManager.Add(this, () => { this.ZoomAmount = oldValue; });
@@ -468,7 +468,7 @@ namespace MineTro.Data
                 if (Object.Equals(_scaleAmount, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ScaleAmount")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ScaleAmount")))
                 {
                     float oldValue = _scaleAmount;
                     UndoManager.Add(this, () => { this.ScaleAmount = oldValue; });
@@ -520,7 +520,7 @@ namespace MineTro.Data
                 if (Object.Equals(_branchHideLevel, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "BranchHideLevel")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "BranchHideLevel")))
                 {
                     int oldValue = _branchHideLevel;
                     UndoManager.Add(this, () => { this.BranchHideLevel = oldValue; });
@@ -554,7 +554,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showLinkLines, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowLinkLines")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowLinkLines")))
                 {
                     IsDirty = true;
                     bool oldValue = _showLinkLines;
@@ -589,7 +589,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showAttachedGraphics, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowAttachedGraphics")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowAttachedGraphics")))
                 {
                     IsDirty = true;
                     bool oldValue = _showAttachedGraphics;
@@ -624,7 +624,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showShadows, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowShadows")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowShadows")))
                 {
                     IsDirty = true;
                     bool oldValue = _showShadows;
@@ -676,7 +676,7 @@ namespace MineTro.Data
                 if (Object.Equals(_root, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "Root")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "Root")))
                 {
                     IsDirty = true;
                     NMMapBranch oldValue = _root;
@@ -732,7 +732,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showCheckBoxes, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowCheckboxes")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowCheckboxes")))
                 {
                     IsDirty = true;
                     bool oldValue = _showCheckBoxes;
@@ -770,7 +770,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showPriorities, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowPriorities")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowPriorities")))
                 {
                     IsDirty = true;
                     bool oldValue = _showPriorities;
@@ -805,7 +805,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showPercentageComplete, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowPercentageComplete")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowPercentageComplete")))
                 {
                     IsDirty = true;
                     bool oldValue = _showPercentageComplete;
@@ -840,7 +840,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showBranchNotesIndicators, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowBranchNotesIndicators")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowBranchNotesIndicators")))
                 {
                     IsDirty = true;
                     bool oldValue = _showBranchNotesIndicators;
@@ -877,7 +877,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showResourcesAllocated, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowResourcesAllocated")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowResourcesAllocated")))
                 {
                     IsDirty = true;
                     bool oldValue = _showResourcesAllocated;
@@ -916,7 +916,7 @@ namespace MineTro.Data
                 if (Object.Equals(_showScreenwritingTextIndicators, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ShowScreenwritingTextIndicators")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ShowScreenwritingTextIndicators")))
                 {
                     IsDirty = true;
                     bool oldValue = _showScreenwritingTextIndicators;
@@ -951,7 +951,7 @@ namespace MineTro.Data
                 if (Object.Equals(_automaticCheckboxes, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "AutomaticCheckboxes")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "AutomaticCheckboxes")))
                 {
                     IsDirty = true;
                     bool oldValue = _automaticCheckboxes;
@@ -987,7 +987,7 @@ namespace MineTro.Data
                 if (Object.Equals(_mapStyleId, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "MapStyleId")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "MapStyleId")))
                 {
                     IsDirty = true;
                     string oldValue = _mapStyleId;
@@ -1024,7 +1024,7 @@ namespace MineTro.Data
                 if (Object.Equals(_defaultGraphicStyleID, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "DefaultGraphicStyleID")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "DefaultGraphicStyleID")))
                 {
                     IsDirty = true;
                     string oldValue = _defaultGraphicStyleID;
@@ -1058,7 +1058,7 @@ namespace MineTro.Data
                 if (Object.Equals(_themeID, value))
                     return;
 
-                using (UndoManager.BeginGroup(this, String.Format(MineTro.MsgStr.ChangeX, "ThemeID")))
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ThemeID")))
                 {
                     IsDirty = true;
                     string oldValue = _themeID;
@@ -1476,7 +1476,7 @@ namespace MineTro.Data
             //knobs first
             foreach (NMGraphic loopGraphic in localSelectedGraphics)
             {
-                if (loopGraphic.KnobAt(point) != GraphicKnobPosition.None)
+                if (loopGraphic.KnobAt(point) != NMKnob.None)
                 {
                     return loopGraphic;
                 }
@@ -1608,7 +1608,7 @@ namespace MineTro.Data
             Initialize();
             PrintSetupDictionary.PrintMap = true;
             CanvasSize = GetPageSize();
-            Theme.DefaultTheme.ApplyStyle(this);
+            Styles.Theme.DefaultTheme.ApplyStyle(this);
             IsDefault = true;
         }
 
@@ -1656,7 +1656,7 @@ namespace MineTro.Data
                 bool oldValue = _isDefault;
                 using (UndoManager.BeginGroup(this))
                 {
-                    UndoManager.Add(this, String.Format(MineTro.MsgStr.ChangeX, "IsDefault"), () => { this.IsDefault = oldValue; });
+                    UndoManager.Add(this, String.Format(MsgStr.ChangeX, "IsDefault"), () => { this.IsDefault = oldValue; });
 
                     if (value)
                         IsDirty = false;
@@ -1681,7 +1681,7 @@ namespace MineTro.Data
                 bool oldValue = _isDirty;
                 using (UndoManager.BeginGroup(this))
                 {
-                    UndoManager.Add(this, String.Format(MineTro.MsgStr.ChangeX, "IsDirty"), () => { this.IsDirty = oldValue; });
+                    UndoManager.Add(this, String.Format(MsgStr.ChangeX, "IsDirty"), () => { this.IsDirty = oldValue; });
 
                     if (value)
                         IsDefault = false;
@@ -1809,7 +1809,7 @@ namespace MineTro.Data
         {
             get
             {
-                return MineTro.MsgStr.Map;
+                return MsgStr.Map;
             }
         }
 
@@ -2014,7 +2014,7 @@ namespace MineTro.Data
             }
         }
 
-        public IEnumerable<TextReader> GetTextChunks(FilterOptions options)
+        public IEnumerable<TextChunk> GetTextChunks(FilterOptions options)
         {
             yield break;
         }

@@ -208,6 +208,7 @@ namespace MineTro.Data {
 			}
 		}
 		
+		private EventHandler<GenericEventArgs<NMGraphic>> pn;
 		protected virtual void OnMainGraphicChanged(GenericEventArgs<NMGraphic> e) {
 			if (pn != null)
 				pn(this, e);
@@ -223,7 +224,7 @@ namespace MineTro.Data {
 		
 		#region Enclosed image
 		/// <summary>The image shown inside the main graphic.</summary>
-		public virtual NMImage EnclosedImage {
+		public virtual Data.Graphics.NMImage EnclosedImage {
 			get { return _enclosedImage; }
 			set {
 				if (object.Equals(_enclosedImage, value))
@@ -233,7 +234,7 @@ namespace MineTro.Data {
 					IsDirty = true;
 					// A null image is treated as an empty size when the main graphic is adjusted.
 					SizeF newSize = value == null ? SizeF.Empty : value.Size;
-					NMImage oldValue = _enclosedImage;
+					Data.Graphics.NMImage oldValue = _enclosedImage;
 					// The main graphic's bounds are captured now so undo can restore them exactly,
 					// whatever EncloseImageChanged later does to the main graphic.
 					RectangleF mainGrBounds = MainGraphic.Bounds;
@@ -253,19 +254,20 @@ namespace MineTro.Data {
 					} finally {
 						EndMovingGraphics();
 					}
-					OnEnclosedImageChanged(new GenericEventArgs<NMImage>(value));
+					OnEnclosedImageChanged(new GenericEventArgs<Data.Graphics.NMImage>(value));
 					OnGraphicAdded(value);
 					OnGraphicRemoved(oldValue);
 				}
 			}
 		}
 		
-		protected virtual void OnEnclosedImageChanged(GenericEventArgs<NMImage> e) {
+		private EventHandler<GenericEventArgs<Data.Graphics.NMImage>> po;
+		protected virtual void OnEnclosedImageChanged(GenericEventArgs<Data.Graphics.NMImage> e) {
 			if (po != null)
 				po(this, e);
 		}
 		
-		public event EventHandler<GenericEventArgs<NMImage>> EnclosedImageChanged {
+		public event EventHandler<GenericEventArgs<Data.Graphics.NMImage>> EnclosedImageChanged {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add { po += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
@@ -655,7 +657,7 @@ namespace MineTro.Data {
 		/// <summary>Returns a plain text representation of the contents of this branch, the parameters are defined by <see cref="TextExportOption"/>.</summary>
 		/// <param name="o">The options to be used for defining what goes into the string.</param>
 		public PowerGui.Text.Document ToTextDocument(TextExportOption o) {
-			PowerGui.Text.Document copy = new Document();
+			PowerGui.Text.Document copy = new PowerGui.Text.Document();
 			this.AppendTextDocument(o, copy, 0);
 			return copy;
 		}
@@ -721,7 +723,7 @@ namespace MineTro.Data {
 			
 			#region Apply text style to most recently added paragraphs
 			if (start < doc.Length) {
-				LineStyle style = new LineStyle();
+				PowerGui.Text.LineStyle style = new PowerGui.Text.LineStyle();
 				style.FirstLineIndent = 20 * level;
 				style.LineIndent = 20 + 20 * level;
 				doc.ApplyLineStyles(start, doc.Length - start, style.ToHastable(LineStyleFlag.LineIndent | LineStyleFlag.FirstLineIndent));
@@ -754,7 +756,7 @@ namespace MineTro.Data {
 			// Script and attached text use 30 per level for the first line and 30 + 20 per level
 			// for later lines; at level 2 that is 60 and 70.
 			if (start < doc.Length) {
-				LineStyle  style = new LineStyle();
+				PowerGui.Text.LineStyle  style = new PowerGui.Text.LineStyle();
 				style.FirstLineIndent = 30 * level;
 				style.LineIndent = 30 + 20 * level;
 				doc.ApplyLineStyles(start, doc.Length - start, style.ToHastable(LineStyleFlag.LineIndent | LineStyleFlag.FirstLineIndent));

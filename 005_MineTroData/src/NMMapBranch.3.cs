@@ -114,7 +114,7 @@ namespace MineTro.Data
             }
         }
 
-        internal Theme Theme
+        internal Styles.Theme Theme
         {
             get { return Map == null ? null : Map.Theme; }
         }
@@ -553,6 +553,8 @@ namespace MineTro.Data
                 pq(this, e);
         }
 
+        private EventHandler<GenericEventArgs<NMRichText>> pp;
+        private EventHandler<GenericEventArgs<bool>> pq;
         public event EventHandler<GenericEventArgs<NMRichText>> ScreenwriterTextChanged
         {
             add { pp += value; }

@@ -9,15 +9,10 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using MineTro.Data.Collections;
 using MineTro.Data.Graphics;
-using MineTro.Data.LayoutEngines;
-using MineTro.Data.Opml;
 using MineTro.Data.Resources;
-using MineTro.Selection;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
-using MineTro.Utils.Exceptions;
 using MineTro.Utils.Logging;
-using MineTro.Utils.Xml.Serialization;
 
 namespace MineTro.Data
 {
@@ -209,7 +204,7 @@ namespace MineTro.Data
 
         #region IFilter Members
 
-        public IEnumerable<TextReader> GetTextChunks(MineTro.Search.FilterOptions options)
+        public IEnumerable<MineTro.Search.TextChunk> GetTextChunks(MineTro.Search.FilterOptions options)
         {
             yield break;
         }

@@ -1,12 +1,9 @@
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
-using MineTro.Utils.ExceptionHandling;
 using System;
 using System.Windows.Forms;
 using MineTro.Data.Graphics;
-using PowerGui.Base;
 using System.Drawing;
-using TZ4Net;
 using NScribe;
 using MineTro.Search;
 using MineTro.Common;

@@ -7,7 +7,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using MineTro.Data.Utils;
-using MineTro.Data.Extensions;
 using MineTro.Search;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
@@ -263,7 +262,7 @@ namespace MineTro.Data {
 
                     //force all of our children to update their bounds because the ChildrenConnectionStyle could have changed
                     foreach(NMMapBranch b in AllBranches(true)) {
-                        if(b.ConnectionGraphic != null && b.ConnectionGraphic.Style == ConnectionStyle.Automatic) {
+                        if(b.ConnectionGraphic != null && b.ConnectionGraphic.Style == Data.Graphics.ConnectionStyle.NoOverride) {
                             b.ConnectionGraphic.UpdateBounds();
                         }
                     }
@@ -481,7 +480,7 @@ namespace MineTro.Data {
                 //boundaryLineStyle
                 tmp = nav.SelectSingleNode("NMMapBranch/boundaryLineStyle");
                 if(tmp != null) {
-                    _boundarySettings.LineStyle = NMXmlHelper.EnumReader<LineStyle>.Read(tmp.ValueAsInt);
+                    _boundarySettings.LineStyle = NMXmlHelper.EnumReader<Data.Graphics.LineStyle>.Read(tmp.ValueAsInt);
                 }
 
                 //boundaryLineWidth

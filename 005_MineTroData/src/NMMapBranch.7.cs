@@ -157,12 +157,6 @@ namespace MineTro.Data
 
 		#region IXmlSerializable implementation
 
-		private class BranchExtraInfo
-		{
-			public float? EnclosedGraphicsWidth = null;
-			public float? SuffixImagesWidth = null;
-		}
-
 		public void WriteXml(XmlWriter writer)
 		{
 			writer.WriteStartElement("NMMapBranch");
@@ -346,7 +340,7 @@ namespace MineTro.Data
 				using (UndoManager.BeginGroup(this, string.Empty))
 				{
 					UndoManager.Add(this, MsgStr.Layouting,
-						new SimpleAction(() => CachedEnclosedGraphicWidth = old));
+						() => CachedEnclosedGraphicWidth = old);
 					previousEnclosedGraphicsWidth = value;
 
 					if (!IsLoading && !IsUndoingOrRedoing)
@@ -375,7 +369,7 @@ namespace MineTro.Data
 				using (UndoManager.BeginGroup(this, string.Empty))
 				{
 					UndoManager.Add(this, MsgStr.Layouting,
-						new SimpleAction(() => CachedSuffixImageWidth = old));
+						() => CachedSuffixImageWidth = old);
 					previousSuffixImagesWidth = value;
 
 					if (!IsLoading && !IsUndoingOrRedoing)
@@ -558,7 +552,7 @@ namespace MineTro.Data
 			OnInvalidateArea(MainGraphic.GetTextDrawingBounds());
 		}
 
-		private void EncloseImageChanged(NMImage oldImg, SizeF newImgSize)
+		private void EncloseImageChanged(Data.Graphics.NMImage oldImg, SizeF newImgSize)
 		{
 			if (IsLoading || IsUndoingOrRedoing)
 				return;
@@ -656,7 +650,7 @@ namespace MineTro.Data
 
 		public IEnumerable<NMGraphic> Graphics(GraphicEnumFlags flags)
 		{
-			bool flagMainGraphic = !((flags & GraphicEnumFlags.IncludeMainGraphic) == 0);
+			bool flagMainGraphic = !((flags & GraphicEnumFlags.MainGraphics) == 0);
 			if (flagMainGraphic)
 				yield return MainGraphic;
 			bool flagEnclosedImage = !((flags & GraphicEnumFlags.IncludeEnclosedImage) == 0);
@@ -665,7 +659,7 @@ namespace MineTro.Data
 				yield return EnclosedImage;
 			}
 			bool flagEnclosedTextBelow = !((flags & GraphicEnumFlags.IncludeEnclosedTextBelow) == 0);
-			if (flagEnclosedTextBelow && !EnclosedTextArea.IsEmpty)
+			if (flagEnclosedTextBelow && EnclosedTextArea.HasText)
 				yield return EnclosedTextArea;
 			bool flagHiddenGraphics = !((flags & GraphicEnumFlags.IncludeHidden) == 0);
 			if (flagHiddenGraphics)
@@ -675,7 +669,7 @@ namespace MineTro.Data
 					yield return graphic.Graphic;
 				}
 			}
-			bool flagAttachedGraphics = !((flags & GraphicEnumFlags.IncludeAttachedGraphics) == 0);
+			bool flagAttachedGraphics = !((flags & GraphicEnumFlags.AttachedGraphics) == 0);
 			if (flagAttachedGraphics)
 			{
 				foreach (var graphic in AttachedGraphics)

@@ -10,7 +10,6 @@ using MineTro.Utils.Collections.Generic;
 using MineTro.Utils.IO;
 using MineTro.Data;
 using MineTro.Data.Graphics;
-using MineTro.Utils.Diff;
 using MineTro.Search;
 using System.Linq;
 

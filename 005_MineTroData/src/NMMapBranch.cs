@@ -9,7 +9,6 @@ using System.Collections;
 
 using MineTro.Data.Collections;
 using MineTro.Data.Graphics;
-using MineTro.Data.Serialization.Xml;
 using MineTro.Data.Styles;
 using MineTro.Data.Utils;
 using MineTro.Search;
@@ -17,7 +16,6 @@ using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using MineTro.Utils.Logging;
 using PowerGui.Text;
-using MineTro.Data.Graphics.Hatching;
 
 namespace MineTro.Data
 {
@@ -39,7 +37,7 @@ namespace MineTro.Data
         [NonSerialized()]
         private NMLayoutEngine _layoutEngine;
         private NMGraphic _mainGraphic;
-        private NMImage _enclosedImage;
+        private Data.Graphics.NMImage _enclosedImage;
         private NMTextArea _enclosedTextArea;
         private NMRichText _screenwriterText;
         private bool _hadScreenwriterText;
@@ -232,7 +230,7 @@ namespace MineTro.Data
             GRAPHIC_CLASS? returnValue = null;
             if(this.Map != null && this.Map.Theme != null)
             {
-                Style branchStyle = this.Map.Theme.GetBranchStyle(level);
+                Styles.Style branchStyle = this.Map.Theme.GetBranchStyle(level);
                 if(branchStyle != null)
                 {
                     BranchStylePart branchStylePart = BranchStylePart.GetPart(branchStyle);
@@ -564,9 +562,9 @@ namespace MineTro.Data
                 foreach (NMMapBranch childBranch in AllBranches())
                 {
                     // If the style changed adjusted the final attributes as per graphic theme.
-                    Style graphicStyle = this.Theme.GetBranchStyle(childBranch.Level);
+                    Styles.Style graphicStyle = this.Theme.GetBranchStyle(childBranch.Level);
 
-                    Style previousGraphicStyle = null;
+                    Styles.Style previousGraphicStyle = null;
                     if (!string.IsNullOrEmpty(childBranch.MainGraphic.StyleId))
                     {
                         previousGraphicStyle = ThemeStyleProvider.LoadStyle(new Guid(childBranch.MainGraphic.StyleId));
@@ -649,7 +647,7 @@ namespace MineTro.Data
         private NMGraphic CreateGraphicImpl(GRAPHIC_CLASS type, RectangleF rect, byte[] data)
         {
             NMGraphic graphic = NMGraphic.CreateGraphic(type);
-            if (graphic is NMImage && data != null)
+            if (graphic is Data.Graphics.NMImage && data != null)
             {
                 graphic.Image = ImageUtil.GetImage(data);
             }

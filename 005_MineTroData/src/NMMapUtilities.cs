@@ -38,7 +38,7 @@ namespace MineTro.Data
             return ((_g == branch.MainGraphic)    ||
                     (_g.IsLinkedGraphics)         ||
                     (_g == branch.ConnectionGraphic) ||
-                    ((branch.MainGraphic.TextPosition == NMProperties.TextPositions.TextAtCenter) && (_g == branch.EnclosedImage))) &&
+                    ((branch.MainGraphic.TextPosition == TEXT_POSITION.INSIDE) && (_g == branch.EnclosedImage))) &&
                     (_g.InheritedShadow() != null);
         }
     }

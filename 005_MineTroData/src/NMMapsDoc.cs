@@ -8,14 +8,12 @@ using System.Xml.XPath;
 using System.Xml.Schema;
 using System.Xml;
 using MineTro;
-using MineTro.IO;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using MineTro.Utils.Logging;
 using MineTro.Common;
 using MineTro.Data.Collections;
 using MineTro.Data.Graphics;
-using MineTro.Data.Layout;
 using MineTro.Data.Resources;
 using MineTro.Data.Utils;
 using MineTro.Search;
@@ -426,17 +424,17 @@ namespace MineTro.Data
         #endregion
 
         #region ProgramInformation
-        ProgramInformation _createdWith = ProgramInformation.CreateInstance();
+        EditorInformation _createdWith = EditorInformation.CreateInstance();
 
-        public ProgramInformation CreatedWith
+        public EditorInformation CreatedWith
         {
             get { return _createdWith; }
             private set { _createdWith = value; }
         }
 
-        ProgramInformation _lastSavedWith;
+        EditorInformation _lastSavedWith;
 
-        public ProgramInformation LastSavedWith
+        public EditorInformation LastSavedWith
         {
             get { return _lastSavedWith; }
             private set { _lastSavedWith = value; }
@@ -1348,7 +1346,7 @@ namespace MineTro.Data
 
         #region ISearchable Members
 
-        public IEnumerable<TextReader> GetTextChunks(FilterOptions options)
+        public IEnumerable<TextChunk> GetTextChunks(FilterOptions options)
         {
             yield break; // nothing to search
         }
@@ -1449,7 +1447,7 @@ namespace MineTro.Data
             if (n != null)
             {
                 if(LastSavedWith == null)
-                    LastSavedWith = new ProgramInformation();
+                    LastSavedWith = new EditorInformation();
                 if (LastSavedWith.ApplicationInformation == null)
                     LastSavedWith.ApplicationInformation = new ApplicationInformation();             
                 LastSavedWith.ApplicationInformation.ReadXml(n.ReadSubtree());
@@ -1458,7 +1456,7 @@ namespace MineTro.Data
             if (n != null)
             {
                 if(LastSavedWith == null)
-                    LastSavedWith = new ProgramInformation();
+                    LastSavedWith = new EditorInformation();
                 if(LastSavedWith.PlatformInformation == null)
                     LastSavedWith.PlatformInformation = new PlatformInformation();
                 LastSavedWith.PlatformInformation.ReadXml(n.ReadSubtree());
@@ -1674,7 +1672,7 @@ namespace MineTro.Data
             // boundaryDefaultLineStyle            
             node = navigator.SelectSingleNode("/NMMapsDoc/boundaryDefaultLineStyle");
             if (node != null)
-                _defaultBoundarySettings.LineStyle = NMXmlHelper.EnumReader<LineStyle>.Read(node.ValueAsInt);
+                _defaultBoundarySettings.LineStyle = NMXmlHelper.EnumReader<Graphics.LineStyle>.Read(node.ValueAsInt);
             // boundaryDefaultLineWidth            
             node = navigator.SelectSingleNode("/NMMapsDoc/boundaryDefaultLineWidth");
             if (node != null)
@@ -1845,7 +1843,7 @@ namespace MineTro.Data
         public void Save(Stream stream)
         {
             LastSaveDate = DateTime.Now;
-            LastSavedWith = ProgramInformation.CreateInstance();
+            LastSavedWith = EditorInformation.CreateInstance();
             RevisionNumber += 1;
             CleanUpResources();
             CheckResourcesConsistency(this, LogSeverity.Error);

@@ -370,10 +370,10 @@ namespace MineTro.Data
             get { return GetValue<float>("LinkLineWidth", 1.0F); }
             set { SetValue<float>("LinkLineWidth", 1.0F, value); }
         }
-        public LineStyle LinkLineStyle
+        public Graphics.LineStyle LinkLineStyle
         {
-            get { return GetValue<LineStyle>("LinkLineStyle", LineStyle.Solid); }
-            set { SetValue<LineStyle>("LinkLineStyle", LineStyle.Solid, value); }
+            get { return GetValue<Graphics.LineStyle>("LinkLineStyle", Graphics.LineStyle.Solid); }
+            set { SetValue<Graphics.LineStyle>("LinkLineStyle", Graphics.LineStyle.Solid, value); }
         }
 
         public LinkLineArrowStyle LinkLineStartArrowStyle
@@ -544,10 +544,10 @@ namespace MineTro.Data
             get { return GetValue<Color>("BoundaryDefaultFillColor", "White"); }
             set { SetValue<Color>("BoundaryDefaultFillColor", "White", value); }
         }
-        public LineStyle BoundaryDefaultLineStyle
+        public Graphics.LineStyle BoundaryDefaultLineStyle
         {
-            get { return GetValue<LineStyle>("BoundaryDefaultLineStyle", LineStyle.Solid); }
-            set { SetValue<LineStyle>("BoundaryDefaultLineStyle", LineStyle.Solid, value); }
+            get { return GetValue<Graphics.LineStyle>("BoundaryDefaultLineStyle", Graphics.LineStyle.Solid); }
+            set { SetValue<Graphics.LineStyle>("BoundaryDefaultLineStyle", Graphics.LineStyle.Solid, value); }
         }
         public float BoundaryDefaultLineWidth
         {

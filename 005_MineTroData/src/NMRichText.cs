@@ -23,9 +23,9 @@ using GNUstep.Foundation;
 namespace MineTro.Data {
 	[Serializable]
 	public class NMRichText : IDisposable {
-		public NMRichText(IUndoSource undo) : this( undo, new Document() ) {
+		public NMRichText(IUndoSource undo) : this( undo, new PowerGui.Text.Document() ) {
 		}
-		public NMRichText(IUndoSource undo, Document doc) {
+		public NMRichText(IUndoSource undo, PowerGui.Text.Document doc) {
 			if(doc == null)
 				throw new ArgumentNullException( "doc" );
 			if(undo == null)
@@ -56,7 +56,7 @@ namespace MineTro.Data {
 		#region Serialization
 
 		internal static NMRichText FromAttributedString(IUndoSource undoProvider, NSAttributedString str) {
-			Document doc = NSStringDocument.GetDocument( str );
+			PowerGui.Text.Document doc = NSStringDocument.GetDocument( str );
 			return new NMRichText( undoProvider, doc );
 		}
 		internal NSAttributedString ToAttributedString() {
@@ -73,8 +73,8 @@ namespace MineTro.Data {
 
 		#endregion
 
-		Document text;
-		public Document Text {
+		PowerGui.Text.Document text;
+		public PowerGui.Text.Document Text {
 			get {
 				return text;
 			}
@@ -120,7 +120,7 @@ namespace MineTro.Data {
 			}
 		}
 
-		public void SetText(Document doc) {
+		public void SetText(PowerGui.Text.Document doc) {
 			if(doc == Text)
 				return;
 			Text.Replace( 0, Text.Length, doc );
@@ -163,7 +163,7 @@ namespace MineTro.Data {
 		#region ITextDocumentData
 
 		class ThreadFontCache : IFontCacheSource {
-			MineTro.Utils.ThreadLocal<FontCache> fontCache = new MineTro.Utils.ThreadLocal<FontCache>();
+			System.Threading.ThreadLocal<FontCache> fontCache = new System.Threading.ThreadLocal<FontCache>();
 
 			public FontCache FontCache {
 				get {

@@ -6,10 +6,9 @@ using MineTro.Common;
 using MineTro.Data;
 using MineTro.Data.Styles;
 using MineTro.Extensibility;
-using MineTro.Common.Commands;
 
 #region Sequence
-internal class DecimalSequenceGenerator : NumberingSequence.ISequenceGenerator
+internal class DecimalSequenceGenerator : MineTro.Data.Styles.NumberingSequence.ISequenceGenerator
 {
     #region INameable Members
 

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Linq;
 using System;
 using MineTro.Utils;
@@ -80,6 +81,11 @@ namespace MineTro.Data
 	        foreach (TopicNode topicNode in Node.SubTopics)
 		        topicNode.OutlineView.NodeIndex = Node.SubTopics.IndexOf(topicNode);
         }
+
+		private new void OnPropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			base.OnPropertyChanged(propertyName);
+		}
 
 		private int _nodeIndex = -1;
 	    public int NodeIndex

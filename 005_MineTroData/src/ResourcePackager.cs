@@ -11,6 +11,8 @@ using MineTro.Data.Resources;
 using MineTro.Utils.IO;
 using MineTro.Utils.Logging;
 using MineTro.Utils.Web;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 internal static class ResourcePackager
 {

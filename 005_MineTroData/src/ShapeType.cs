@@ -29,6 +29,8 @@ namespace MineTro.Data
 
         Custom,
 
+        Text,
+
         Default
     }
 

@@ -214,7 +214,7 @@ namespace MineTro.Data
 
         static TextStyle()
         {
-            FontProperty = AttachedProperty.RegisterProperty(null, PayloadLoader.LookupString(6770), typeof(NMFont), new AttachedPropertyMetadata(new NMFont("Standard")));
+            FontProperty = AttachedProperty.RegisterProperty(null, PayloadLoader.LookupString(6770), typeof(NMFont), new AttachedPropertyMetadata(new NMFont(FontSet.ThemeFontNames.Topic1.ToString())));
             FontWeightProperty = AttachedProperty.RegisterProperty(null, PayloadLoader.LookupString(6777), typeof(string));
             FontStyleProperty = AttachedProperty.RegisterProperty(null, PayloadLoader.LookupString(6792), typeof(string));
             FontColorProperty = AttachedProperty.RegisterProperty(PayloadLoader.LookupString(6821), PayloadLoader.LookupString(6831), typeof(string), new AttachedPropertyMetadata(PayloadLoader.LookupString(6852)));
@@ -272,7 +272,7 @@ namespace MineTro.Data
                     else if (this.TopicNodeView.Node.Map.FontSet == null)
                         msg += PayloadLoader.LookupString(6660);
                     else
-                        return new NMFont("Standard").GetFontFamily(this.TopicNodeView.Node.Map.FontSet);
+                        return new NMFont(FontSet.ThemeFontNames.Topic1.ToString()).GetFontFamily(this.TopicNodeView.Node.Map.FontSet);
 
                     Logger.Shared.Log(LogSeverity.Error, msg, ex);
                     return new FontFamily();
@@ -720,6 +720,14 @@ namespace MineTro.Data
             }
         }
 
+
+        /// <summary>
+        /// Stops undo registrations on this object's undo manager until the result is disposed.
+        /// </summary>
+        protected IDisposable DisableRegistrations()
+        {
+            return UndoManager.DisableRegistrations(this);
+        }
 
         internal AttachedBaseObject CreateChildObject(Type t, string id)
         {

@@ -43,7 +43,7 @@ namespace MineTro.Data
         /// Each call appends one level. TabIndent is always false, so every level is four spaces: a
         /// node three deep gets twelve spaces after three calls.
         /// </summary>
-        public void Indent(Document doc)
+        public void Indent(PowerGui.Text.Document doc)
         {
             if ( TabIndent )
                 doc.Append("\t");

@@ -6,14 +6,11 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml.Linq;
 using ICSharpCode.SharpZipLib.Zip;
-using MineTro.Data.Exceptions;
 using MineTro.Data.Resources;
 using MineTro.Extensibility;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
-using MineTro.Utils.Extensions;
 using MineTro.Utils.Logging;
-using MineTro.Utils.UndoSystem;
 
 namespace MineTro.Data
 {
@@ -164,7 +161,7 @@ namespace MineTro.Data
             }
             catch (Exception)
             {
-                Logger.Shared.Log(Utils.Logging.LogSeverity.Error, "Error creating default them");
+                Logger.Shared.Log(LogSeverity.Error, "Error creating default them");
             }
         }
 
@@ -382,6 +379,17 @@ namespace MineTro.Data
             {
                 this.SetValue(StaticName, value);
             }
+        }
+
+        private static readonly AttachedProperty StaticIsFavorite = AttachedProperty.RegisterProperty("IsFavorite", "IsFavorite", typeof(bool));
+
+        /// <summary>
+        /// Gets or sets whether the user marked the theme as a favourite.
+        /// </summary>
+        public bool IsFavorite
+        {
+            get { return this.GetValue<bool>(StaticIsFavorite); }
+            set { this.SetValue(StaticIsFavorite, value); }
         }
 
         public string DisplayName
@@ -655,9 +663,9 @@ namespace MineTro.Data
                     zoStream.UseZip64 = UseZip64.Off;
 
                     // Save the document xml to the zip file
-                    var entry = new ZipEntry(PersistedData.ThemeContentsPath);
+                    var entry = new ZipEntry(MineTro.Data.PersistedData.ThemeContentsPath);
                     zoStream.PutNextEntry(entry);
-                    PersistedData.ThemeContentsXmlValidator.Save(zoStream);
+                    PersistedData.Element.Save(zoStream);
                     zoStream.CloseEntry();
 
                     // include any resources in use...
@@ -668,7 +676,7 @@ namespace MineTro.Data
                         // write resources to archive
                         ResourcePackager.WriteResourceArchive(zoStream, resources);
 
-                        entry = new ZipEntry(PersistedData.ThemeMapResourcesPath);
+                        entry = new ZipEntry(MineTro.Data.PersistedData.ThemeMapResourcesPath);
                         zoStream.PutNextEntry(entry);
                         ResourcePackager.SaveManifest(zoStream, resources);
 
@@ -699,7 +707,7 @@ namespace MineTro.Data
 
                         // Read theme
                         using (var themePackage = archiveReader
-                            .OpenEntry(PersistedData.ThemeContentsPath))
+                            .OpenEntry(MineTro.Data.PersistedData.ThemeContentsPath))
                         {
                             theme = new Theme(XElement.Load(themePackage));
                         }
@@ -707,7 +715,7 @@ namespace MineTro.Data
                         // Read any resources
                         Resource[] resources = null;
                         using (Stream resourcesPackage = archiveReader
-                            .OpenEntry(PersistedData.ThemeMapResourcesPath))
+                            .OpenEntry(MineTro.Data.PersistedData.ThemeMapResourcesPath))
                         {
                             if (resourcesPackage != null)
                             {

@@ -7,14 +7,13 @@ using System.Threading;
 using System.Xml.Linq;
 using MineTro.Extensibility;
 using System.Collections;
-using MineTro.Data.App;
-using MineTro.Utils.Extensions;
 using System.Diagnostics;
 using System.IO;
 using MineTro.Data.ProjectManagement;
 using MineTro.Utils.Collections.Generic;
 using MineTro.Search;
 using MineTro.Extensibility.ObjectModel;
+using Environment = System.Environment;
 
 namespace MineTro.Data
 {

@@ -317,7 +317,7 @@ namespace MineTro.Data
 
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class MsgStr {
+    internal partial class MsgStr {
         
         private static System.Resources.ResourceManager resourceMan;
         

@@ -12,8 +12,31 @@ namespace MineTro.Data
 
         Boundary,
 
-        LinkLine
-        
+        LinkLine,
+
+        Floating,
+
+        Normal,
+
+        Default,
+
+        Centered,
+
+        Root,
+
+        Main,
+
+        Sub,
+
+        Branch,
+
+        Subtree,
+
+        Image,
+
+        Picture,
+
+        Icon
     }
 
 }

@@ -26,6 +26,11 @@ namespace MineTro.Data
     public class TopicNodeView : AttachedBaseObject
     {
         #region Dependency properties        
+        /// <summary>
+        /// Key of the map's background style, under the element name the map stores it with.
+        /// </summary>
+        internal static readonly string STYLE_MAIN = AttachedProperty.RegisterProperty(PayloadLoader.LookupString(6036), PayloadLoader.LookupString(6537), typeof(FillStyle)).XmlElementName;
+
         private static readonly AttachedProperty TopicNodeStyleProperty = AttachedProperty.RegisterProperty("TopicNodeStyle", "TopicNodeStyle", typeof(TopicNodeStyle));
 
         /// <summary>

@@ -28,17 +28,17 @@ namespace MineTro.Data {
         private static AttachedProperty ShapeTypeProperty;
 
 
-        public CornerStyle[] CornerStyles {
+        public Styles.CornerStyle[] CornerStyles {
             get {
-                CornerStyle[] styles = GetStyleProperty<CornerStyle[]>(CornerStylesProperty);
+                Styles.CornerStyle[] styles = GetStyleProperty<Styles.CornerStyle[]>(CornerStylesProperty);
                 if (null != styles && styles.Length == 4) {
                     return styles;
                 }
-                CornerStyle[] result = new CornerStyle[4];
-                result[0] = new CornerStyle();
-                result[1] = new CornerStyle();
-                result[2] = new CornerStyle();
-                result[3] = new CornerStyle();
+                Styles.CornerStyle[] result = new Styles.CornerStyle[4];
+                result[0] = new Styles.CornerStyle();
+                result[1] = new Styles.CornerStyle();
+                result[2] = new Styles.CornerStyle();
+                result[3] = new Styles.CornerStyle();
                 return result;
             }
 
@@ -59,7 +59,7 @@ namespace MineTro.Data {
 
         static TopicShapeStyle() {
             ShapeTypeProperty = AttachedProperty.RegisterProperty(global::PayloadLoader.LookupString(13999), global::PayloadLoader.LookupString(7350), typeof(ShapeType), new AttachedPropertyMetadata(ShapeType.Rectangle));
-            CornerStylesProperty = AttachedProperty.RegisterProperty(global::PayloadLoader.LookupString(14001), global::PayloadLoader.LookupString(14020), typeof(CornerStyle[]));
+            CornerStylesProperty = AttachedProperty.RegisterProperty(global::PayloadLoader.LookupString(14001), global::PayloadLoader.LookupString(14020), typeof(Styles.CornerStyle[]));
             CornerAmountProperty = AttachedProperty.RegisterProperty(global::PayloadLoader.LookupString(14026), global::PayloadLoader.LookupString(14911), typeof(double), new AttachedPropertyMetadata(5.0));
             CloudSeedIndexProperty = AttachedProperty.RegisterProperty(global::PayloadLoader.LookupString(14929), global::PayloadLoader.LookupString(14950), typeof (int), new AttachedPropertyMetadata (0, delegate(object sender, AttachedPropertyChangedEventArgs args) { ((TopicShapeStyle) sender).CloudSeedChanged.RaiseEvent(sender, EventArgs.Empty); }));
             FlexibleLineProperty = AttachedProperty.RegisterProperty(global::PayloadLoader.LookupString(14041), global::PayloadLoader.LookupString(15472), typeof(FlexibleLineStyle), new AttachedPropertyMetadata());
@@ -120,8 +120,8 @@ namespace MineTro.Data {
 
         private static AttachedProperty FlexibleLineProperty;
 
-        private CornerStyle[] CloneCornerStyles() {
-            CornerStyle[] styles = CornerStyles;
+        private Styles.CornerStyle[] CloneCornerStyles() {
+            Styles.CornerStyle[] styles = CornerStyles;
             return styles.Select(x => x.Clone()).ToArray();
         }
 

@@ -82,7 +82,13 @@ namespace MineTro.Data {
 
             base.OnValueChanged(key);
             _valueChanged.RaiseEvent(this, new ValueForKeyChangedArgs(key));
+            ValueChanged.RaiseEvent(this, new GenericEventArgs<string>(key));
         }
+
+        /// <summary>
+        /// Occurs when the value for one of the keys changes; the argument is the key.
+        /// </summary>
+        public event EventHandler<GenericEventArgs<string>> ValueChanged;
         #endregion // Change Notifications
 
         #region Public Methods

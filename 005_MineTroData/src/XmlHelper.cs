@@ -245,6 +245,7 @@ namespace MineTro.Data
 			else if( value.GetType().ImplementsInterface( typeof( IXmlSerializable ) ) )
 			{
 				var node = WriteXmlSerializable( value as IXmlSerializable );
+				node.Name = name;
 				parent.Add( node );
 			}
 			else if( value as IEnumerable<BaseObject> is IEnumerable<BaseObject> && !( value as IEnumerable<BaseObject> ).IsEmpty<BaseObject>() )
@@ -270,6 +271,7 @@ namespace MineTro.Data
 			else if( value is BaseObject )
 			{
 				( value as BaseObject ).CommitPluginData();
+				( value as BaseObject ).Node.Name = name;
 				parent.Add( ( value as BaseObject ).Node );
 			}
 			else if ( value is NMImage )
@@ -373,6 +375,7 @@ namespace MineTro.Data
 					XElement parent = node.Parent;
 					if( parent != null )
 						node.Remove();
+					( value as BaseObject ).Node.Name = node.Name;
 					node = parent;
 				}
 

@@ -36,7 +36,7 @@ namespace MineTro.Tests
         {
             string config = Path.GetTempFileName();
             File.WriteAllText(config, "<configuration><appSettings><add key=\"SubscriptionApiUrl\" value=\"" + apiUrl + "\"/></appSettings></configuration>");
-            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config };
+            var setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(SubscriptionTests).Assembly.Location), ConfigurationFile = config };
             AppDomain domain = AppDomain.CreateDomain("MineTro", null, setup);
             try
             {

@@ -1,6 +1,5 @@
 using System.Drawing;
 using MineTro.Utils;
-using MineTro.Utils.Math;
 using System.Xml;
 
 namespace MineTro.Data.Graphics

@@ -292,7 +292,7 @@ namespace MineTro.Data.Graphics {
 			SizeF startDeplacement = Geometry.Deplacement(start, IntermediatePoint1);
 			double startTheta = Math.Atan2(startDeplacement.Height, startDeplacement.Width);
 			PointF startNextPoint = start + new SizeF((float)(20 * Math.Cos(startTheta)), (float)(20 * Math.Sin(startTheta)));
-			PointF middle = Geometry.Middle(new[] { IntermediatePoint1, IntermediatePoint2 });
+			PointF middle = Geometry.Middle(IntermediatePoint1, IntermediatePoint2);
 			gp.AddBezier(start, startNextPoint, IntermediatePoint1, middle);
 
 			SizeF endDeplacement = Geometry.Deplacement(end, IntermediatePoint2);

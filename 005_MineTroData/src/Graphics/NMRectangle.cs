@@ -63,17 +63,17 @@ namespace MineTro.Data.Graphics
 
 			switch (CornerMode)
 			{
-				case MineTro.Data.Graphics.CornerStyle.Rounded:
+				case MineTro.Data.CornerStyle.Rounded:
 					return MineTro.Utils.Drawing.Drawing2D.GraphicsPathHelper.GetRoundedRectanglePath(r, factor);
-				case MineTro.Data.Graphics.CornerStyle.Chamfered:
+				case MineTro.Data.CornerStyle.Chamfered:
 					System.Drawing.Drawing2D.GraphicsPath p = new System.Drawing.Drawing2D.GraphicsPath();
 					using (System.Drawing.Drawing2D.GraphicsPath p1 = MineTro.Utils.Drawing.Drawing2D.GraphicsPathHelper.GetRoundedRectanglePath(r, factor))
 					{
 						p.AddPolygon(p1.PathPoints);
 					}
 					return p;
-				case MineTro.Data.Graphics.CornerStyle.Square: 
-				case MineTro.Data.Graphics.CornerStyle.Angled: 
+				case MineTro.Data.CornerStyle.Square: 
+				case MineTro.Data.CornerStyle.Angled: 
 				default:
 					p = new System.Drawing.Drawing2D.GraphicsPath();
 					p.AddRectangle(Bounds);

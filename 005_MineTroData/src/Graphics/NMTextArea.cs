@@ -178,7 +178,7 @@ namespace MineTro.Data.Graphics
       get
       {
         if (_text == null)
-          SetTextImpl(new NMRichText(this, new Document()));
+          SetTextImpl(new NMRichText(this, new PowerGui.Text.Document()));
         return _text;
       }
       internal set
@@ -280,17 +280,17 @@ namespace MineTro.Data.Graphics
 
     #region ISearchableTarget Members
 
-    public override System.Collections.Generic.IEnumerable<TextReader> GetTextChunks(FilterOptions options)
+    public override System.Collections.Generic.IEnumerable<TextChunk> GetTextChunks(FilterOptions options)
     {
       if (HasText)
-        yield return new StringReader(Text.String);
+        yield return new TextChunk { Text = new StringReader(Text.String), Category = SearchCategory.Topic };
     }
     #endregion
 
     #region ISearchReplaceTarget Members
 
 
-    public void Replace(int index, int length, string newValue)
+    public void Replace(SearchCategory category, int index, int length, string newValue)
     {
       Text.Text.Replace(index, length, newValue);
     }

@@ -214,7 +214,7 @@ public class NMTitleConnection : TorneRoionGraphic
 			{
 				foreach (NMMapBranch child in Branch.Children)
 				{
-					(child.ConnectionGraphic as NMChildConnection).AutoDragChild(recurse: false);
+					(child.ConnectionGraphic as NMChildConnection).AutoDragChild(false);
 				}
 			}
 			UpdateBounds();

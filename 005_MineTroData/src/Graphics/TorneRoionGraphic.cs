@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.XPath;
-using MineTro.Data.Maps.LayoutCommands;
 using MineTro.Utils;
 using System.Drawing;
 using MineTro.Data.Utils;
@@ -77,10 +76,10 @@ namespace MineTro.Data.Graphics {
                     if (Branch != null && Branch.Parent != null) {
                         // find first parent branch that does not use NoOverride
                         NMMapBranch p = Branch.Parent;
-                        while (p.ConnectionStyleForChildren == ConnectionStyle.NoOverride && p.Parent != null) {
+                        while (p.ConnectionStyleForChildren == ChildrenConnectionStyle.Inherit && p.Parent != null) {
                             p = p.Parent;
                         }
-                        return p.ConnectionStyleForChildren != ConnectionStyle.NoOverride ? (ChildrenConnectionStyle)p.ConnectionStyleForChildren : ChildrenConnectionStyle.Curve;
+                        return p.ConnectionStyleForChildren != ChildrenConnectionStyle.Inherit ? (ChildrenConnectionStyle)p.ConnectionStyleForChildren : ChildrenConnectionStyle.Curve;
                     }
                     else {
                         return ChildrenConnectionStyle.Curve;

@@ -62,8 +62,8 @@ namespace MineTro.Data.Styles {
 									branch.EnclosedImage = null;
 								else
 								{
-									NMImage image = branch.EnclosedImage == null ?
-										new NMImage() : branch.EnclosedImage;
+									Graphics.NMImage image = branch.EnclosedImage == null ?
+										new Graphics.NMImage() : branch.EnclosedImage;
 									
 									image.Image = this.GetEnclosedImage();
 									

@@ -24,30 +24,30 @@ namespace MineTro.Data.Styles
 			}
 		}
 
-		public CornerStyle CornerStyle
+		public Data.CornerStyle CornerStyle
 		{
 			get
 			{
-				return GetValue<CornerStyle>("CornerStyle");
+				return GetValue<Data.CornerStyle>("CornerStyle");
 			}
 			set
 			{
-				SetValue<CornerStyle>("CornerStyle", value);
+				SetValue<Data.CornerStyle>("CornerStyle", value);
 			}
 		}
 
 		#region StylePart Members
 
-		public override void Apply(IEnumerable objects, bool force)
+		public override void Apply(IEnumerable objects, StylePart matchingStyle)
 		{
 			foreach (object item in objects)
 			{
-                if (item is Graphics.NMGraphic)
+                if (item is NMGraphic)
 				{
-                    Graphics.NMGraphic g = item as Graphics.NMGraphic;
+                    NMGraphic g = item as NMGraphic;
 					// Graphics without a corner are skipped, so a mixed selection changes only the
 					// ones that can show one.
-					if (g.HasCorner)
+					if (g.CanHaveCorner)
 					{
 						g.CornerMode = CornerStyle;
 						g.CornerAmount = CornerAmount;
@@ -62,8 +62,8 @@ namespace MineTro.Data.Styles
 			{
                 // Returns true at the first graphic with a corner; an empty collection, or one
                 // with no such graphic, gives false.
-                if (item is Graphics.NMGraphic
-					&& (item as Graphics.NMGraphic).HasCorner)
+                if (item is NMGraphic
+					&& (item as NMGraphic).CanHaveCorner)
 					return true;
 			}
 			return false;

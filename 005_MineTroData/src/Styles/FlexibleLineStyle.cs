@@ -5,11 +5,10 @@ using System.Xml.Linq;
 using MineTro.Utils;
 using System.Windows;
 using MineTro.Utils.Collections.Generic;
-using MineTro.Utils.Extensions;
 
 namespace MineTro.Data.Styles
 {
-    public class FlexibleLineStyle : Style
+    public class FlexibleLineStyle : Data.Style
     {
         public AttachedProperty StartPointProperty = 
             AttachedProperty.RegisterProperty("StartPoint", "Line", typeof(Point),
@@ -58,7 +57,7 @@ namespace MineTro.Data.Styles
                         {
                             foreach(var item in _controlPoints_Data)
                             {
-                                item.ParentStyle = this;
+                                item.UndoParent = this;
                                 _controlPoints.Add(item);
                             }
                         }
@@ -144,7 +143,7 @@ namespace MineTro.Data.Styles
             foreach (FlexibleLineControlPoint cp in tmpLine.ControlPoints)
             {
                 FlexibleLineControlPoint copy = CreateControlPoint();
-                copy.SetValuesFrom(cp);
+                copy.CopyFrom(cp);
                 ControlPoints.Add(copy);
             }
             StartPoint = tmpLine.StartPoint;

@@ -120,7 +120,7 @@ namespace MineTro.Data.Styles
         }
     }
 
-    private static void SetMatchingTextStyles<T>(Document doc, object key, T match, T value)
+    private static void SetMatchingTextStyles<T>(PowerGui.Text.Document doc, object key, T match, T value)
     {
       for (int i = 0; i < doc.TextStyle.Count; i++)
       {
@@ -268,9 +268,9 @@ namespace MineTro.Data.Styles
       set { SetValue("strokeColor", value); }
     }
 
-    public LineStyle StrokeStyle
+    public Graphics.LineStyle StrokeStyle
     {
-      get { return GetValue<LineStyle>("strokeStyle", LineStyle.Solid); }
+      get { return GetValue<Graphics.LineStyle>("strokeStyle", Graphics.LineStyle.Solid); }
       set { SetValue("strokeStyle", value); }
     }
 
@@ -290,9 +290,9 @@ namespace MineTro.Data.Styles
       set { SetValue("applyCorner", value); }
     }
 
-    public CornerStyle CornerMode
+    public Data.CornerStyle CornerMode
     {
-      get { return GetValue<CornerStyle>("cornerMode", CornerStyle.Square); }
+      get { return GetValue<Data.CornerStyle>("cornerMode", Data.CornerStyle.Square); }
       set { SetValue("cornerMode", value); }
     }
 

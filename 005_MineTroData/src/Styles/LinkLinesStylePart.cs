@@ -28,7 +28,7 @@ namespace MineTro.Data.Styles
 
 		#region StylePart Members
 
-		public override void Apply(IEnumerable objects, bool force)
+		public override void Apply(IEnumerable objects, StylePart matchingStyle)
 		{
 			// Items that are not link lines are skipped.
 			foreach (object item in objects)

@@ -7,7 +7,7 @@ namespace MineTro.Data.Styles
 /// <summary>
 /// Applies a style to the reflected style.
 /// </summary>
-public class ReflectionStyle : Style
+public class ReflectionStyle : Data.Style
 {
 private static AttachedProperty reflectionProperty;
 private static AttachedProperty heightProperty;
@@ -68,7 +68,7 @@ get { return GetStyleProperty<Double>(opacityProperty); }
 set { SetStyleProperty(opacityProperty, value); }
 }
 
-public override Style CreateThemeStyle()
+public override Data.Style CreateThemeStyle()
 {
 ReflectionStyle l = Clone() as ReflectionStyle;
 l.DrawReflection = DrawReflection;

@@ -3,7 +3,7 @@ using MineTro.Extensibility;
 
 namespace MineTro.Data.Styles
 {
-    public class ShadowStyle : Style
+    public class ShadowStyle : Data.Style
     {
         private static AttachedProperty drawShadowProperty
             = AttachedProperty.RegisterProperty("DrawShadow", "Shadow", typeof(bool));
@@ -59,7 +59,7 @@ namespace MineTro.Data.Styles
         }
         #endregion
 
-        public override Style CreateThemeStyle() {
+        public override Data.Style CreateThemeStyle() {
             var s = this.Clone() as ShadowStyle;
             s.DrawShadow = this.DrawShadow;
             s.Radius = this.Radius;

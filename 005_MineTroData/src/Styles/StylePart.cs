@@ -46,6 +46,10 @@ namespace MineTro.Data.Styles
 				return new GraphicStylePart(style);
 			if (name == "map")
 				return new MapStylePart(style);
+			if (name == "cornerStyle")
+				return new CornerStylePart(style);
+			if (name == "linkLines")
+				return new LinkLinesStylePart(style);
 			return null;
 		}
 

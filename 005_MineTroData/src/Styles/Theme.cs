@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Xml.XPath;
-using MineTro.Data.Geometry;
 using MineTro.Data.Utils;
 using System.Collections;
 using MineTro.Utils.Collections.Generic;
@@ -65,7 +64,7 @@ namespace MineTro.Data.Styles
 			GraphicStylePart graphicStyleP1 = GraphicStylePart.GetPart(style1);
 			graphicStyleP1.ApplyCornerMode = true;
 			graphicStyleP1.ApplyShadow = true;
-			graphicStyleP1.CornerMode = CornerStyle.Square;
+			graphicStyleP1.CornerMode = MineTro.Data.CornerStyle.Square;
 			graphicStyleP1.ApplyFill = true;
 			graphicStyleP1.InheritsFill = true;
 			graphicStyleP1.ApplyFontColor = true;

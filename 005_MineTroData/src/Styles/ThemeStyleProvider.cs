@@ -31,7 +31,7 @@ public static class ThemeStyleProvider
 	static ThemeStyleProvider()
 	{
 		InbuiltStylesDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "InbuiltStyles");
-		SaveDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "MineTro" + Path.DirectorySeparatorChar + "Styles and Themes");
+		SaveDirectory = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "MineTro" + Path.DirectorySeparatorChar + "Styles and Themes");
 		LoadedStyles = new NMList<Style>();
 		LoadedThemes = new NMList<Theme>();
 		LoadedThemes.Add(Theme.DefaultTheme);

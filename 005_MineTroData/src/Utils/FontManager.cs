@@ -66,7 +66,7 @@ namespace MineTro.Data.Utils {
 		/// <param name="macname">The Mac name of the font</param>
 		/// <param name="size">The desired em height</param>
 		public static Font GetFont(string macname, float size) {
-			TextStyle style = new PowerGui.Text.TextStyle();
+			PowerGui.Text.TextStyle style = new PowerGui.Text.TextStyle();
 			style.FontFamily = FontForMACOSXName(macname, FontFamily.GenericSansSerif).Name;
 			// default is regular
 			foreach(string part in macname.Split('-')) {

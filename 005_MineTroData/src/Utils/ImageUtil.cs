@@ -113,7 +113,7 @@ namespace MineTro.Data.Utils
 			Bitmap result;
 			result = new Bitmap(bmp.Width, bmp.Height, PixelFormat.Format32bppArgb);
 			
-			using (Graphics graphics = Graphics.FromImage(result))
+			using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(result))
 			{
 				graphics.DrawImage(bmp,
 					new Rectangle(0, 0, bmp.Width, bmp.Height));
@@ -303,7 +303,7 @@ namespace MineTro.Data.Utils
 					// oh, make it real!
 					Size size = Size.Ceiling(screen.Graphics.MeasureString(text, font));
 					Bitmap result = new Bitmap(size.Width, size.Height);
-					using (Graphics graphic = Graphics.FromImage(result))
+					using (System.Drawing.Graphics graphic = System.Drawing.Graphics.FromImage(result))
 					{
 						graphic.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 						graphic.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;

@@ -5,9 +5,7 @@ using MineTro.Utils.Collections.Generic;
 using MineTro.Utils;
 using System.Drawing;
 using MineTro.Data.Styles;
-using MineTro.Data.Text;
 using System.Drawing.Imaging;
-using MineTro.Data.Extensions;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using MineTro.Utils.Logging;
@@ -16,7 +14,6 @@ using System.Security.Cryptography;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Xml.XPath;
-using MineTro.Data.Themes;
 using TZ4Net;
 using GNUstep.Foundation;
 using GNUstep.AppKit;
@@ -154,7 +151,7 @@ namespace MineTro.Data.Utils
             if (name != null)
                 writer.WriteStartElement(name);
 
-            WriteString(writer, "start", range.location.ToString());
+            WriteString(writer, "location", range.location.ToString());
             WriteString(writer, "length", range.length.ToString());
 
             if (name != null)
@@ -817,7 +814,7 @@ namespace MineTro.Data.Utils
                     }
                     if (reader.Name == "NMStyle")
                     {
-                        Style s = new Style();
+                        Styles.Style s = new Styles.Style();
                         s.ReadXml(reader);
                         return s;
                     }
@@ -887,12 +884,12 @@ namespace MineTro.Data.Utils
             {
                 writer.WriteElementString("NSNumber", XmlConvert.ToString((float)value));
             }
-            else if (value is Style)
+            else if (value is Styles.Style)
             {
                 writer.WriteStartElement("NMStyle");
                 try
                 {
-                    ((Style)value).WriteXml(writer);
+                    ((Styles.Style)value).WriteXml(writer);
                 }
                 finally
                 {

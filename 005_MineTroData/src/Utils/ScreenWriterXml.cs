@@ -38,11 +38,11 @@ namespace MineTro.Data.Utils
 			return ret;
 		}
 
-		public static Document FromXmlString(string xml)
+		public static PowerGui.Text.Document FromXmlString(string xml)
 		{
 			if (xml == null || xml == "") return CreateNewSWScript();
 
-			Document result = new Document();
+			PowerGui.Text.Document result = new PowerGui.Text.Document();
 			XmlTextReader xmlReader = new XmlTextReader(new StringReader(xml));
 			xmlReader.XmlResolver = null;
 			xmlReader.ReadStartElement(); // root
@@ -63,19 +63,19 @@ namespace MineTro.Data.Utils
 			return result;
 		}
 
-		private static Document CreateNewSWScript()
+		private static PowerGui.Text.Document CreateNewSWScript()
 		{
-			Document doc = new Document();
+			PowerGui.Text.Document doc = new PowerGui.Text.Document();
 			doc.ApplyLineStyles(0, 0, CreateSWStyleDict(ScreenWriterXml.SWStyle.Action));
 			return doc;
 		}
 
-		public static void SetStyle(Document doc, int charOffset, ScreenWriterXml.SWStyle style)
+		public static void SetStyle(PowerGui.Text.Document doc, int charOffset, ScreenWriterXml.SWStyle style)
 		{
 			SetStyle(doc, charOffset, 0, style);
 		}
 
-		public static void SetStyle(Document doc, int charOffset, int charLen, ScreenWriterXml.SWStyle style)
+		public static void SetStyle(PowerGui.Text.Document doc, int charOffset, int charLen, ScreenWriterXml.SWStyle style)
 		{
 			doc.ApplyLineStyles(charOffset, charLen, CreateSWStyleDict(style));
 		}
@@ -87,7 +87,7 @@ namespace MineTro.Data.Utils
 			return ht;
 		}
 
-		private static string GetStyleString(Document doc, int line)
+		private static string GetStyleString(PowerGui.Text.Document doc, int line)
 		{
 			return GetStyleString(GetStyle(doc, line));
 		}
@@ -118,7 +118,7 @@ namespace MineTro.Data.Utils
 			}
 		}
 
-		public static ScreenWriterXml.SWStyle GetStyle(Document doc, int line)
+		public static ScreenWriterXml.SWStyle GetStyle(PowerGui.Text.Document doc, int line)
 		{
 			object o = doc.LineStyle.GetAttribute(line, ScreenWriterXml.ScreenWritingKey);
 			return GetStyle(o);

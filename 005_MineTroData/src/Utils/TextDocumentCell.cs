@@ -12,12 +12,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using System.Threading;
 
 using MineTro.Utils;
 using NScribe;
 using MineTro.Data.Graphics;
 using PowerGui.Text;
-using PowerGui.Controls;
 
 namespace MineTro.Data.Utils
 {
@@ -59,7 +59,7 @@ namespace MineTro.Data.Utils
 
 		public FontQuality FontQuality = FontQuality.AntiAliased;
 
-		public TextDocumentCell(ThreadedGraphicSource gr, Document doc, IFontCacheSource fc)
+		public TextDocumentCell(ThreadedGraphicSource gr, PowerGui.Text.Document doc, IFontCacheSource fc)
 		{
 			_graphicSource = gr; _doc = doc; _fontCache = fc;
 			// The page unit is switched to points here, so sizes and TextPadding are measured in
@@ -84,7 +84,7 @@ namespace MineTro.Data.Utils
 		}
 		#region Layout properties
 
-		public Document Document
+		public PowerGui.Text.Document Document
 		{
 			get { return DocUI.Document; }
 		}

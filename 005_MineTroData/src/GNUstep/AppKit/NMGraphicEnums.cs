@@ -151,7 +151,9 @@ namespace MineTro.Data
 		Adornments = 0x2000,
 		AttachedGraphics = 0x4000,
 		AllBranchGraphics = 0x6400,
-		AllGraphics = 0x7C00
+		AllGraphics = 0x7C00,
+		IncludeEnclosedImage = 0x08,
+		IncludeEnclosedTextBelow = 0x10
 		
 	}
 	

@@ -65,7 +65,7 @@ namespace GNUstep.AppKit
 				this.DefaultTabInterval = NMXmlHelper.GetFloatFromString(text);
 			}			
 			//firstlLineHeadIndent
-			foreach(XPathNavigator sub in nav.Select(@"NSParagraphStyleAttributeName/NSParagraphStyle/firstlLineHeadIndent"))
+			foreach(XPathNavigator sub in nav.Select(@"NSParagraphStyleAttributeName/NSParagraphStyle/firstLineHeadIntend"))
 			{
 				string text = sub.InnerXml;
 				this.FirstLineHeadIndent = NMXmlHelper.GetFloatFromString(text);

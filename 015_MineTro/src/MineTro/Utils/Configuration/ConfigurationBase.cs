@@ -1,3 +1,7 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+
 namespace MineTro.Utils.Configuration
 {
     /// <summary>
@@ -42,6 +46,32 @@ namespace MineTro.Utils.Configuration
                 _provider.SetValue<string>(FullKey(key), null);
             else
                 _provider.SetValue(FullKey(key), value);
+        }
+
+        /// <summary>
+        /// The setting under the key, read and written as text or as a string dictionary.
+        /// </summary>
+        public ConfigValue this[string key]
+        {
+            get { return new ConfigValue(this, key); }
+        }
+
+        /// <summary>
+        /// The elements stored under the key, one a line; the default while none are stored.
+        /// </summary>
+        public T[] GetArrayValue<T>(string key, object[] defaultValue)
+        {
+            string text = GetValue<string>(key);
+            if (text == null)
+                return (defaultValue ?? new object[0]).Select(v => ConfigurationProvider.ToValue<T>(v)).ToArray();
+            return text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(line => ConfigurationProvider.ToValue<T>(line)).ToArray();
+        }
+
+        public void SetArrayValue<T>(string key, T[] value)
+        {
+            var converter = TypeDescriptor.GetConverter(typeof(T));
+            SetValue<string>(key, value == null ? null : string.Join("\n", value.Select(v => converter.ConvertToInvariantString(v))));
         }
 
         public void Save()

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+
+namespace MineTro.Data
+{
+	/// <summary>
+	/// Tells whether the items of a selection share one value.
+	/// </summary>
+	public static class CollectionHelper<T>
+	{
+		public static bool AreAllSameValue<TValue>(IEnumerable<T> items, Func<T, TValue> selector)
+		{
+			TValue value;
+			return AreAllSameValue(items, selector, out value);
+		}
+
+		/// <summary>True when all items give the same value; value is the first item's value.</summary>
+		public static bool AreAllSameValue<TValue>(IEnumerable<T> items, Func<T, TValue> selector, out TValue value)
+		{
+			bool any;
+			return AreAllSameValue(items, item => true, out any, selector, out value);
+		}
+
+		/// <summary>The same test over the items that pass the filter; any tells whether one did.</summary>
+		public static bool AreAllSameValue<TValue>(IEnumerable<T> items, Func<T, bool> filter, out bool any, Func<T, TValue> selector, out TValue value)
+		{
+			any = false;
+			value = default(TValue);
+			foreach (T item in items)
+			{
+				if (!filter(item))
+					continue;
+				TValue itemValue = selector(item);
+				if (!any)
+				{
+					any = true;
+					value = itemValue;
+				}
+				else if (!EqualityComparer<TValue>.Default.Equals(value, itemValue))
+					return false;
+			}
+			return true;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace MineTro.Data
+{
+    public enum HeaderFooterImagePosition
+    {
+        Left,
+
+        Center
+    }
+
+}

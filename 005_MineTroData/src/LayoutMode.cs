@@ -1,0 +1,16 @@
+namespace MineTro.Data
+{
+    public enum LayoutMode
+    {
+        Automatic,
+
+        Radial,
+
+        Horizontal,
+
+        Outline,
+
+        Document
+    }
+
+}

@@ -1,0 +1,13 @@
+/*
+ * The obfuscator's string store of this assembly is not part of the sources. LookupString hands
+ * back a stable token made from the number alone, so each string stays the same name wherever it
+ * is written and read, and a document saved here reads back here. It is no decoder: no original
+ * text is produced.
+ */
+internal static class PayloadLoader
+{
+    internal static string LookupString(int id)
+    {
+        return "s" + id;
+    }
+}

@@ -1,0 +1,173 @@
+// Stand-in for PowerGui.Text (not served by any registry): lays a document out in lines with
+// System.Drawing, measures it (unwrapped, or wrapped at LineWidth) and paints it.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Text;
+
+namespace PowerGui.Text
+{
+	public class DocumentUI : IDisposable
+	{
+		readonly ThreadedGraphicSource _graphicSource;
+		readonly IFontCacheSource _fontCacheSource;
+		Document _document;
+
+		public DocumentUI(ThreadedGraphicSource graphicSource, object wysiwygUI, IFontCacheSource fontCacheSource)
+		{
+			_graphicSource = graphicSource;
+			_fontCacheSource = fontCacheSource;
+			WysiwygUI = wysiwygUI;
+		}
+
+		public event EventHandler<DocumentEventArgs> DocumentChanged;
+
+		public Document Document
+		{
+			get { return _document; }
+			set
+			{
+				if (_document != null)
+					_document.DocumentChanged -= OnDocumentChanged;
+				_document = value;
+				if (_document != null)
+					_document.DocumentChanged += OnDocumentChanged;
+			}
+		}
+
+		public object WysiwygUI { get; private set; }
+
+		/// <summary>The wrap width; zero or less means no wrapping.</summary>
+		public float LineWidth { get; set; }
+
+		public GraphicsPath CurvePath { get; set; }
+
+		public float CurveOffset { get; set; }
+
+		public TextPosition TextPosition { get; set; }
+
+		public DrawCache DrawCache { get; set; }
+
+		public SizeF DocumentPreferredSize
+		{
+			get { return Flow(_graphicSource.Graphics, 0, null); }
+		}
+
+		public SizeF DocumentSize
+		{
+			get { return Flow(_graphicSource.Graphics, LineWidth, null); }
+		}
+
+		public void Paint(PaintUIEventArg e)
+		{
+			TextRenderingHint hint = e.Graphics.TextRenderingHint;
+			if (e.FontQuality == FontQuality.AntiAliased)
+				e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
+			Flow(e.Graphics, LineWidth, e.Graphics);
+			e.Graphics.TextRenderingHint = hint;
+		}
+
+		public void Dispose()
+		{
+			Document = null;
+		}
+
+		void OnDocumentChanged(object sender, DocumentEventArgs e)
+		{
+			if (DocumentChanged != null)
+				DocumentChanged(this, e);
+		}
+
+		static readonly StringFormat Format = CreateFormat();
+
+		static StringFormat CreateFormat()
+		{
+			StringFormat format = (StringFormat)StringFormat.GenericTypographic.Clone();
+			format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
+			return format;
+		}
+
+		/// <summary>Places the text word by word, line by line, wrapping at width when it is above
+		/// zero; paints each word when target is set, and returns the size taken.</summary>
+		SizeF Flow(Graphics g, float width, Graphics target)
+		{
+			if (_document == null)
+				return SizeF.Empty;
+			FontCache fonts = _fontCacheSource.FontCache;
+			string text = _document.ToString();
+			float maxWidth = 0, y = 0;
+			int lineStart = 0;
+			for (int line = 0; line < _document.LineCount; line++)
+			{
+				int lineEnd = text.IndexOf('\n', lineStart);
+				if (lineEnd < 0)
+					lineEnd = text.Length;
+				float indent = Indent(line, LineStyleFlag.FirstLineIndent);
+				float x = indent, rowHeight = 0;
+				var row = new List<KeyValuePair<PointF, int>>();
+				if (lineEnd == lineStart)
+					rowHeight = fonts.GetFont(Style(lineStart)).GetHeight(g);
+				int pos = lineStart;
+				while (pos < lineEnd)
+				{
+					// one word with its trailing blanks, inside one style run
+					int end = pos;
+					while (end < lineEnd && !char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
+						end++;
+					while (end < lineEnd && char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
+						end++;
+					if (end == pos)
+						end++;
+					Font font = fonts.GetFont(Style(pos));
+					string word = text.Substring(pos, end - pos);
+					float wordWidth = g.MeasureString(word, font, PointF.Empty, Format).Width;
+					if (width > 0 && x + wordWidth > width && x > indent)
+					{
+						y += rowHeight;
+						x = indent = Indent(line, LineStyleFlag.LineIndent);
+						rowHeight = 0;
+					}
+					if (target != null)
+						target.DrawString(word, font, Brushes(Style(pos)), x, y, Format);
+					x += wordWidth;
+					rowHeight = Math.Max(rowHeight, font.GetHeight(g));
+					maxWidth = Math.Max(maxWidth, x);
+					pos = end;
+				}
+				y += rowHeight;
+				lineStart = lineEnd + 1;
+			}
+			return new SizeF(maxWidth, y);
+		}
+
+		ReadonlyHashtable Style(int position)
+		{
+			if (_document.Length == 0)
+				return ReadonlyHashtable.Empty;
+			var item = FindRun(Math.Min(position, _document.Length - 1));
+			return item.Attributes;
+		}
+
+		AttributedRange.AttributedItem FindRun(int position)
+		{
+			AttributedRange runs = _document.TextStyle;
+			for (int i = 0; i < runs.Count; i++)
+				if (position < runs[i].NextLocation)
+					return runs[i];
+			return runs[runs.Count - 1];
+		}
+
+		float Indent(int line, LineStyleFlag key)
+		{
+			object value = _document.LineStyle.GetAttribute(line, key);
+			return value is int ? (int)value : 0;
+		}
+
+		static Brush Brushes(ReadonlyHashtable style)
+		{
+			object color = style[StyleFlag.ForegroundColor];
+			return color is Color && !((Color)color).IsEmpty ? new SolidBrush((Color)color) : System.Drawing.Brushes.Black;
+		}
+	}
+}
