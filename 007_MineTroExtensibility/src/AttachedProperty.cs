@@ -1,7 +1,9 @@
 /*
- * Describes a value that an AttachedPropertyHost keeps under an XML element name. Name, when set,
- * is the CLR property name raised in PropertyChanged; the metadata holds the default value and
- * the callback that runs when the stored value changes.
+ * Describes a value that an AttachedPropertyHost keeps under an XML element name: its name, or, for
+ * a property registered without one, the element name given beside it (the group that callers name
+ * there is shared by several properties). Name, when set, is the CLR property name raised in
+ * PropertyChanged; the metadata holds the default value and the callback that runs when the stored
+ * value changes.
  */
 using System;
 
@@ -12,7 +14,7 @@ namespace MineTro.Extensibility
         private AttachedProperty(string name, string xmlElementName, Type propertyType, AttachedPropertyMetadata propertyMetadata)
         {
             this.Name = name;
-            this.XmlElementName = xmlElementName;
+            this.XmlElementName = name ?? xmlElementName;
             this.Type = propertyType;
             this.PropertyMetadata = propertyMetadata;
         }

@@ -38,7 +38,7 @@ namespace MineTro.Tests
             public static readonly AttachedProperty ZoomProperty = AttachedProperty.RegisterProperty("Zoom", "zoom", typeof(double),
                 new AttachedPropertyMetadata(1.0, (sender, e) => ZoomChanges.Add(e)));
 
-            public static readonly AttachedProperty OtherZoomProperty = AttachedProperty.RegisterProperty("OtherZoom", "zoom", typeof(double));
+            public static readonly AttachedProperty OtherZoomProperty = AttachedProperty.RegisterProperty(null, "Zoom", typeof(double));
 
             public ViewSettings() : base(new Store()) { }
 
