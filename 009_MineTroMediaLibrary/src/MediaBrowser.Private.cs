@@ -14,6 +14,8 @@ using MineTro.Utils.Logging;
 using System.IO;
 using MineTro.Extensibility.NMDataFormats;
 using MineTro.Extensibility.Resources;
+using File = System.IO.File;
+using Path = System.IO.Path;
 #endregion
 
 namespace MineTro.MediaLibrary
@@ -58,6 +60,14 @@ namespace MineTro.MediaLibrary
         {
             get { return (MediaBrowserViewModel) GetValue(ViewModelProperty); }
             set { SetValue(ViewModelProperty, value); }
+        }
+
+        /// <summary>
+        /// Gets the view model, as the side panel names it.
+        /// </summary>
+        public MediaBrowserViewModel Vm
+        {
+            get { return ViewModel; }
         }
     
         #region Event Handlers

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using MineTro.MediaLibrary.Data;
 using MineTro.Utils;
+using MineTro.Utils.Data;
 
 namespace MineTro.MediaLibrary
 {

@@ -12,6 +12,7 @@ using System.Linq;
 using MineTro.Utils;
 using MineTro.Utils.Logging;
 using System.Xml.Serialization;
+using Environment = System.Environment;
 
 namespace MineTro.MediaLibrary
 {
