@@ -26,6 +26,11 @@ namespace MineTro.Connect {
     public class MetadataGenerator {
 
         /// <summary>
+        /// The manifest file name of a gallery folder
+        /// </summary>
+        public const string METADATA_GALLERY_FILE = "manifest.xml";
+
+        /// <summary>
         /// A delegate for generating the final file url
         /// </summary>
         /// <param name="file">The file URL</param>

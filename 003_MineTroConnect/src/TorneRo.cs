@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using File = System.IO.File;
+using Path = System.IO.Path;
 using System.Net;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -26,9 +28,9 @@ namespace MineTro.Connect
     public class TorneRo : WorkerBase
     {
         /// <summary>
-        /// The service URI.
+        /// The service URI, from the ConnectServiceUrl app setting where one is given.
         /// </summary>
-        private const string ConnectUri = "https://service.example/connect/";
+        private static readonly string ConnectUri = System.Configuration.ConfigurationManager.AppSettings["ConnectServiceUrl"] ?? "https://service.example/connect/";
 
         #region delegates
         /// <summary>
@@ -711,7 +713,7 @@ namespace MineTro.Connect
                 string retMd5 = rsp.Headers["Aperture-Entity-Content-MD5"];
 
                 // Check hash.
-                if (string.Equals(retMd5, fileMd5, StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(retMd5, fileMd5, StringComparison.OrdinalIgnoreCase))
                 {
                     TorneRoException ex = new TorneRoException("#General_Exception_InvalidFileHash");
                     ex.UserMessage = LocalizeStringExtension.Localize("#Connect_FileHashError");

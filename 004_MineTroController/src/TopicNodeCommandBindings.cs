@@ -4,18 +4,15 @@ using System.Windows.Input;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Windows;
-using Localization;
 using MineTro.Data;
 using MineTro.Extensibility;
 using MineTro.Extensibility.ObjectModel;
 using MineTro.Wpf;
-using Wpf.Application;
 using System;
-using Drawing;
+using Environment = System.Environment;
 using MineTro.Utils;
 using MineTro.Utils.IO;
 using System.Linq;
-using Data.Watermarks;
 using MineTro.Utils.Collections.Generic;
 using Utils.Logging;
 
@@ -760,7 +757,7 @@ public class TopicNodeCommandBindings {
 		TopicNode[] selectedTopicNodes = this.SelectedTopicNodes.ToArray();		
 		switch(type)
 		{
-			case SelectTopicType.Branch:
+			case SelectTopicType.Siblings:
 				selectedTopicNodes.Where(e2 => e2.IsDefaultTopicType).ForEach(e1 => {
 					if(e1.ParentTopicNode != null)
 					{
@@ -770,13 +767,13 @@ public class TopicNodeCommandBindings {
 				
 				break;
 				
-			case SelectTopicType.SameLevel:
+			case SelectTopicType.Children:
 				selectedTopicNodes.Where(e2 => e2.IsExpanded).ForEach(e1 => {
 					e1.SubTopics.Where(e2 => e2.IsDefaultTopicType).ForEach(e2 => e2.IsSelected = true);
 				}); 
 				break;
 				
-			case SelectTopicType.Children:
+			case SelectTopicType.Descendants:
 				selectedTopicNodes.ForEach(e2 => SelectVisibleDescendants(e2));
 				break;
 		}
@@ -817,7 +814,7 @@ public class TopicNodeCommandBindings {
 
 		switch(type)
 		{
-			case SelectTopicType.Branch:
+			case SelectTopicType.Siblings:
 				foreach(TopicNode node in this.SelectedTopicNodes.Where(e2 => e2.IsDefaultTopicType))
 					if(node.ParentTopicNode != null && node.ParentTopicNode.SubTopics.Where(e2 => e2.IsDefaultTopicType).Count() > 1){
 						e.CanExecute = true;
@@ -825,8 +822,8 @@ public class TopicNodeCommandBindings {
 					}
 				break;
 				
-			case SelectTopicType.SameLevel:
 			case SelectTopicType.Children:
+			case SelectTopicType.Descendants:
 				foreach(TopicNode node in this.SelectedTopicNodes.Where(e2 => e2.IsExpanded))
 					if(!node.SubTopics.Where(e2 => e2.IsDefaultTopicType).IsEmpty()){
 						e.CanExecute = true;

@@ -12,6 +12,10 @@ namespace MineTro.Data
 
         Bottom,
 
+        Content,
+
+        Shape,
+
     }
 
 }
