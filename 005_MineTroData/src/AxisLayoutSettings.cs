@@ -101,6 +101,7 @@ namespace MineTro.Data
             Left,
             Up,
             Down,
+            None,
         }
     }
 }

@@ -9,7 +9,7 @@ namespace MineTro.Data
     public class NMLink
     {
         // the address that Topic gives a link to another topic
-        internal const string INTERNAL_HREF = "nm://go?topic=";
+        public const string INTERNAL_HREF = "nm://go?topic=";
 
         private string _name;
         private string _url;

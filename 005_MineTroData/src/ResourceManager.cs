@@ -109,6 +109,15 @@ public static class ResourceManager
     }
 
     /// <summary>
+    /// The same, giving the resource itself. The copy of one file is not broken off: the caller
+    /// checks cancel between files.
+    /// </summary>
+    public static Resource CreateResourceFromFile(string file, bool keepOriginalName, Action<int> progress, Func<bool> cancel)
+    {
+        return GetResourceWithId(CreateResourceFromFile(file, keepOriginalName, progress));
+    }
+
+    /// <summary>
     /// Writes the content read from a package as the stored copy of the resource, after its
     /// hash is checked against the one the manifest gives.
     /// </summary>

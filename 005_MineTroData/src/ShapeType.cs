@@ -31,7 +31,9 @@ namespace MineTro.Data
 
         Text,
 
-        Default
+        Default,
+
+        Underline
     }
 
 }

@@ -668,6 +668,28 @@ namespace MineTro.Data
             }
         }
 
+        /// <summary>
+        /// The nearest boundary that encloses this node: its own, or that of its closest ancestor
+        /// that has one. A boundary does not enclose itself.
+        /// </summary>
+        public TopicNode EnclosingBoundary
+        {
+            get
+            {
+                TopicNode start = IsBoundary ? (ParentTopicNode == null ? null : ParentTopicNode.ParentTopicNode) : this;
+                for (TopicNode node = start; node != null; node = node.ParentTopicNode)
+                {
+                    TopicNode boundary = node.Boundary;
+                    if (boundary != null)
+                    {
+                        return boundary;
+                    }
+                }
+
+                return null;
+            }
+        }
+
         public TopicNode GetOrCreateBoundary()
         {
             if (Boundary == null)

@@ -9,7 +9,7 @@ using MineTro.Utils;
 internal class ArrowGeometryBuilder : LineBasedRoutingGeometry
     {
     #region Protected Routines
-    protected override void UpdateGeometry( out Geometry lineGeometry, out IEnumerable<Polygon> lineOutlines )
+    protected override void UpdateGeometry( out System.Windows.Media.Geometry lineGeometry, out IEnumerable<Polygon> lineOutlines )
         {
         var pathGeometry = new PathGeometry();
         var pathFigure = new PathFigure

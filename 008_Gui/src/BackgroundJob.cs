@@ -213,7 +213,7 @@ class BackgroundJob : IDisposable
 		catch (Exception ex)
 		{
 			if (!OperationContext.IsCancelled)
-				Logger.Shared.Log(LogSeverity.Exception, ex);
+				Logger.Shared.Log(LogSeverity.Error, ex);
 		}
 		finally
 		{

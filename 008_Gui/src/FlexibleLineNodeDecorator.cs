@@ -260,12 +260,12 @@ class FlexibleLineNodeDecorator : TopicNodePart
 		tt.Y = p1.Y - ((size.Height + adjustment) / 2);
 	}
 
-	protected override Geometry CreateGeometry()
+	protected override System.Windows.Media.Geometry CreateGeometry()
 	{
 		return ViewModel.TopicShapeModel.Geometry;
 	}
 
-	protected override void DrawShape(DrawingContext dc, Geometry geometry)
+	protected override void DrawShape(DrawingContext dc, System.Windows.Media.Geometry geometry)
 	{
 		var g = WpfGeometry.CreateGeometryFromPolygons(TopicShapeModel.HitTestPolygons, true, FillRule.EvenOdd);
 		dc.DrawGeometry(Brushes.Transparent, null, g);

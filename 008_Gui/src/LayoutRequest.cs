@@ -89,7 +89,7 @@ class LayoutRequest
                 return null;
             if (rand.TopicNode.Map.RootTopic == null)
                 return null;
-            return rand.ViewModel.GetTopicNodeViewModel(rand.TopicNode.Map.RootTopic);
+            return rand.Owner.GetTopicNodeViewModel(rand.TopicNode.Map.RootTopic);
         }
     }
 

@@ -105,7 +105,7 @@ internal class OffscreenNodeVisual : TopicNodePart
     /// Creates the node geometry; a callout without a shape also includes its connector.
     /// </summary>
     /// <returns></returns>
-    protected override Geometry CreateGeometry()
+    protected override System.Windows.Media.Geometry CreateGeometry()
     {
         // Only a node without a shape changes the base geometry, and then only when it is a
         // callout that is not embedded.
@@ -141,7 +141,7 @@ internal class OffscreenNodeVisual : TopicNodePart
     /// </summary>
     /// <param name="dc"></param>
     /// <param name="geometry"></param>
-    protected override void DrawShape(DrawingContext dc, Geometry geometry)
+    protected override void DrawShape(DrawingContext dc, System.Windows.Media.Geometry geometry)
     {
         if (ShapeModel.TopicNode.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.None)
         {

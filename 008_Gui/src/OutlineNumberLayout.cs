@@ -71,7 +71,7 @@ class OutlineNumberLayout : FrameworkElement
 
         foreach (var visInfo in this._infos)
         {
-            this._collection.Add(visInfo.Visual);
+            this._collection.Add((System.Windows.Media.Visual)visInfo.Visual);
         }
     }
 

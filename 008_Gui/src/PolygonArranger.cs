@@ -236,7 +236,7 @@ internal partial class PolygonArranger
                 MoveParentsToBestSpot(before, null, null, true, false, ArrangeMode.Ascending);
             }
             PushPast(bestParent, before.Last(), false);
-            MoveParentsToBestSpot(before.Reverse().ToArray(), shapesOrder, padded, true, true, ArrangeMode.Descending);
+            MoveParentsToBestSpot(Enumerable.Reverse(before).ToArray(), shapesOrder, padded, true, true, ArrangeMode.Descending);
             ReverseAnchors(before.Union(new ArrangeItem[] { bestParent }));
             shapesOrder.AddRange(before);
             if (OperationContext.IsCancelled)

@@ -5,7 +5,7 @@ using MineTro.Utils.Threading;
 
 internal class SlideImageEntry
 {
-    private PresentationSlide slide;
+    private MineTro.Data.PresentationSlide slide;
     private byte[] sourceBytes;
     private SnapshotRender snapshot;
     private PresentationSlideImagesManager.RequireSlideImageCallback callbacks;
@@ -14,7 +14,7 @@ internal class SlideImageEntry
     private BitmapSource image;
     private long version;
 
-    public PresentationSlide Slide
+    public MineTro.Data.PresentationSlide Slide
     {
         get { return slide; }
         set { slide = value; }

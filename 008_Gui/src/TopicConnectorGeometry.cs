@@ -9,7 +9,7 @@ using MineTro.Gui.ViewModel;
 using MineTro.Utils;
 using MineTro.Wpf.FlexibleLine;
 
-internal class TopicConnectorGeometry : LinkLine
+internal class TopicConnectorGeometry : LineBasedRoutingGeometry
 {
     public override Boolean IsAlternateLayoutMode
     {
@@ -21,7 +21,7 @@ internal class TopicConnectorGeometry : LinkLine
     }
 
 
-    protected override void OnUpdateGeometryAndPolygons(out Geometry geometry, out IEnumerable<Polygon> polygon)
+    protected override void OnUpdateGeometryAndPolygons(out System.Windows.Media.Geometry geometry, out IEnumerable<Polygon> polygon)
     {
         var result = BuildBezierConnector(StartPoint, EndPoint);
 
@@ -30,11 +30,11 @@ internal class TopicConnectorGeometry : LinkLine
     }
 
 
-    protected KeyValuePair<Geometry, IEnumerable<Polygon>> BuildBezierConnector(Point start, Point end)
+    protected KeyValuePair<System.Windows.Media.Geometry, IEnumerable<Polygon>> BuildBezierConnector(Point start, Point end)
     {
         if (ParentTopicNode == null)
         {
-            return new KeyValuePair<Geometry, IEnumerable<Polygon>>(new PathGeometry(), new Polygon[] { });
+            return new KeyValuePair<System.Windows.Media.Geometry, IEnumerable<Polygon>>(new PathGeometry(), new Polygon[] { });
         }
         var mode = this.ParentTopicNode.View.TopicNodeStyle.LayoutStyle.LayoutMode;
         if (mode == LayoutMode.Document) return UpdateStraight(start, end);
@@ -90,12 +90,12 @@ internal class TopicConnectorGeometry : LinkLine
 
         var polygon2 = new List<Polygon>();
         polygon2.Add(new Polygon(WpfGeometry.CreateLinePolygon(start, end, 1)));
-        return new KeyValuePair<Geometry, IEnumerable<Polygon>>(geometry, polygon2);
+        return new KeyValuePair<System.Windows.Media.Geometry, IEnumerable<Polygon>>(geometry, polygon2);
     }
 
 
 
-    KeyValuePair<Geometry, IEnumerable<Polygon>> UpdateStraight(Point start, Point end)
+    KeyValuePair<System.Windows.Media.Geometry, IEnumerable<Polygon>> UpdateStraight(Point start, Point end)
     {
         const float o = 10f;
         var tip = end;
@@ -177,7 +177,7 @@ internal class TopicConnectorGeometry : LinkLine
             polygon2.Add(new Polygon(WpfGeometry.CreateLinePolygon(points[i - 1], points[i], 1)));
         }
 
-        return new KeyValuePair<Geometry, IEnumerable<Polygon>>(geometry, polygon2);
+        return new KeyValuePair<System.Windows.Media.Geometry, IEnumerable<Polygon>>(geometry, polygon2);
     }
 
     double HorizontalBound

@@ -1078,4 +1078,50 @@ internal class TopicLayoutNode : ArrangeItem
     #endregion
 
     public delegate void NodeVisitor(TopicLayoutNode visitTarget);
+
+    #region ArrangeItem
+
+    private double unforcedDeltaY;
+
+    ArrangeItem ArrangeItem.Anchor
+    {
+        get { return LayoutParent; }
+        set { LayoutParent = value; }
+    }
+
+    double ArrangeItem.VerticalRequirement
+    {
+        get { return OffsetY; }
+        set { OffsetY = value; }
+    }
+
+    double ArrangeItem.DeltaY
+    {
+        get { return BaselineOffset; }
+        set { BaselineOffset = value; }
+    }
+
+    double ArrangeItem.UnforcedDeltaY
+    {
+        get { return unforcedDeltaY; }
+        set { unforcedDeltaY = value; }
+    }
+
+    bool ArrangeItem.IgnoreForSpacing
+    {
+        get { return HasBeenMoved; }
+        set { HasBeenMoved = value; }
+    }
+
+    bool ArrangeItem.BindToTop
+    {
+        get { return ShouldApplyBaselineOffset; }
+    }
+
+    IEnumerable<Polygon> ArrangeItem.GetAssociatedPolygons()
+    {
+        return ContentPolygons;
+    }
+
+    #endregion
 }

@@ -100,7 +100,7 @@ abstract partial class TopicNodePart : Canvas, INodeVisual, IDisposable
     /// <summary>
     /// Gets the geometry for this visual.
     /// </summary>
-    internal Geometry CachedGeometry { get; private set; }
+    internal System.Windows.Media.Geometry CachedGeometry { get; private set; }
 
     private TopicNodeRenderer nodeRenderer;
 

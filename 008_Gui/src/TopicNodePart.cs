@@ -788,7 +788,7 @@ abstract partial class TopicNodePart
     /// </summary>
     protected virtual void RenderMainContent(DrawingContext dc)
     {
-        Geometry geometry = CreateGeometry();
+        System.Windows.Media.Geometry geometry = CreateGeometry();
         CachedGeometry = geometry;
         DrawShape(dc, geometry);
     }
@@ -797,14 +797,14 @@ abstract partial class TopicNodePart
     /// Creates the geometry.
     /// </summary>
     /// <returns>The create geometry.</returns>
-    protected virtual Geometry CreateGeometry()
+    protected virtual System.Windows.Media.Geometry CreateGeometry()
     {
-        Geometry g = topicNodeViewModel.TopicShapeModel.Geometry;
+        System.Windows.Media.Geometry g = topicNodeViewModel.TopicShapeModel.Geometry;
         if (ViewModel.TopicNode.IsCallout
             && !IsEmbedded) {
             var callout = ViewModel.Connector as CalloutConnector;
             if (callout != null) {
-                g = Geometry.Combine(
+                g = System.Windows.Media.Geometry.Combine(
                     g,
                     callout.GetEllipseForCombine(),
                     GeometryCombineMode.Union,
@@ -971,7 +971,7 @@ abstract partial class TopicNodePart
     /// <param name="geometry">
     /// The geometry.
     /// </param>
-    protected virtual void DrawShape(DrawingContext dc, Geometry geometry)
+    protected virtual void DrawShape(DrawingContext dc, System.Windows.Media.Geometry geometry)
     {
         dc.DrawGeometry(ViewModel.Fill, null, geometry);
         dc.DrawGeometry(ViewModel.FillImage, null, geometry);
@@ -1022,7 +1022,7 @@ abstract partial class TopicNodePart
     /// <param name="geometry">
     /// The geometry.
     /// </param>
-    protected virtual void DrawGlassyOverlay(DrawingContext dc, Geometry geometry)
+    protected virtual void DrawGlassyOverlay(DrawingContext dc, System.Windows.Media.Geometry geometry)
     {
         dc.DrawGeometry(GlassBrush, null, geometry);
     }

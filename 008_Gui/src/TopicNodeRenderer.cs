@@ -131,7 +131,7 @@ internal class TopicNodeRenderer : Decorator, IDisposable
             ((FlexibleLineNodeDecorator)_viewPresenter).HasAnimatedGeometry)
             return;
 
-        Geometry geometry = _usedTopicNodeViewModel.TopicShapeModel.Geometry;
+        System.Windows.Media.Geometry geometry = _usedTopicNodeViewModel.TopicShapeModel.Geometry;
 
         if (!_timerInvoked && _usedTopicNodeViewModel.TopicShapeModel.UpdateImmediately && _updated)
         {
@@ -256,7 +256,7 @@ internal class TopicNodeRenderer : Decorator, IDisposable
         return result;
     }
 
-    protected virtual void DrawGlow(DrawingContext dc, Geometry geometry)
+    protected virtual void DrawGlow(DrawingContext dc, System.Windows.Media.Geometry geometry)
     {
         if (!IsWithinGlowAreaLimit(geometry))
             return;
@@ -324,7 +324,7 @@ internal class TopicNodeRenderer : Decorator, IDisposable
         _drawGlow = true;
     }
 
-    protected bool IsWithinGlowAreaLimit(Geometry geometry)
+    protected bool IsWithinGlowAreaLimit(System.Windows.Media.Geometry geometry)
     {
         Rect bounds = geometry.Bounds;
 

@@ -68,7 +68,7 @@ abstract class TopicNodeShape : ShapeBase
 
     bool m_IsSubTopic;
 
-    protected abstract void CalculateShapeGeometry(out Geometry geometry, out IEnumerable<Polygon> polygons);
+    protected abstract void CalculateShapeGeometry(out System.Windows.Media.Geometry geometry, out IEnumerable<Polygon> polygons);
 
     public TopicNodeShape(TopicNode node, FlowDirection flow, bool atBottomLine, bool isSubTopic = false)
         : base(node, flow, atBottomLine)

@@ -194,6 +194,15 @@ namespace DevComponents.WpfRibbon
             set { SetValue(ImageSmallProperty, value); }
         }
 
+        /// <summary>
+        /// The text or element shown on the button; the same value as <see cref="HeaderedItemsControl.Header"/>.
+        /// </summary>
+        public object Content
+        {
+            get { return Header; }
+            set { Header = value; }
+        }
+
         public bool IsChecked
         {
             get { return (bool)GetValue(IsCheckedProperty); }

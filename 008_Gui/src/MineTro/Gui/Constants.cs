@@ -170,6 +170,6 @@ namespace MineTro.GUI
 	#region Delegates
 	public delegate void EmptyMethod();
 	public delegate SizeF RequiredSizeForWidth(float maxWidth, NSAttributedString str, SizeF minSize, SizeF maxSize);
-	public delegate void SetTextSelection(MineTro.Datas.NMMap map, int anchor, int leading);
+	public delegate void SetTextSelection(MineTro.Data.NMMap map, int anchor, int leading);
 	#endregion
 }

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Data;
 using System.Windows.Media;
 using MineTro.Data;
+using LineStyle = MineTro.Data.Graphics.LineStyle;
 
 namespace MineTro.GUI
 {

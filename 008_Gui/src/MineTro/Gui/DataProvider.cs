@@ -19,7 +19,7 @@ namespace MineTro.GUI {
         public static string CustomTemplateDirectory {
             get {
                 if (_customTemplateDirectory == null) {
-                    _customTemplateDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "MineTro\\Templates");
+                    _customTemplateDirectory = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "MineTro\\Templates");
                     if (!Directory.Exists(_customTemplateDirectory))
                         MineTro.Utils.IO.Path.CreateDirectoryRecursively(_customTemplateDirectory);
                 }

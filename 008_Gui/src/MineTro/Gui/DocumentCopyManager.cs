@@ -1,5 +1,4 @@
 using MineTro.Data;
-using MineTro.Extensibility.Data;
 using MineTro.Utils;
 using System;
 using System.Collections.Generic;

@@ -7,9 +7,7 @@ using MineTro.Common;
 using System.IO;
 using DevComponents.DotNetBar.Controls;
 using System.Windows;
-using MineTro.GUI.Base;
 using MineTro.Utils;
-using MineTro.Utils.Licensing;
 
 namespace MineTro.GUI
 {

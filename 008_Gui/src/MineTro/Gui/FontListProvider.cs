@@ -93,8 +93,8 @@ namespace MineTro.Gui
                 {
                     textBlock = new TextBlock
                                     {
-                                        FontFamily = systemFont.GetFontFamily(),
-                                        Text = systemFont.GetDisplayName(),
+                                        FontFamily = systemFont.GetFontFamily(null),
+                                        Text = systemFont.GetDisplayName(null),
                                         FontSize = 12,
                                     };
                     textBlock.Measure(new Size(1000, 1000));

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using MineTro.Controller.DataCommands;
+using static MineTro.Controller.DataCommands;
 using MineTro.Data;
 using MineTro.Extensibility.NMDataFormats;
 using MineTro.Utils.Drawing;
@@ -156,7 +156,7 @@ namespace MineTro.Gui
 
         public static string GetImageResourceId(string file)
         {
-            if (!File.Exists(file))
+            if (!System.IO.File.Exists(file))
                 return null;
 
             return ResourceManager.CreateResourceFromImage(file);

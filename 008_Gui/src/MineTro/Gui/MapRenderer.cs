@@ -193,7 +193,7 @@ namespace MineTro.Gui
                     }
                     catch (Exception exc)
                     {
-                        Logger.Shared.Log(LogSeverity.Alert, exc);
+                        Logger.Shared.Log(LogSeverity.Critical, exc);
                     }
                 }
                 int pendingOperations;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using MineTro.Data;
-using MineTro.Utils.Extension;
 namespace MineTro.GUI
 {
 	public class MapThumbnail

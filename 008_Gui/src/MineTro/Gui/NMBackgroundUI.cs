@@ -202,7 +202,7 @@ namespace MineTro.GUI
             {
                 e.CanExecute = File.Exists(v as string) && ImageUtil.IsImage(v as string);
             }
-            if (v is Image)
+            if (v is System.Drawing.Image)
             {
                 e.CanExecute = true;
             }
@@ -211,7 +211,7 @@ namespace MineTro.GUI
         internal void command_SetBackgroundImage_exec(object sender, ExecutedRoutedEventArgs e)
         {
             object v = e.GetParameter();
-            Image img = v as Image;
+            System.Drawing.Image img = v as System.Drawing.Image;
             if (v is string)
             {
                 img = ImageUtil.GetImage(v as string);

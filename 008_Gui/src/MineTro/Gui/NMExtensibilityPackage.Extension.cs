@@ -6,13 +6,11 @@ using System.Collections.Generic;
 
 using System.Collections.ObjectModel;
 using MineTro.Data;
-using MineTro.Data.Serialization;
 
 using MineTro.Utils.Logging;
 using MineTro.Extensibility;
 using MineTro.Wpf;
 
-using MineTro.Common.Extensions;
 
 
 namespace MineTro.Gui

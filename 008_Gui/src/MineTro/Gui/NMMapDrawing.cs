@@ -11,18 +11,15 @@ using Image = System.Drawing.Image;
 using Font = System.Drawing.Font;
 using Color = System.Drawing.Color;
 using System.Windows.Forms;
-using MineTro.Data.Commands.MindMap;
 using System.Linq;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using MineTro.Data.Graphics;
 using MineTro.Data.Utils;
 using MineTro.Utils.Drawing;
-using MineTro.Data.Commands;
 using NScribe;
 using DevComponents.WpfEditors;
 using DevComponents.DotNetBar;
-using MineTro.Data.Commands.MindMap.Attribute;
 using PowerGui.Utils;
 using PowerGui.Controls;
 using System.Threading;
@@ -1163,7 +1160,7 @@ namespace MineTro.GUI{
 
             if (arg.IsSelected && DrawSelection())
             {
-                Pen lp = DrawCache.GetPen(NMPreferences.Instance.KnobColor, DashStyle.Dot);
+                Pen lp = DrawCache.GetPen(NMPreferences.Instance.KnobColor, System.Drawing.Drawing2D.DashStyle.Dot);
                 e.Graphics.DrawLine(lp, fb.LeftPoint, fb.InnerEndLeft);
                 e.Graphics.DrawLine(lp, fb.InnerEndLeft, fb.Intermediate1);
                 e.Graphics.DrawLine(lp, fb.Intermediate1, fb.Intermediate2);
@@ -1462,7 +1459,7 @@ namespace MineTro.GUI{
 
             if (arg.IsSelected && DrawSelection())
             {
-                Pen p = DrawCache.GetPen(NMPreferences.Instance.KnobColor, DashStyle.Dot);
+                Pen p = DrawCache.GetPen(NMPreferences.Instance.KnobColor, System.Drawing.Drawing2D.DashStyle.Dot);
                 e.Graphics.DrawLine(p, startPoint, ll.IntermediatePoint1);
                 e.Graphics.DrawLine(p, ll.IntermediatePoint1, ll.IntermediatePoint2);
                 e.Graphics.DrawLine(p, ll.IntermediatePoint2, endPoint);

@@ -12,7 +12,6 @@ namespace MineTro.GUI
     using MineTro.Data.Graphics;
     using MineTro.Data.Utils;
     using MineTro.Utils;
-    using MineTro.Utils.Extensions;
 
     using Clipboard = System.Windows.Forms.Clipboard;
     using DataObject = System.Windows.Forms.DataObject;

@@ -18,7 +18,6 @@ using DataFormats = System.Windows.DataFormats;
 using DataObject = System.Windows.DataObject;
 using DragDropEffects = System.Windows.DragDropEffects;
 using System.Runtime.CompilerServices;
-using MineTro.GUI.Appearance;
 using MineTro.Wpf;
 
 namespace MineTro.GUI

@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Drawing.Drawing2D;
 using System.Windows;
 using System.Linq;
-using MineTro.Data.Graphics.Line;
 
 namespace MineTro.GUI
 {

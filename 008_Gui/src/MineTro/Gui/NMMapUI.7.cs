@@ -14,7 +14,6 @@ using MineTro.Utils;
 using MineTro.Data;
 using MineTro.GUI.ImportExports;
 using Orientation = System.Windows.Controls.Orientation;
-using MineTro.GUI.Wpf;
 using System.Windows.Media;
 using DevComponents.DotNetBar;
 
@@ -23,7 +22,6 @@ using Color = System.Windows.Media.Color;
 using PowerGui.Text;
 using MineTro.Wpf;
 using MineTro.Data.Graphics;
-using MineTro.GUI.Wpf.TaskPads;
 using NScribe;
 
 

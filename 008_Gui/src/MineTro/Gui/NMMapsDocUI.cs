@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using MineTro.GUI.ImportExports;
 using MineTro.Data;
-using MineTro.Data.Formats;
 using MineTro.Data.Styles;
 using MineTro.Utils;
 using MineTro.Utils.Drawing;
@@ -644,7 +643,7 @@ namespace MineTro.GUI
 		private void command_SetBackgroundImage(object sender, ExecutedRoutedEventArgs e)
 		{
 			object param = CommandTool.GetParameter(e);
-			Image image = param as Image;
+			System.Drawing.Image image = param as System.Drawing.Image;
 			if (param is string) image = ImageUtil.GetImage(param as string);
 			if (image == null) return;
 			using (UndoManager.BeginGroup(Document))

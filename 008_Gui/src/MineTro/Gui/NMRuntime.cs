@@ -36,7 +36,7 @@ namespace MineTro.GUI
         }
         public static void LogDemoModeWarningAsStatus()
         {
-            Logger.Shared.Log(LogSeverity.Informational, MsgStr.DemoModeWarning);
+            Logger.Shared.Log(LogSeverity.Info, MsgStr.DemoModeWarning);
         }
 
         public static bool IsPlatinumVersion { get; set; }

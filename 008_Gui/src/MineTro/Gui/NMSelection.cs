@@ -5,7 +5,6 @@ using MineTro.Data;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using MineTro.Utils.Logging;
-using MineTro.Utils.CollectionExtensions;
 namespace MineTro.GUI
 {
 	/// <summary>

@@ -7,23 +7,14 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using MineTro.Color;
 using MineTro.Data;
 using MineTro.Data.Graphics;
 using MineTro.GUI;
 using MineTro.GUI.Text;
-using MineTro.Localization;
-using MineTro.NumberedList;
-using MineTro.OLE;
-using MineTro.Resources.Images;
 using MineTro.Utils;
-using MineTro.Visitation;
 using PowerGui.Controls;
 using PowerGui.DragAndDrop;
 using PowerGui.Text;
-using MineTro.Data.Binary;
-using MineTro.Printing.XPS;
-using MineTro.Utils.Commands;
 
 namespace MineTro.GUI
 {
@@ -675,7 +666,7 @@ namespace MineTro.GUI
 
             dragGroup = UndoManager.BeginGroup(Map);
             Map.BeginUpdatingMapCanvas();
-            dragFeedback = dragEntered = Environment.TickCount;
+            dragFeedback = dragEntered = System.Environment.TickCount;
             DragOperation(drgevent, false);
         }
 
@@ -695,7 +686,7 @@ namespace MineTro.GUI
 
         protected void AutoDragScroll()
         {
-            if (Environment.TickCount < dragEntered + 1000)
+            if (System.Environment.TickCount < dragEntered + 1000)
                 return;
 
             Point mouseLocation = PointToClient(Control.MousePosition);
@@ -722,7 +713,7 @@ namespace MineTro.GUI
         protected override void OnDragOver(DragEventArgs drgevent)
         {
             base.OnDragOver(drgevent);
-            int t = Environment.TickCount;
+            int t = System.Environment.TickCount;
             if (t < dragFeedback + 50)
                 return;
 

@@ -598,7 +598,7 @@ namespace MineTro.GUI {
             Matrix m = e.Graphics.Transform;
             e.Graphics.ResetTransform();
             using (Pen p = new Pen(SystemColors.AppWorkspace,0)) {
-                p.DashStyle = DashStyle.Dot;
+                p.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
                 for (float i = sc.Width; i <= mins.Width - sc.Width / 2; i += sc.Width) {
                     PointF[] pf = new PointF[] { 
                         new PointF(i, 0), 

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using MineTro.Data;
-using MineTro.GUI.Testing.UIAutomation;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using PowerGui.Controls;

@@ -6,7 +6,6 @@ using GNUstep.AppKit;
 using MineTro.Data;
 using MineTro.Data.Graphics;
 using MineTro.GUI.Text;
-using MineTro.Utils.Menu;
 using PowerGui.Controls;
 using PowerGui.Text;
 using PowerGui.Utils;

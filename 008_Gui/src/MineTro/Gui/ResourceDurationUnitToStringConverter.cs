@@ -25,7 +25,7 @@ namespace MineTro.GUI {
 					case ResourcesDurationUnit.Years:
 						return MsgStr.Years;
 					default:
-						Logger.Shared.Log(LogSeverity.Warn, "could not get translation for the resourceduration",permission);
+						Logger.Shared.Log(LogSeverity.Warning, "could not get translation for the resourceduration",permission);
 						break;
 				}
 			} 

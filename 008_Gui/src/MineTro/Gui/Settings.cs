@@ -160,6 +160,10 @@ namespace MineTro.Gui
             }
         }
 
+        private const string DefaultColorKey = "DefaultColorKey";
+        private const string PrintSettingsKey = "PrintSettingsKey";
+        private const string HeaderImageKey = "HeaderImageKey";
+        private const string FooterImageKey = "FooterImageKey";
         const string DefaultColorArrayString = "f2ebe0,edf5ba,ffffff,d2ebff,f6eefd,f7f7f7,e8e8e8";
 
         /// <summary>

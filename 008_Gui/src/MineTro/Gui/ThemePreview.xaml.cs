@@ -54,7 +54,7 @@ namespace MineTro.Gui
             MemoryStream ms = new MemoryStream();
             var doc = new Document();
 
-            foreach (var map in new[] { ThemeHelper.CreateShowcaseMap(Theme, enablePoints: true, enableCaption: false) })
+            foreach (var map in new[] { ThemeHelper.CreateShowcaseMap(Theme, simple: false, addTopicNotesInstructions: false) })
             {
                 doc.Maps.Add(map);
                 map.Theme = Theme;
@@ -76,7 +76,7 @@ namespace MineTro.Gui
 
                         IsImageReady = true;
                     }), DispatcherPriority.Normal, null);
-            }, setWhiteBackground: true);
+            }, renderBackground: true);
         }
         #endregion
 

@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using MineTro.Controller;
-using MineTro.Controller.DataCommands;
+using static MineTro.Controller.DataCommands;
 using MineTro.Data;
 using MineTro.Extensibility;
 using MineTro.Gui.Controls;
@@ -653,7 +653,7 @@ namespace MineTro.Gui
             }
         }
 
-        public static Geometry CreateClipGeometry(TopicNodeVisual adornedTarget, System.Windows.Vector offset)
+        public static System.Windows.Media.Geometry CreateClipGeometry(TopicNodeVisual adornedTarget, System.Windows.Vector offset)
         {
             var geometry = adornedTarget.ViewModel.TopicShapeModel.GetMaskGeometry();
             if (geometry != null)

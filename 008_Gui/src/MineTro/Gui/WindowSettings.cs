@@ -137,7 +137,7 @@ namespace MineTro.GUI {
             return info;
         }
 
-        public event EventHandler<GenericEventArgs<string>> SelectedLanguageChanged;
+        public event EventHandler<NMUtils.GenericEventArgs<string>> SelectedLanguageChanged;
         public virtual string SelectedLanguage {
             get {
                 return GetValue<string>("SelectedLanguage", "Default");
@@ -146,7 +146,7 @@ namespace MineTro.GUI {
                 if (SelectedLanguage != value) {
                     SetValue<string>("SelectedLanguage", "Default", value);
                     if (SelectedLanguageChanged != null) {
-                        SelectedLanguageChanged(this, new GenericEventArgs<string>(value));
+                        SelectedLanguageChanged(this, new NMUtils.GenericEventArgs<string>(value));
                     }
                 }
             }

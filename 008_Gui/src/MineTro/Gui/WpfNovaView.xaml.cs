@@ -8,15 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Controls.Primitives;
 using MineTro.Data;
-using MineTro.Data.Common;
 using MineTro.Search;
-using MineTro.Sharing;
 using MineTro.Utils;
 using System.Windows.Threading;
 using Nitrogen;
 using MineTro.Data.Graphics;
 using PowerGui.Text;
-using MineTro.Scribe;
 
 namespace MineTro.GUI
 {
@@ -461,7 +458,7 @@ namespace MineTro.GUI
 			// NOTE: WE SHOW **TWO** ZOOMS, BECAUSE THE FIRST ZOOM LEAVES THE _VIEWPORT_ SLIGHTLY TOO SMALL TO ACCOMODATE
 			// THE FULL OVERVIEW. TO FIX THIS, WE CAN JUST RUN THE ZOOM TWICE...
 			this.View.ZoomAndScrollToRectangle(this.Map.GetDrawingBoundsForAllGraphics());
-			this.View.Center(Geometry.Middle(this.Map.GetDrawingBoundsForAllGraphics()));
+			this.View.Center(MineTro.Utils.Geometry.Middle(this.Map.GetDrawingBoundsForAllGraphics()));
 		}
 
 		private void command_ShowOverview_can(object sender, CanExecuteRoutedEventArgs e)

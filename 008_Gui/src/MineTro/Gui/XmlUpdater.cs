@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using MineTro.Utils.Extensions;
-using MineTro.Utils.Stl;
 using System.Configuration;
 using System.Net.Cache;
 using System.Net;
@@ -61,7 +59,7 @@ namespace MineTro.GUI
                 XmlDocument xml = new XmlDocument();
                 xml.XmlResolver = null;
 
-                NetworkHelper.Func<NetworkCredential> doAccessWebRequest = credential =>
+                Func<NetworkCredential, object> doAccessWebRequest = credential =>
                 {
                     var request = WebRequest.Create(url);
                     request.CachePolicy = new RequestCachePolicy(RequestCacheLevel.Revalidate);

@@ -7,7 +7,6 @@ namespace MineTro.Gui.Controls
     using MineTro.Gui.View;
     using MineTro.Wpf.DragAndDrop;
     using System.Windows.Input;
-    using MineTro.Gui.Utils;
 
     /// <summary>
     /// Visual that displays the icon of an adornment.
@@ -19,7 +18,7 @@ namespace MineTro.Gui.Controls
         public AdornmentVisual()
         {
             // Noticable performance boost from doing the following instead of a binding.
-            Style = Application.Current.FindResource(@"AdornmentVisual") as Style;
+            Style = Application.Current.FindResource(@"AdornmentVisual") as System.Windows.Style;
             DataContext = this;
 
             Child = Icon;  

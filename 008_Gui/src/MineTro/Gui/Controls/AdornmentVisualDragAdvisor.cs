@@ -1,6 +1,6 @@
 using MineTro.Wpf.DragAndDrop;
 using System.Windows;
-using MineTro.Controller.DataCommands;
+using static MineTro.Controller.DataCommands;
 
 namespace MineTro.Gui.Controls
 {

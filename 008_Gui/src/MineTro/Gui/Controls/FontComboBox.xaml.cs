@@ -13,7 +13,6 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using MineTro.Wpf;
 using MineTro.Data;
-using DevComponents.WpfDock;
 namespace MineTro.Gui.Controls
 {
     public partial class FontComboBox : UserControl

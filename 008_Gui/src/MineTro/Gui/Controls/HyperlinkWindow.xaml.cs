@@ -130,7 +130,7 @@ namespace MineTro.Gui.Controls
                 TopicNode selectedTopicNode = topicNodeSelectionControl.SelectedTopicNode;
                 if (selectedTopicNode != null)
                 {
-                    Url = NMLink.INTERNAL_PREFIX + selectedTopicNode.Topic.Id;
+                    Url = NMLink.INTERNAL_HREF + selectedTopicNode.Topic.Id;
                 }
                 else
                 {

@@ -161,7 +161,7 @@ namespace MineTro.Gui.Controls
 				var resourcePath = default(string);
 
 				//The image is not a local file. Save it to a temporary file first
-				if (uri == null || !File.Exists(uri))
+				if (uri == null || !System.IO.File.Exists(uri))
 				{
 					using (var file = new TemporaryFile())
 					{

@@ -1,9 +1,5 @@
 using DevComponents.WPF.Controls;
-using MineTro.Common.Model;
-using MineTro.Common.MVC;
-using MineTro.Gui.Dialogs;
 using MineTro.Presenter;
-using MineTro.Presenter.Common;
 using MineTro.Utils;
 
 namespace MineTro.Gui.Controls

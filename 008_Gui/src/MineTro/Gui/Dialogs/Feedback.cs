@@ -79,9 +79,9 @@ namespace MineTro.GUI.Dialogs
                         string dirPath = tempDir.Path;
 
                         string logFilePath = Logger.LogFilePath;
-                        string tempLogFilePath = Path.Combine(dirPath, "minetro.log");
+                        string tempLogFilePath = System.IO.Path.Combine(dirPath, "minetro.log");
 
-                        File.Copy(logFilePath, tempLogFilePath);
+                        System.IO.File.Copy(logFilePath, tempLogFilePath);
 
                         form.Attachments = new string[] { tempLogFilePath };
 
@@ -92,25 +92,25 @@ namespace MineTro.GUI.Dialogs
                             if (!String.IsNullOrEmpty(form.Message))
                             {
                                 // write message
-                                string messageFilePath = Path.Combine(dirPath, "user_message.txt");
+                                string messageFilePath = System.IO.Path.Combine(dirPath, "user_message.txt");
 
-                                File.WriteAllText(messageFilePath, form.GetFeedbackMessage());
+                                System.IO.File.WriteAllText(messageFilePath, form.GetFeedbackMessage());
                             }
                             foreach (string attch in attchs)
                             {
-                                string destPath = Path.Combine(dirPath, Path.GetFileName(attch));
-                                if (destPath != attch && File.Exists(attch))
-                                    File.Copy(attch, destPath);
+                                string destPath = System.IO.Path.Combine(dirPath, System.IO.Path.GetFileName(attch));
+                                if (destPath != attch && System.IO.File.Exists(attch))
+                                    System.IO.File.Copy(attch, destPath);
                             }
 
                             // add information about environment
                             AddStdInfoToReport(dirPath);
 
                             // zip the directory into archive
-                            string zipFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".zip");
+                            string zipFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".zip");
                             try
                             {
-                                using (Stream stream = File.Create(zipFilePath))
+                                using (Stream stream = System.IO.File.Create(zipFilePath))
                                 {
                                     Zip.Compress(dirPath, stream);
                                 }
@@ -120,7 +120,7 @@ namespace MineTro.GUI.Dialogs
                             }
                             finally
                             {
-                                File.Delete(zipFilePath);
+                                System.IO.File.Delete(zipFilePath);
                             }
                         }
                     }
@@ -148,16 +148,16 @@ namespace MineTro.GUI.Dialogs
                     string dirPath = tempDir.Path;
 
                     string logFilePath = Logger.LogFilePath;
-                    string tempLogFilePath = Path.Combine(dirPath, "minetro.log");
+                    string tempLogFilePath = System.IO.Path.Combine(dirPath, "minetro.log");
 
-                    File.Copy(logFilePath, tempLogFilePath);
+                    System.IO.File.Copy(logFilePath, tempLogFilePath);
 
                     // add information about environment
                     AddStdInfoToReport(dirPath);
 
                     // zip the directory into archive
-                    string zipFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".zip");
-                    using (Stream stream = File.Create(zipFilePath))
+                    string zipFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".zip");
+                    using (Stream stream = System.IO.File.Create(zipFilePath))
                     {
                         Zip.Compress(dirPath, stream);
                     }
@@ -207,7 +207,7 @@ namespace MineTro.GUI.Dialogs
 
         private static void AddStdInfoToReport(string reportDirPath)
         {
-            using (StreamWriter writer = new StreamWriter(Path.Combine(reportDirPath, "loadedModules.txt")))
+            using (StreamWriter writer = new StreamWriter(System.IO.Path.Combine(reportDirPath, "loadedModules.txt")))
             {
                 Assembly[] asms = AppDomain.CurrentDomain.GetAssemblies();
 
@@ -296,10 +296,10 @@ namespace MineTro.GUI.Dialogs
                     {
                         string filePath = _files[i];
 
-                        byte[] bytes = File.ReadAllBytes(filePath);
+                        byte[] bytes = System.IO.File.ReadAllBytes(filePath);
 
                         sb.AppendFormat("{0}={1}&",
-                            HttpUtility.UrlEncode(String.Format("file{0}_{1}", i, Convert.ToBase64String(Encoding.ASCII.GetBytes(Path.GetFileName(filePath))))),
+                            HttpUtility.UrlEncode(String.Format("file{0}_{1}", i, Convert.ToBase64String(Encoding.ASCII.GetBytes(System.IO.Path.GetFileName(filePath))))),
                             HttpUtility.UrlEncode(Convert.ToBase64String(bytes)));
                     }
 

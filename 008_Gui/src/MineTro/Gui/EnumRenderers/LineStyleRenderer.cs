@@ -19,12 +19,12 @@ namespace MineTro.GUI.EnumRenderers
         protected override void OnRender(DrawingContext dc)
         {
             base.OnRender(dc);
-            DashStyle ds = null;
+            System.Windows.Media.DashStyle ds = null;
             if (LineStyle == LineStyle.None || LineStyle == LineStyle.Default)
             {
                 return;
             }
-            ds = new DashStyle(DashStyleToDashArrayConverter.GetValue(LineStyle), 0);
+            ds = new System.Windows.Media.DashStyle(DashStyleToDashArrayConverter.GetValue(LineStyle), 0);
             Point p1 = new Point(0, this.RenderSize.Height / 2);
             Point p2 = new Point(this.RenderSize.Width, p1.Y);
             Pen p = new Pen(Brushes.Black, 2);

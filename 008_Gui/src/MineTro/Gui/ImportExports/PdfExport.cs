@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using MineTro.Data;
 
-using MineTro.Data.Extensions;
 using MineTro.GUI.Properties;
 using MineTro.Utils.Logging;
 

@@ -126,7 +126,7 @@ namespace MineTro.Gui.LinkLines
             return _getColorOfMask();
         }
 
-        DashStyle _getLineDashStyle()
+        System.Windows.Media.DashStyle _getLineDashStyle()
         {
             if (LinkLineNode == null)
             {
@@ -187,8 +187,8 @@ namespace MineTro.Gui.LinkLines
                                     };
 
 
-            Geometry geoStart;
-            Geometry geoEnd;
+            System.Windows.Media.Geometry geoStart;
+            System.Windows.Media.Geometry geoEnd;
             var flexibleLineGeometry = _drawFlexibleLine(penAroundLine, out geoStart, out geoEnd, dc);
 
             // MAKE FLEX LINE HIT TESTABLE !!!
@@ -235,7 +235,7 @@ namespace MineTro.Gui.LinkLines
             _geometryOfLine = flexibleLineGeometry;
         }
 
-        PathGeometry _drawFlexibleLine(Pen pen, out Geometry geoStart, out Geometry geoEnd, DrawingContext dc)
+        PathGeometry _drawFlexibleLine(Pen pen, out System.Windows.Media.Geometry geoStart, out System.Windows.Media.Geometry geoEnd, DrawingContext dc)
         {
             geoStart = null;
             geoEnd = null;
@@ -399,7 +399,7 @@ namespace MineTro.Gui.LinkLines
             return list2;
         }
 
-        void _drawPolygon(DrawingContext dc, Geometry geometry, Color color, bool drawing = true)
+        void _drawPolygon(DrawingContext dc, System.Windows.Media.Geometry geometry, Color color, bool drawing = true)
         {
         }
 
@@ -407,7 +407,7 @@ namespace MineTro.Gui.LinkLines
         {
         }
 
-        void _transformTerminator(Geometry terminatorGeometry, Pen pen, Point origin, Point tangentOfLine, bool first,
+        void _transformTerminator(System.Windows.Media.Geometry terminatorGeometry, Pen pen, Point origin, Point tangentOfLine, bool first,
                                   ref Point originPoint, out Point target2)
         {
             var angle = Math.Atan2(tangentOfLine.Y, tangentOfLine.X) + Math.PI/2;
@@ -614,7 +614,7 @@ namespace MineTro.Gui.LinkLines
             FlexibleLineHelper.RecalculateLine(bezierSegments, _flexibleLine.StartPoint);
         }
 
-        Nullable<Point> _cutGeometryAndGetNewEndPoint(PathGeometry geoL, Geometry geo, bool isStart,
+        Nullable<Point> _cutGeometryAndGetNewEndPoint(PathGeometry geoL, System.Windows.Media.Geometry geo, bool isStart,
                                                       ref double geometryLengt, out Point linePoint)
         {
             linePoint = new Point();
@@ -655,13 +655,13 @@ namespace MineTro.Gui.LinkLines
         /// Gets or sets the geometry of mask.
         /// </summary>
         /// <value>The geometry of mask.</value>
-        public Geometry GeometryOfMaskAtStart { get; set; }
+        public System.Windows.Media.Geometry GeometryOfMaskAtStart { get; set; }
 
         /// <summary>
         /// Gets or sets the geometry of mask.
         /// </summary>
         /// <value>The geometry of mask.</value>
-        public Geometry GeometryOfMaskAtEnd { get; set; }
+        public System.Windows.Media.Geometry GeometryOfMaskAtEnd { get; set; }
 
         internal void AssignNodes(TopicNode topicNodeStart, TopicNode topicNodeEnd, MapVisual mapVisual)
         {

@@ -9,7 +9,6 @@ using MineTro.Data.Styles.NumberingSequence;
 using MineTro.Extensibility;
 using MineTro.Extensibility.ObjectModel;
 using MineTro.Properties;
-using MineTro.Report;
 using MineTro.Utils;
 using MineTro.Wpf.Controls;
 using System;

@@ -130,7 +130,7 @@ namespace MineTro.Gui.Presentation
 				// So we need to take into account the OS here
 
 				// If we are on XP or earlier
-				if ( Environment.OSVersion.Version.Major <= 5 )
+				if ( System.Environment.OSVersion.Version.Major <= 5 )
 				{
 					using ( var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog() )
 					{
@@ -246,7 +246,7 @@ namespace MineTro.Gui.Presentation
 				{
 					if (this._cancelled)
 						return;
-					PresentationSlide presentationSlide = this._document.PresentationSlides[(pageNumber - 1)];
+					MineTro.Data.PresentationSlide presentationSlide = this._document.PresentationSlides[(pageNumber - 1)];
 
 					BitmapSource bitmapSource;
 					if (presentationSlide == this._document.WelcomeScreenSlide)

@@ -11,7 +11,6 @@ using LearnWPF.Effects;
 using MineTro.Common;
 using MineTro.Data;
 using MineTro.Extensibility;
-using MineTro.Gui.Common;
 using MineTro.Gui.View;
 using MineTro.Presenter;
 using MineTro.Utils;

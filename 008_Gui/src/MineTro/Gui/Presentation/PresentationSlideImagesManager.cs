@@ -19,7 +19,7 @@ namespace MineTro.Gui.Presentation
         #region Private members
 
         private Document document;
-        private Dictionary<PresentationSlide, SlideImageEntry> presentationSlidesState = new Dictionary<PresentationSlide, SlideImageEntry>();
+        private Dictionary<MineTro.Data.PresentationSlide, SlideImageEntry> presentationSlidesState = new Dictionary<MineTro.Data.PresentationSlide, SlideImageEntry>();
         private static MultiWorkerQueue mwq = new MultiWorkerQueue(1, System.Windows.Threading.DispatcherPriority.ContextIdle); // DispatcherPriority is important, otherwise rendering of snapshot will steel all the UI cycles and freeze the app.
         private static Dictionary<Document, byte[]> internalDocumentsString = new Dictionary<Document, byte[]>();
         private static Dictionary<Document, Document> internalDocuments = new Dictionary<Document, Document>();
@@ -73,11 +73,11 @@ namespace MineTro.Gui.Presentation
         public PresentationSlideImagesManager(Document document)
         {
             this.Document = document; 
-            this.Document.PresentationSlides.ItemRemoved += new EventHandler<GenericEventArgs<PresentationSlide>>(PresentationSlides_ItemRemoved);
+            this.Document.PresentationSlides.ItemRemoved += new EventHandler<GenericEventArgs<MineTro.Data.PresentationSlide>>(PresentationSlides_ItemRemoved);
         }
 
 
-        void PresentationSlides_ItemRemoved(object sender, GenericEventArgs<PresentationSlide> e)
+        void PresentationSlides_ItemRemoved(object sender, GenericEventArgs<MineTro.Data.PresentationSlide> e)
         {
             if (!this.presentationSlidesState.ContainsKey(e.Value))
                 return;
@@ -99,7 +99,7 @@ namespace MineTro.Gui.Presentation
             }
         }
 
-        public void RequireSlideImage(PresentationSlide slide, bool forceRefresh, RequireSlideImageCallback callback)
+        public void RequireSlideImage(MineTro.Data.PresentationSlide slide, bool forceRefresh, RequireSlideImageCallback callback)
         {
             lock (this.presentationSlidesState)
             {
@@ -174,7 +174,7 @@ namespace MineTro.Gui.Presentation
 
         private void DrawSlideSnapshot(object objectToDrawSnapshotFor)
         {
-            PresentationSlide slide = (PresentationSlide)objectToDrawSnapshotFor;
+            MineTro.Data.PresentationSlide slide = (MineTro.Data.PresentationSlide)objectToDrawSnapshotFor;
             SlideImageEntry entry;
             byte[] snapshotBytes;
 
@@ -246,7 +246,7 @@ namespace MineTro.Gui.Presentation
 
         void slide_SlideSnapshotChanged(object sender, EventArgs e)
         {
-            PresentationSlide slide = sender as PresentationSlide;
+            MineTro.Data.PresentationSlide slide = sender as MineTro.Data.PresentationSlide;
             if (!this.presentationSlidesState.ContainsKey(slide))
                 return;
 
@@ -264,7 +264,7 @@ namespace MineTro.Gui.Presentation
             if (render.IsCancelled)
                 return;
             
-            PresentationSlide slide = render.PresentationSlide;
+            MineTro.Data.PresentationSlide slide = render.PresentationSlide;
             RequireSlideImageCallback cback;
             long callbackVersion;
             lock (this.presentationSlidesState)

@@ -32,7 +32,7 @@ namespace MineTro.Gui.Presentation
         private const string SCALE_MATRIX_ANIMATION_ID = "scale_matrix";
         private static readonly Color HIGHLIGHTED_SLIDE_COLOR;
         private static readonly Color LIMIT_SLIDE_COLOR;
-        private static readonly Style RibbonScrollerStyle;
+        private static readonly System.Windows.Style RibbonScrollerStyle;
         private const double SCROLLING_ZONE_HEIGHT = 30;
 
 
@@ -573,7 +573,7 @@ namespace MineTro.Gui.Presentation
             AnimationTypes.RegisterGetterSetter(SCALE_MATRIX_ANIMATION_ID, new GetterSetter() { Getter = GetterMatrixScale, Setter = SetterMatrixScale});
             var brushesStream = Application.GetResourceStream(new Uri("/Data/Brushes.xaml", UriKind.Relative));
             ResourceDictionary brushes = XamlReader.Load(XmlReader.Create(brushesStream.Stream)) as ResourceDictionary;
-            RibbonScrollerStyle = brushes["ribbonScrollViewerButton"] as Style;
+            RibbonScrollerStyle = brushes["ribbonScrollViewerButton"] as System.Windows.Style;
             brushesStream.Stream.Close();
         }
     }

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using MineTro.Utils.Logging;
 using System.Windows;
 using MineTro.Gui.View;
-using MineTro.Extensibility.Commands;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MineTro.Utils;

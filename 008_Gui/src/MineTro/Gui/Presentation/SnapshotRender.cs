@@ -15,7 +15,7 @@ namespace MineTro.Gui.Presentation
 {
     public class SnapshotRender
     {
-        private readonly PresentationSlide presentationSlide;
+        private readonly MineTro.Data.PresentationSlide presentationSlide;
         private readonly Document document;
 
         public event EventHandler<GenericEventArgs<BitmapSource>> DrawingFinished;
@@ -34,7 +34,7 @@ namespace MineTro.Gui.Presentation
             RecommendedSnapshotSize = new Size(RecommendedSnapshotWidth, RecommendedSnapshotHeight);
         }
 
-        public PresentationSlide PresentationSlide
+        public MineTro.Data.PresentationSlide PresentationSlide
         {
             get { return presentationSlide; }
         }
@@ -54,7 +54,7 @@ namespace MineTro.Gui.Presentation
 
         public bool IsBackgroundBlack { get; set; }
 
-        public SnapshotRender(Document document, PresentationSlide data, Size size, double dpiX, double dpiY, long version)
+        public SnapshotRender(Document document, MineTro.Data.PresentationSlide data, Size size, double dpiX, double dpiY, long version)
         {
             this.document = document;
             this.presentationSlide = data;

@@ -618,7 +618,7 @@ namespace MineTro.Gui.Printing
                                                                                    Filter = LocalizeStringExtension.Localize("Xps Documents (.xps)") + "|*.xps"
                                                                                };
                                                        if (dialog.ShowDialog() == true)
-                                                           File.Copy(this._temporaryXpsFile.Path, dialog.FileName, true);
+                                                           System.IO.File.Copy(this._temporaryXpsFile.Path, dialog.FileName, true);
                                                    }
                                                }
                                                catch (PrintingCanceledException)
@@ -646,7 +646,7 @@ namespace MineTro.Gui.Printing
         {
             var topicsCount = Document.GetDocumentTitle();
             printHelper.AddOrSetFieldValue("TopicsCount", topicsCount);
-            printHelper.AddOrSetFieldValue("CurrentDate", string.IsNullOrEmpty(this._documentFullPath) ? "" : Path.GetFileName(this._documentFullPath));
+            printHelper.AddOrSetFieldValue("CurrentDate", string.IsNullOrEmpty(this._documentFullPath) ? "" : System.IO.Path.GetFileName(this._documentFullPath));
             printHelper.AddOrSetFieldValue("FilePath", this._documentFullPath);
         }
 

@@ -79,7 +79,7 @@ namespace MineTro.Gui.ProjectManager
         }
 		public static DependencyProperty ValueProperty =
 			DependencyProperty.Register("Value", typeof(ThreeState), typeof(TopicCheckbox),
-            new FrameworkPropertyMetadata(ThreeState.Open, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, ValuePropertyChanged));
+            new FrameworkPropertyMetadata(ThreeState.Unchecked, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, ValuePropertyChanged));
 
         public bool IsRoundCheckBox
         {
@@ -112,14 +112,14 @@ namespace MineTro.Gui.ProjectManager
 
 			switch(Value)
             {
-                case ThreeState.Closed:
-					Value = ThreeState.Open;
+                case ThreeState.Indeterminate:
+					Value = ThreeState.Unchecked;
                     break;
-                case ThreeState.Open:
+                case ThreeState.Unchecked:
 					Value = ThreeState.Checked;
                     break;
                 case ThreeState.Checked:
-					Value = ThreeState.Closed;
+					Value = ThreeState.Indeterminate;
                     break;
                 default:
                     Value = ThreeState.Checked;
@@ -150,7 +150,7 @@ namespace MineTro.Gui.ProjectManager
                     case ThreeState.Checked:
 						context.DrawGeometry(_checkboxBrush, _checkedPen, this.CreateCheckboxGeometry(this.IsRoundCheckBox));
                         break;
-                    case ThreeState.Closed:
+                    case ThreeState.Indeterminate:
 						context.DrawRectangle(_checkedPen.Brush, _checkedPen, new Rect(5.5, 5.5, this.Width - 11, this.Height - 11));
                         break;
                 }

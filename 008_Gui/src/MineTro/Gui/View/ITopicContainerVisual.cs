@@ -4,8 +4,6 @@ using MineTro.Data;
 using MineTro.Extensibility;
 using MineTro.Gui.LinkLines;
 using System.Windows.Controls.Primitives;
-using MineTro.Gui.Gallery;
-using MineTro.Gui.View.Diagram.ManagedAdorners;
 
 namespace MineTro.Gui.View
 {

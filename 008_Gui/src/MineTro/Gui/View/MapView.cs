@@ -2059,7 +2059,7 @@ namespace MineTro.Gui.View
             }
         }
 
-        private void RootTopic_TopicNodeRemoved(object sender, TopicNodeRemovedEventArgs e)
+        private void RootTopic_TopicNodeRemoved(object sender, MineTro.Data.TopicNodeRemovedEventArgs e)
         {
             IsInSelectionChange = true;
             try

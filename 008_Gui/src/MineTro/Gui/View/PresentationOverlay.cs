@@ -223,7 +223,7 @@ namespace MineTro.Gui.View
             else
             {
                 var root = new RectangleGeometry(new Rect(new Size(ActualWidth, ActualHeight)));
-                var combine = Geometry.Combine(root, outline, GeometryCombineMode.Exclude, null);
+                var combine = System.Windows.Media.Geometry.Combine(root, outline, GeometryCombineMode.Exclude, null);
                 combine.Freeze();
 
                 fogOverlayPath.Data = combine;

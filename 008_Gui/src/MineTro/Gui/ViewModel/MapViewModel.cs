@@ -713,8 +713,8 @@ namespace MineTro.Gui.ViewModel {
                 if (layoutRoot.ParentTopicNode != null) {
                     ChangeVisibility(layoutRoot.ParentTopicNode, true);
                 }
-            } else if (clickedModel.Parent != null) {
-                ChangeVisibility(clickedModel.Parent, true);
+            } else if (clickedModel.ParentViewModel != null) {
+                ChangeVisibility(clickedModel.ParentViewModel, true);
             }
 
             PartlyUpdateLayout(clickedModel.TopicNode);
@@ -1108,7 +1108,7 @@ namespace MineTro.Gui.ViewModel {
             double green = 0;
             double blue = 0;
 
-            foreach (var fill in layers.Reverse()) {
+            foreach (var fill in Enumerable.Reverse(layers)) {
                 var color = fill.Color;
                 var alpha = color.ScA * fill.Opacity * fill.Coverage;
 

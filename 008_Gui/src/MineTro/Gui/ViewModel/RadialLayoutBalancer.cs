@@ -52,7 +52,7 @@ namespace MineTro.Gui.ViewModel
                     return;
 
                 var numberInRight = numberOfTopics / 2;
-                foreach( var subTopic in topicsInNoLayoutGroup.Reverse().Take( numberInRight ) )
+                foreach( var subTopic in Enumerable.Reverse( topicsInNoLayoutGroup ).Take( numberInRight ) )
                     subTopic.View.IsInSecondLayoutGroup = true;
                 }
             else
@@ -62,7 +62,7 @@ namespace MineTro.Gui.ViewModel
                     return;
 
                 var numberInRight = numberOfTopics / 2;
-                foreach( var subTopic in topicsInGroupOne.Reverse().Take( numberInRight ) )
+                foreach( var subTopic in Enumerable.Reverse( topicsInGroupOne ).Take( numberInRight ) )
                     subTopic.View.IsInSecondLayoutGroup = false;
                 }
             }

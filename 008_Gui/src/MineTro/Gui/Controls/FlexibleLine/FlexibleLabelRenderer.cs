@@ -521,7 +521,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
                     // The code expects BuildGeometry to return a group of groups, with one glyph
                     // outline per inner child. Any other child is skipped, breaking into an
                     // attached debugger first.
-                    foreach (Geometry g1 in ((GeometryGroup)textGeo).Children)
+                    foreach (System.Windows.Media.Geometry g1 in ((GeometryGroup)textGeo).Children)
                     {
                         if (!(g1 is GeometryGroup))
                         {

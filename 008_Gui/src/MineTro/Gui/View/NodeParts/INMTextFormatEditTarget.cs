@@ -4,10 +4,7 @@ using System.Windows.Media;
 using MineTro.Data;
 using System.Windows.Controls;
 using System.Xml.Linq;
-using MineTro.Gui.NMTextSupport;
 using MineTro.Utils;
-using MineTro.Gui.View.NodeParts.RichTextBox;
-using MineTro.Gui.View.Diagram.ManagedAdorners.TextFormatAdorner;
 
 namespace MineTro.Gui.View.NodeParts
 {

@@ -27,7 +27,7 @@ namespace MineTro.Gui.ViewModel.Shapes
         Rect MainContentRect { get; }
 
         Vector AnchorPointVector { get; }
-        Geometry Geometry { get; }
+        System.Windows.Media.Geometry Geometry { get; }
 
         Point Center { get; }
 
@@ -55,12 +55,12 @@ namespace MineTro.Gui.ViewModel.Shapes
 
         void RefreshPart(NodeParts.PartsEnum partsEnum);
 
-        Geometry GetMaskGeometry();
+        System.Windows.Media.Geometry GetMaskGeometry();
         void MoveAttachedPartsFrom(ITopicShapeModel prevModel);
 
         ModelChangingReason ChangingReason { get; }
 
-        Geometry GetClosedGemetry();
+        System.Windows.Media.Geometry GetClosedGemetry();
 
         Vector? PerferConnectorConnectInVector { get; }
     }
