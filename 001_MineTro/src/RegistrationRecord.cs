@@ -5,7 +5,7 @@
  * array becomes a nested "history" list with one "path" element per entry.
  */
 using System.Xml.Linq;
-using MineTro.ExtensionMethods;
+using MineTro;
 using MineTro.Utils;
 using MineTro.Utils.Logging;
 

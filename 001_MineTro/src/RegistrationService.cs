@@ -16,6 +16,7 @@ using System.Windows.Forms;
 using MineTro.Common;
 using MineTro.Utils;
 using MineTro.Utils.Logging;
+using Environment = System.Environment;
 
 internal static class RegistrationService
 {

@@ -7,15 +7,10 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using MineTro;
-using MineTro.Commands.DocumentManipulation;
 using MineTro.Common;
-using MineTro.DataConversionProviders;
 using MineTro.DocumentMetadata;
 using MineTro.Extensibility;
-using MineTro.Extensibility.Commands;
-using MineTro.Extensibility.DataConverter;
 using MineTro.Globalization;
 using MineTro.MainApplication.ImportExport;
 

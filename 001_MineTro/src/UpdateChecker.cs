@@ -12,6 +12,8 @@ using MineTro.MainApplication;
 using MineTro.MainApplication.Update;
 using MineTro.Utils;
 using MineTro.Utils.IO;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 /// <summary>
 /// Update manager.

@@ -12,9 +12,9 @@ using System.Runtime.InteropServices.ComTypes;
 
 internal enum ImagingError
 {
-    ErrorFirst = 40365,
-    ErrorSecond = 40366,
-    ErrorThird = 40367,
+    Student = 40365,
+    Educational = 40366,
+    Professional = 40367,
 }
 
 internal enum DecodeOptions

@@ -389,6 +389,14 @@ namespace MineTro.Data
 			PluginDataStores[plugin.PluginId].SetAttachedValue<T>(property, value);
 		}
 
+		/// <summary>
+		/// A value stored under the key, or the default when there is none.
+		/// </summary>
+		public T GetValue<T>(string key, T defaultValue)
+		{
+			return PersistedData.GetValue(key, defaultValue);
+		}
+
 		public T GetValue<T>(IPlugin plugin, AttachedProperty property)
 		{
 			RegisterPluginProperty(plugin, property);

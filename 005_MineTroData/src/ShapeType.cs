@@ -33,7 +33,11 @@ namespace MineTro.Data
 
         Default,
 
-        Underline
+        Underline,
+
+        None,
+
+        Image
     }
 
 }

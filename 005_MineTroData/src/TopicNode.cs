@@ -241,6 +241,16 @@ namespace MineTro.Data
             }
         }
 
+        public bool IsParentSelected
+        {
+            get { return ParentTopicNode != null && ParentTopicNode.IsSelected; }
+        }
+
+        /// <summary>
+        /// Whether the topic is drawn with a glow, as a search result is.
+        /// </summary>
+        public bool IsHighlighted { get; set; }
+
         public bool IsExpanded
         {
             get { return View.IsExpanded; }

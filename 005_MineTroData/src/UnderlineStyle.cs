@@ -18,6 +18,10 @@ namespace MineTro.Data
         /// <summary>
         /// Double underline
         /// </summary>
-        Double
+        Double,
+        /// <summary>
+        /// Thick single underline
+        /// </summary>
+        ThickSingle
     }
 }

@@ -24,4 +24,56 @@ internal class CalloutConnector : ConnectorBase
         var figure = new PathFigure(wedge[0], new[] { new PolyLineSegment(new[] { wedge[1], wedge[2] }, true) }, true);
         return new KeyValuePair<Geometry, IEnumerable<Polygon>>(new PathGeometry(new[] { figure }), new[] { new Polygon(wedge) });
     }
+
+    public Geometry GetGeometry()
+    {
+        return Geometry;
+    }
+
+    /// <summary>
+    /// The round foot of the wedge, joined with the callout's outline.
+    /// </summary>
+    public Geometry GetEllipseForCombine()
+    {
+        double radius = CalloutNode == null ? 5 : Math.Min(CalloutNode.HitTestSize.Width, CalloutNode.HitTestSize.Height) / 6;
+        return new EllipseGeometry(EndPoint, radius, radius);
+    }
+
+    /// <summary>
+    /// The dot that marks the wedge's tip at the topic.
+    /// </summary>
+    public Geometry EndDecoration()
+    {
+        return new EllipseGeometry(StartPoint, 3, 3);
+    }
+
+    /// <summary>
+    /// The line between two shapes along the line of their centres, from where it leaves the one
+    /// to where it enters the other.
+    /// </summary>
+    public static (LineGeometry Line, Geometry Geometry) CalculateRoute(Polygon shape, Polygon otherShape, Point otherCenter, Point center)
+    {
+        Point start = Leave(shape, center, otherCenter);
+        Point end = Leave(otherShape, otherCenter, start);
+        var line = new LineGeometry(start, end);
+        return (line, line);
+    }
+
+    private static Point Leave(Polygon shape, Point inside, Point outside)
+    {
+        if (!shape.Contains(inside) || shape.Contains(outside)) {
+            return inside;
+        }
+
+        for (int i = 0; i < 20; i++) {
+            Point middle = inside + (outside - inside) / 2;
+            if (shape.Contains(middle)) {
+                inside = middle;
+            } else {
+                outside = middle;
+            }
+        }
+
+        return outside;
+    }
 }

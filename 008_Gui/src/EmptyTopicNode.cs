@@ -18,6 +18,11 @@ internal class EmptyTopicNode : TopicNodePart
 	}
 
 	#endregion
+	protected override FrameworkElement CreateTextPart(INodePart iNodePart)
+	{
+		return null;
+	}
+
 	public override bool IsHighlighted
 	{
 		get { return false; }
@@ -28,7 +33,7 @@ internal class EmptyTopicNode : TopicNodePart
 		return null;
 	}
 
-	public override void MatchSearchPostprocessing(SearchResultDescriptor result)
+	public override void HighlightSearchResult(SearchResultDescriptor result)
 	{
 		
 	}

@@ -112,7 +112,7 @@ class FlexibleLineNodeDecorator : TopicNodePart
 		dc.DrawGeometry(null, ViewModel.FillPen, ViewModel.TopicShapeModel.Geometry);
 		if (ViewModel.TopicNode.IsSelected)
 		{
-			var pen = ViewModel.TopicNode.View.IsEditing ? TopicNodeViewModel.HighlightPen : TopicNodeViewModel.HighlightPen2;
+			var pen = ViewModel.TopicNode.View.IsEditing ? TopicNodeViewModel.SelectedPenEditing : TopicNodeViewModel.SelectedPen;
 			dc.DrawGeometry(null, pen, geometry);
 		}
 	}
@@ -151,7 +151,7 @@ class FlexibleLineNodeDecorator : TopicNodePart
 	{
 		var textBlock = ((OutlineNumberPart)iNodePart).OutlineNumberTextBlock;
 		_myOutlineNumberPanel = new OutlineNumberLayout();
-		_myOutlineNumberPanel.SetTextBlock(textBlock, ShapeModel.FlowDirection);
+		_myOutlineNumberPanel.LoadTextBlock(textBlock, ShapeModel.FlowDirection);
 		return _myOutlineNumberPanel;
 	}
 
@@ -218,7 +218,7 @@ class FlexibleLineNodeDecorator : TopicNodePart
 			}
 			else if (key == PartsEnum.OutlineNumber)
 			{
-				_myOutlineNumberPanel.SetPosition(pathFigure, m.Location.X);
+				_myOutlineNumberPanel.LayoutAlongPath(pathFigure, m.Location.X);
 			}
 			else
 			{
@@ -385,7 +385,7 @@ class FlexibleLineNodeDecorator : TopicNodePart
 				return;
 			var txt = ((OutlineNumberPart)TopicShapeModel._modelparts[PartsEnum.OutlineNumber])
 				.OutlineNumberTextBlock;
-			_myOutlineNumberPanel.SetTextBlock(txt, ShapeModel.FlowDirection);
+			_myOutlineNumberPanel.LoadTextBlock(txt, ShapeModel.FlowDirection);
 		}
 	}
 
@@ -541,7 +541,7 @@ class FlexibleLineNodeDecorator : TopicNodePart
 
 
 
-	public override void SelectionChanged(SearchResultDescriptor descriptors)
+	public override void HighlightSearchResult(SearchResultDescriptor descriptors)
 	{
 		var isEditing = TopicVisual.TopicNode.View.IsEditing;
 		if (!isEditing)

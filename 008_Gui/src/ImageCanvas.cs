@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using MineTro.Gui;
 using MineTro.Wpf;
 using MineTro.Wpf.DragAndDrop;
-using MineTro.Wpf.Resize;
 using MineTro;
 using MineTro.Utils;
 

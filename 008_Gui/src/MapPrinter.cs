@@ -315,8 +315,8 @@ class MapPrinter : PrintHelperBase
 		if (!PrintBackground)
 		{
 			imageVisual.ViewModel.RenderBackground = false;
-			imageVisual.ViewModel.Root.InvalidateVisuals();
-			imageVisual.ViewModel.Root.UpdateVisuals();
+			imageVisual.ViewModel.Root.InvalidateTopicAlsoInChildren();
+			imageVisual.ViewModel.Root.UpdateVisualAlsoInChildren();
 		}
 
 		imageVisual.Measure(_pageSize);

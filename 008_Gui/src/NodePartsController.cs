@@ -41,7 +41,7 @@ internal class NodePartsController : IDisposable
 
     public Rect TopicContentRect
     {
-        get { return topicShape.Shape.TopicShapeModel.MainContentRect; }
+        get { return topicShape.ViewModel.TopicShapeModel.MainContentRect; }
     }
 
     public bool IsSelected
@@ -235,7 +235,7 @@ internal class NodePartsController : IDisposable
 
     private void HandleMouseDragElementBehaviorSuspendDragChanges(object sender, DragStartedEventArgs e)
     {
-        transactionGroup = UndoManager.BeginGroup(this.topicShape.Shape.TopicNode);
+        transactionGroup = UndoManager.BeginGroup(this.topicShape.ViewModel.TopicNode);
     }
 
     #region Mouse_Dragging_Events
@@ -414,22 +414,22 @@ internal class NodePartsController : IDisposable
 
     private void SetHorizontalBoundary(PartsEnum firstPart, PartsEnum secondPart, double offset)
     {
-        ((TopicNodeShape) topicShape.Shape.TopicShapeModel).ShiftPartWidths(firstPart, secondPart, offset);
+        ((TopicNodeShape) topicShape.ViewModel.TopicShapeModel).ShiftPartWidths(firstPart, secondPart, offset);
     }
 
     private void SetVerticalBoundary(PartsEnum firstPart, PartsEnum secondPart, double offset)
     {
-        ((TopicNodeShape) topicShape.Shape.TopicShapeModel).ShiftPartHeights(firstPart, secondPart, offset);
+        ((TopicNodeShape) topicShape.ViewModel.TopicShapeModel).ShiftPartHeights(firstPart, secondPart, offset);
     }
 
     private void SetImageHeight(PartsEnum imagePart, double offset)
     {
-        ((TopicNodeShape) topicShape.Shape.TopicShapeModel).ResizeImageVertically(imagePart, offset);
+        ((TopicNodeShape) topicShape.ViewModel.TopicShapeModel).ResizeImageVertically(imagePart, offset);
     }
 
     private void SetImageWidth(PartsEnum imagePart, double offset)
     {
-        ((TopicNodeShape) topicShape.Shape.TopicShapeModel).ResizeImageHorizontally(imagePart, offset);
+        ((TopicNodeShape) topicShape.ViewModel.TopicShapeModel).ResizeImageHorizontally(imagePart, offset);
     }
 
     #endregion

@@ -509,18 +509,18 @@ internal class OffscreenNodeVisual : TopicNodePart
         if (!ViewModel.TopicNode.IsSelected && !ViewModel.TopicNode.IsParentSelected)
             return;
 
-        if (ViewModel.IncomingConnection == null)
+        if (ViewModel.ParentViewModel == null)
             return;
 
         // Subtracting this node's position moves the parent's coordinates into this node's local
         // frame. For example, position (300,200) with parent centre (100,100) gives (-200,-100).
-        var diff = -ViewModel.Layout.Position.ToVector();
+        var diff = -ViewModel.LayoutNode.Location.ToVector();
 
-        var otherShape = ViewModel.IncomingConnection.Layout.ShapeCenter  + diff;
-        var thisShape = ViewModel.Layout.ShapeCenter;
+        var otherShape = ViewModel.ParentViewModel.LayoutNode.Center  + diff;
+        var thisShape = ViewModel.LayoutNode.Center;
 
-        var poly = ViewModel.IncomingConnection.Layout.ShapeModel.GetTranslatedPolygon(diff, false);
-        var connectorGeometry = CalloutConnector.CalculateConnectorLineGeometry(ViewModel.Layout.ShapeModel, poly, otherShape, thisShape);
+        var poly = ViewModel.ParentViewModel.LayoutNode.ShapeOutline.GetTranslatedPolygon(diff, false);
+        var connectorGeometry = CalloutConnector.CalculateRoute(ViewModel.LayoutNode.ShapeOutline, poly, otherShape, thisShape);
 
 
 
@@ -550,7 +550,7 @@ internal class OffscreenNodeVisual : TopicNodePart
 
     #region IModelVisual Members
 
-    public override void HighlightResult(SearchResultDescriptor descriptor)
+    public override void HighlightSearchResult(SearchResultDescriptor descriptor)
     {
         var isTextVisible = Parts.ContainsKey(PartsEnum.Text);
         // Without a text part there is nothing to highlight.

@@ -865,18 +865,18 @@ abstract partial class TopicNodePart
             return;
         }
 
-        if (ViewModel.ParentNode == null) {
+        if (ViewModel.ParentViewModel == null) {
             return;
         }
 
-        Vector offset = -ViewModel.Bounds.Location.ToVector();
-        Point parentCenter = ViewModel.ParentNode.Bounds.Center + offset;
-        Point center = ViewModel.Bounds.Center;
-        var parentPolygon = ViewModel.ParentNode.Bounds.Polygon.GetTranslatedPolygon(
+        Vector offset = -ViewModel.LayoutNode.Location.ToVector();
+        Point parentCenter = ViewModel.ParentViewModel.LayoutNode.Center + offset;
+        Point center = ViewModel.LayoutNode.Center;
+        var parentPolygon = ViewModel.ParentViewModel.LayoutNode.ShapeOutline.GetTranslatedPolygon(
             offset,
             false);
         var shapesInfo = CalloutConnector.CalculateRoute(
-            ViewModel.Bounds.Polygon,
+            ViewModel.LayoutNode.ShapeOutline,
             parentPolygon,
             parentCenter,
             center);

@@ -49,7 +49,7 @@ internal class TopicNodeRenderer : Decorator, IDisposable
     void TimerTick(object sender, EventArgs e)
     {
         _timerInvoked = true;
-        this.InvalidateRender();
+        RenderingHelper.InvalidateRender(this);
     }
 
     public void Bind(TopicNodeViewModel model, INodeVisual viewPresenter)
@@ -96,7 +96,7 @@ internal class TopicNodeRenderer : Decorator, IDisposable
         RenderTargetBitmap im = null;
         _reflectionImage = im;
         _shadowImage = null;
-        this.InvalidateRender();
+        RenderingHelper.InvalidateRender(this);
     }
 
     protected override Size MeasureOverride(Size constraint)
@@ -231,7 +231,7 @@ internal class TopicNodeRenderer : Decorator, IDisposable
         group.Children.Add(new ScaleTransform(1, -1));
         group.Children.Add(new TranslateTransform(0, 1));
         b.RelativeTransform = group;
-        b.Visual = _viewPresenter.TopicNodeMainViewControl;
+        b.Visual = _viewPresenter.RenderTarget;
 
         dc.PushOpacity(style.Opacity);
         dc.PushOpacityMask(opacityMask);

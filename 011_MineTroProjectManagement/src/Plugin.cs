@@ -70,7 +70,7 @@ namespace MineTro.ProjectManagement
         {
             var image = new System.Windows.Media.Imaging.BitmapImage();
             image.BeginInit();
-            image.UriSource = new Uri(@"Resources/Images/ProjectManagement.png");
+            image.UriSource = new Uri(@"pack://application:,,,/MineTro.ProjectManagement;component/Resources/Images/ProjectManagement.png");
             image.EndInit();
 
             var toolTip = new System.Windows.Controls.ContentPresenter

@@ -138,6 +138,36 @@ namespace MineTro.ProjectManagement
         }
 
         /// <summary>
+        /// Finds the first element of type T with the given name below parent in the visual tree.
+        /// </summary>
+        private static T FindVisualChild<T>(DependencyObject parent, string name)
+            where T : FrameworkElement
+        {
+            if (parent == null)
+            {
+                return null;
+            }
+
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
+                var element = child as T;
+                if (element != null && element.Name == name)
+                {
+                    return element;
+                }
+
+                element = FindVisualChild<T>(child, name);
+                if (element != null)
+                {
+                    return element;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// Selects/Deselects Resource on TextBlock's MouseLeftButtonUp  
         /// </summary>
         private void TextBlockMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

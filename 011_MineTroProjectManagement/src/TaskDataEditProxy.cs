@@ -9,6 +9,7 @@ using MineTro.Data.ProjectManagement;
 using System.Linq;
 using MineTro.Data;
 using MineTro.Wpf.Controls;
+using IUndoSource = MineTro.Utils.IUndoSource;
 
 namespace MineTro.ProjectManagement
 {
@@ -354,6 +355,53 @@ namespace MineTro.ProjectManagement
 
                         TimeSpan timeSpan = DurationEditor.GetTimeSpanOfDuration(taskData.Duration, taskData.DurationUnit);
                         taskData.EndTime = taskData.StartTime.Add(timeSpan);
+                    }
+                }
+                UpdateValue();
+            }
+        }
+
+        /// <summary>
+        /// Adds the given duration ("value|unit", as DurationEditor writes it) to each selected task,
+        /// in the task's own unit.
+        /// </summary>
+        internal void IncreaseCurrentTaskDuration(string duration)
+        {
+            TimeSpan timeSpan = DurationEditor.GetTimeSpanOfDuration(duration);
+            ChangeDurations(taskData => taskData.Duration + DurationEditor.GetValueFromTimeSpan(timeSpan, taskData.DurationUnit));
+        }
+
+        /// <summary>
+        /// Makes each selected task last the whole time from its start to its end.
+        /// </summary>
+        internal void IncreaseTotalOfCurrentTaskDuration()
+        {
+            SetDurationByEndTimeMinusStartTime();
+        }
+
+        internal void ResetCurrentTaskDuration()
+        {
+            ChangeDurations(taskData => 0);
+        }
+
+        /// <summary>
+        /// Sets each selected task to the shortest duration that is not empty: one of its own unit.
+        /// </summary>
+        internal void ResetCurrentTaskDurationToMinimal()
+        {
+            ChangeDurations(taskData => 1);
+        }
+
+        private void ChangeDurations(Func<TaskData, double> newDuration)
+        {
+            TopicNode topicNode = applicationContext.Selection.SelectedTopicNodes.FirstOrDefault() as TopicNode;
+            if (topicNode != null)
+            {
+                using (var group = UndoManager.BeginGroup(topicNode))
+                {
+                    foreach (TaskData taskData in DataManager)
+                    {
+                        taskData.Duration = newDuration(taskData);
                     }
                 }
                 UpdateValue();

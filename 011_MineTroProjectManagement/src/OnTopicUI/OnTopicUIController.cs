@@ -88,7 +88,7 @@ namespace MineTro.ProjectManagement.OnTopicUI
 				} else {
 					panel = panels.First().Element as TaskDetailPanel;
 				}
-				panel.ChangedPropertyList(changedProperties);
+				panel.ModifyPropertiesBeShown(changedProperties);
 			} else {
 				if (panels != null) {
 					// Copying first means that removing panels does not change the sequence being

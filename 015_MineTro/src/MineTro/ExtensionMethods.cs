@@ -133,6 +133,33 @@ namespace MineTro
         }
 
         /// <summary>
+        /// Queues the action on the object's thread and returns at once.
+        /// </summary>
+        public static void RunOnDispatcherThreadAsync(this DispatcherObject target, Action action)
+        {
+            target.Dispatcher.BeginInvoke(action, DispatcherPriority.Normal);
+        }
+
+        /// <summary>
+        /// Writes the image to the stream as a PNG.
+        /// </summary>
+        public static void Save(this System.Windows.Media.Imaging.BitmapSource bitmap, System.IO.Stream stream)
+        {
+            var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
+            encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmap));
+            encoder.Save(stream);
+        }
+
+        /// <summary>
+        /// The command's parameter, else that of the element that sent it.
+        /// </summary>
+        public static object GetParameter(this System.Windows.Input.ExecutedRoutedEventArgs e)
+        {
+            var source = e.OriginalSource as System.Windows.Input.ICommandSource;
+            return e.Parameter ?? (source != null ? source.CommandParameter : null);
+        }
+
+        /// <summary>
         /// The window of the visual as an owner for Windows Forms dialogs.
         /// </summary>
         public static System.Windows.Forms.IWin32Window ToWin32Window(this Visual visual)

@@ -13,7 +13,6 @@ namespace MineTro.Find
     using MineTro.Controller;
     using MineTro.Search;
     using MineTro.Utils;
-    using MineTro.Wpf.Documents;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

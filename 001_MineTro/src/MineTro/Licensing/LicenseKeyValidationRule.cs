@@ -4,6 +4,7 @@
  */
 using System.Globalization;
 using System.Windows.Controls;
+using MineTro.MainApplication.Resources;
 
 namespace MineTro.Licensing
 {

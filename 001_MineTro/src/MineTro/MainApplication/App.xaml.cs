@@ -27,7 +27,7 @@ using MineTro.Utils;
 using MineTro.Utils.Configuration;
 using MineTro.ErrorReporting;
 using Xceed.Wpf.DataGrid;
-using ResourceManager = MineTro.Data.ResourceManager;
+using ResourceManager = global::ResourceManager;
 
 namespace MineTro.MainApplication
 {

@@ -37,7 +37,7 @@ using Application = System.Windows.Application;
 using RibbonWindow = DevComponents.WpfRibbon.RibbonWindow;
 using MineTro.Wpf.Controls;
 using Path = System.IO.Path;
-using Settings = MineTro.Gui.Properties.Settings;
+using Settings = MineTro.Gui.Settings;
 
 namespace MineTro.MainApplication
 {
@@ -512,6 +512,7 @@ namespace MineTro.MainApplication
 
                 // Register the Document search by the active DocumentWindow
                 Find.FindManager.Register(LocalizeStringExtension.Localize(StringTable.LookupString(38190)), activeWindow.Document as MineTro.Search.IFilter);
+                Find.FindManager.Navigator.Register(activeWindow);
             }
         }
 
@@ -781,6 +782,7 @@ namespace MineTro.MainApplication
                 ((ICallback)documentManager).OnClosed();
 
             openWindows.Remove(this);
+            Find.FindManager.Navigator.Unregister(this);
             if (openWindows.IsEmpty())
             {
                 (Application.Current as MineTro.MainApplication.App).ExitMineTro(0);

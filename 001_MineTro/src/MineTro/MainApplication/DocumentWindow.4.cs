@@ -106,11 +106,11 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 			get
 			{
 				// DropDownButton.Image must be a ContentPresenter. Size is inferred from its width
-				// alone: 32 reads as Large, while 16 or an unset (NaN) width reads as Small.
+				// alone: 32 reads as Big, while 16 or an unset (NaN) width reads as Small.
 				var imageHost = DropDownButton.Image as ContentPresenter;
 				if (imageHost.Width > 16)
 				{
-					return RibbonButtonDefaultImageSize.Large;
+					return RibbonButtonDefaultImageSize.Big;
 				}
 				else
 				{
@@ -121,9 +121,9 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 			set
 			{
 				ContentPresenter imageHost = (DropDownButton.Image as ContentPresenter);
-				// Large gives 32 by 32 and Small gives 16 by 16, which the getter's
+				// Big gives 32 by 32 and Small gives 16 by 16, which the getter's
 				// greater-than-16 test reads back correctly.
-				double size = value == RibbonButtonDefaultImageSize.Large ? 32 : 16;
+				double size = value == RibbonButtonDefaultImageSize.Big ? 32 : 16;
 				imageHost.Width = size;
 				imageHost.Height = size;
 			}

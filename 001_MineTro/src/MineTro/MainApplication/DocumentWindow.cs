@@ -415,12 +415,12 @@ namespace MineTro.MainApplication
         /// </summary>
         private void CommandCommand_CommandBindings()
         {
-            // A new theme starts from ThemeHelper.This and can only be created once _isInitialized
+            // A new theme starts from ThemeHelper.This and can only be created once initialized
             // is true.
             this.CommandBindings.Add(new CommandBinding(
                 GuiCommands.CreateTheme,
                 (sender, e) => EnterThemeEditor(ThemeHelper.This),
-                (sender, e) => e.CanExecute = _isInitialized));
+                (sender, e) => e.CanExecute = initialized));
 
             // Edits the copy DataProvider holds for the parameter's Id, not the parameter object
             // itself.
@@ -435,7 +435,7 @@ namespace MineTro.MainApplication
                 {
                     using (var cursor = CursorHelper.UseTemporaryCursor(this, Cursors.Wait))
                     {
-                        DataProvider.DeleteTheme((Theme)e.Parameter);
+                        DataProvider.DeleteCustomTheme((Theme)e.Parameter);
                     }
                 },
                 (sender, e) => e.CanExecute = !((Theme)e.Parameter).IsBuiltIn));

@@ -26,12 +26,9 @@ using DevComponents.WpfRibbon;
 using MineTro.Data;
 using MineTro.Extensibility;
 using MineTro.Extensibility.ObjectModel;
-using MineTro.Gui.Plugin;
 using MineTro.Gui.View;
 using MineTro.Gui.ViewModel;
 using MineTro.Gui.Printing;
-using MineTro.Printing;
-using MineTro.MainApplication.Settings;
 using MineTro.MainApplication.Update;
 using MineTro.Search;
 using MineTro.Utils;
@@ -59,7 +56,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     public static readonly DependencyProperty IsPresentationModeProperty;
 
     private volatile bool isCheckingForUpdates;
-    private IList<NMCommandBinding> commandBindingList;
+    private IList<NMCommandBinding> commandBindingList = new List<NMCommandBinding>();
     private Dictionary<UIArea, List<IGuiCommand>> commandsByArea;
     private List<IGuiCommand> guiCommands;
     private MapView mapView;
@@ -87,8 +84,25 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private bool isLoaded;
     private bool isSidePanelRefreshing;
     private DocumentManager documentManager;
+    private EventHandler<DocumentSavedEventArgs> documentSaved;
+    private EventHandler applicationStarted;
+    private EventHandler commandsChanged;
+    private EventHandler isContextActiveChangedHandler;
+    private EventHandler selectedTopicNodesChangedHandler;
+    private EventHandler<TopicNodeVisualEventArgs> initializeTopicNodeVisualHandler;
+    private EventHandler statusChanged;
+    private EventHandler layoutChanged;
+    private EventHandler themeEditorUpdatedHandler;
 
     #endregion
+
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    private void OnPropertyChanged(string propertyName)
+    {
+        if (PropertyChanged != null)
+            PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+    }
 
     #region Update Action
 

@@ -7,6 +7,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using MineTro.Gui;
 using MineTro.Utils;
 
 namespace MineTro.MainApplication

@@ -14,6 +14,8 @@ using MineTro.Gui.Controls;
 using MineTro.Utils;
 using MineTro.Utils.IO;
 using MineTro.Wpf.Controls;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace MineTro.EmbeddedFiles
 {

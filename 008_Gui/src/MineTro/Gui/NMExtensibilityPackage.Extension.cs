@@ -189,6 +189,38 @@ namespace MineTro.Gui
             Themes.Add(theme);
         }
 
+        /// <summary>
+        /// Gets the loaded theme with the Id, or null.
+        /// </summary>
+        public static Theme Get(string id)
+        {
+            return Themes.FirstOrDefault(e => string.Equals(e.Id, id, StringComparison.InvariantCultureIgnoreCase));
+        }
+
+        /// <summary>
+        /// Puts the theme in the loaded themes, in place of a loaded theme with the same Id.
+        /// </summary>
+        public static void AddTheme(Theme theme)
+        {
+            var loaded = Get(theme.Id);
+            if (loaded == theme)
+                return;
+            if (loaded != null)
+                Themes.Remove(loaded);
+            Themes.Add(theme);
+        }
+
+        /// <summary>
+        /// Writes the theme to its file among the custom themes, over an earlier copy.
+        /// </summary>
+        public static void SaveTheme(Theme theme)
+        {
+            if (!Directory.Exists(CustomThemeDirectory))
+                Directory.CreateDirectory(CustomThemeDirectory);
+
+            theme.Save(Path.Combine(CustomThemeDirectory, theme.Id + ResourceStrings.GetDecodedString(29409)));
+        }
+
         public static void DeleteCustomTheme(Theme theme)
         {
             try

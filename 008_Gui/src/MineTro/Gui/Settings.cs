@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -158,6 +159,74 @@ namespace MineTro.Gui
             {
                 SetValue("EnableSpellCheck", true, value);
             }
+        }
+
+        /// <summary>
+        /// Gets or sets the name of the side panel tab that was open last.
+        /// </summary>
+        public string LastSelectedTab
+        {
+            get { return GetValue<string>("LastSelectedTab", null); }
+            set { SetValue("LastSelectedTab", null, value); }
+        }
+
+        /// <summary>
+        /// Gets or sets the width of the side panel; NaN until the user has set one.
+        /// </summary>
+        public double SidePanelWidth
+        {
+            get { return GetValue<double>("SidePanelWidth", double.NaN); }
+            set { SetValue("SidePanelWidth", double.NaN, value); }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the presentation panel is shown.
+        /// </summary>
+        public bool ShowPresentationPanel
+        {
+            get { return GetValue<bool>("ShowPresentationPanel", false); }
+            set { SetValue("ShowPresentationPanel", false, value); }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the main window was maximized when it was closed.
+        /// </summary>
+        public bool MainWindowMaximized
+        {
+            get { return GetValue<bool>("MainWindowMaximized", false); }
+            set { SetValue("MainWindowMaximized", false, value); }
+        }
+
+        private static ObservableCollection<string> s_recentFiles;
+
+        /// <summary>
+        /// Gets the recently used files, newest first; every change is written to the shared settings.
+        /// </summary>
+        public static ObservableCollection<string> RecentFiles
+        {
+            get
+            {
+                if (s_recentFiles == null)
+                {
+                    string stored = Shared.GetValue<string>("RecentFiles", null);
+                    s_recentFiles = new ObservableCollection<string>(string.IsNullOrEmpty(stored) ? new string[0] : stored.Split('|'));
+                    s_recentFiles.CollectionChanged += (sender, e) =>
+                    {
+                        Shared.SetValue("RecentFiles", string.Join("|", s_recentFiles));
+                        Shared.Save();
+                    };
+                }
+                return s_recentFiles;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the get-started panel opens when the program starts.
+        /// </summary>
+        public bool ShowStartupPanel
+        {
+            get { return GetValue<bool>("ShowStartupPanel", true); }
+            set { SetValue("ShowStartupPanel", true, value); }
         }
 
         private const string DefaultColorKey = "DefaultColorKey";

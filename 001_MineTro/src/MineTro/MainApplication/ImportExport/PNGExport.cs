@@ -41,7 +41,7 @@ namespace MineTro.MainApplication.ImportExport
 		{
 			// The icon location is built by inserting the XAML file name into a format string from
 			// StringTable. It must form an absolute URI for the Uri constructor.
-			string resource = ExtensionMethods.ExtensionMethods.FormatWith(
+			string resource = ExtensionMethods.FormatWith(
 				StringTable.LookupString(39534),
 				"exporter_icon_png.xaml");
 			// UriSource has to be set between BeginInit and EndInit, and the image loads at

@@ -12,7 +12,8 @@ using System.Windows;
 using System.IO;
 using MineTro.Utils;
 using MineTro.Utils.IO;
-using ExtensionMethods = MineTro.ExtensionMethods.ExtensionMethods;
+using File = System.IO.File;
+using ExtensionMethods = MineTro.ExtensionMethods;
 using MineTro.Utils.Logging;
 using System.Text;
 
@@ -77,7 +78,7 @@ namespace MineTro.MainApplication.ImportExport
 				}
 				else
 				{
-					Logger.Shared.Log(LogSeverity.Information, ExtensionMethods.FormatWith("Text file is encoded in {0}.", encoding.EncodingName));
+					Logger.Shared.Log(LogSeverity.Info, ExtensionMethods.FormatWith("Text file is encoded in {0}.", encoding.EncodingName));
 					TransvertToUtf8(output, encoding, contents);
 				}
 			}
@@ -91,7 +92,7 @@ namespace MineTro.MainApplication.ImportExport
 					// Encoding.Default is the system ANSI code page, so the text is reinterpreted
 					// byte for byte under that code page.
 					contents = File.ReadAllText(input, Encoding.Default);
-					Logger.Shared.Log(LogSeverity.Information, ExtensionMethods.FormatWith("Encoding of text file could not be detected. It will be assumed to be in {0}.", Encoding.Default.EncodingName), rex);
+					Logger.Shared.Log(LogSeverity.Info, ExtensionMethods.FormatWith("Encoding of text file could not be detected. It will be assumed to be in {0}.", Encoding.Default.EncodingName), rex);
 					TransvertToUtf8(output, Encoding.Default, contents);
 				}
 			}

@@ -18,6 +18,7 @@ using MineTro.DocumentMetadata;
 using MineTro.Extensibility;
 using MineTro.Utils;
 using MineTro.Utils.IO;
+using File = System.IO.File;
 using MineTro.Utils.Security.Cryptography;
 
 namespace MineTro.MainApplication.MapGallery

@@ -5,7 +5,6 @@
  */
 using System;
 using MineTro.DocumentMetadata;
-using MineTro.Filters;
 
 namespace MineTro.MainApplication.MapGallery
 {

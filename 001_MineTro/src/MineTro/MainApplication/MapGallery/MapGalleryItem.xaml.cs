@@ -10,7 +10,7 @@ using Artefact.Animation;
 using MineTro.DocumentMetadata;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
-using MineTro.Utils.Threading.MultiWorkerQueue;
+using static MineTro.Utils.Threading.MultiWorkerQueue;
 using MineTro.Wpf;
 using MineTro.Wpf.Controls;
 using System;

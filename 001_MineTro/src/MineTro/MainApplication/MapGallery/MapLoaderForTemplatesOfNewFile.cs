@@ -24,7 +24,6 @@ using System.Windows.Threading;
 using MineTro.Utils.IO;
 using MineTro.MainApplication;
 using System.Reflection;
-using MineTro.MainApplication.MapAndDocumentManagement.Local;
 using MineTro.ApplicationInfrastructure;
 
 namespace MineTro.MainApplication.MapGallery
@@ -69,7 +68,7 @@ namespace MineTro.MainApplication.MapGallery
                 metadata metadata = (metadata)reader.Deserialize(fileStream);
                 // Installed entries all get the templates category and the "Templates/" wrapper,
                 // which ResolveLocalPath relies on.
-                FixPathAndCategoryInMetadata(metadata, Local.Resources.Gallery.templatesCatagory, "Templates/");
+                FixPathAndCategoryInMetadata(metadata, MineTro.Common.Resources.Gallery.templatesCatagory, "Templates/");
                 documents.AddRange(metadata.document);
             }
         }
@@ -127,7 +126,7 @@ namespace MineTro.MainApplication.MapGallery
                 {
                     var reader = new XmlSerializer(typeof(metadata));
                     metadata metadata = (metadata)reader.Deserialize(fileStream);
-                    FixPathAndCategoryInMetadata(metadata, Local.Resources.Gallery.customCatagory, "UserDefinedTemplate/");
+                    FixPathAndCategoryInMetadata(metadata, MineTro.Common.Resources.Gallery.customCatagory, "UserDefinedTemplate/");
                     // Only a non-empty list counts as having user templates; that clears the
                     // placeholder that would otherwise be set below.
                     if(metadata.document != null)
@@ -143,7 +142,7 @@ namespace MineTro.MainApplication.MapGallery
             }
             // Reached when the metadata is missing, has no documents or lists none, so the custom
             // category still gets a placeholder entry.
-            CustomizedItem = new CustomizedItem() { category = Local.Resources.Gallery.customCatagory };
+            CustomizedItem = new CustomizedItem() { category = MineTro.Common.Resources.Gallery.customCatagory };
         }
 
         /// <summary>
@@ -155,16 +154,16 @@ namespace MineTro.MainApplication.MapGallery
             var newFromExisting = new documentinfo();
             newFromExisting.category = MineTro.Common.Resources.Gallery.newFromExistingMapCatagory;
             newFromExisting.url = SPECIAL_DOCUMENT_URL_NEW_FROM_EXISTING;
-            newFromExisting.title = Local.Resources.Gallery.newFromExistingMapTitle;
-            newFromExisting.description = Local.Resources.Gallery.newFromExistingMapDescription;
+            newFromExisting.title = MineTro.Common.Resources.Gallery.newFromExistingMapTitle;
+            newFromExisting.description = MineTro.Common.Resources.Gallery.newFromExistingMapDescription;
             newFromExisting.map = new mapinfo[] { new mapinfo() {  title = null, thumbnailurl = SPECIAL_DOCUMENT_URL_NEW_FROM_EXISTING, previewimage = SPECIAL_DOCUMENT_URL_NEW_FROM_EXISTING } };
             documents.Insert(0, newFromExisting);
 
             var newBlank = new documentinfo();
             newBlank.category = MineTro.Common.Resources.Gallery.newFromExistingMapCatagory;
             newBlank.url = SPECIAL_DOCUMENT_URL_NEW_BLANK;
-            newBlank.title = Local.Resources.Gallery.newBlankMapTitle;
-            newBlank.description = Local.Resources.Gallery.newBlankMapDescription;
+            newBlank.title = MineTro.Common.Resources.Gallery.newBlankMapTitle;
+            newBlank.description = MineTro.Common.Resources.Gallery.newBlankMapDescription;
             newBlank.map = new mapinfo[] { new mapinfo() {  title = null, previewimage = SPECIAL_DOCUMENT_URL_NEW_BLANK, thumbnailurl = SPECIAL_DOCUMENT_URL_NEW_BLANK } };
             documents.Insert(1, newBlank);
         }
@@ -296,8 +295,8 @@ namespace MineTro.MainApplication.MapGallery
         {
             if(doc != null)
                 if(doc.url == SPECIAL_DOCUMENT_URL_NEW_FROM_EXISTING)
-                    return Local.Resources.Gallery.openEditorButtonTitle;
-            return Local.Resources.Gallery.openTemplateButtonTitle;
+                    return MineTro.Common.Resources.Gallery.openEditorButtonTitle;
+            return MineTro.Common.Resources.Gallery.openTemplateButtonTitle;
         }
 
         public bool PreviewImageIsIcon(documentinfo doc)

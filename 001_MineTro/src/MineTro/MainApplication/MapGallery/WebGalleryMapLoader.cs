@@ -11,7 +11,7 @@ using MineTro.DocumentMetadata;
 using MineTro.Extensibility;
 using MineTro.Utils.Logging;
 using MineTro.Utils.Threading;
-using MineTro.WpfUtility;
+using NetworkUtility = MineTro.Utils.NetworkUtility;
 
 namespace MineTro.MainApplication.MapGallery
 {

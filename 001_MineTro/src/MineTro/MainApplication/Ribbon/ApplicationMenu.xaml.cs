@@ -16,7 +16,6 @@ namespace MineTro.MainApplication.Ribbon {
     using MineTro.MainApplication.Tasks.ApplicationShutdown;
     using MineTro.Navigation;
     using MineTro.ProjectExplorer;
-    using MineTro.Search.Gui;
     using MineTro.Subscription;
     using MineTro.Utils;
     using MineTro.Wpf;
@@ -25,7 +24,6 @@ namespace MineTro.MainApplication.Ribbon {
     using MineTro.MainApplication.ServiceFormatting;
     using MineTro.ErrorReporting;
     using MineTro.MainApplication.Controls;
-    using MineTro.Subscription.Connect;
     using MineTro.Common;
 
     /// <summary>

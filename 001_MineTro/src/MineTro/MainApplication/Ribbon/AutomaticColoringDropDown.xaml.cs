@@ -4,7 +4,6 @@
  */
 namespace MineTro.MainApplication.Ribbon {
     using MineTro.Extensibility;
-    using MineTro.MainApplication.ServiceFormatting;
     using MineTro.Wpf;
     using MineTro.Wpf.Controls;
     using System.Windows;

@@ -5,6 +5,7 @@
  * rebuilds them from scratch.
  */
 using MineTro.Common;
+using MineTro.Gui;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;

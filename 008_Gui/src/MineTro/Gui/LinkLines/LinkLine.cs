@@ -138,7 +138,7 @@ namespace MineTro.Gui.LinkLines
 
         Color _getColorOfMask()
         {
-            return _mapVisual.ViewModel.GetColorOfMask();
+            return _mapVisual.ViewModel.GetBackgroundColor();
         }
 
         Pen _penForHighliting()
@@ -716,7 +716,7 @@ namespace MineTro.Gui.LinkLines
 
             IsSelected = LinkLineNode.IsSelected;
 
-            this.InvalidateRender();
+            RenderingHelper.InvalidateRender(this);
         }
 
         internal static TopicNode FindCommonAncestor(TopicNode startNode, TopicNode endNode)

@@ -13,7 +13,7 @@ namespace MineTro.Gui.View
 
         void AddConnectorVisual(UIElement visual);
 
-        void SetZIndexForConnectorVisual(UIElement uIElement, TopicNode topicNode);
+        void SetZIndexForConnectorVisual(UIElement uIElement, int zIndex);
 
         void RemoveConectorVisual(UIElement uiElement);
 

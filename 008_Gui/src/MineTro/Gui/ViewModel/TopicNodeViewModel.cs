@@ -236,6 +236,10 @@ namespace MineTro.Gui.ViewModel
             {
                 _shape = new BoundaryShapeModel(TopicNode, _flowDirection);
             }
+            else if (TopicNode.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Flexiline)
+            {
+                _shape = new FlexibleLineShape(TopicNode, _flowDirection);
+            }
             else
             {
                 _shape = new StandardTopicShape(TopicNode, _flowDirection, ParentViewModel != null);

@@ -23,8 +23,16 @@ namespace MineTro.Wpf.Controls
         /// </summary>
         public void Show(double delay, double duration)
         {
+            Show(delay, duration, null);
+        }
+
+        /// <summary>
+        /// Shows the child as Show(delay, duration) does, then calls completed.
+        /// </summary>
+        public void Show(double delay, double duration, Action completed)
+        {
             Visibility = Visibility.Visible;
-            Animate(0, 1, delay, duration, null);
+            Animate(0, 1, delay, duration, completed);
         }
 
         /// <summary>
@@ -32,7 +40,20 @@ namespace MineTro.Wpf.Controls
         /// </summary>
         public void Hide(double duration)
         {
-            Animate(ActualHeight, 0, 0, duration, () => Visibility = Visibility.Collapsed);
+            Hide(duration, null);
+        }
+
+        /// <summary>
+        /// Hides the child as Hide(duration) does, then calls completed.
+        /// </summary>
+        public void Hide(double duration, Action completed)
+        {
+            Animate(ActualHeight, 0, 0, duration, () =>
+            {
+                Visibility = Visibility.Collapsed;
+                if (completed != null)
+                    completed();
+            });
         }
 
         private void Animate(double offset, double opacity, double delay, double duration, Action completed)

@@ -13,6 +13,7 @@ namespace MineTro.Gui.View.NodeParts
     using Extensibility;
     using Gui.Controls;
     using Gui.Controls.FlexibleLine;
+    using Gui.Controls.RichTextRender;
     using Search;
     using Utils;
     using ViewModel.NodeParts;
@@ -402,7 +403,7 @@ namespace MineTro.Gui.View.NodeParts
                 this.RenderTextFormatter(drawingContext);
             }
 
-            this.RaiseEvent(this.OnTextUpdated, this, EventArgs.Empty);
+            this.OnTextUpdated.RaiseEvent(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -512,9 +513,9 @@ namespace MineTro.Gui.View.NodeParts
                 this.editTextBox.SelectAll();
             }
 
-            this.InvalidateRender();
+            RenderingHelper.InvalidateRender(this);
 
-            this.RaiseEvent(this.OnTextEditModeChanged, this, EventArgs.Empty);
+            this.OnTextEditModeChanged.RaiseEvent(this, EventArgs.Empty);
         }
 
         private void ResetDocument()
@@ -585,9 +586,9 @@ namespace MineTro.Gui.View.NodeParts
             this.editTextBox.TextInfoChanged -= this.OnEditTextChanged;
             this.editTextBox.Dispose();
             this.editTextBox = null;
-            this.InvalidateRender();
+            RenderingHelper.InvalidateRender(this);
 
-            this.RaiseEvent(this.OnTextEditModeChanged, this, EventArgs.Empty);
+            this.OnTextEditModeChanged.RaiseEvent(this, EventArgs.Empty);
             if (this.IsTopicSelected)
             {
                 if (!(Keyboard.FocusedElement is MenuItem))

@@ -13,6 +13,7 @@ using System.Windows.Input;
 using System.Windows;
 using System.Xml.XPath;
 using MineTro.Extensibility;
+using NMHyperlink = MineTro.Gui.Controls.NMHyperlink;
 
 namespace MineTro.Gui.View.NodeParts
 {
@@ -828,7 +829,7 @@ namespace MineTro.Gui.View.NodeParts
                                     attributes.UnderlineStyle = UnderlineStyle.Double;
                                     break;
                                 case 1:
-                                    attributes.UnderlineStyle = UnderlineStyle.Simple;
+                                    attributes.UnderlineStyle = UnderlineStyle.Single;
                                     break;
                                 default:
                                     attributes.UnderlineStyle = UnderlineStyle.None;
@@ -961,7 +962,7 @@ namespace MineTro.Gui.View.NodeParts
                     connectionsNothing = UnderlineStyle.None;
                     break;
                 case 1:
-                    connectionsNothing = UnderlineStyle.Simple;
+                    connectionsNothing = UnderlineStyle.Single;
                     break;
                 case 2:
                     connectionsNothing = UnderlineStyle.Double;
@@ -1033,7 +1034,7 @@ namespace MineTro.Gui.View.NodeParts
                         style = UnderlineStyle.Double;
                         break;
                     case 1:
-                        style = UnderlineStyle.Simple;
+                        style = UnderlineStyle.Single;
                         break;
                     default:
                         style = UnderlineStyle.None;
@@ -1298,7 +1299,7 @@ namespace MineTro.Gui.View.NodeParts
                         style = StrikethroughStyle.Double;
                         break;
                     case 1:
-                        style = StrikethroughStyle.Simple;
+                        style = StrikethroughStyle.Single;
                         break;
                     default:
                         style = StrikethroughStyle.None;
@@ -1349,7 +1350,7 @@ namespace MineTro.Gui.View.NodeParts
                     style = StrikethroughStyle.None;
                     break;
                 case 1:
-                    style = StrikethroughStyle.Simple;
+                    style = StrikethroughStyle.Single;
                     break;
                 case 2:
                     style = StrikethroughStyle.Double;
