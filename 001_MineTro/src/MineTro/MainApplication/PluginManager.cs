@@ -20,6 +20,7 @@ namespace MineTro.MainApplication
             ObjectFactory.CreateGuiCommandFunction = (h, i, c) => new GuiCommand { CreateHeader = h, CreateImage = i, NMCommand = c };
             enabledPlugins = new List<IPlugin>
             {
+                new MineTro.EmbeddedFiles.EmbeddedFiles(),
                 new MineTro.MediaLibrary.Plugin(),
                 new MineTro.ProjectManagement.Plugin()
             };
