@@ -291,6 +291,14 @@ namespace MineTro
         }
 
         /// <summary>
+        /// The points with their x and y multiplied by the factor's x and y.
+        /// </summary>
+        public static IEnumerable<Point> Scale(this IEnumerable<Point> points, Point factor)
+        {
+            return points.Select(p => new Point(p.X * factor.X, p.Y * factor.Y));
+        }
+
+        /// <summary>
         /// The vector turned a quarter turn, (x, y) to (-y, x).
         /// </summary>
         public static Vector GetPerpendicular(this Vector vector)

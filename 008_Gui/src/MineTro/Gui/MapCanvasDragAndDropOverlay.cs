@@ -90,6 +90,28 @@ namespace MineTro.Gui
             this.InvalidateRender();
         }
 
+        private void InvalidateRender()
+        {
+            InvalidateVisual();
+        }
+
+        public bool ShowOverlay
+        {
+            get { return IsDragActive; }
+            set { IsDragActive = value; }
+        }
+
+        public TopicNode OverlayedNode { get { return DropTarget; } }
+
+        public bool IsFlipped { get { return IsDropInSecondGroup; } }
+
+        public Point VirtualLoc { get { return PointerPosition; } }
+
+        public int GetNodeIndex()
+        {
+            return GetInsertionLevel();
+        }
+
         public Point PointerPosition { get; private set; }
         public TopicNode DropTarget { get; private set; }
         public bool IsDropInSecondGroup { get; private set; }

@@ -18,6 +18,8 @@ using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using MineTro.Utils.Logging;
 using MineTro.Wpf.DragAndDrop;
+using NMDataFormats = MineTro.Extensibility.NMDataFormats;
+using NodeParts = MineTro.Gui.ViewModel.NodeParts;
 
 namespace MineTro.Gui
 {
@@ -436,7 +438,7 @@ namespace MineTro.Gui
                 case DropIndicator.DropZoneName.West:
                     return NMImageLocation.Left;
                 default:
-                    return NMImageLocation.None;
+                    return NMImageLocation.Unknown;
             }
         }
         private void InsertImageFromFile(DragEventArgs e)

@@ -9,6 +9,7 @@ using MineTro.Controller;
 using System.Windows.Media;
 using MineTro.Gui.Controls;
 using MineTro.Extensibility;
+using NMDataFormats = MineTro.Extensibility.NMDataFormats;
 
 namespace MineTro.Gui
 {
@@ -251,6 +252,7 @@ namespace MineTro.Gui
     public enum SourceDataType
     {
       Nodes,
+      LmapTopicNode = Nodes,
       Image,
       FileDrop,
       Dib,

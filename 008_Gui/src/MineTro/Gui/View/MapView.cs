@@ -371,18 +371,18 @@ namespace MineTro.Gui.View
 
         private static bool IsTowardsChildren(NavigationDirection direction, AxisLayoutSettings.LayoutOrientation orientation)
         {
-            return (direction == NavigationDirection.Up && orientation == AxisLayoutSettings.LayoutOrientation.BottomToTop)
-                   || (direction == NavigationDirection.Down && orientation == AxisLayoutSettings.LayoutOrientation.TopToBottom)
-                   || (direction == NavigationDirection.Left && orientation == AxisLayoutSettings.LayoutOrientation.RightToLeft)
-                   || (direction == NavigationDirection.Right && orientation == AxisLayoutSettings.LayoutOrientation.LeftToRight);
+            return (direction == NavigationDirection.Up && orientation == AxisLayoutSettings.LayoutOrientation.Up)
+                   || (direction == NavigationDirection.Down && orientation == AxisLayoutSettings.LayoutOrientation.Down)
+                   || (direction == NavigationDirection.Left && orientation == AxisLayoutSettings.LayoutOrientation.Left)
+                   || (direction == NavigationDirection.Right && orientation == AxisLayoutSettings.LayoutOrientation.Right);
         }
 
         private static bool IsTowardsParent(NavigationDirection direction, AxisLayoutSettings.LayoutOrientation orientation)
         {
-            return (direction == NavigationDirection.Up && orientation == AxisLayoutSettings.LayoutOrientation.TopToBottom)
-                   || (direction == NavigationDirection.Down && orientation == AxisLayoutSettings.LayoutOrientation.BottomToTop)
-                   || (direction == NavigationDirection.Left && orientation == AxisLayoutSettings.LayoutOrientation.LeftToRight)
-                   || (direction == NavigationDirection.Right && orientation == AxisLayoutSettings.LayoutOrientation.RightToLeft);
+            return (direction == NavigationDirection.Up && orientation == AxisLayoutSettings.LayoutOrientation.Down)
+                   || (direction == NavigationDirection.Down && orientation == AxisLayoutSettings.LayoutOrientation.Up)
+                   || (direction == NavigationDirection.Left && orientation == AxisLayoutSettings.LayoutOrientation.Right)
+                   || (direction == NavigationDirection.Right && orientation == AxisLayoutSettings.LayoutOrientation.Left);
         }
 
         private TopicNode FindNeighbour(TopicNode node, NavigationDirection direction)
@@ -671,7 +671,7 @@ namespace MineTro.Gui.View
 
             if (countSelectedTopics == 1
                 && (SelectedNodes.First().IsLinkLine
-                    || SelectedNodes.First().View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.LineSegment))
+                    || SelectedNodes.First().View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.Line))
             {
                 using (UndoManager.BeginGroup(SelectedNodes.First(), ResourceStrings.GetDecodedString(30507)))
                 {
@@ -701,7 +701,7 @@ namespace MineTro.Gui.View
             {
                 var topic = SelectedNodes.First();
 
-                if (topic.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.LineSegment || topic.IsLinkLine)
+                if (topic.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Line || topic.IsLinkLine)
                 {
                     FlexibleLine flexibleLine = GetFlexibleLine(topic);
 
@@ -788,7 +788,7 @@ namespace MineTro.Gui.View
 
         private void SmoothLinkLineExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            var items = SelectedNodes.Where(_ => (_.IsLinkLine || _.View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.LineSegment));
+            var items = SelectedNodes.Where(_ => (_.IsLinkLine || _.View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.Line));
             if (items.Count() == 0)
                 return;
 
@@ -817,7 +817,7 @@ namespace MineTro.Gui.View
             e.CanExecute = SelectedNodes.Any
                 (_ => !_.IsLinkLine || !_.LinkLineData.IsAutomaticLinkLine
                           ? true
-                          : _.View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.LineSegment);
+                          : _.View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.Line);
         }
 
         private void ToggleAutomaticLinkLineExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -1231,7 +1231,7 @@ namespace MineTro.Gui.View
             var textElement = e.Source as TextElement;
             if (textElement != null && SelectedNodes.Count() == 1)
             {
-                if (SelectedNodes.First().View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.LineSegment
+                if (SelectedNodes.First().View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.Line
                     && SelectedNodes.First().View.IsEditing)
                     return;
             }
@@ -1608,7 +1608,7 @@ namespace MineTro.Gui.View
             ClearSelection();
         }
 
-        public void PresentNodes(TopicNode[] selection, bool addToUndoList = false, SlideZoomMode zoomMode = SlideZoomMode.Default)
+        public void PresentNodes(TopicNode[] selection, bool addToUndoList = false, SlideZoomMode zoomMode = SlideZoomMode.Normal)
         {
             if (CurrentPresentationNodes != null && CurrentPresentationNodes != selection)
             {
@@ -1645,16 +1645,16 @@ namespace MineTro.Gui.View
         {
             switch (zoomMode)
             {
-                case SlideZoomMode.ZoomedOut:
+                case SlideZoomMode.Distant:
                     return Tuple.Create(100d, 1d);
-                case SlideZoomMode.Fill:
+                case SlideZoomMode.CloseUp:
                     return Tuple.Create(0d, double.PositiveInfinity);
                 default:
                     return Tuple.Create(50d, 2d);
             }
         }
 
-        private void ShowPresentationNodes(TopicNode[] nodes, SlideZoomMode zoomMode = SlideZoomMode.Default)
+        private void ShowPresentationNodes(TopicNode[] nodes, SlideZoomMode zoomMode = SlideZoomMode.Normal)
         {
             if (nodes == null || nodes.Count() == 0)
                 return;
@@ -1666,7 +1666,7 @@ namespace MineTro.Gui.View
 
             Tuple<double, double> zoomSettings = GetZoomSettings(zoomMode);
             double margin = zoomSettings.Item1;
-            if (!IsPresentationMode && IsInEditingSlideMode && zoomMode == SlideZoomMode.Fill)
+            if (!IsPresentationMode && IsInEditingSlideMode && zoomMode == SlideZoomMode.CloseUp)
                 margin += 25d;
 
             double maxZoom = zoomSettings.Item2;

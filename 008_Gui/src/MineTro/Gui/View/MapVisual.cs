@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -17,7 +18,7 @@ namespace MineTro.Gui.View
     /// its XCanvas offset from the map's centre, which the layout gives as the topic's content offset;
     /// the canvas is as large as the map's content, whose top left corner it puts at its origin.
     /// </summary>
-    public class MapVisual : Canvas, ITopicContainerVisual
+    public partial class MapVisual : Canvas, ITopicContainerVisual, IDisposable
     {
         public delegate Vector CorrectScrollCallBackDelegate();
 
@@ -27,6 +28,8 @@ namespace MineTro.Gui.View
         public const int ZIndexShapeFrontEnd = 10000;
 
         private const int ZIndexTopLayer = int.MaxValue;
+
+        private double _zoomFactor;
 
         public MapVisual(Map map, bool executingLayoutInBackground, bool enableAutoUpdate)
         {
@@ -54,7 +57,22 @@ namespace MineTro.Gui.View
             get { return Map.RootTopic; }
         }
 
-        public double ZoomFactor { get; set; }
+        public double ZoomFactor
+        {
+            get { return _zoomFactor; }
+            set
+            {
+                if (_zoomFactor == value) {
+                    return;
+                }
+
+                _zoomFactor = value;
+                LayoutTransform = new ScaleTransform(value, value);
+                if (ZoomFactorChanged != null) {
+                    ZoomFactorChanged(this, EventArgs.Empty);
+                }
+            }
+        }
 
         public bool EnableUserInteraction { get; set; }
 

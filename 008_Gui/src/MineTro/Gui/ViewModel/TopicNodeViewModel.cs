@@ -209,6 +209,14 @@ namespace MineTro.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// A part of the topic changed (an image was dropped on it): it is drawn anew.
+        /// </summary>
+        public void NotifyPartChanged(PartsEnum part)
+        {
+            _shape.RefreshPart(part);
+        }
+
         public void InvalidateTopicAlsoInChildren()
         {
             _shape.RefreshPart(PartsEnum.Text);

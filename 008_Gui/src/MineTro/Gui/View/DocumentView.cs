@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using MineTro.Data;
+
+namespace MineTro.Gui.View
+{
+    /// <summary>
+    /// Shows the maps of a document as tabs, each map in its own map view, made when its tab is first shown.
+    /// </summary>
+    public class DocumentView : UserControl
+    {
+        private readonly TabControl _tabs = new TabControl();
+        private readonly Dictionary<Map, MapView> _views = new Dictionary<Map, MapView>();
+        private Document _document;
+        private bool _areTabsVisible = true;
+
+        public DocumentView()
+        {
+            Content = _tabs;
+            PresentationNavigator = new PresentationNavigator(this);
+            _tabs.SelectionChanged += OnSelectionChanged;
+        }
+
+        public event RoutedPropertyChangedEventHandler<Document> DocumentChanged;
+
+        public PresentationNavigator PresentationNavigator { get; private set; }
+
+        public Document Document
+        {
+            get { return _document; }
+            set
+            {
+                if (_document == value)
+                    return;
+
+                Document old = _document;
+                _document = value;
+                _views.Clear();
+                _tabs.Items.Clear();
+                if (_document != null) {
+                    foreach (Map map in _document.Maps)
+                        _tabs.Items.Add(new TabItem { Header = map.Name, Tag = map });
+
+                    SelectedMap = _document.SelectedMap;
+                }
+
+                RefreshAreTabsVisible();
+                if (DocumentChanged != null)
+                    DocumentChanged(this, new RoutedPropertyChangedEventArgs<Document>(old, value));
+            }
+        }
+
+        public Map SelectedMap
+        {
+            get
+            {
+                var tab = _tabs.SelectedItem as TabItem;
+                return tab == null ? null : tab.Tag as Map;
+            }
+            set { _tabs.SelectedItem = _tabs.Items.OfType<TabItem>().FirstOrDefault(tab => tab.Tag == value); }
+        }
+
+        public MapView SelectedView
+        {
+            get { return SelectedMap == null ? null : GetOrCreateView(SelectedMap); }
+        }
+
+        public bool AreTabsVisible
+        {
+            get { return _areTabsVisible; }
+            set
+            {
+                _areTabsVisible = value;
+                foreach (TabItem tab in _tabs.Items)
+                    tab.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
+
+        public bool IsMouseOverMapArea
+        {
+            get { return SelectedView != null && SelectedView.IsMouseOver; }
+        }
+
+        public bool IsPresentationPanelVisible { get; set; }
+
+        public bool HasView(Map map)
+        {
+            return _views.ContainsKey(map);
+        }
+
+        public MapView GetOrCreateView(Map map)
+        {
+            MapView view;
+            if (!_views.TryGetValue(map, out view)) {
+                view = new MapView { Document = this, Map = map };
+                _views.Add(map, view);
+            }
+
+            return view;
+        }
+
+        /// <summary>
+        /// The tabs show when the document has more than one map.
+        /// </summary>
+        public void RefreshAreTabsVisible()
+        {
+            AreTabsVisible = _document != null && _document.Maps.Count > 1;
+        }
+
+        public bool IsSlideMatrixVisible()
+        {
+            return false;
+        }
+
+        public void CloseSlideMatrix()
+        {
+        }
+
+        public void StopOutro(bool immediately)
+        {
+        }
+
+        private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource != _tabs)
+                return;
+
+            var tab = _tabs.SelectedItem as TabItem;
+            if (tab == null)
+                return;
+
+            var map = (Map)tab.Tag;
+            tab.Content = GetOrCreateView(map);
+            _document.View.SelectedMapId = map.Id;
+        }
+    }
+}
