@@ -37,7 +37,11 @@ namespace MineTro.Data
 
         None,
 
-        Image
+        Image,
+
+        Bubble,
+
+        Link
     }
 
 }

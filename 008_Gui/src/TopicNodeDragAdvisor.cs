@@ -11,6 +11,7 @@ using MineTro.Gui;
 using MineTro.Utils;
 using MineTro.Wpf.Animation;
 using MineTro.Wpf.Controls;
+using OutlineView = MineTro.Gui.OutlineView;
 
 class TopicNodeDragAdvisor : MineTro.Wpf.DragAndDrop.IDragSourceAdvisor, MineTro.Wpf.DragAndDrop.IDropTargetAdvisor
 {

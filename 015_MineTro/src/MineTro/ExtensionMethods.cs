@@ -185,6 +185,11 @@ namespace MineTro
             return collection.Cast<UIElement>();
         }
 
+        public static DependencyObject GetVisualParent(this DependencyObject element)
+        {
+            return VisualTreeHelper.GetParent(element);
+        }
+
         public static T FindParent<T>(this DependencyObject element) where T : DependencyObject
         {
             for (var parent = VisualTreeHelper.GetParent(element); parent != null; parent = VisualTreeHelper.GetParent(parent))

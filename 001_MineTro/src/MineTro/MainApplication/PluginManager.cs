@@ -22,7 +22,8 @@ namespace MineTro.MainApplication
             {
                 new MineTro.EmbeddedFiles.EmbeddedFiles(),
                 new MineTro.MediaLibrary.Plugin(),
-                new MineTro.ProjectManagement.Plugin()
+                new MineTro.ProjectManagement.Plugin(),
+                new MineTro.TopicNotes.Plugin()
             };
         }
 

@@ -19,13 +19,13 @@ namespace MineTro.Gui
         /// </summary>
         private void CanQueryFillMode(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (this.shapeFillStyleSheet != null);
+            e.CanExecute = (this.Document != null);
             if (!e.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetValue(e, this.ToFillModeDescription(this.shapeFillStyleSheet.BackgroundStyle.FillMode));
+            CommandTool.SetValue(e, this.ToFillModeDescription(this.Document.BackgroundStyle.FillMode));
         }
 
         /// <summary>
@@ -35,13 +35,13 @@ namespace MineTro.Gui
         {
             var parameter = CommandTool.GetParameter(e) as AdvancedGradientFill;
             AdvancedGradientFill fill = parameter;
-            if (fill == null || this.shapeFillStyleSheet == null)
+            if (fill == null || this.Document == null)
             {
                 return;
             }
 
             this.ApplyGradientFill(
-                this.shapeFillStyleSheet.BackgroundStyle, fill.Clone());
+                this.Document.BackgroundStyle, fill.Clone());
         }
 
         /// <summary>
@@ -49,14 +49,14 @@ namespace MineTro.Gui
         /// </summary>
         private void CanQueryBackgroundFill(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = this.shapeFillStyleSheet != null;
+            e.CanExecute = this.Document != null;
             if (!e.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetUndoSource(e, this.shapeFillStyleSheet);
-            CommandTool.SetValue(e, this.GetEffectiveGradientFill(this.shapeFillStyleSheet.BackgroundStyle));
+            CommandTool.SetUndoSource(e, this.Document);
+            CommandTool.SetValue(e, this.GetEffectiveGradientFill(this.Document.BackgroundStyle));
         }
 
         /// <summary>
@@ -88,11 +88,11 @@ namespace MineTro.Gui
         private void ApplyColorToNodes(NMColor color, bool withFillStyle = false)
         {
             // start a new undo / redo group
-            using (var group = UndoManager.BeginGroup(this.shapeFillStyleSheet))
+            using (var group = UndoManager.BeginGroup(this.Document))
             {
-                if (!withFillStyle && this.isHasTopicNodes)
+                if (!withFillStyle && this.HasCurrentTopics)
                 {
-                    foreach (TopicNode node in this.selectedTopicNodes)
+                    foreach (TopicNode node in this.SelectedTopicNodes)
                     {
                         // set the solid fill style
                         node.View.TopicNodeStyle.FillStyle.SolidFillColor = (SolidColor)color;
@@ -103,9 +103,9 @@ namespace MineTro.Gui
                 else
                 {
                     // set the solid fill style
-                    this.shapeFillStyleSheet.BackgroundStyle.SolidFillColor = (SolidColor)color;
-                    this.shapeFillStyleSheet.BackgroundStyle.FillMode = FillMode.SolidFill;
-                    this.shapeFillStyleSheet.BackgroundStyle.DrawsFill = true;
+                    this.Document.BackgroundStyle.SolidFillColor = (SolidColor)color;
+                    this.Document.BackgroundStyle.FillMode = FillMode.SolidFill;
+                    this.Document.BackgroundStyle.DrawsFill = true;
                 }
             }
         }
@@ -116,13 +116,13 @@ namespace MineTro.Gui
         /// <param name="o">The <see cref="System.Windows.Input.CanExecuteRoutedEventArgs"/> instance containing the event data.</param>
         private void CanExecuteFillColor(object e, CanExecuteRoutedEventArgs o)
         {
-            o.CanExecute = this.shapeFillStyleSheet != null && this.selectedTopicNodes.Any(IsNotLinkLineAlt);
+            o.CanExecute = this.Document != null && this.SelectedTopicNodes.Any(IsNotLinkLineAlt);
             if (!o.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetUndoSource(o, this.shapeFillStyleSheet);
+            CommandTool.SetUndoSource(o, this.Document);
             this.QueryFillColor(o);
         }
 
@@ -132,13 +132,13 @@ namespace MineTro.Gui
         /// <param name="o">The <see cref="System.Windows.Input.CanExecuteRoutedEventArgs"/> instance containing the event data.</param>
         private void CanExecuteBackgroundFillColor(object e, CanExecuteRoutedEventArgs o)
         {
-            o.CanExecute = this.shapeFillStyleSheet != null;
+            o.CanExecute = this.Document != null;
             if (!o.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetUndoSource(o, this.shapeFillStyleSheet);
+            CommandTool.SetUndoSource(o, this.Document);
             this.QueryFillColor(o, true);
         }
 
@@ -149,13 +149,13 @@ namespace MineTro.Gui
         /// <param name="fromBackground">Whether the background color is queried.</param>
         private void QueryFillColor(CanExecuteRoutedEventArgs e, bool fromBackground = false)
         {
-            if (!fromBackground && this.isHasTopicNodes)
+            if (!fromBackground && this.HasCurrentTopics)
             {
-                CommandTool.SetValue(e, this.selectedTopicNodes.First().View.TopicNodeStyle.FillStyle.SolidFillColor.Color);
+                CommandTool.SetValue(e, this.SelectedTopicNodes.First().View.TopicNodeStyle.FillStyle.SolidFillColor.Color);
             }
             else
             {
-                CommandTool.SetValue(e, this.shapeFillStyleSheet.BackgroundStyle.SolidFillColor.Color);
+                CommandTool.SetValue(e, this.Document.BackgroundStyle.SolidFillColor.Color);
             }
         }
 
@@ -164,7 +164,7 @@ namespace MineTro.Gui
         /// </summary>
         private void ApplyGradientFillToNodes(object e, ExecutedRoutedEventArgs o)
         {
-            var nodes = this.selectedTopicNodes.Where(HasFillModeTwoOrOne);
+            var nodes = this.SelectedTopicNodes.Where(HasFillModeTwoOrOne);
             AdvancedGradientFill fill = CommandTool.GetParameter(o) as AdvancedGradientFill;
             if (fill == null || nodes.IsEmpty())
             {
@@ -211,7 +211,7 @@ namespace MineTro.Gui
         /// </summary>
         private void CanQueryNodeGradientFill(object sender, CanExecuteRoutedEventArgs e)
         {
-            var nodes = this.selectedTopicNodes.Where(HasFillModeTwoOrOneAlt);
+            var nodes = this.SelectedTopicNodes.Where(HasFillModeTwoOrOneAlt);
 
             e.CanExecute = !nodes.IsEmpty();
             if (!e.CanExecute)
@@ -219,7 +219,7 @@ namespace MineTro.Gui
                 return;
             }
 
-            CommandTool.SetUndoSource(e, this.shapeFillStyleSheet);
+            CommandTool.SetUndoSource(e, this.Document);
             CommandTool.SetValue(e, this.GetEffectiveGradientFill(nodes.First().View.TopicNodeStyle.FillStyle));
         }
 
@@ -247,9 +247,9 @@ namespace MineTro.Gui
         /// </summary>
         private void ToggleDrawsFill(object sender, ExecutedRoutedEventArgs e)
         {
-            using (var group = UndoManager.BeginGroup(this.selectedTopicNodes.First()))
+            using (var group = UndoManager.BeginGroup(this.SelectedTopicNodes.First()))
             {
-                foreach (TopicNode node in this.selectedTopicNodes)
+                foreach (TopicNode node in this.SelectedTopicNodes)
                 {
                     FillStyle fs = node.View.TopicNodeStyle.FillStyle;
                     fs.DrawsFill = !fs.DrawsFill;
@@ -262,14 +262,14 @@ namespace MineTro.Gui
         /// </summary>
         private void CanExecuteDrawsFill(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = !this.selectedTopicNodes.IsEmpty();
+            e.CanExecute = !this.SelectedTopicNodes.IsEmpty();
             if (!e.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetUndoSource(e, this.selectedTopicNodes.First().UndoManager);
-            CommandTool.SetValue(e, !this.selectedTopicNodes.First().View.TopicNodeStyle.FillStyle.DrawsFill);
+            CommandTool.SetUndoSource(e, this.SelectedTopicNodes.First().UndoManager);
+            CommandTool.SetValue(e, !this.SelectedTopicNodes.First().View.TopicNodeStyle.FillStyle.DrawsFill);
         }
         #endregion
 
@@ -279,9 +279,9 @@ namespace MineTro.Gui
         /// </summary>
         private void ToggleGlassyEffect(object sender, ExecutedRoutedEventArgs e)
         {
-            using (var group = UndoManager.BeginGroup(this.selectedTopicNodes.First()))
+            using (var group = UndoManager.BeginGroup(this.SelectedTopicNodes.First()))
             {
-                foreach (TopicNode node in this.selectedTopicNodes)
+                foreach (TopicNode node in this.SelectedTopicNodes)
                 {
                     FillStyle fs = node.View.TopicNodeStyle.FillStyle;
                     fs.DrawsGlassyEffect = !fs.DrawsGlassyEffect;
@@ -294,14 +294,14 @@ namespace MineTro.Gui
         /// </summary>
         private void CanExecuteGlassyEffect(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = this.selectedTopicNodes.Any(IsNotLinkLineCheck);
+            e.CanExecute = this.SelectedTopicNodes.Any(IsNotLinkLineCheck);
             if (!e.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetUndoSource(e, this.selectedTopicNodes.First().UndoManager);
-            CommandTool.SetValue(e, this.selectedTopicNodes.First().View.TopicNodeStyle.FillStyle.DrawsGlassyEffect);
+            CommandTool.SetUndoSource(e, this.SelectedTopicNodes.First().UndoManager);
+            CommandTool.SetValue(e, this.SelectedTopicNodes.First().View.TopicNodeStyle.FillStyle.DrawsGlassyEffect);
         }
         #endregion
 
@@ -323,7 +323,7 @@ namespace MineTro.Gui
 
             ShapeType shape = Converter.ToValue<ShapeType>(parameter);
 
-            var nodes = this.selectedTopicNodes.Where(IsNotBoundary);
+            var nodes = this.SelectedTopicNodes.Where(IsNotBoundary);
 
             // start a new undo / redo group
             using (var group = UndoManager.BeginGroup(nodes.First()))
@@ -352,7 +352,7 @@ namespace MineTro.Gui
             }
 
             node.View.TopicNodeStyle.ShapeStyle.ShapeType = shape;
-            if (shape.IsEqualToAny(ShapeType.DiamondBox, ShapeType.RoundedBox) &&
+            if (shape.IsEqualToAny(ShapeType.ChamferedRectangle, ShapeType.RoundedRectangle) &&
                 node.View.TopicNodeStyle.ShapeStyle.CornerAmount == 0)
             {
                 node.View.TopicNodeStyle.ShapeStyle.CornerAmount = 10;
@@ -368,7 +368,7 @@ namespace MineTro.Gui
         {
             var parameter = (string)CommandTool.GetParameter(o);
 
-            var nodes = this.selectedTopicNodes.Where(IsNotBoundaryCheck);
+            var nodes = this.SelectedTopicNodes.Where(IsNotBoundaryCheck);
             o.CanExecute = (!nodes.IsEmpty())&&(parameter!=null);
             if (!o.CanExecute)
             {
@@ -381,7 +381,7 @@ namespace MineTro.Gui
 
             // iterate over each of the nodes to see if the query shape block equals the node's
             // type
-            foreach (TopicNode node in this.selectedTopicNodes)
+            foreach (TopicNode node in this.SelectedTopicNodes)
             {
                 ShapeType storedNodeShapeType = node.View.TopicNodeStyle.ShapeStyle.ShapeType;
 
@@ -395,7 +395,7 @@ namespace MineTro.Gui
             }
 
 
-            CommandTool.SetUndoSource(o, this.selectedTopicNodes.FirstOrDefault().UndoManager);
+            CommandTool.SetUndoSource(o, this.SelectedTopicNodes.FirstOrDefault().UndoManager);
             CommandTool.SetIsChecked(o, result);
         }
         #endregion
@@ -418,9 +418,9 @@ namespace MineTro.Gui
             BoundaryType boundary = Converter.ToValue<BoundaryType>(parameter);
 
             // start a new undo / redo group
-            using (var group = UndoManager.BeginGroup(this.selectedTopicNodes.First()))
+            using (var group = UndoManager.BeginGroup(this.SelectedTopicNodes.First()))
             {
-                var nodes = this.selectedTopicNodes.Where(IsBoundaryNode);
+                var nodes = this.SelectedTopicNodes.Where(IsBoundaryNode);
 
                 // set the topic node boundary type for each of the nodes
                 foreach (TopicNode node in nodes.ToArray())
@@ -450,7 +450,7 @@ namespace MineTro.Gui
         {
             var parameter = (string)CommandTool.GetParameter(o);
 
-            o.CanExecute = this.selectedTopicNodes.Any(IsBoundaryNodeCheck) && (parameter != null);
+            o.CanExecute = this.SelectedTopicNodes.Any(IsBoundaryNodeCheck) && (parameter != null);
             if (!o.CanExecute)
             {
                 return;
@@ -463,7 +463,7 @@ namespace MineTro.Gui
 
             // iterate over each of the nodes to see if the query shape block equals the node's
             // type
-            foreach (var node in this.selectedTopicNodes)
+            foreach (var node in this.SelectedTopicNodes)
             {
                 BoundaryType storedNodeBoundaryType = node.View.TopicNodeStyle.ShapeStyle.BoundaryType;
 
@@ -477,7 +477,7 @@ namespace MineTro.Gui
             }
 
 
-            CommandTool.SetUndoSource(o, this.selectedTopicNodes.FirstOrDefault());
+            CommandTool.SetUndoSource(o, this.SelectedTopicNodes.FirstOrDefault());
             CommandTool.SetIsChecked(o, result);
         }
         #endregion
@@ -491,9 +491,9 @@ namespace MineTro.Gui
         {
             var value = (double)CommandTool.GetParameter(e);
 
-            using (var group = UndoManager.BeginGroup(this.selectedTopicNodes.First()))
+            using (var group = UndoManager.BeginGroup(this.SelectedTopicNodes.First()))
             {
-                foreach (var node in this.selectedTopicNodes)
+                foreach (var node in this.SelectedTopicNodes)
                 {
                     node.View.TopicNodeStyle.ShapeStyle.BoundaryCornerAmount = value;
                 }
@@ -505,15 +505,15 @@ namespace MineTro.Gui
         /// </summary>
         private void CanExecuteBoundaryCornerAmount(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = !this.selectedTopicNodes.IsEmpty() &&
-                           this.selectedTopicNodes.Any(IsBoundaryTypeInSet);
+            e.CanExecute = !this.SelectedTopicNodes.IsEmpty() &&
+                           this.SelectedTopicNodes.Any(IsBoundaryTypeInSet);
             if (!e.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetValue(e, this.selectedTopicNodes.First().View.TopicNodeStyle.ShapeStyle.BoundaryCornerAmount);
-            CommandTool.SetUndoSource(e, this.selectedTopicNodes.First().UndoManager);
+            CommandTool.SetValue(e, this.SelectedTopicNodes.First().View.TopicNodeStyle.ShapeStyle.BoundaryCornerAmount);
+            CommandTool.SetUndoSource(e, this.SelectedTopicNodes.First().UndoManager);
         }
         #endregion
 
@@ -527,9 +527,9 @@ namespace MineTro.Gui
         {
             var value = (double)CommandTool.GetParameter(e);
 
-            using (var group = UndoManager.BeginGroup(this.selectedTopicNodes.First()))
+            using (var group = UndoManager.BeginGroup(this.SelectedTopicNodes.First()))
             {
-                foreach (var node in this.selectedTopicNodes)
+                foreach (var node in this.SelectedTopicNodes)
                 {
                     node.View.TopicNodeStyle.ShapeStyle.BoundaryMargin = value;
                 }
@@ -541,15 +541,15 @@ namespace MineTro.Gui
         /// </summary>
         private void CanExecuteBoundaryMargin(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = !this.selectedTopicNodes.IsEmpty() &&
-                           this.selectedTopicNodes.Any(IsBoundaryFlag);
+            e.CanExecute = !this.SelectedTopicNodes.IsEmpty() &&
+                           this.SelectedTopicNodes.Any(IsBoundaryFlag);
             if (!e.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetValue(e, this.selectedTopicNodes.First().View.TopicNodeStyle.ShapeStyle.BoundaryMargin);
-            CommandTool.SetUndoSource(e, this.selectedTopicNodes.First().UndoManager);
+            CommandTool.SetValue(e, this.SelectedTopicNodes.First().View.TopicNodeStyle.ShapeStyle.BoundaryMargin);
+            CommandTool.SetUndoSource(e, this.SelectedTopicNodes.First().UndoManager);
         }
         #endregion
 
@@ -567,7 +567,7 @@ namespace MineTro.Gui
         /// </summary>
         private void CanExecuteHasNodes(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = !this.selectedTopicNodes.IsEmpty();
+            e.CanExecute = !this.SelectedTopicNodes.IsEmpty();
         }
 
         /// <summary>
@@ -575,14 +575,14 @@ namespace MineTro.Gui
         /// </summary>
         private void CanExecuteShadowDraw(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = !this.selectedTopicNodes.IsEmpty();
+            e.CanExecute = !this.SelectedTopicNodes.IsEmpty();
             if (!e.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetValue(e, this.selectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow);
-            CommandTool.SetIsChecked(e, this.selectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow);
+            CommandTool.SetValue(e, this.SelectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow);
+            CommandTool.SetIsChecked(e, this.SelectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow);
         }
 
         /// <summary>
@@ -593,9 +593,9 @@ namespace MineTro.Gui
             var parameter = false;
 
             // start a new undo / redo group
-            using (var group = UndoManager.BeginGroup(this.selectedTopicNodes.First()))
+            using (var group = UndoManager.BeginGroup(this.SelectedTopicNodes.First()))
             {
-                foreach (var node in this.selectedTopicNodes)
+                foreach (var node in this.SelectedTopicNodes)
                 {
                     node.View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow = parameter;
                 }
@@ -607,7 +607,7 @@ namespace MineTro.Gui
         /// </summary>
         private void CanExecuteShadowEnabled(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = this.selectedTopicNodes.Any(DrawsShadow);
+            e.CanExecute = this.SelectedTopicNodes.Any(DrawsShadow);
         }
 
         /// <summary>
@@ -617,9 +617,9 @@ namespace MineTro.Gui
         {
             var value = (double)CommandTool.GetParameter(e);
 
-            using (var group = UndoManager.BeginGroup(this.selectedTopicNodes.First()))
+            using (var group = UndoManager.BeginGroup(this.SelectedTopicNodes.First()))
             {
-                foreach (var node in this.selectedTopicNodes)
+                foreach (var node in this.SelectedTopicNodes)
                 {
                     node.View.TopicNodeStyle.EffectStyle.Shadow.Radius = value;
                 }
@@ -631,15 +631,15 @@ namespace MineTro.Gui
         /// </summary>
         private void CanExecuteShadowRadius(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = !this.selectedTopicNodes.IsEmpty() &&
-                           this.selectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow;
+            e.CanExecute = !this.SelectedTopicNodes.IsEmpty() &&
+                           this.SelectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow;
             if (!e.CanExecute)
             {
                 return;
             }
 
-            CommandTool.SetValue(e, this.selectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.Radius);
-            CommandTool.SetUndoSource(e, this.selectedTopicNodes.First().UndoManager);
+            CommandTool.SetValue(e, this.SelectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.Radius);
+            CommandTool.SetUndoSource(e, this.SelectedTopicNodes.First().UndoManager);
         }
         #endregion
     }

@@ -27,11 +27,11 @@ namespace MineTro.Gui
 		{
 			var newColor = ( NMColor )CommandTool.GetParameter( e );
 
-			using ( UndoManager.BeginGroup( this.SelectedTopics.First() ) )
+			using ( UndoManager.BeginGroup( this.SelectedTopicNodes.First() ) )
 			{
 				TopicNode topicNode;
 
-				foreach ( var node in this.SelectedTopics )
+				foreach ( var node in this.SelectedTopicNodes )
 				{
 					topicNode = node;
 					topicNode.View.TopicNodeStyle.EffectStyle.Shadow.Color = newColor;
@@ -46,11 +46,11 @@ namespace MineTro.Gui
 		/// <param name="e">The <see cref="CanExecuteRoutedEventArgs"/> instance containing the event data.</param>
 		private void QueryShadowColor( object sender, CanExecuteRoutedEventArgs e )
 		{
-			e.CanExecute = !this.SelectedTopics.IsEmpty() && this.SelectedTopics.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow;
+			e.CanExecute = !this.SelectedTopicNodes.IsEmpty() && this.SelectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow;
 			if( e.CanExecute )
 			{
-				CommandTool.SetValue( e, this.SelectedTopics.First().View.TopicNodeStyle.EffectStyle.Shadow.Color );
-				CommandTool.SetUndoSource( e, this.SelectedTopics.First().UndoManager );
+				CommandTool.SetValue( e, this.SelectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.Color );
+				CommandTool.SetUndoSource( e, this.SelectedTopicNodes.First().UndoManager );
 			}
 		}
 
@@ -63,11 +63,11 @@ namespace MineTro.Gui
 		{
 			var newParameter = ( Point )CommandTool.GetParameter( e );
 
-			using ( UndoManager.BeginGroup( this.SelectedTopics.First() ) )
+			using ( UndoManager.BeginGroup( this.SelectedTopicNodes.First() ) )
 			{
 				TopicNode topicNode;
 
-				foreach ( var node in this.SelectedTopics )
+				foreach ( var node in this.SelectedTopicNodes )
 				{
 					topicNode = node;
 					topicNode.View.TopicNodeStyle.EffectStyle.Shadow.XOffset = newParameter.X;
@@ -83,13 +83,13 @@ namespace MineTro.Gui
 		/// <param name="e">The <see cref="CanExecuteRoutedEventArgs"/> instance containing the event data.</param>
 		private void QueryShadowOffset( object sender, CanExecuteRoutedEventArgs e )
 		{
-			e.CanExecute = !this.SelectedTopics.IsEmpty() && this.SelectedTopics.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow;
+			e.CanExecute = !this.SelectedTopicNodes.IsEmpty() && this.SelectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Shadow.DrawShadow;
 			if( e.CanExecute )
 			{
-				var topicNode = this.SelectedTopics.First();
+				var topicNode = this.SelectedTopicNodes.First();
 				var newParameter = new Point( topicNode.View.TopicNodeStyle.EffectStyle.Shadow.XOffset, topicNode.View.TopicNodeStyle.EffectStyle.Shadow.YOffset );
 				CommandTool.SetValue( e, newParameter );
-				CommandTool.SetUndoSource( e, this.SelectedTopics.First().UndoManager );
+				CommandTool.SetUndoSource( e, this.SelectedTopicNodes.First().UndoManager );
 			}
 		}
 		#endregion
@@ -103,8 +103,8 @@ namespace MineTro.Gui
 		/// <param name="e">The <see cref="ExecutedRoutedEventArgs"/> instance containing the event data.</param>
 		private void SetReflectionVisibility( object sender, ExecutedRoutedEventArgs e )
 		{
-			var candidateTopics = this.SelectedTopics.Where( IsNotBoundaryThird );
-			var newCheckValue = CommandTool.GetParameter( e ) as bool? ?? !this.SelectedTopics.First().View.TopicNodeStyle.EffectStyle.Reflection.DrawReflection;
+			var candidateTopics = this.SelectedTopicNodes.Where( IsNotBoundaryThird );
+			var newCheckValue = CommandTool.GetParameter( e ) as bool? ?? !this.SelectedTopicNodes.First().View.TopicNodeStyle.EffectStyle.Reflection.DrawReflection;
 
 			using ( UndoManager.BeginGroup( candidateTopics.Where( IsNotBoundaryFourth ).First() ) )
 			{
@@ -121,7 +121,7 @@ namespace MineTro.Gui
 		/// <returns>The matching selected topics.</returns>
 		private IEnumerable<TopicNode> GetVisibleNodes()
 		{
-			return this.SelectedTopics.Where( IsNotBoundaryNorShapeTwo );
+			return this.SelectedTopicNodes.Where( IsNotBoundaryNorShapeTwo );
 		}
 
 		/// <summary>
@@ -293,11 +293,11 @@ namespace MineTro.Gui
 			{
 				var newColor = maybeColor as NMColor;
 
-				using ( UndoManager.BeginGroup( this.effectDesignVariationFirstSelectedTopic ) )
+				using ( UndoManager.BeginGroup( this.SelectedTopicNodes.FirstOrDefault() ) )
 				{
 					TopicNode topicNode;
 
-					foreach ( var node in this.SelectedTopicsWithLinestyleEffectTypes )
+					foreach ( var node in this.SelectedTopicNodes )
 					{
 						topicNode = node;
 						topicNode.View.TopicNodeStyle.LineStyle.StrokeColor = newColor;
@@ -314,12 +314,12 @@ namespace MineTro.Gui
 		/// <param name="e">The <see cref="CanExecuteRoutedEventArgs"/> instance containing the event data.</param>
 		private void QueryLineColor( object sender, CanExecuteRoutedEventArgs e )
 		{
-			e.CanExecute = !this.SelectedTopicsWithLinestyleEffectTypes.IsEmpty();
+			e.CanExecute = !this.SelectedTopicNodes.IsEmpty();
 			if( !e.CanExecute )
 			{
 				return;
 			}
-			var topicNode = this.SelectedTopicsWithLinestyleEffectTypes.First();
+			var topicNode = this.SelectedTopicNodes.First();
 			CommandTool.SetUndoSource( e, topicNode.UndoManager );
 			CommandTool.SetValue( e, topicNode.View.TopicNodeStyle.LineStyle.StrokeColor );
 		}
@@ -331,9 +331,9 @@ namespace MineTro.Gui
 		/// <param name="e">The <see cref="ExecutedRoutedEventArgs"/> instance containing the event data.</param>
 		private void ToggleLineStroke( object sender, ExecutedRoutedEventArgs e )
 		{
-			using ( UndoManager.BeginGroup( this.SelectedTopics.First() ) )
+			using ( UndoManager.BeginGroup( this.SelectedTopicNodes.First() ) )
 			{
-				foreach ( var node in this.SelectedTopics )
+				foreach ( var node in this.SelectedTopicNodes )
 				{
 					node.View.TopicNodeStyle.LineStyle.DrawsStroke = !node.View.TopicNodeStyle.LineStyle.DrawsStroke;
 				}
@@ -347,14 +347,14 @@ namespace MineTro.Gui
 		/// <param name="e">The <see cref="CanExecuteRoutedEventArgs"/> instance containing the event data.</param>
 		private void QueryLineStroke( object sender, CanExecuteRoutedEventArgs e )
 		{
-			e.CanExecute = !this.SelectedTopics.IsEmpty();
+			e.CanExecute = !this.SelectedTopicNodes.IsEmpty();
 			if ( !e.CanExecute )
 			{
 				return;
 			}
 
-			CommandTool.SetUndoSource( e, this.SelectedTopics.First().UndoManager );
-			CommandTool.SetValue( e, !this.SelectedTopics.First().View.TopicNodeStyle.LineStyle.DrawsStroke );
+			CommandTool.SetUndoSource( e, this.SelectedTopicNodes.First().UndoManager );
+			CommandTool.SetValue( e, !this.SelectedTopicNodes.First().View.TopicNodeStyle.LineStyle.DrawsStroke );
 		}
 
 		/// <summary>
@@ -372,10 +372,10 @@ namespace MineTro.Gui
 				return;
 			}
 
-			using ( UndoManager.BeginGroup( this.effectDesignVariationFirstSelectedTopic ) )
+			using ( UndoManager.BeginGroup( this.SelectedTopicNodes.FirstOrDefault() ) )
 			{
 				TopicNode topicNode;
-				foreach ( var node in this.SelectedTopicsWithLinestyleEffectTypes )
+				foreach ( var node in this.SelectedTopicNodes )
 				{
 					topicNode = node;
 					topicNode.View.TopicNodeStyle.LineStyle.StrokeWidth = newSize;
@@ -391,13 +391,13 @@ namespace MineTro.Gui
 		/// <param name="e">The <see cref="CanExecuteRoutedEventArgs"/> instance containing the event data.</param>
 		private void QueryLineWidth( object sender, CanExecuteRoutedEventArgs e )
 		{
-			e.CanExecute = !this.SelectedTopicsWithLinestyleEffectTypes.IsEmpty();
+			e.CanExecute = !this.SelectedTopicNodes.IsEmpty();
 			if( !e.CanExecute )
 			{
 				return;
 			}
 
-			var topicNode = this.SelectedTopicsWithLinestyleEffectTypes.First();
+			var topicNode = this.SelectedTopicNodes.First();
 			CommandTool.SetUndoSource( e, topicNode.UndoManager );
 			CommandTool.SetValue( e, topicNode.View.TopicNodeStyle.LineStyle.StrokeWidth );
 		}
@@ -417,10 +417,10 @@ namespace MineTro.Gui
 			var newDashStyle = ( DashStyle )parameter;
 
 
-			using ( UndoManager.BeginGroup( this.effectDesignVariationFirstSelectedTopic ) )
+			using ( UndoManager.BeginGroup( this.SelectedTopicNodes.FirstOrDefault() ) )
 			{
 				TopicNode topicNode;
-				foreach ( var node in this.SelectedTopicsWithLinestyleEffectTypes )
+				foreach ( var node in this.SelectedTopicNodes )
 				{
 					topicNode = node;
 					topicNode.View.TopicNodeStyle.LineStyle.StrokeDashStyle = newDashStyle;
@@ -436,13 +436,13 @@ namespace MineTro.Gui
 		/// <param name="e">The <see cref="CanExecuteRoutedEventArgs"/> instance containing the event data.</param>
 		private void QueryLineDashStyle( object sender, CanExecuteRoutedEventArgs e )
 		{
-			e.CanExecute = !this.SelectedTopicsWithLinestyleEffectTypes.IsEmpty();
+			e.CanExecute = !this.SelectedTopicNodes.IsEmpty();
 			if( !e.CanExecute )
 			{
 				return;
 			}
 
-			var topicNode = this.SelectedTopicsWithLinestyleEffectTypes.First();
+			var topicNode = this.SelectedTopicNodes.First();
 			CommandTool.SetUndoSource( e, topicNode.UndoManager );
 			CommandTool.SetValue( e, topicNode.View.TopicNodeStyle.LineStyle.StrokeDashStyle );
 		}
@@ -456,7 +456,7 @@ namespace MineTro.Gui
 		/// <param name="e">The <see cref="ExecutedRoutedEventArgs"/> instance containing the event data.</param>
 		private void ExecuteAddAttachedShape( object sender, ExecutedRoutedEventArgs e )
 		{
-			if( !CommonCmdActions.PerformNaxTopicNodeNumberCheck( this.SelectedTopicsWithLinestyleEffectTypes.First() ) )
+			if( !CommonCmdActions.PerformNaxTopicNodeNumberCheck( this.SelectedTopicNodes.First() ) )
 			{
 				return;
 			}
@@ -468,7 +468,7 @@ namespace MineTro.Gui
 				return;
 			}
 
-			if( this.SelectedTopics.IsEmpty() )
+			if( this.SelectedTopicNodes.IsEmpty() )
 			{
 				return;
 			}
@@ -491,9 +491,9 @@ namespace MineTro.Gui
 				}
 			}
 
-			using ( UndoManager.BeginGroup( this.SelectedTopics.First() ) )
+			using ( UndoManager.BeginGroup( this.SelectedTopicNodes.First() ) )
 			{
-				foreach( var topicNode in this.SelectedTopics.Where( CanAddShapeNode ).ToArray() )
+				foreach( var topicNode in this.SelectedTopicNodes.Where( CanAddShapeNode ).ToArray() )
 				{
 					using ( UndoManager.BeginGroup( topicNode, string.Format( ResourceStrings.GetDecodedString( 25572 ), commandString ) ) )
 					{
@@ -564,7 +564,7 @@ namespace MineTro.Gui
 					shapeStyle.ShapeType = ShapeType.Link;
 					break;
 				default:
-					shapeStyle.ShapeType = ShapeType.Icon;
+					shapeStyle.ShapeType = ShapeType.Image;
 					break;
 			}
 

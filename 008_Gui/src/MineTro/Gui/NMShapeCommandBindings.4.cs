@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using MineTro.Controller;
 using MineTro.Data;
 using MineTro.Utils;
 using MineTro.Wpf;
 using MineTro.Gui.View;
+using Commands = MineTro.GUI.Commands;
 
 namespace MineTro.Gui
 {
@@ -14,7 +16,7 @@ namespace MineTro.Gui
     {
         private void CanExecuteAttachedShapeType(object sender, CanExecuteRoutedEventArgs e)
         {
-            object parameter = e.GetParameter();
+            object parameter = CommandTool.GetParameter(e);
 
             if (String.IsNullOrEmpty((string)parameter))
                 return;
@@ -24,7 +26,7 @@ namespace MineTro.Gui
             if (shapeType == AttachedShapeType.Undefined)
                 e.CanExecute = true;
             else
-                e.CanExecute = HasCurrentTopics && CurrentTopics.Any(t => t.IsShape);
+                e.CanExecute = HasCurrentTopics && SelectedTopicNodes.Any(t => t.IsShape);
         }
 
         private void RegisterCommandBindings(UIElement entity)
@@ -32,6 +34,31 @@ namespace MineTro.Gui
             CommandBinding[] commandBindings = new[] {
                 new CommandBinding(GuiCommands.BringToFront, ExecuteBringToFront, CanExecuteSelectionNotEmpty),
                 new CommandBinding(GuiCommands.SendToBack, ExecuteSendToBack, CanExecuteSelectionNotEmpty),
+                new CommandBinding(GuiCommands.ToggleAutomaticFlexibleLine, ResetFlexibleLine, FlexibleLineCanExecute),
+                new CommandBinding(Commands.Scale, ScaleExecuted, ScaleCanExecute),
+                new CommandBinding(Commands.ChangeLayoutMode, SetLayoutMode, LayoutModeCanExecute),
+                new CommandBinding(Commands.SetCornerAmount, SetCornerAmount, CornerAmountCanExecute),
+                new CommandBinding(Commands.SetCornerStyle, SetCornerStyles, CornerStylesCanExecute),
+                new CommandBinding(Commands.SetFillColor, ApplyFillColor, CanExecuteFillColor),
+                new CommandBinding(Commands.SetBackgroundColor, ApplyFillColorToBackground, CanExecuteBackgroundFillColor),
+                new CommandBinding(Commands.SetOutlineColor, SetLineColor, QueryLineColor),
+                new CommandBinding(Commands.SetOutlineWidth, SetLineWidth, QueryLineWidth),
+                new CommandBinding(Commands.SetLineStyle, SetLineDashStyle, QueryLineDashStyle),
+                new CommandBinding(Commands.SetReflection, SetReflectionVisibility, QueryReflectionChecked),
+                new CommandBinding(Commands.BoundaryMargin, ExecuteSetBoundaryMargin, CanExecuteBoundaryMargin),
+                new CommandBinding(Commands.SetConnectionStyle, ExecuteSetChildrenConnectionStyle, CanExecuteChildrenConnectionStyle),
+                new CommandBinding(Commands.SetGraphicColoringMode, ExecuteSetColoringMode, CanExecuteColoringMode),
+                new CommandBinding(Commands.SetRainbowColorAngle, ExecuteSetRainbowAngle, CanExecuteRainbowAngle),
+                new CommandBinding(Commands.SetRainbowSaturation, ExecuteSetRainbowSaturation, CanExecuteRainbowSaturation),
+                new CommandBinding(Commands.StartArrowStyle, SetStartTerminatorType, UpdateStartTerminatorCanExecute),
+                new CommandBinding(Commands.EndArrowStyle, SetEndTerminatorType, UpdateEndTerminatorCanExecute),
+                new CommandBinding(Commands.ToggleCheckBoxVisibility, SetCheckboxVisibility, UpdateCheckboxCanExecute),
+                new CommandBinding(Commands.ToggleAutomaticCheckBoxes, SetAutomaticCheck, UpdateAutomaticCheckCanExecute),
+                new CommandBinding(Commands.ToggleCheckBoxValue, ToggleCheckedState, UpdateToggleCheckedCanExecute),
+                new CommandBinding(Commands.ApplyStyle, ApplyStyleToTopics, CanExecuteStyleApplication),
+                new CommandBinding(DataCommands.ResetStyle, ResetTopicStyles, CanExecuteTextPrefixMatch),
+                new CommandBinding(DataCommands.ResetFormatting, ResetVisualStylesOnTopics, CanExecuteTextPrefixFilter),
+                new CommandBinding(DataCommands.CreateShape, ExecuteAddAttachedShape, CanExecuteAttachedShapeType),
             };
 
             entity.CommandBindings.AddRange(commandBindings);
@@ -55,19 +82,19 @@ namespace MineTro.Gui
 
         private void ExecuteBringToFront(object sender, ExecutedRoutedEventArgs e)
         {
-            using (UndoManager.BeginGroup(CurrentTopics.FirstOrDefault(), Lang.ChangeShapeZOrder))
-                CurrentTopics.ForEach(BringShapeToFront);
+            using (UndoManager.BeginGroup(SelectedTopicNodes.FirstOrDefault(), Lang.ChangeShapeZOrder))
+                SelectedTopicNodes.ForEach(BringShapeToFront);
         }
 
         private void ExecuteSendToBack(object sender, ExecutedRoutedEventArgs e)
         {
-            using (UndoManager.BeginGroup(CurrentTopics.FirstOrDefault(), Lang.ChangeShapeZOrder))
-                CurrentTopics.ForEach(SendShapeToBack);
+            using (UndoManager.BeginGroup(SelectedTopicNodes.FirstOrDefault(), Lang.ChangeShapeZOrder))
+                SelectedTopicNodes.ForEach(SendShapeToBack);
         }
 
         private void CanExecuteSelectionNotEmpty(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = !CurrentTopics.Where(t => t.IsShape).IsEmpty();
+            e.CanExecute = !SelectedTopicNodes.Where(t => t.IsShape).IsEmpty();
         }
         internal void BringShapeToFront(TopicNode topic)
         {
@@ -142,9 +169,9 @@ namespace MineTro.Gui
 
             ChildrenConnectionStyle connectionStyle = Converter.ToValue<ChildrenConnectionStyle>(parameter);
 
-            using (UndoManager.BeginGroup(CurrentTopics.First()))
+            using (UndoManager.BeginGroup(SelectedTopicNodes.First()))
             {
-                foreach (TopicNode topic in CurrentTopics)
+                foreach (TopicNode topic in SelectedTopicNodes)
                 {
                     topic.View.TopicNodeStyle.ConnectionStyle.ChildrenConnectionStyle = connectionStyle;
                 }
@@ -153,7 +180,7 @@ namespace MineTro.Gui
 
         private void CanExecuteChildrenConnectionStyle(object sender, CanExecuteRoutedEventArgs e)
         {
-            bool isEmpty = CurrentTopics.IsEmpty();
+            bool isEmpty = SelectedTopicNodes.IsEmpty();
 
             if (isEmpty)
             {
@@ -161,15 +188,15 @@ namespace MineTro.Gui
                 return;
             }
 
-            object parameter = e.GetParameter();
+            object parameter = CommandTool.GetParameter(e);
             if (parameter is string)
             {
                 var connectionStyle = Converter.ToValue<ChildrenConnectionStyle>(parameter);
 
                 e.CanExecute = true;
 
-                e.SetUndoSource(CurrentTopics.FirstOrDefault().UndoManager);
-                e.SetIsChecked(CurrentTopics.Where(t => t.View.TopicNodeStyle.ConnectionStyle.ChildrenConnectionStyle !=
+                CommandTool.SetUndoSource(e, SelectedTopicNodes.FirstOrDefault().UndoManager);
+                CommandTool.SetIsChecked(e, SelectedTopicNodes.Where(t => t.View.TopicNodeStyle.ConnectionStyle.ChildrenConnectionStyle !=
                     connectionStyle)
                     .IsEmpty());
             }
@@ -186,9 +213,9 @@ namespace MineTro.Gui
 
             ColoringMode newColoringMode = Converter.ToValue<ColoringMode>(((ValueAndDescription)parameter).Value);
 
-            using (UndoManager.BeginGroup(CurrentTopics.First(), Lang.ChangeColoringModeForShape))
+            using (UndoManager.BeginGroup(SelectedTopicNodes.First(), Lang.ChangeColoringModeForShape))
             {
-                foreach (TopicNode topic in CurrentTopics)
+                foreach (TopicNode topic in SelectedTopicNodes)
                 {
                     if (newColoringMode == ColoringMode.ByRandomColor)
                     {
@@ -214,18 +241,18 @@ namespace MineTro.Gui
 
             e.CanExecute = true;
 
-            e.SetUndoSource(CurrentTopics.First().UndoManager);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.First().UndoManager);
 
-            if (e.GetParameter() is ValueAndDescription)
+            if (CommandTool.GetParameter(e) is ValueAndDescription)
             {
-                var newColoringMode = Converter.ToValue<ColoringMode>(((ValueAndDescription)e.GetParameter()).Value);
-                e.SetIsChecked(CurrentTopics.Where(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode !=
+                var newColoringMode = Converter.ToValue<ColoringMode>(((ValueAndDescription)CommandTool.GetParameter(e)).Value);
+                CommandTool.SetIsChecked(e, SelectedTopicNodes.Where(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode !=
                     newColoringMode)
                     .IsEmpty());
             }
 
-            var coloringMode = CurrentTopics.First().View.TopicNodeStyle.ColoringModeStyle.ColoringMode.ToString();
-            e.SetValue(new ValueAndDescription() { Value = coloringMode, Description = coloringMode.Localize() });
+            var coloringMode = SelectedTopicNodes.First().View.TopicNodeStyle.ColoringModeStyle.ColoringMode.ToString();
+            CommandTool.SetValue(e, new ValueAndDescription() { Value = coloringMode, Description = coloringMode.Localize() });
         }
 
 
@@ -238,9 +265,9 @@ namespace MineTro.Gui
 
             var doubleNumber = Geometry.ToRadians(parameter.ConvertTo<double>());
 
-            using (var u = UndoManager.BeginGroup(CurrentTopics.First(), Lang.SetRainbowAngle))
+            using (var u = UndoManager.BeginGroup(SelectedTopicNodes.First(), Lang.SetRainbowAngle))
             {
-                foreach (TopicNode t in CurrentTopics)
+                foreach (TopicNode t in SelectedTopicNodes)
                 {
                     if (!t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                         IsEqualToAny(ColoringMode.ByRainbowPath))
@@ -253,15 +280,15 @@ namespace MineTro.Gui
 
         private void CanExecuteRainbowAngle(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = CurrentTopics.Any(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
+            e.CanExecute = SelectedTopicNodes.Any(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                     IsEqualToAny(ColoringMode.ByRainbowPath));
 
             if (e.CanExecute)
             {
-                double angle = CurrentTopics.First().View.TopicNodeStyle.ColoringModeStyle.RainbowAngle;
+                double angle = SelectedTopicNodes.First().View.TopicNodeStyle.ColoringModeStyle.RainbowAngle;
 
                 bool isSettingValid = true;
-                foreach (TopicNode topic in CurrentTopics)
+                foreach (TopicNode topic in SelectedTopicNodes)
                 {
                     if (
                         !(topic.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
@@ -274,19 +301,19 @@ namespace MineTro.Gui
                         break;
                     }
                 }
-                e.SetValue(isSettingValid ? angle.ToDegres() : 0);
+                CommandTool.SetValue(e, isSettingValid ? angle.ToDegres() : 0);
             }
             else
                 return;
 
-            e.SetUndoSource(CurrentTopics.FirstOrDefault().UndoManager);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.FirstOrDefault().UndoManager);
         }
 
         private void ExecuteToggleRainbowAlternating(object sender, ExecutedRoutedEventArgs e)
         {
-            using (var u = UndoManager.BeginGroup(CurrentTopics.First(), Lang.SetRainbowAlternating))
+            using (var u = UndoManager.BeginGroup(SelectedTopicNodes.First(), Lang.SetRainbowAlternating))
             {
-                foreach (TopicNode t in CurrentTopics)
+                foreach (TopicNode t in SelectedTopicNodes)
                 {
                     if (!t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                         IsEqualToAny(ColoringMode.ByRainbowPath))
@@ -300,19 +327,19 @@ namespace MineTro.Gui
 
         private void CanExecuteRainbowAlternating(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = CurrentTopics.Any(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
+            e.CanExecute = SelectedTopicNodes.Any(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                     IsEqualToAny(ColoringMode.ByRainbowPath));
 
             if (e.CanExecute)
             {
-                var isChecked = CurrentTopics.First(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
+                var isChecked = SelectedTopicNodes.First(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                     IsEqualToAny(ColoringMode.ByRainbowPath)).View.TopicNodeStyle.ColoringModeStyle.RainbowAlternating;
-                e.SetValue(isChecked);
+                CommandTool.SetValue(e, isChecked);
             }
             else
                 return;
 
-            e.SetUndoSource(CurrentTopics.FirstOrDefault().UndoManager);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.FirstOrDefault().UndoManager);
         }
 
         private void ExecuteSetRainbowSaturation(object sender, ExecutedRoutedEventArgs e)
@@ -324,9 +351,9 @@ namespace MineTro.Gui
 
             var doubleNumber = parameter.ConvertTo<float>() / 100;
 
-            using (var u = UndoManager.BeginGroup(CurrentTopics.First(), Lang.SetRainbowSaturation))
+            using (var u = UndoManager.BeginGroup(SelectedTopicNodes.First(), Lang.SetRainbowSaturation))
             {
-                foreach (TopicNode t in CurrentTopics)
+                foreach (TopicNode t in SelectedTopicNodes)
                 {
                     if (!t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                         IsEqualToAny(ColoringMode.ByRainbowPath))
@@ -339,16 +366,16 @@ namespace MineTro.Gui
 
         private void CanExecuteRainbowSaturation(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = CurrentTopics.Any(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
+            e.CanExecute = SelectedTopicNodes.Any(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                     IsEqualToAny(ColoringMode.ByRainbowPath));
 
             if (e.CanExecute)
             {
                 float doubleNumber =
-                    (float)CurrentTopics.First().View.TopicNodeStyle.ColoringModeStyle.RainbowSaturation;
+                    (float)SelectedTopicNodes.First().View.TopicNodeStyle.ColoringModeStyle.RainbowSaturation;
 
                 bool isSettingValid = true;
-                foreach (TopicNode t in CurrentTopics)
+                foreach (TopicNode t in SelectedTopicNodes)
                 {
                     if (!t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                         IsEqualToAny(ColoringMode.ByRainbowPath) ||
@@ -359,12 +386,12 @@ namespace MineTro.Gui
                         break;
                     }
                 }
-                e.SetValue(isSettingValid ? doubleNumber * 100 : 0);
+                CommandTool.SetValue(e, isSettingValid ? doubleNumber * 100 : 0);
             }
             else
                 return;
 
-            e.SetUndoSource(CurrentTopics.FirstOrDefault().UndoManager);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.FirstOrDefault().UndoManager);
         }
 
         private void ExecuteSetRainbowBrightness(object sender, ExecutedRoutedEventArgs e)
@@ -376,9 +403,9 @@ namespace MineTro.Gui
 
             var doubleNumber = parameter.ConvertTo<float>() / 100;
 
-            using (var u = UndoManager.BeginGroup(CurrentTopics.First(), Lang.SetRainbowBrightness))
+            using (var u = UndoManager.BeginGroup(SelectedTopicNodes.First(), Lang.SetRainbowBrightness))
             {
-                foreach (TopicNode t in CurrentTopics)
+                foreach (TopicNode t in SelectedTopicNodes)
                 {
                     if (!t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                         IsEqualToAny(ColoringMode.ByRainbowPath))
@@ -391,17 +418,17 @@ namespace MineTro.Gui
 
         private void CanExecuteRainbowBrightness(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = CurrentTopics.Any(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
+            e.CanExecute = SelectedTopicNodes.Any(t => t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                     IsEqualToAny(ColoringMode.ByRainbowPath));
 
 
             if (e.CanExecute)
             {
                 float doubleNumber =
-                    (float)CurrentTopics.First().View.TopicNodeStyle.ColoringModeStyle.RainbowBrightness;
+                    (float)SelectedTopicNodes.First().View.TopicNodeStyle.ColoringModeStyle.RainbowBrightness;
 
                 bool isSettingValid = true;
-                foreach (TopicNode t in CurrentTopics)
+                foreach (TopicNode t in SelectedTopicNodes)
                 {
                     if (!t.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.
                         IsEqualToAny(ColoringMode.ByRainbowPath) ||
@@ -413,12 +440,12 @@ namespace MineTro.Gui
                     }
                 }
 
-                e.SetValue(isSettingValid ? doubleNumber * 100 : 0);
+                CommandTool.SetValue(e, isSettingValid ? doubleNumber * 100 : 0);
             }
             else
                 return;
 
-            e.SetUndoSource(CurrentTopics.FirstOrDefault().UndoManager);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.FirstOrDefault().UndoManager);
         }
     }
 }

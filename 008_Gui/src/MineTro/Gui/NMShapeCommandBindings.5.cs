@@ -16,21 +16,21 @@ namespace MineTro.Gui
       if (!(param is NMColor[]))
         return;
 
-      using (var group = UndoManager.BeginGroup(MainTopicNodes.First(), ResourceStrings.GetDecodedString(25271)))
+      using (var group = UndoManager.BeginGroup(SelectedTopicNodes.First(), ResourceStrings.GetDecodedString(25271)))
       {
-        foreach (TopicNode node in MainTopicNodes)
+        foreach (TopicNode node in SelectedTopicNodes)
           node.View.TopicNodeStyle.ColoringModeStyle.ColorArray = param as NMColor[];
       }
     }
 
     void UpdateColorArrayCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-      if (!IsCommandActive)
+      if (!HasCurrentTopics)
       {
         e.CanExecute = false;
         return;
       }
-      foreach (var node in MainTopicNodes)
+      foreach (var node in SelectedTopicNodes)
       { 
         if (node.View.TopicNodeStyle.ColoringModeStyle.ColoringMode == ColoringMode.SingleColoring)
         {
@@ -40,15 +40,15 @@ namespace MineTro.Gui
         }
       }
 
-      CommandTool.SetUndoSource(e, MainTopicNodes.First().UndoManager);
+      CommandTool.SetUndoSource(e, SelectedTopicNodes.First().UndoManager);
     }
 
     private void SetCheckboxVisibility(object sender, ExecutedRoutedEventArgs e)
     {
       bool isChecked = !HasCheckboxNodes();
-      using (var group = UndoManager.BeginGroup(MainTopicNodes.First()))
+      using (var group = UndoManager.BeginGroup(SelectedTopicNodes.First()))
       {
-        foreach (TopicNode item in MainTopicNodes)
+        foreach (TopicNode item in SelectedTopicNodes)
         {
           if (item.IsBoundary || item.IsShape)
             continue;
@@ -61,7 +61,7 @@ namespace MineTro.Gui
 
     private void UpdateCheckboxCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = !MainTopicNodes.IsEmpty() && MainTopicNodes.Where(x => x.IsShape == false).Count() > 0;
+      e.CanExecute = !SelectedTopicNodes.IsEmpty() && SelectedTopicNodes.Where(x => x.IsShape == false).Count() > 0;
       CommandTool.SetIsChecked(e, HasCheckboxNodes());
     }
 
@@ -69,7 +69,7 @@ namespace MineTro.Gui
     {
       bool result = false;
 
-      foreach (var item in MainTopicNodes)
+      foreach (var item in SelectedTopicNodes)
         if (!item.IsBoundary && !item.IsShape && !item.IsLinkLine)
           if (item.Topic.ShowCheckbox == true && item.Topic.ShowCheckbox == true)
             result = true;
@@ -79,9 +79,9 @@ namespace MineTro.Gui
 
     void ToggleCheckedState(object sender, ExecutedRoutedEventArgs e)
     {
-      using (var group = UndoManager.BeginGroup(MainTopicNodes.First()))
+      using (var group = UndoManager.BeginGroup(SelectedTopicNodes.First()))
       {
-        foreach (TopicNode node in MainTopicNodes)
+        foreach (TopicNode node in SelectedTopicNodes)
         {
           if (!node.IsBoundary && !node.IsShape)
           {
@@ -97,29 +97,29 @@ namespace MineTro.Gui
     {
       switch (state)
       {
-        case ThreeState.Undetermined:
-          return ThreeState.Cleared;
-        case ThreeState.Cleared:
+        case ThreeState.Indeterminate:
+          return ThreeState.Unchecked;
+        case ThreeState.Unchecked:
           return ThreeState.Checked;
         default:
           break;
       }
 
-      return ThreeState.Undetermined;
+      return ThreeState.Indeterminate;
     }
 
     private void UpdateToggleCheckedCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = !MainTopicNodes.IsEmpty() && MainTopicNodes.Where(x => x.IsShape == false).Count() > 0;
+      e.CanExecute = !SelectedTopicNodes.IsEmpty() && SelectedTopicNodes.Where(x => x.IsShape == false).Count() > 0;
     }
 
     void SetCheckedStateFromParameter(object sender, ExecutedRoutedEventArgs e)
     {
       ThreeState param =
         (ThreeState)Enum.Parse(typeof(ThreeState), e.Parameter.ToString());
-      using (var group = UndoManager.BeginGroup(MainTopicNodes.First()))
+      using (var group = UndoManager.BeginGroup(SelectedTopicNodes.First()))
       {
-        foreach (TopicNode node in MainTopicNodes)
+        foreach (TopicNode node in SelectedTopicNodes)
         {
           if (!node.IsBoundary && !node.IsShape)
           {
@@ -133,10 +133,10 @@ namespace MineTro.Gui
 
     void UpdateCheckedStateCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = !MainTopicNodes.IsEmpty() && MainTopicNodes.Where(x => x.IsShape == false).Count() > 0;
+      e.CanExecute = !SelectedTopicNodes.IsEmpty() && SelectedTopicNodes.Where(x => x.IsShape == false).Count() > 0;
       ThreeState sp = (ThreeState)Enum.Parse(typeof(ThreeState),
         CommandTool.GetParameter(e).ToString());
-      bool result = MainTopicNodes.Where(x => x.Topic.CheckedState == sp).Count() == MainTopicNodes.Where(x => x.IsShape == false).Count();
+      bool result = SelectedTopicNodes.Where(x => x.Topic.CheckedState == sp).Count() == SelectedTopicNodes.Where(x => x.IsShape == false).Count();
       CommandTool.SetIsChecked(
         e,
         result);
@@ -145,9 +145,9 @@ namespace MineTro.Gui
     private void SetAutomaticCheck(object sender, ExecutedRoutedEventArgs e)
     {
       bool isEnabled = !HasAutomaticCheckNodes();
-      using (var group = UndoManager.BeginGroup(MainTopicNodes.First()))
+      using (var group = UndoManager.BeginGroup(SelectedTopicNodes.First()))
       {
-        foreach (TopicNode node in MainTopicNodes)
+        foreach (TopicNode node in SelectedTopicNodes)
         {
           if (!node.IsBoundary && !node.IsShape)
           {
@@ -161,7 +161,7 @@ namespace MineTro.Gui
 
     void UpdateAutomaticCheckCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = !MainTopicNodes.IsEmpty() && MainTopicNodes.Where(x => x.IsShape == false).Count() > 0;
+      e.CanExecute = !SelectedTopicNodes.IsEmpty() && SelectedTopicNodes.Where(x => x.IsShape == false).Count() > 0;
       CommandTool.SetIsChecked(e, HasAutomaticCheckNodes());
     }
 
@@ -169,7 +169,7 @@ namespace MineTro.Gui
     {
       bool result = false;
 
-      foreach (var item in MainTopicNodes)
+      foreach (var item in SelectedTopicNodes)
         if (!item.IsBoundary && !item.IsShape && !item.IsLinkLine)
           if (item.Topic.ShowCheckbox == true && item.Topic.IsAutomaticCheck)
             result = true;
@@ -180,9 +180,9 @@ namespace MineTro.Gui
     void SetChildrenOutlineNumbering(object sender, ExecutedRoutedEventArgs e)
     {
       bool isEnabled = !HasChildrenOutlineNumberingNodes();
-      using (var group = UndoManager.BeginGroup(MainTopicNodes.First()))
+      using (var group = UndoManager.BeginGroup(SelectedTopicNodes.First()))
       {
-        foreach (TopicNode node in MainTopicNodes)
+        foreach (TopicNode node in SelectedTopicNodes)
         {
           if (!node.IsBoundary && !node.IsShape)
           {
@@ -194,21 +194,21 @@ namespace MineTro.Gui
 
     void UpdateChildrenOutlineNumberingCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = !MainTopicNodes.IsEmpty() && MainTopicNodes.Where(x => x.IsShape == false).Count() > 0;
+      e.CanExecute = !SelectedTopicNodes.IsEmpty() && SelectedTopicNodes.Where(x => x.IsShape == false).Count() > 0;
       CommandTool.SetIsChecked(e, HasChildrenOutlineNumberingNodes());
     }
 
     private bool HasChildrenOutlineNumberingNodes()
     {
-      return MainTopicNodes.Where(x => x.View.TopicNodeStyle.ChildrenOutlineNumberingStyle.IsChildrenOutlineNumbering == true).Count() > 0;
+      return SelectedTopicNodes.Where(x => x.View.TopicNodeStyle.ChildrenOutlineNumberingStyle.IsChildrenOutlineNumbering == true).Count() > 0;
     }
 
     void SetOutlineDepth(object sender, ExecutedRoutedEventArgs e)
     {
       bool isEnabled = !HasChildrenOutlineNumberingNodes();
-      using (var group = UndoManager.BeginGroup(MainTopicNodes.First()))
+      using (var group = UndoManager.BeginGroup(SelectedTopicNodes.First()))
       {
-        foreach (TopicNode node in MainTopicNodes)
+        foreach (TopicNode node in SelectedTopicNodes)
         {
           if (!node.IsBoundary && !node.IsShape)
           {
@@ -224,7 +224,7 @@ namespace MineTro.Gui
 
     void UpdateOutlineDepthCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = !MainTopicNodes.IsEmpty() && MainTopicNodes.Where(x => x.IsShape == false).Count() > 0;
+      e.CanExecute = !SelectedTopicNodes.IsEmpty() && SelectedTopicNodes.Where(x => x.IsShape == false).Count() > 0;
       int depth;
       if (!(e.Parameter is string))
         depth = Int32.Parse(((CommandCanExecuteParameter)e.Parameter).Parameter.ToString());
@@ -237,7 +237,7 @@ namespace MineTro.Gui
       }
       else
       {
-        var shapes = MainTopicNodes.Where(x => x.IsShape == false);
+        var shapes = SelectedTopicNodes.Where(x => x.IsShape == false);
         var result = shapes.Where(x => x.View.TopicNodeStyle.ChildrenOutlineNumberingStyle.Depth == depth);
 
         CommandTool.SetIsChecked(
@@ -248,9 +248,9 @@ namespace MineTro.Gui
 
     void RemoveChildrenNumbering(object sender, ExecutedRoutedEventArgs e)
     {
-      using (var group = UndoManager.BeginGroup(MainTopicNodes.First()))
+      using (var group = UndoManager.BeginGroup(SelectedTopicNodes.First()))
       {
-        foreach (TopicNode node in MainTopicNodes)
+        foreach (TopicNode node in SelectedTopicNodes)
         {
           if (!node.IsBoundary && !node.IsShape)
           {
@@ -263,19 +263,19 @@ namespace MineTro.Gui
     void UpdateRemoveChildrenCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
       var parents =
-        from i in MainTopicNodes
+        from i in SelectedTopicNodes
         where i.View.TopicNodeStyle.ChildrenOutlineNumberingStyle.IsChildrenOutlineNumbering
         select i;
 
-      e.CanExecute = !MainTopicNodes.IsEmpty() && parents.Count() > 0;
+      e.CanExecute = !SelectedTopicNodes.IsEmpty() && parents.Count() > 0;
     }
 
     void SetResetChildrenNumbering(object sender, ExecutedRoutedEventArgs e)
     {
       bool isEnabled = !HasResetChildrenNodes();
-      using (var group = UndoManager.BeginGroup(MainTopicNodes.First()))
+      using (var group = UndoManager.BeginGroup(SelectedTopicNodes.First()))
       {
-        foreach (TopicNode node in MainTopicNodes.Where(x => x.IsShape == false))
+        foreach (TopicNode node in SelectedTopicNodes.Where(x => x.IsShape == false))
         {
           node.View.TopicNodeStyle.ChildrenOutlineNumberingStyle.ResetChildrenNumbering = isEnabled;
         }
@@ -284,7 +284,7 @@ namespace MineTro.Gui
 
     void UpdateResetChildrenCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-      var anyShape = MainTopicNodes.Where(x => x.IsShape == false);
+      var anyShape = SelectedTopicNodes.Where(x => x.IsShape == false);
       if (anyShape.Count() > 0)
         e.CanExecute = true;
       else
@@ -294,7 +294,7 @@ namespace MineTro.Gui
 
     private bool HasResetChildrenNodes()
     {
-      var node = MainTopicNodes.Where(x => x.IsShape == false);
+      var node = SelectedTopicNodes.Where(x => x.IsShape == false);
       return
         node.Where(
           x => x.View.TopicNodeStyle.ChildrenOutlineNumberingStyle.ResetChildrenNumbering == true).Count() > 0;
@@ -303,15 +303,15 @@ namespace MineTro.Gui
     void SetStartTerminatorType(object sender, ExecutedRoutedEventArgs e)
     {
       var provider = e.Parameter as ILineTerminatorProvider;
-      using (var group = UndoManager.BeginGroup(Caller))
-        foreach (var linkLine in LinkLineNodes)
+      using (var group = UndoManager.BeginGroup(Document))
+        foreach (var linkLine in SelectedLinkLines)
           linkLine.LinkLineData.StartTerminator.Type = provider.TerminatorName;
     }
 
     void UpdateStartTerminatorCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
       TopicNode link =
-        LinkLineNodes.FirstOrDefault();
+        SelectedLinkLines.FirstOrDefault();
 
       if (link == null)
       {
@@ -327,15 +327,15 @@ namespace MineTro.Gui
     void SetEndTerminatorType(object sender, ExecutedRoutedEventArgs e)
     {
       var provider = e.Parameter as ILineTerminatorProvider;
-      using (var group = UndoManager.BeginGroup(Caller))
-        foreach (var linkLine in LinkLineNodes)
+      using (var group = UndoManager.BeginGroup(Document))
+        foreach (var linkLine in SelectedLinkLines)
           linkLine.LinkLineData.EndTerminator.Type = provider.TerminatorName;
     }
 
     void UpdateEndTerminatorCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
       TopicNode link =
-        LinkLineNodes.FirstOrDefault();
+        SelectedLinkLines.FirstOrDefault();
 
       if (link == null)
       {
@@ -352,15 +352,15 @@ namespace MineTro.Gui
     void SetStartTerminatorScale(object sender, ExecutedRoutedEventArgs e)
     {
       var size = Convert.ToDouble(e.Parameter);
-      using (var group = UndoManager.BeginGroup(Caller))
-        foreach (var linkLine in LinkLineNodes)
+      using (var group = UndoManager.BeginGroup(Document))
+        foreach (var linkLine in SelectedLinkLines)
           linkLine.LinkLineData.StartTerminator.Scale = size / 100;
     }
 
     void UpdateStartTerminatorScaleCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
       TopicNode link =
-        LinkLineNodes.FirstOrDefault();
+        SelectedLinkLines.FirstOrDefault();
 
       if (link == null)
       {
@@ -376,15 +376,15 @@ namespace MineTro.Gui
     void SetEndTerminatorScale(object sender, ExecutedRoutedEventArgs e)
     {
       var size = Convert.ToDouble(e.Parameter);
-      using (var group = UndoManager.BeginGroup(Caller))
-        foreach (var linkLine in LinkLineNodes)
+      using (var group = UndoManager.BeginGroup(Document))
+        foreach (var linkLine in SelectedLinkLines)
           linkLine.LinkLineData.EndTerminator.Scale = size / 100;
     }
 
     void UpdateEndTerminatorScaleCanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
       TopicNode link =
-        LinkLineNodes.FirstOrDefault();
+        SelectedLinkLines.FirstOrDefault();
 
       if (link == null)
       {
@@ -401,8 +401,8 @@ namespace MineTro.Gui
     {
       var size = Convert.ToDouble(e.Parameter);
       var swap = "";
-      using (var group = UndoManager.BeginGroup(Caller))
-        foreach (var linkLine in LinkLineNodes)
+      using (var group = UndoManager.BeginGroup(Document))
+        foreach (var linkLine in SelectedLinkLines)
         {
           swap = linkLine.LinkLineData.EndTerminator.Type;
           linkLine.LinkLineData.EndTerminator.Type = linkLine.LinkLineData.StartTerminator.Type;

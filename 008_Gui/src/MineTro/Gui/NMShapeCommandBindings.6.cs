@@ -64,10 +64,10 @@ namespace MineTro.Gui
         if (parameter is MineTro.Data.IApplicationStyle)
         {
           var style = parameter as MineTro.Data.IApplicationStyle;
-          var context = SelectedTopics.FirstOrDefault<MineTro.Data.TopicNode>();
+          var context = SelectedTopicNodes.FirstOrDefault<MineTro.Data.TopicNode>();
           using(UndoManager.BeginGroup(context, global::ResourceStrings.GetDecodedString(25249).FormatWith(new object[] { style.Name })))
           {
-            foreach (var node in SelectedTopics)
+            foreach (var node in SelectedTopicNodes)
             {
               if (style.CanApply(node))
               {
@@ -86,11 +86,11 @@ namespace MineTro.Gui
       if (parameter is MineTro.Data.IApplicationStyle)
       {
         var style = parameter as MineTro.Data.IApplicationStyle;
-        args.CanExecute = SelectedTopics.Any<MineTro.Data.TopicNode>(new System.Func<MineTro.Data.TopicNode,bool>(input => style.CanApply(input)));
+        args.CanExecute = SelectedTopicNodes.Any<MineTro.Data.TopicNode>(new System.Func<MineTro.Data.TopicNode,bool>(input => style.CanApply(input)));
       }
       else
       {
-        CommandTool.SetUndoSource(args, SelectedTopics.FirstOrDefault<MineTro.Data.TopicNode>());
+        CommandTool.SetUndoSource(args, SelectedTopicNodes.FirstOrDefault<MineTro.Data.TopicNode>());
       }
     }
 
@@ -110,7 +110,7 @@ namespace MineTro.Gui
             }
             else
             {
-              foreach (var node in SelectedTopics)
+              foreach (var node in SelectedTopicNodes)
               {
                 node.View.TopicNodeStyle.ResetEnclosedStyle(style);
               }
@@ -124,7 +124,7 @@ namespace MineTro.Gui
     {
       args.CanExecute = false;
       var parameter = CommandTool.GetParameter(args) as string;
-      if (SelectedTopics.IsEmpty<MineTro.Data.TopicNode>())
+      if (SelectedTopicNodes.IsEmpty<MineTro.Data.TopicNode>())
       {
         if (parameter != null && parameter.StartsWith(global::ResourceStrings.GetDecodedString(25293)))
         {
@@ -148,7 +148,7 @@ namespace MineTro.Gui
       }
       using(var undo = UndoManager.BeginGroup(this.Document))
       {
-        foreach (var node in SelectedTopics)
+        foreach (var node in SelectedTopicNodes)
         {
           node.View.TopicNodeStyle.ResetVisualStyles();
         }
@@ -159,7 +159,7 @@ namespace MineTro.Gui
     {
       args.CanExecute = false;
       var parameter = CommandTool.GetParameter(args) as string;
-      if (SelectedTopics.IsEmpty<MineTro.Data.TopicNode>())
+      if (SelectedTopicNodes.IsEmpty<MineTro.Data.TopicNode>())
       {
         if (parameter != null && parameter.StartsWith(global::ResourceStrings.GetDecodedString(25293)))
         {
@@ -225,17 +225,17 @@ namespace MineTro.Gui
 
     private static bool IsInShapeTypeGroupA(MineTro.Data.TopicNode node)
     {
-      return node.View.TopicNodeStyle.ShapeStyle.ShapeType.IsEqualToAny<ShapeType>(ShapeType.Ellipse, ShapeType.Diamond);
+      return node.View.TopicNodeStyle.ShapeStyle.ShapeType.IsEqualToAny<ShapeType>(ShapeType.RoundedRectangle, ShapeType.ChamferedRectangle);
     }
 
     private static bool IsRectangleOrSpecialBoundary(MineTro.Data.TopicNode node)
     {
-      return (node.View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.Path) || node.View.TopicNodeStyle.ShapeStyle.BoundaryShapeStyle.BoundaryType == BoundaryType.Path;
+      return (node.View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.ShapeType == ShapeType.Cloud) || node.View.TopicNodeStyle.ShapeStyle.BoundaryShapeStyle.BoundaryType == BoundaryType.Path;
     }
 
     private static bool IsNonBoundaryShapeFour(MineTro.Data.TopicNode node)
     {
-      return !node.IsBoundary && node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Path;
+      return !node.IsBoundary && node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Cloud;
     }
 
     private static bool IsBoundaryTypeSix(MineTro.Data.TopicNode node)
@@ -250,12 +250,12 @@ namespace MineTro.Gui
 
     private static bool IsShapeTypeTwelve(MineTro.Data.TopicNode node)
     {
-      return node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.TextBox;
+      return node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Rectangle;
     }
 
     private static bool IsShapeTypeTwelveAlt(MineTro.Data.TopicNode node)
     {
-      return node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.TextBox;
+      return node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Rectangle;
     }
 
     private static bool IsShapeTypeTwo(MineTro.Data.TopicNode node)

@@ -3,13 +3,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using System.Windows.Input;
 using MineTro.Common;
 using MineTro.Controller;
 using MineTro.Data;
 using MineTro.Data.Styles;
+using MineTro.Extensibility;
 using MineTro.Utils;
 using MineTro.Wpf;
+using CornerStyle = MineTro.Data.Styles.CornerStyle;
 using LMS = MineTro.Data.Styles.LayoutModeStyle;
 
 #endregion
@@ -19,6 +22,33 @@ namespace MineTro.Gui {
     ///     Class definitions for the commands offered by the application
     /// </summary>
     public partial class NMShapeCommandBindings {
+        /// <summary> The selection provider </summary>
+        private readonly ISelectionService selectionProvider;
+
+        private NMShapeCommandBindings(ISelectionService selectionProvider) {
+            this.selectionProvider = selectionProvider;
+        }
+
+        public static void AddCommandBindings(UIElement target, ISelectionService selectionProvider, bool isThemeEditor) {
+            new NMShapeCommandBindings(selectionProvider).RegisterCommandBindings(target);
+        }
+
+        private IEnumerable<TopicNode> SelectedTopicNodes {
+            get { return selectionProvider.SelectedTopicNodes.Cast<TopicNode>(); }
+        }
+
+        private IEnumerable<TopicNode> SelectedLinkLines {
+            get { return SelectedTopicNodes.Where(n => n.IsLinkLine); }
+        }
+
+        private bool HasCurrentTopics {
+            get { return SelectedTopicNodes.Any(); }
+        }
+
+        private Map Document {
+            get { return selectionProvider.SelectedMaps.FirstOrDefault() as Map; }
+        }
+
         #region Event Handling
 
         private void ScaleCanExecute(
@@ -33,9 +63,9 @@ namespace MineTro.Gui {
         }
 
         private void ApplyScale(double value, bool shift = false) {
-            using (UndoManagerGroup mgrGroup = UndoManager.BeginGroup(_document)) {
-                if (!shift && _hasTopicNodeSelection) {
-                    foreach (TopicNode topicNode in _selectedTopicNodes.Where(FillHasTexture)) {
+            using (UndoManagerGroup mgrGroup = UndoManager.BeginGroup(Document)) {
+                if (!shift && HasCurrentTopics) {
+                    foreach (TopicNode topicNode in SelectedTopicNodes.Where(FillHasTexture)) {
                         TextureImage textureImage =
                             topicNode.View.TopicNodeStyle.FillStyle.TextureImage.Clone();
                         textureImage.Scale = value;
@@ -44,28 +74,28 @@ namespace MineTro.Gui {
                 }
                 else {
                     TextureImage textureImage =
-                        _document.BackgroundStyle.TextureImage.Clone();
+                        Document.BackgroundStyle.TextureImage.Clone();
                     textureImage.Scale = value;
-                    _document.BackgroundStyle.TextureImage = textureImage;
+                    Document.BackgroundStyle.TextureImage = textureImage;
                 }
             }
         }
 
         private void UpdateScaleState(CanExecuteRoutedEventArgs e, bool shift = false) {
-            if (!shift && _hasTopicNodeSelection) {
-                TopicNode tn = _selectedTopicNodes.FirstOrDefault(FillHasTextureImage);
+            if (!shift && HasCurrentTopics) {
+                TopicNode tn = SelectedTopicNodes.FirstOrDefault(FillHasTextureImage);
                 e.CanExecute = tn != null;
                 if (tn != null)
                     CommandTool.SetValue(e, tn.View.TopicNodeStyle.FillStyle.TextureImage.Scale*100);
             }
             else {
-                if (_document != null && _document.BackgroundStyle.HasTextureImage) {
+                if (Document != null && Document.BackgroundStyle.HasTextureImage) {
                     e.CanExecute = true;
-                    CommandTool.SetValue(e, _document.BackgroundStyle.TextureImage.Scale*100);
+                    CommandTool.SetValue(e, Document.BackgroundStyle.TextureImage.Scale*100);
                 }
             }
             if (e.CanExecute) {
-                CommandTool.SetUndoSource(e, _document);
+                CommandTool.SetUndoSource(e, Document);
             }
         }
 
@@ -92,8 +122,8 @@ namespace MineTro.Gui {
         }
 
         private void UpdateOpacityState(CanExecuteRoutedEventArgs e, bool shift = false) {
-            if (!shift && _hasTopicNodeSelection) {
-                TopicNode tn = _selectedTopicNodes.FirstOrDefault(FillTextureOnlyFilter);
+            if (!shift && HasCurrentTopics) {
+                TopicNode tn = SelectedTopicNodes.FirstOrDefault(FillTextureOnlyFilter);
                 e.CanExecute = tn != null;
                 if (tn != null) {
                     CommandTool.SetValue(
@@ -102,22 +132,22 @@ namespace MineTro.Gui {
                 }
             }
             else {
-                if (_document != null && _document.BackgroundStyle.HasTextureImage) {
+                if (Document != null && Document.BackgroundStyle.HasTextureImage) {
                     e.CanExecute = true;
                     CommandTool.SetValue(
                         e,
-                        _document.BackgroundStyle.TextureImage.Opacity*100);
+                        Document.BackgroundStyle.TextureImage.Opacity*100);
                 }
             }
             if (e.CanExecute) {
-                CommandTool.SetUndoSource(e, _document);
+                CommandTool.SetUndoSource(e, Document);
             }
         }
 
         private void ApplyOpacity(double value, bool shift = false) {
-            using (UndoManagerGroup mgrGroup = UndoManager.BeginGroup(_document)) {
-                if (!shift && _hasTopicNodeSelection) {
-                    foreach (TopicNode topicNode in _selectedTopicNodes.Where(FillTextureCheck)) {
+            using (UndoManagerGroup mgrGroup = UndoManager.BeginGroup(Document)) {
+                if (!shift && HasCurrentTopics) {
+                    foreach (TopicNode topicNode in SelectedTopicNodes.Where(FillTextureCheck)) {
                         TextureImage textureImage =
                             topicNode.View.TopicNodeStyle.FillStyle.TextureImage.Clone();
                         textureImage.Opacity = value;
@@ -126,122 +156,122 @@ namespace MineTro.Gui {
                 }
                 else {
                     TextureImage textureImage =
-                        _document.BackgroundStyle.TextureImage.Clone();
+                        Document.BackgroundStyle.TextureImage.Clone();
                     textureImage.Opacity = value;
-                    _document.BackgroundStyle.TextureImage = textureImage;
+                    Document.BackgroundStyle.TextureImage = textureImage;
                 }
             }
         }
 
         private void RemoveCustomLayoutLocations(
             object sender, ExecutedRoutedEventArgs e) {
-            foreach (TopicNode topicNode in _selectedTopicNodes
+            foreach (TopicNode topicNode in SelectedTopicNodes
                 .Where(IsMovedOrOffset))
                 topicNode.RemoveCustomLayoutLocation();
         }
 
         private void CheckAnyTopic(
             object sender, CanExecuteRoutedEventArgs e) {
-            e.CanExecute = _selectedTopicNodes.Any(IsMovedOrOffsetCheck);
+            e.CanExecute = SelectedTopicNodes.Any(IsMovedOrOffsetCheck);
         }
 
         private void SetLayoutMode(
             object sender, ExecutedRoutedEventArgs e) {
             var mode = e.Parameter.ToValue<LayoutMode>();
-            _selectedTopicNodes.ForEach(t => LMS.Instance.SetLayoutMode(t, mode));
+            SelectedTopicNodes.ForEach(t => LMS.Instance.SetLayoutMode(t, mode));
         }
 
         private void LayoutModeCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
             Object parameter = CommandTool.GetParameter(e);
             e.CanExecute = parameter != null 
-                && !_selectedTopicNodes.IsEmpty();
+                && !SelectedTopicNodes.IsEmpty();
             if (!e.CanExecute)
                 return;
-            CommandTool.SetUndoSource(e, _selectedTopicNodes.First().UndoManager);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.First().UndoManager);
             CommandTool.SetValue(e,
-                _selectedTopicNodes.First().View.TopicNodeStyle.LayoutStyle.LayoutMode);
+                SelectedTopicNodes.First().View.TopicNodeStyle.LayoutStyle.LayoutMode);
         }
 
         private void SetLayoutDistance(
             object sender, ExecutedRoutedEventArgs e) {
             var value = (double) CommandTool.GetParameter(e);
-            using (UndoManagerGroup mgrGroup = UndoManager.BeginGroup(_document)) {
-                _selectedTopicNodes.Where(HasChildNodes)
-                    .ForEach(t => t.View.TopicNodeStyle.LayoutStyle.RadialTreeLayoutAngle = value);
+            using (UndoManagerGroup mgrGroup = UndoManager.BeginGroup(Document)) {
+                SelectedTopicNodes.Where(HasChildNodes)
+                    .ForEach(t => t.View.TopicNodeStyle.LayoutStyle.LayoutAngle = value);
             }
         }
 
         private void LayoutAngleCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
             var value = (double) CommandTool.GetParameter(e);
-            e.CanExecute = _selectedTopicNodes.Any(HasChildNodesCheck);
+            e.CanExecute = SelectedTopicNodes.Any(HasChildNodesCheck);
             if (!e.CanExecute)
                 return;
-            CommandTool.SetUndoSource(e, _selectedTopicNodes.First().UndoManager);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.First().UndoManager);
             CommandTool.SetValue(e,
-                _selectedTopicNodes.First().View.CalculatedLayoutAngle);
+                SelectedTopicNodes.First().View.CalculatedLayoutAngle);
         }
 
         private void SetChildrenOffset(
             object sender, ExecutedRoutedEventArgs e) {
             var value = (double) CommandTool.GetParameter(e);
-            _selectedTopicNodes.ForEach(t => t.View.TopicNodeStyle.LayoutStyle.RepelDistance = value);
+            SelectedTopicNodes.ForEach(t => t.View.TopicNodeStyle.LayoutStyle.RepelDistance = value);
         }
 
         private void RepelDistanceCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
             var value = (double) CommandTool.GetParameter(e);
-            e.CanExecute = !_selectedTopicNodes.IsEmpty();
+            e.CanExecute = !SelectedTopicNodes.IsEmpty();
             if (!e.CanExecute)
                 return;
-            CommandTool.SetUndoSource(e, _selectedTopicNodes.First().UndoManager);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.First().UndoManager);
             CommandTool.SetValue(e,
-                _selectedTopicNodes.First().View.TopicNodeStyle.LayoutStyle.RepelDistance);
+                SelectedTopicNodes.First().View.TopicNodeStyle.LayoutStyle.RepelDistance);
         }
 
         private void SetRepelDistance(
             object sender, ExecutedRoutedEventArgs e) {
             var value = (double) CommandTool.GetParameter(e);
-            _selectedTopicNodes.ForEach(t => t.View.TopicNodeStyle.LayoutStyle.ChildrenOffset = value);
+            SelectedTopicNodes.ForEach(t => t.View.TopicNodeStyle.LayoutStyle.ChildrenOffset = value);
         }
 
         private void ChildrenOffsetCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
             var value = (double) CommandTool.GetParameter(e);
-            e.CanExecute = !_selectedTopicNodes.IsEmpty();
+            e.CanExecute = !SelectedTopicNodes.IsEmpty();
             if (!e.CanExecute)
                 return;
-            CommandTool.SetUndoSource(e, _selectedTopicNodes.First().UndoManager);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.First().UndoManager);
             CommandTool.SetValue(e,
-                _selectedTopicNodes.First().View.TopicNodeStyle.LayoutStyle.ChildrenOffset);
+                SelectedTopicNodes.First().View.TopicNodeStyle.LayoutStyle.ChildrenOffset);
         }
 
         private void SetCornerAmount(
             object sender, ExecutedRoutedEventArgs e) {
             var value = (double) CommandTool.GetParameter(e);
             using (UndoManagerGroup mgrGroup =
-                UndoManager.BeginGroup(_selectedTopicNodes.First())) {
-                foreach (TopicNode topicNode in _selectedTopicNodes)
+                UndoManager.BeginGroup(SelectedTopicNodes.First())) {
+                foreach (TopicNode topicNode in SelectedTopicNodes)
                     topicNode.View.TopicNodeStyle.ShapeStyle.CornerAmount = value;
             }
         }
 
         private void CornerAmountCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
-            e.CanExecute = !_selectedTopicNodes.IsEmpty() && _selectedTopicNodes.Any(IsInShapeTypeGroupA);
+            e.CanExecute = !SelectedTopicNodes.IsEmpty() && SelectedTopicNodes.Any(IsInShapeTypeGroupA);
             if (!e.CanExecute)
                 return;
-            CommandTool.SetValue(e, _selectedTopicNodes.First().View.TopicNodeStyle.ShapeStyle.CornerAmount);
-            CommandTool.SetUndoSource(e, _selectedTopicNodes.First().UndoManager);
+            CommandTool.SetValue(e, SelectedTopicNodes.First().View.TopicNodeStyle.ShapeStyle.CornerAmount);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.First().UndoManager);
         }
 
         private void SetCloudSeedIndex(
             object sender, ExecutedRoutedEventArgs e) {
             var value = (int) (double) CommandTool.GetParameter(e);
             using (UndoManagerGroup mgrGroup =
-                UndoManager.BeginGroup(_selectedTopicNodes.First())) {
-                foreach (TopicNode topicNode in _selectedTopicNodes.Where(
+                UndoManager.BeginGroup(SelectedTopicNodes.First())) {
+                foreach (TopicNode topicNode in SelectedTopicNodes.Where(
                     IsRectangleOrSpecialBoundary))
                     topicNode.View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.CloudSeedIndex = value;
             }
@@ -249,17 +279,17 @@ namespace MineTro.Gui {
 
         private void CloudSeedIndexCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
-            e.CanExecute = !_selectedTopicNodes.IsEmpty() && _selectedTopicNodes.Any(IsNonBoundaryShapeFour);
+            e.CanExecute = !SelectedTopicNodes.IsEmpty() && SelectedTopicNodes.Any(IsNonBoundaryShapeFour);
             if (!e.CanExecute)
                 return;
             CommandTool.SetValue(e,
-                _selectedTopicNodes.First().View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.CloudSeedIndex);
-            CommandTool.SetUndoSource(e, _selectedTopicNodes.First().UndoManager);
+                SelectedTopicNodes.First().View.TopicNodeStyle.ShapeStyle.TopicShapeStyle.CloudSeedIndex);
+            CommandTool.SetUndoSource(e, SelectedTopicNodes.First().UndoManager);
         }
 
         private void SetBoundaryCloudSeedIndex(
             object sender, ExecutedRoutedEventArgs e) {
-            IEnumerable<TopicNode> boundaryTopics = _selectedTopics.Where(IsBoundaryTypeSix);
+            IEnumerable<TopicNode> boundaryTopics = SelectedTopicNodes.Where(IsBoundaryTypeSix);
             var value = (int) (double) CommandTool.GetParameter(e);
             using (UndoManagerGroup mgrGroup =
                 UndoManager.BeginGroup(boundaryTopics.First())) {
@@ -270,7 +300,7 @@ namespace MineTro.Gui {
 
         private void BoundaryCloudSeedIndexCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
-            IEnumerable<TopicNode> boundaryTopics = _selectedTopics.Where(IsBoundaryTypeSixAlt);
+            IEnumerable<TopicNode> boundaryTopics = SelectedTopicNodes.Where(IsBoundaryTypeSixAlt);
             e.CanExecute = !boundaryTopics.IsEmpty();
             if (!e.CanExecute)
                 return;
@@ -280,7 +310,7 @@ namespace MineTro.Gui {
 
         private void SetCornerStyles(
             object sender, ExecutedRoutedEventArgs e) {
-            IEnumerable<TopicNode> topics = _selectedTopicNodes.Where(IsShapeTypeTwelve);
+            IEnumerable<TopicNode> topics = SelectedTopicNodes.Where(IsShapeTypeTwelve);
             var corners = (CornerStyle[]) CommandTool.GetParameter(e);
             using (UndoManagerGroup mgrGroup =
                 UndoManager.BeginGroup(topics.First())) {
@@ -291,7 +321,7 @@ namespace MineTro.Gui {
 
         private void CornerStylesCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
-            IEnumerable<TopicNode> topics = _selectedTopicNodes.Where(IsShapeTypeTwelveAlt);
+            IEnumerable<TopicNode> topics = SelectedTopicNodes.Where(IsShapeTypeTwelveAlt);
             e.CanExecute = !topics.IsEmpty();
             if (!e.CanExecute)
                 return;
@@ -301,7 +331,7 @@ namespace MineTro.Gui {
         }
 
         private void ResetFlexibleLine(object sender, ExecutedRoutedEventArgs e) {
-            IEnumerable<TopicNode> topics = _selectedTopicNodes.Where(IsShapeTypeTwo);
+            IEnumerable<TopicNode> topics = SelectedTopicNodes.Where(IsShapeTypeTwo);
             using (UndoManagerGroup mgrGroup =
                 UndoManager.BeginGroup(topics.First())) {
                 foreach (TopicNode topic in topics) {
@@ -314,7 +344,7 @@ namespace MineTro.Gui {
         }
 
         private void FlexibleLineCanExecute(object sender, CanExecuteRoutedEventArgs e) {
-            IEnumerable<TopicNode> topics = _selectedTopicNodes.Where(IsShapeTypeTwoAlt);
+            IEnumerable<TopicNode> topics = SelectedTopicNodes.Where(IsShapeTypeTwoAlt);
             e.CanExecute = !topics.IsEmpty();
             if (!e.CanExecute)
                 return;
@@ -326,25 +356,25 @@ namespace MineTro.Gui {
             object o = CommandTool.GetParameter(e);
             if (!(o is ValueAndDescription))
                 return;
-            if (_selectedTopicNodes.IsEmpty())
+            if (SelectedTopicNodes.IsEmpty())
                 return;
             bool add = ((ValueAndDescription) o).Value == "Add";
             FillMode fillMode = add ? FillMode.Add : FillMode.Replace;
             using (UndoManagerGroup mgrGroup =
-                UndoManager.BeginGroup(_selectedTopicNodes.First())) {
-                foreach (TopicNode selectedTopicNode in _selectedTopicNodes)
+                UndoManager.BeginGroup(SelectedTopicNodes.First())) {
+                foreach (TopicNode selectedTopicNode in SelectedTopicNodes)
                     selectedTopicNode.View.TopicNodeStyle.FillStyle.FillMode = fillMode;
             }
         }
 
         private void FillModeCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
-            e.CanExecute = !_selectedTopicNodes.IsEmpty();
+            e.CanExecute = !SelectedTopicNodes.IsEmpty();
             if (!e.CanExecute)
                 return;
             CommandTool.SetValue(e,
                 ToFillModeDescription(
-                    _selectedTopicNodes.First().View.TopicNodeStyle.FillStyle.FillMode));
+                    SelectedTopicNodes.First().View.TopicNodeStyle.FillStyle.FillMode));
         }
 
         private ValueAndDescription ToFillModeDescription(FillMode value) {
@@ -358,13 +388,13 @@ namespace MineTro.Gui {
             object o = CommandTool.GetParameter(e);
             if (!(o is ValueAndDescription))
                 return;
-            if (_document == null)
+            if (Document == null)
                 return;
             bool add = ((ValueAndDescription) o).Value == "Add";
             FillMode fillMode = add ? FillMode.Add : FillMode.Replace;
             using (UndoManagerGroup mgrGroup =
-                UndoManager.BeginGroup(_document)) {
-                _document.BackgroundStyle.FillMode = fillMode;
+                UndoManager.BeginGroup(Document)) {
+                Document.BackgroundStyle.FillMode = fillMode;
             }
         }
 

@@ -762,6 +762,18 @@ namespace MineTro.Gui
 			return obj as TreeViewItem;
 		}
 
+		static T GetChildOfType<T>( DependencyObject obj ) where T : DependencyObject
+		{
+			for( int i = 0; obj != null && i < VisualTreeHelper.GetChildrenCount( obj ); i++ )
+			{
+				var child = VisualTreeHelper.GetChild( obj, i );
+				var found = child as T ?? GetChildOfType<T>( child );
+				if( found != null )
+					return found;
+			}
+			return null;
+		}
+
 		/// <summary>
 		/// Find our manager model from the selection UI in OutlineView.
 		/// This method depends on TreeViewItem.Header containing our model.

@@ -10,7 +10,6 @@ using MineTro.Data;
 using System.Windows.Media;
 using MineTro.Presenter;
 using MineTro.Wpf;
-using MineTro.Gui.Dialogs;
 using System.Windows.Media.TextFormatting;
 using MineTro.Extensibility;
 

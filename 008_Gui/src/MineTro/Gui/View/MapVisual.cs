@@ -22,6 +22,8 @@ namespace MineTro.Gui.View
     {
         public delegate Vector CorrectScrollCallBackDelegate();
 
+        public const int ZIndexShapeBackStart = -10000;
+        public const int ZIndexShapeBackMid = -5000;
         public const int ZIndexShapeBackEnd = -1000;
         public const int ZIndexShapeFrontStart = 1000;
         public const int ZIndexShapeFrontMid = 5000;
