@@ -71,7 +71,7 @@ internal class DefaultLayoutEngine : LayoutEngine
 
         bool vertical = orientation == AxisLayoutSettings.LayoutOrientation.Up || orientation == AxisLayoutSettings.LayoutOrientation.Down;
         Vector anchor = node.AnchorPointVector;
-        Point origin = node.ViewModel.TopicShapeModel.GetConnectionPointForChildrenOrigin(GetSide(orientation));
+        Point origin = node.ViewModel.TopicShapeModel.GetConnectionPointForChildrenOrigin(ShapeBase.GetConnectionIDFromLayoutOrientation(orientation));
         double parentExtent = Math.Abs(vertical ? origin.Y - anchor.Y : origin.X - anchor.X);
         double spacing = node.ChildSpacing;
 
@@ -112,21 +112,6 @@ internal class DefaultLayoutEngine : LayoutEngine
                 return anchor.Y - rect.Top;
             default:
                 return anchor.X - rect.Left;
-        }
-    }
-
-    private static ConnectionPoints GetSide(AxisLayoutSettings.LayoutOrientation orientation)
-    {
-        switch (orientation)
-        {
-            case AxisLayoutSettings.LayoutOrientation.Left:
-                return ConnectionPoints.West;
-            case AxisLayoutSettings.LayoutOrientation.Up:
-                return ConnectionPoints.North;
-            case AxisLayoutSettings.LayoutOrientation.Down:
-                return ConnectionPoints.South;
-            default:
-                return ConnectionPoints.East;
         }
     }
 }

@@ -219,7 +219,7 @@ internal abstract class ShapeBase : ITopicShapeModel, IDisposable
         return point;
     }
 
-    protected static ConnectionPoints GetConnectionIDFromLayoutOrientation(AxisLayoutSettings.LayoutOrientation orientation)
+    protected internal static ConnectionPoints GetConnectionIDFromLayoutOrientation(AxisLayoutSettings.LayoutOrientation orientation)
     {
         switch (orientation)
         {
