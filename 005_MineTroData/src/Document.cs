@@ -656,9 +656,23 @@ namespace MineTro.Data
             }
         }
 
+        /// <summary>
+        /// The package's metadata; null when it has none, as a file of the older format (a tar.gz
+        /// package, not a zip) has none.
+        /// </summary>
         public static Metadata LoadMetadata(Stream stream)
         {
-            using (var archive = new ZipArchiveReader(stream))
+            ZipArchiveReader reader;
+            try
+            {
+                reader = new ZipArchiveReader(stream);
+            }
+            catch (ZipException)
+            {
+                return null;
+            }
+
+            using (var archive = reader)
             using (Stream metadata = archive.OpenEntry(MineTro.Data.PersistedData.MetadataPath))
             {
                 return metadata != null ? new Metadata(XElement.Load(metadata)) : null;
