@@ -4,6 +4,7 @@ using System.Linq;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using MineTro.Utils.Configuration;
+using MineTro.Utils.Drawing;
 using MineTro.Utils.IO.Compression;
 using MineTro.Utils.LicenseKey;
 using Xunit;
@@ -217,6 +218,14 @@ namespace MineTro.Tests
             Assert.Equal(7, set[4]);
             Assert.Equal(3, set.FloorIndex(6));
             Assert.Equal(1, set.FloorIndex(3));
+        }
+
+        [Fact]
+        public void HsvValueOutOfItsRangeIsRejectedWithTheValueNamed()
+        {
+            var error = Assert.Throws<ArgumentOutOfRangeException>(() => ColorspaceConvertor.HsvaToColor(400, 50, 50));
+            Assert.Equal("hue", error.ParamName);
+            Assert.Contains("The hue value must be in the range 0 - 360", error.Message);
         }
     }
 }

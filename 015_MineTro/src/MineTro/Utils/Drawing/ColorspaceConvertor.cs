@@ -136,18 +136,18 @@ namespace MineTro.Utils.Drawing
         private static void ValidateHsvValues( float hue, float saturation, float value, float alpha, HsvScalingMode mode )
         {
             string message = "The {0} value must be in the range {1} - {2}";
-            if ( alpha < 0 || alpha > 255 ) throw new ArgumentOutOfRangeException( "alpha", String.Format( message, 0, 255 ) );
+            if ( alpha < 0 || alpha > 255 ) throw new ArgumentOutOfRangeException( "alpha", String.Format( message, "alpha", 0, 255 ) );
             switch ( mode )
             {
                 case HsvScalingMode.H255_S255_V255:
-                    if ( hue < 0 || hue > 255 ) throw new ArgumentOutOfRangeException( "hue", String.Format( message, 0, 255 ) );
-                    if ( saturation < 0 || saturation > 255 ) throw new ArgumentOutOfRangeException( "saturation", String.Format( message, 0, 255 ) );
-                    if ( value < 0 || value > 255 ) throw new ArgumentOutOfRangeException( "value", String.Format( message, 0, 255 ) );
+                    if ( hue < 0 || hue > 255 ) throw new ArgumentOutOfRangeException( "hue", String.Format( message, "hue", 0, 255 ) );
+                    if ( saturation < 0 || saturation > 255 ) throw new ArgumentOutOfRangeException( "saturation", String.Format( message, "saturation", 0, 255 ) );
+                    if ( value < 0 || value > 255 ) throw new ArgumentOutOfRangeException( "value", String.Format( message, "value", 0, 255 ) );
                     break;
                 default:
-                    if ( hue < 0 || hue > 360 ) throw new ArgumentOutOfRangeException( "hue", String.Format( message, 0, 360 ) );
-                    if ( saturation < 0 || saturation > 100 ) throw new ArgumentOutOfRangeException( "saturation", String.Format( message, 0, 100 ) );
-                    if ( value < 0 || value > 100 ) throw new ArgumentOutOfRangeException( "value", String.Format( message, 0, 100 ) );
+                    if ( hue < 0 || hue > 360 ) throw new ArgumentOutOfRangeException( "hue", String.Format( message, "hue", 0, 360 ) );
+                    if ( saturation < 0 || saturation > 100 ) throw new ArgumentOutOfRangeException( "saturation", String.Format( message, "saturation", 0, 100 ) );
+                    if ( value < 0 || value > 100 ) throw new ArgumentOutOfRangeException( "value", String.Format( message, "value", 0, 100 ) );
                     break;
             }
         }
