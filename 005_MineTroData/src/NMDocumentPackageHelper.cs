@@ -39,7 +39,7 @@ namespace MineTro.Data
                         return result;
                     }
                 }
-                catch (ApplicationException ex)
+                catch (Exception ex) when (ex is ApplicationException || ex is ICSharpCode.SharpZipLib.SharpZipBaseException)
                 {
                     // Found no file version
                     Logger.Shared.Log(LogSeverity.Error, "could not get version of file", ex);

@@ -88,6 +88,17 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void FileOfRandomBytesIsNotImportable()
+        {
+            var bytes = new byte[4096];
+            new Random(12).NextBytes(bytes);
+            string path = Path.Combine(_folder, "template.nm");
+            File.WriteAllBytes(path, bytes);
+
+            Assert.False(new NMDocumentImport().CanImportDocument(path));
+        }
+
+        [Fact]
         public void TextExportPutsEachBranchOnAnIndentedLine()
         {
             NMMapBranch root;
