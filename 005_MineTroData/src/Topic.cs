@@ -225,10 +225,12 @@ namespace MineTro.Data
 			switch (location)
 			{
 				case NMImageLocation.Left:
+				case NMImageLocation.Content:
 					return LeftImage;
 				case NMImageLocation.Right:
 					return RightImage;
 				case NMImageLocation.Top:
+				case NMImageLocation.Shape:
 					return TopImage;
 				case NMImageLocation.Bottom:
 					return BottomImage;
@@ -885,9 +887,10 @@ namespace MineTro.Data
 		{
 			int total = 0;
 			int toSkip = 0;
-			foreach (var t in topicText.Elements("t"))
+			foreach (var t in topicText.Elements())
 			{
-				var tval = t.Value;
+				// Positions count as in GetTopicText: each <p> or <ol> is a line break.
+				var tval = t.Name.LocalName.IsEqualToAny("p", "ol") ? Environment.NewLine : t.Value;
 				if (index >= total && index < total + tval.Length)
 				{// need to take chunk out of this and continue
 					toSkip = Math.Max(0, length - (tval.Length - (index - total)));
@@ -906,11 +909,6 @@ namespace MineTro.Data
 				if (total > index + length)
 					break;
 				total += tval.Length;
-			}
-			foreach (XElement item in topicText.Elements("p").ToArray())
-			{
-				if (string.IsNullOrEmpty(item.Value))
-					item.Remove();
 			}
 		}
 

@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Xml.Linq;
 using MineTro.Data;
+using MineTro.Search;
 using MineTro.Utils;
 using Xunit;
 
@@ -59,6 +61,18 @@ namespace MineTro.Tests
             root.TopicNodeAdding += (s, e) => e.Cancel = true;
             Assert.Null(child.AddTopic(new Topic("Grandchild")));
             Assert.Empty(child.SubTopics);
+        }
+
+        [Fact]
+        public void ReplacingAWordAfterALineBreakKeepsBothLines()
+        {
+            var topic = new Topic { UndoManager = new UndoManager() };
+            topic.NMText = XElement.Parse("<nmText><t>Kick-off</t><p/><t>launch review</t></nmText>");
+
+            var hit = new Searcher("launch", topic, SearchOptions.None, new[] { SearchCategory.Topic }).Results.Single();
+            Replacer.Replace(topic, hit, "start", new[] { hit });
+
+            Assert.Equal("Kick-off" + System.Environment.NewLine + "start review", topic.PlainText);
         }
     }
 }
