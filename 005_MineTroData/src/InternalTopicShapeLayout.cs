@@ -225,15 +225,18 @@ namespace MineTro.Data
             switch (location)
             {
                 case NMImageLocation.Left:
+                case NMImageLocation.Content:
                     return LeftImage;
                 case NMImageLocation.Right:
                     return RightImage;
                 case NMImageLocation.Top:
+                case NMImageLocation.Shape:
                     return TopImage;
                 case NMImageLocation.Bottom:
                     return BottomImage;
-                // Any location other than the four sides, including an integer cast to the enum,
-                // throws NotSupportedException.
+                // Content is the left image, Shape the top one (where an image shape keeps its
+                // picture); any other location, including an integer cast to the enum, throws
+                // NotSupportedException.
                 default:
                     throw new NotSupportedException("Image either comes before or after");
             }
