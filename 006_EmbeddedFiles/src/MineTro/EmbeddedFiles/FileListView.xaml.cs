@@ -103,6 +103,7 @@ namespace MineTro.EmbeddedFiles
 
             var emFile = fileView.EmbeddedFile;
             this.editingCopy = emFile.Clone();
+            OnPropertyChanged("EditingCopy");
             oldAutoFade = ActionUIElement.Popup.IsAutoFading;
             if (oldAutoFade) ActionUIElement.Popup.IsAutoFading = false;
             foreach (var fv in this.FileViews)
@@ -150,6 +151,8 @@ namespace MineTro.EmbeddedFiles
         #endregion
 
         public ObservableCollection<FileView> FileViews { get { return this.fileViews; } }
+
+        public Attachment EditingCopy { get { return this.editingCopy; } }
 
 
         #region event handler
