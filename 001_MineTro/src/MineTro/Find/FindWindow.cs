@@ -16,6 +16,7 @@ namespace MineTro.Find
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Linq;
     using System.ComponentModel;
     using System.Threading;
     using System.Windows;
@@ -927,7 +928,7 @@ namespace MineTro.Find
                 // Results are grouped by undo manager first, so each document's replacements can
                 // be undone as one step.
                 var resultsPerManager = this.AggregateUndoManagerResults(this.Results);
-                foreach (var resultsPerManagerKey in resultsPerManager.Keys)
+                foreach (var resultsPerManagerKey in resultsPerManager.Select(g => g.Key))
                 {
                     // Each group is closed when the using block disposes it, even if a replacement
                     // throws. A null key opens no group, because using accepts a null resource.
@@ -966,27 +967,13 @@ namespace MineTro.Find
         /// </summary>
         /// <param name="results">The results.</param>
         /// <returns>Aggregated search result per undo manager.</returns>
-        private Dictionary<UndoManager, List<SearchResultDescriptor>> AggregateUndoManagerResults(
+        private ILookup<UndoManager, SearchResultDescriptor> AggregateUndoManagerResults(
             ObservableCollection<SearchResultDescriptor> results)
         {
             // Results are keyed by the UndoManager of their source when the source is an
-            // IUndoSource. The insertion order of the first result for each manager decides the
-            // order in which groups are replaced.
-            var resultsPerManager = new Dictionary<UndoManager, List<SearchResultDescriptor>>();
-            foreach (var r in results)
-            {
-                var manager = r.SourceObject as IUndoSource;
-                var currentManager = manager as IUndoSource;
-                var undoManager = currentManager != null ? currentManager.UndoManager : null;
-                if (!resultsPerManager.ContainsKey(undoManager))
-                {
-                    resultsPerManager.Add(undoManager, new List<SearchResultDescriptor>());
-                }
-
-                resultsPerManager[undoManager].Add(r);
-            }
-
-            return resultsPerManager;
+            // IUndoSource, and by null otherwise (a lookup takes a null key). The order of the
+            // first result for each manager decides the order in which groups are replaced.
+            return results.ToLookup(r => r.SourceObject is IUndoSource ? ((IUndoSource)r.SourceObject).UndoManager : null);
         }
 
         /// <summary>
