@@ -282,6 +282,11 @@ namespace MineTro.Data
             return Themes.FirstOrDefault(t => t.Id == id);
         }
 
+        public bool HasTheme(string id)
+        {
+            return LoadTheme(id) != null;
+        }
+
         public void SaveTheme(Theme theme)
         {
             Store(Themes, theme, new Theme(XElement.Parse(theme.ToXml())), t => t.Id);

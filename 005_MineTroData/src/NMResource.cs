@@ -436,6 +436,26 @@ namespace MineTro.Data
             }
         }
 
+        /// <summary>
+        /// The days the resource is available on, one bit a day from Sunday (bit 0) to Saturday (bit 6).
+        /// </summary>
+        public int AvailableDays
+        {
+            get
+            {
+                int bitMask = 0;
+                for (int i = 0; i < 7; ++i)
+                    if (GetDayAvailability(i))
+                        bitMask |= (1 << i);
+                return bitMask;
+            }
+            set
+            {
+                for (int i = 0; i < 7; ++i)
+                    SetDayAvailability(i, (value & (1 << i)) != 0);
+            }
+        }
+
         public bool AvailableOnSunday
         {
             get { return GetDayAvailability(0); }

@@ -12,6 +12,7 @@ using MineTro.Utils.Logging;
 using System.Windows;
 using System.Windows.Threading;
 using Style = MineTro.Data.Styles.Style;
+using Theme = MineTro.Data.Styles.Theme;
 
 namespace MineTro.GUI {
     public static class DataProvider {

@@ -139,13 +139,13 @@ namespace MineTro.GUI
             {
                 case NMHyperlinkLinkType.File:
                     return document.HyperlinkFileImageDefaultColor();
-                case NMHyperlinkLinkType.URL:
+                case NMHyperlinkLinkType.Url:
                     return document.HyperlinkURLImageDefaultColor();
-                case NMHyperlinkLinkType.NextDocumentBranchURL:
+                case NMHyperlinkLinkType.MineTroDocumentUrl:
                     return document.HyperlinkNMURLImageDefaultColor();
-                case NMHyperlinkLinkType.NextDocumentFile:
+                case NMHyperlinkLinkType.MineTroDocumentFile:
                     return document.HyperlinkNMFileImageDefaultColor();
-                case NMHyperlinkLinkType.Mail:
+                case NMHyperlinkLinkType.EMail:
                     return document.HyperlinkMailImageDefaultColor();
                 default:
                     return Color.Empty;
@@ -173,28 +173,28 @@ namespace MineTro.GUI
                     }
 
                     return hyperlinkImageDictionaryFile[color];
-                case NMHyperlinkLinkType.URL:
+                case NMHyperlinkLinkType.Url:
                     if (!hyperlinkImageDictionaryUrl.ContainsKey(color))
                     {
                         hyperlinkImageDictionaryUrl[color] = GetImage(color, "HyperlinkBGImage.png", "HyperlinkURLOverlayImage.png");
                     }
 
                     return hyperlinkImageDictionaryUrl[color];
-                case NMHyperlinkLinkType.NextDocumentBranchURL:
+                case NMHyperlinkLinkType.MineTroDocumentUrl:
                     if (!hyperlinkImageDictionaryMinetroDocumentUrl.ContainsKey(color))
                     {
                         hyperlinkImageDictionaryMinetroDocumentUrl[color] = GetImage(color, "HyperlinkBGImage.png", "HyperlinkNMURLOverlayImage.png");
                     }
 
                     return hyperlinkImageDictionaryMinetroDocumentUrl[color];
-                case NMHyperlinkLinkType.NextDocumentFile:
+                case NMHyperlinkLinkType.MineTroDocumentFile:
                     if (!hyperlinkImageDictionaryMinetroDocumentFile.ContainsKey(color))
                     {
                         hyperlinkImageDictionaryMinetroDocumentFile[color] = GetImage(color, "HyperlinkBGImage.png", "HyperlinkNMFileOverlayImage.png");
                     }
 
                     return hyperlinkImageDictionaryMinetroDocumentFile[color];
-                case NMHyperlinkLinkType.Mail:
+                case NMHyperlinkLinkType.EMail:
                     if (!hyperlinkImageDictionaryMail.ContainsKey(color))
                     {
                         hyperlinkImageDictionaryMail[color] = GetImage(color, "HyperlinkMailImage.png", "HyperlinkMailOverlayImage.png");

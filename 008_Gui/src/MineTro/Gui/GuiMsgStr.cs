@@ -19,6 +19,15 @@ namespace MineTro.GUI
 
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
 
+        internal static global::System.Drawing.Bitmap CheckMixed { get { return GetBitmap("CheckMixed"); } }
+        internal static global::System.Drawing.Bitmap CheckBoxChecked { get { return GetBitmap("CheckBoxChecked"); } }
+        internal static global::System.Drawing.Bitmap CheckBoxUnchecked { get { return GetBitmap("CheckBoxUnchecked"); } }
+
+        private static global::System.Drawing.Bitmap GetBitmap(string name)
+        {
+            return new global::System.Drawing.Bitmap(typeof(MsgStr).Assembly.GetManifestResourceStream("MineTro.GUI.MsgStr." + name + ".png"));
+        }
+
         internal static string About { get { return ResourceManager.GetString("About", Culture); } }
         internal static string Adornments { get { return ResourceManager.GetString("Adornments", Culture); } }
         internal static string AllocatedResources { get { return ResourceManager.GetString("AllocatedResources", Culture); } }

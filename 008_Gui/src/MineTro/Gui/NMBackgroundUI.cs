@@ -7,6 +7,7 @@ using System.Windows;
 using System.IO;
 using System.Drawing;
 using MineTro.Utils.Drawing;
+using MineTro.Data.Utils;
 using Color = System.Drawing.Color;
 
 namespace MineTro.GUI
@@ -53,8 +54,8 @@ namespace MineTro.GUI
             e.CanExecute = HasValue && _data.Value.Image != null;
             if (e.CanExecute)
             {
-                e.SetValue(_data.Value.ImageSize);
-                e.SetUndoSource(_data.Value);
+                CommandTool.SetValue(e, _data.Value.ImageSize);
+                CommandTool.SetUndoSource(e, _data.Value);
             }
         }
         #endregion
@@ -70,8 +71,8 @@ namespace MineTro.GUI
             e.CanExecute = HasValue && _data.Value.Image != null;
             if (e.CanExecute)
             {
-                e.SetUndoSource(_data.Value);
-                e.SetValue(_data.Value.ImageSize);
+                CommandTool.SetUndoSource(e, _data.Value);
+                CommandTool.SetValue(e, _data.Value.ImageSize);
             }
         }
         #endregion
@@ -126,14 +127,14 @@ namespace MineTro.GUI
             e.CanExecute = HasValue && _data.Value.Image != null;
             if (e.CanExecute)
             {
-                object v = e.GetParameter();
-                ImageTileMode mode = ImageTileMode.TileAll;
+                object v = CommandTool.GetParameter(e);
+                ImageTileMode mode = ImageTileMode.CenterTile;
                 if (v is string)
                 {
                     mode = (ImageTileMode)Enum.Parse(typeof(ImageTileMode), (v as string));
                 }
-                e.SetValue(this._data.Value.ImageTileMode.ToString());
-                e.SetIsChecked(_data.Value.ImageTileMode == mode);
+                CommandTool.SetValue(e, this._data.Value.ImageTileMode.ToString());
+                CommandTool.SetIsChecked(e, _data.Value.ImageTileMode == mode);
             }
         }
 
@@ -197,7 +198,7 @@ namespace MineTro.GUI
                 e.CanExecute = true;
                 return;
             }
-            object v = e.GetParameter();
+            object v = CommandTool.GetParameter(e);
             if (v is string)
             {
                 e.CanExecute = File.Exists(v as string) && ImageUtil.IsImage(v as string);
@@ -222,7 +223,7 @@ namespace MineTro.GUI
         internal void command_EmptyBackground_can(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
-            e.SetUndoSource(_data.Value);
+            CommandTool.SetUndoSource(e, _data.Value);
         }
 
     }

@@ -467,7 +467,7 @@ namespace MineTro.Gui
 
         static bool CanMainSubBoundaryWithoutEllipse(TopicNode node)
         {
-            return node.TopicNodeType.IsEqualToAny(TopicNodeType.Floating, TopicNodeType.Main, TopicNodeType.Sub, TopicNodeType.Boundary) && node.View.TopicNodeStyle.ShapeStyle.ShapeType != ShapeType.Ellipse;
+            return node.TopicNodeType.IsEqualToAny(TopicNodeType.Floating, TopicNodeType.Main, TopicNodeType.Sub, TopicNodeType.Boundary) && node.View.TopicNodeStyle.ShapeStyle.ShapeType != ShapeType.Oval;
         }
 
         #endregion
@@ -938,7 +938,7 @@ namespace MineTro.Gui
             ShapeStyles.Add(
                 new GenericApplicationStyle<TopicNode>(LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29541)),
                     CanFloatingMainSub,
-                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.RoundRectangle),
+                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.RoundedRectangle),
                     () => PreviewMapHelper.CreatePreviewMap(0),
                     LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29555))));
 
@@ -952,7 +952,7 @@ namespace MineTro.Gui
             ShapeStyles.Add(
                 new GenericApplicationStyle<TopicNode>(LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29588)),
                     CanFloatingMainSub,
-                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.Octagon),
+                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.ChamferedRectangle),
                     () => PreviewMapHelper.CreatePreviewMap(0),
                     LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29555))));
 
@@ -961,7 +961,7 @@ namespace MineTro.Gui
                     CanFloatingMainSub,
                     e =>
                         {
-                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.LeftRound);
+                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.RoundedRectangle);
                             e.View.TopicNodeStyle.ShapeStyle.CornerAmount = 5;
                         },
                     () => PreviewMapHelper.CreatePreviewMap(0),
@@ -972,7 +972,7 @@ namespace MineTro.Gui
                     CanFloatingMainSub,
                     e =>
                         {
-                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.LeftRound);
+                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.RoundedRectangle);
                             e.View.TopicNodeStyle.ShapeStyle.CornerAmount = 10;
                         },
                     () => PreviewMapHelper.CreatePreviewMap(0),
@@ -983,7 +983,7 @@ namespace MineTro.Gui
                     CanFloatingMainSub,
                     e =>
                         {
-                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.LeftRound);
+                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.RoundedRectangle);
                             e.View.TopicNodeStyle.ShapeStyle.CornerAmount = 15;
                         },
                     () => PreviewMapHelper.CreatePreviewMap(0, 12, 8),
@@ -994,7 +994,7 @@ namespace MineTro.Gui
                     CanFloatingMainSub,
                     e =>
                         {
-                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.BothRound);
+                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.ChamferedRectangle);
                             e.View.TopicNodeStyle.ShapeStyle.CornerAmount = 5;
                         },
                     () => PreviewMapHelper.CreatePreviewMap(0),
@@ -1005,7 +1005,7 @@ namespace MineTro.Gui
                     CanFloatingMainSub,
                     e =>
                         {
-                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.BothRound);
+                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.ChamferedRectangle);
                             e.View.TopicNodeStyle.ShapeStyle.CornerAmount = 10;
                         },
                     () => PreviewMapHelper.CreatePreviewMap(0),
@@ -1016,7 +1016,7 @@ namespace MineTro.Gui
                     CanFloatingMainSub,
                     e =>
                         {
-                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.BothRound);
+                            NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.ChamferedRectangle);
                             e.View.TopicNodeStyle.ShapeStyle.CornerAmount = 15;
                         },
                     () => PreviewMapHelper.CreatePreviewMap(0, 12, 8),
@@ -1025,42 +1025,42 @@ namespace MineTro.Gui
             ShapeStyles.Add(
                 new GenericApplicationStyle<TopicNode>(LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29615)),
                     CanFloatingMainSub,
-                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.Parallelogram),
+                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.ParallelogramLeft),
                     () => PreviewMapHelper.CreatePreviewMap(0),
                     LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29634))));
 
             ShapeStyles.Add(
                 new GenericApplicationStyle<TopicNode>(LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29637)),
                     CanFloatingMainSub,
-                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.TabbedFile),
+                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.ParallelogramRight),
                     () => PreviewMapHelper.CreatePreviewMap(0),
                     LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29634))));
 
             ShapeStyles.Add(
                 new GenericApplicationStyle<TopicNode>(LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29689)),
                     CanFloatingMainSub,
-                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.RoundCorners),
+                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.AngledRectangle),
                     () => PreviewMapHelper.CreatePreviewMap(0, 3, 15),
                     LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29634))));
 
             ShapeStyles.Add(
                 new GenericApplicationStyle<TopicNode>(LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29667)),
                     CanFloatingMainSub,
-                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.Isolated),
+                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.ArrowLeft),
                     () => PreviewMapHelper.CreatePreviewMap(0),
                     LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29634))));
 
             ShapeStyles.Add(
                 new GenericApplicationStyle<TopicNode>(LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29678)),
                     CanFloatingMainSub,
-                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.FileFill),
+                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.ArrowRight),
                     () => PreviewMapHelper.CreatePreviewMap(0),
                     LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29634))));
 
             ShapeStyles.Add(
                 new GenericApplicationStyle<TopicNode>(ResourceStrings.GetDecodedString(29210),
                     CanMainSubBoundary,
-                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.Ellipse),
+                    e => NMShapeCommandBindings.ChangeTopicNodeShapeType(e, ShapeType.Oval),
                     () => PreviewMapHelper.CreatePreviewMap(0, 3, 15),
                     LocalizeStringExtension.Localize(ResourceStrings.GetDecodedString(29634))));
         }

@@ -22,7 +22,7 @@ namespace MineTro.GUI
 
                 _name = value;
 
-                _resource.SetResourceName(Name);
+                _resource.ResourceName = Name;
 
                 OnNameChanged();
             }
@@ -48,7 +48,7 @@ namespace MineTro.GUI
                 {
                     _shortName = value;
 
-                    _resource.SetShortName(ShortName);
+                    _resource.ShortName = ShortName;
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace MineTro.GUI
                 {
                     _role = value;
 
-                    _resource.SetRole(Role);
+                    _resource.Role = Role;
                 }
             }
         }
@@ -84,7 +84,7 @@ namespace MineTro.GUI
                 if (_cost != value)
                 {
                     _cost = value;
-                    _resource.SetUnitCost((float)Cost);
+                    _resource.UnitCost = (float)Cost;
                 }
             }
         }
@@ -275,8 +275,8 @@ namespace MineTro.GUI
                 {
                     _timeStart = value;
 
-                    _resource.SetWorkingHourStart(TimeStart.Hour);
-                    _resource.SetWorkingMinuteStart(TimeStart.Minute);
+                    _resource.WorkingHourStart = TimeStart.Hour;
+                    _resource.WorkingMinuteStart = TimeStart.Minute;
                 }
             }
         }
@@ -294,8 +294,8 @@ namespace MineTro.GUI
                 {
                     _timeEnd = value;
 
-                    _resource.SetWorkingHourFinish(TimeEnd.Hour);
-                    _resource.SetWorkingMinuteFinish(TimeEnd.Minute);
+                    _resource.WorkingHourFinish = TimeEnd.Hour;
+                    _resource.WorkingMinuteFinish = TimeEnd.Minute;
                 }
             }
         }
@@ -313,7 +313,7 @@ namespace MineTro.GUI
                 {
                     _workDownTime = value;
 
-                    _resource.SetWorkingDownTime(WorkDownTime);
+                    _resource.WorkingDownTime = WorkDownTime;
                 }
             }
         }
@@ -322,12 +322,12 @@ namespace MineTro.GUI
         {
             if (AvailableAnyDays)
             {
-                _resource.SetDaysPerWeekAvailable((float)DaysAvailablePerWeek);
-                _resource.SetAvailableDays(0);
+                _resource.DaysPerWeekAvailable = (float)DaysAvailablePerWeek;
+                _resource.AvailableDays = 0;
             }
             else
             {
-                _resource.SetDaysPerWeekAvailable(0);
+                _resource.DaysPerWeekAvailable = 0;
 
                 int days = 0;
                 for (int day = 0; day < DateTimeExtensions.DaysInAWeek; day++)
@@ -338,7 +338,7 @@ namespace MineTro.GUI
                     }
                 }
 
-                _resource.SetAvailableDays(days);
+                _resource.AvailableDays = days;
             }
         }
 
@@ -348,12 +348,12 @@ namespace MineTro.GUI
             {
                 case ResourceCostTypes.CostPerHour:
                 default:
-                    _resource.SetHourlyRate(true);
-                    _resource.SetOvertimeRate((float)OvertimeCost);
+                    _resource.HourlyRate = true;
+                    _resource.OvertimeRate = (float)OvertimeCost;
                     break;
                 case ResourceCostTypes.CostPerUse:
-                    _resource.SetHourlyRate(false);
-                    _resource.SetOvertimeRate((float)0);
+                    _resource.HourlyRate = false;
+                    _resource.OvertimeRate = (float)0;
                     break;
             }
         }
@@ -382,7 +382,7 @@ namespace MineTro.GUI
                 _timeStart = new DateTime(now.Year, now.Month, now.Day, _resource.WorkingHourStart % 24, _resource.WorkingMinuteStart % 60, 0);
                 _timeEnd = new DateTime(now.Year, now.Month, now.Day, _resource.WorkingHourFinish % 24, _resource.WorkingMinuteFinish % 60, 0);
 
-                _workDownTime = _resource.GetWorkingDownTime();
+                _workDownTime = _resource.WorkingDownTime;
             }
         }
 

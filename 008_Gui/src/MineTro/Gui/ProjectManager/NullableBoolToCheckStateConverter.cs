@@ -12,15 +12,15 @@ namespace MineTro.Gui.ProjectManager
             System.Globalization.CultureInfo culture)
         {
             var nullableBool = (ThreeState)value;
-            return nullableBool == ThreeState.Null? (bool?)null : (nullableBool == ThreeState.True);
+            return nullableBool == ThreeState.Indeterminate? (bool?)null : (nullableBool == ThreeState.Checked);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
             System.Globalization.CultureInfo culture)
         {
             var b = value as bool?;
-            if (!b.HasValue) return ThreeState.Null;
-            return b.Value? ThreeState.True : ThreeState.False;
+            if (!b.HasValue) return ThreeState.Indeterminate;
+            return b.Value? ThreeState.Checked : ThreeState.Unchecked;
         }
 
         #endregion IValueConverter Members
