@@ -44,7 +44,7 @@ internal class SlideScrollIndicator : Adorner
             return;
         }
 
-        Size contentSize = _slideList.ScrollView.Content.DesiredSize;
+        Size contentSize = ((UIElement)_slideList.ScrollView.Content).DesiredSize;
         double adornerWidth = contentSize.Width;
         Point adornedElementCoordinates = _slideList
             .ScrollView

@@ -25,15 +25,15 @@ namespace MineTro.Gui.Presentation
 
         private Point? _startDrag;
         private SlideScrollIndicator _adorner;
-        private PresentationSlide _currentDragDropSlide;
+        private MineTro.Data.PresentationSlide _currentDragDropSlide;
         private bool _currentDragDropIsbefore;
         private Document _currentDocument;
-        private NMList<PresentationSlide> _internalList;
+        private NMList<MineTro.Data.PresentationSlide> _internalList;
         private DateTime _lastScroll;
         private readonly TimeSpan _minScrollPeriod = TimeSpan.FromMilliseconds(300);
         #endregion
 
-        public static readonly PresentationSlide SlideForCreateNewSlide = new PresentationSlide();
+        public static readonly MineTro.Data.PresentationSlide SlideForCreateNewSlide = new MineTro.Data.PresentationSlide();
 
 
 
@@ -104,7 +104,7 @@ namespace MineTro.Gui.Presentation
                 _currentDocument.PresentationSlides.ItemAdded += PresentationSlides_Added;
                 _currentDocument.PresentationSlides.ListChanged += PresentationSlides_OnListChanged;
 
-                _internalList = new NMList<PresentationSlide>(newDoc.Document.PresentationSlides);
+                _internalList = new NMList<MineTro.Data.PresentationSlide>(newDoc.Document.PresentationSlides);
 
                 fillInternalList();
 
@@ -145,7 +145,7 @@ namespace MineTro.Gui.Presentation
 
         private void SlideList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var slide = e.Source as PresentationSlide;
+            var slide = e.Source as MineTro.Data.PresentationSlide;
             if (slide != null)
                 PresentationCommands.SelectPresentationSlide.Execute(slide, null);
 
@@ -165,7 +165,7 @@ namespace MineTro.Gui.Presentation
             }
         }
 
-        void PresentationSlides_Added(object sender, GenericEventArgs<PresentationSlide> e)
+        void PresentationSlides_Added(object sender, GenericEventArgs<MineTro.Data.PresentationSlide> e)
         {
             _internalList.Insert(_currentDocument.PresentationSlides.IndexOf(e.Value), e.Value);
             SelectedValue = e.Value;
@@ -199,7 +199,7 @@ namespace MineTro.Gui.Presentation
             }), null);
         }
 
-        void ViewCurrentPresentationSlideChanged(object sender, GenericEventArgs<PresentationSlide> e)
+        void ViewCurrentPresentationSlideChanged(object sender, GenericEventArgs<MineTro.Data.PresentationSlide> e)
         {
             this.SelectedItem = e.Value;
         }
@@ -213,7 +213,7 @@ namespace MineTro.Gui.Presentation
             if (_currentDragDropSlide == null)
                 return;
 
-            var data = e.Data.GetData(typeof(PresentationSlide)) as PresentationSlide;
+            var data = e.Data.GetData(typeof(MineTro.Data.PresentationSlide)) as MineTro.Data.PresentationSlide;
             if (data == null)
                 return;
 
@@ -240,9 +240,9 @@ namespace MineTro.Gui.Presentation
             SelectedIndex = targetIndex;            
         }
 
-        private DocumentView getDocumentView()
+        private MineTro.Gui.View.DocumentView getDocumentView()
         {
-            return this.DataContext as DocumentView;
+            return this.DataContext as MineTro.Gui.View.DocumentView;
         }
 
         protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
@@ -264,13 +264,13 @@ namespace MineTro.Gui.Presentation
 
         protected override void OnDragOver(DragEventArgs e)
         {
-            var data = e.Data.GetData(typeof(PresentationSlide)) as PresentationSlide;
+            var data = e.Data.GetData(typeof(MineTro.Data.PresentationSlide)) as MineTro.Data.PresentationSlide;
             if (data == null)
                 return;
             var DraggedSlide = data;
 
             bool isbefore;
-            var pr = getObjectDataFromPoint((e.GetPosition(this)), out isbefore) as PresentationSlide;
+            var pr = getObjectDataFromPoint((e.GetPosition(this)), out isbefore) as MineTro.Data.PresentationSlide;
 
             if (pr == null)
                 return;
@@ -278,7 +278,7 @@ namespace MineTro.Gui.Presentation
             var currentDropTarget = pr;
 
             DragEventArgs e1 = e;
-            PresentationSlide p = currentDropTarget;
+            MineTro.Data.PresentationSlide p = currentDropTarget;
             scrollIfNessesaryToIndex(e1, p);
 
             if (p == SlideForCreateNewSlide && !isbefore)
@@ -318,7 +318,7 @@ namespace MineTro.Gui.Presentation
                     _currentDragDropSlide = _internalList[targetIndex + 1];
         }
 
-        private void scrollIfNessesaryToIndex(DragEventArgs e, PresentationSlide p)
+        private void scrollIfNessesaryToIndex(DragEventArgs e, MineTro.Data.PresentationSlide p)
         {
             if (DateTime.Now - _lastScroll < _minScrollPeriod)
                 return;
@@ -376,7 +376,7 @@ namespace MineTro.Gui.Presentation
 
             bool isbefore;
 
-            var data = getObjectDataFromPoint(_startDrag.Value, out isbefore) as PresentationSlide;
+            var data = getObjectDataFromPoint(_startDrag.Value, out isbefore) as MineTro.Data.PresentationSlide;
 
             if (getDocumentView().Document.WelcomeScreenSlide == (data))
                 return;
