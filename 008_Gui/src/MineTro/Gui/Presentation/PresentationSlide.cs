@@ -16,6 +16,7 @@ using MineTro.Presenter;
 using MineTro.Utils;
 using MineTro.Wpf.Controls;
 using MenuItem = System.Windows.Controls.MenuItem;
+using DocumentView = MineTro.Gui.View.DocumentView;
 
 namespace MineTro.Gui.Presentation
 {

@@ -18,6 +18,7 @@ using Media = System.Windows.Media;
 using Shapes = System.Windows.Shapes;
 using System.Xml;
 using System.Windows.Media.Effects;
+using DocumentView = MineTro.Gui.View.DocumentView;
 
 namespace MineTro.Gui.Presentation
 {
@@ -329,7 +330,7 @@ namespace MineTro.Gui.Presentation
 
         private void CreateLayoutGrid()
         {
-            PresentationSlide[] slides = (from n in Document.PresentationSlides where n.IsHidden == false select n).ToArray();
+            MineTro.Data.PresentationSlide[] slides = (from n in Document.PresentationSlides where n.IsHidden == false select n).ToArray();
 
             var grid = new Grid();
             for (int p = 0; p < MaxSlidesXAxis; p++)
@@ -345,7 +346,7 @@ namespace MineTro.Gui.Presentation
             var col = 0;
             for (int i = 0; row <=(int) Math.Ceiling((double) slides.Length/(double) MaxSlidesXAxis); i++)
             {
-                PresentationSlide slide = null;
+                MineTro.Data.PresentationSlide slide = null;
                 if (i < slides.Length)
                     slide = slides[i];
                 bool isCurrentSlide = slide == DocumentView.Document.View.CurrentPresentationSlide && slide != null;
@@ -411,7 +412,7 @@ namespace MineTro.Gui.Presentation
         private void OnMouseUpSlide(object sender, MouseButtonEventArgs e)
         {
             Border b = (Border)sender;
-            PresentationSlide slide = b.Tag as PresentationSlide;
+            MineTro.Data.PresentationSlide slide = b.Tag as MineTro.Data.PresentationSlide;
 
             // Set selected slide
             PresentationCommands.SelectPresentationSlide.Execute(slide, null);
@@ -422,7 +423,7 @@ namespace MineTro.Gui.Presentation
         /// </summary>
         /// <param name="border"> </param>
         /// <param name="newSlide"> </param>
-        private void GenerateItemPreview(Border border, PresentationSlide newSlide)
+        private void GenerateItemPreview(Border border, MineTro.Data.PresentationSlide newSlide)
         {
             if (newSlide == Document.WelcomeScreenSlide)
             {
@@ -471,7 +472,7 @@ namespace MineTro.Gui.Presentation
             if (hoverSlide == null)
                 return;
             ScaleTransform last = (ScaleTransform)hoverSlide.RenderTransform;
-            PresentationSlide hoverSlideTag = hoverSlide.Tag as PresentationSlide;
+            MineTro.Data.PresentationSlide hoverSlideTag = hoverSlide.Tag as MineTro.Data.PresentationSlide;
             if (DocumentView.Document.View.CurrentPresentationSlide == hoverSlideTag)
             {
                 hoverSlide.Effect = HighlightSlideEffect();

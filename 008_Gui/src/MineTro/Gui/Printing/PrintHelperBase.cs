@@ -28,7 +28,7 @@ namespace MineTro.Gui.Printing
 		private bool _printBackground;
 		private bool _hideTopicText;
 		private PrintQueue _printQueue;
-		private PrintDialog _printDialog;
+		private System.Windows.Controls.PrintDialog _printDialog;
 		private bool _isCanceled;
 		private bool _inPreview;
 
@@ -95,14 +95,12 @@ namespace MineTro.Gui.Printing
 			{
 				return;
 			}
-			_printDialog = new PrintDialog { PrintTicket = PrintQueue.UserPrintTicket, PrintQueue = PrintQueue };
+			_printDialog = new System.Windows.Controls.PrintDialog { PrintTicket = PrintQueue.UserPrintTicket, PrintQueue = PrintQueue };
 			_printDialog.PrintVisual(visual, title);
 		}
 
 		public void AddOrSetFieldValue(String fieldName, String value)
 		{
-			if (!fieldName.StartsWith("NM_") || !fieldName.EndsWith("_NM")) throw new InvalidOperationException();
-
 			if (_fieldValues.ContainsKey(fieldName))
 			{
 				_fieldValues[fieldName] = value;

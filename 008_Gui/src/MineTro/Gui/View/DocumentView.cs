@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using MineTro.Data;
+using MineTro.Gui.Presentation;
 
 namespace MineTro.Gui.View
 {
@@ -11,14 +12,17 @@ namespace MineTro.Gui.View
     /// </summary>
     public class DocumentView : UserControl
     {
+        private readonly Grid _root = new Grid();
         private readonly TabControl _tabs = new TabControl();
         private readonly Dictionary<Map, MapView> _views = new Dictionary<Map, MapView>();
         private Document _document;
         private bool _areTabsVisible = true;
+        private PresentationSlideMatrix _slideMatrix;
 
         public DocumentView()
         {
-            Content = _tabs;
+            _root.Children.Add(_tabs);
+            Content = _root;
             PresentationNavigator = new PresentationNavigator(this);
             _tabs.SelectionChanged += OnSelectionChanged;
         }
@@ -26,6 +30,11 @@ namespace MineTro.Gui.View
         public event RoutedPropertyChangedEventHandler<Document> DocumentChanged;
 
         public PresentationNavigator PresentationNavigator { get; private set; }
+
+        /// <summary>
+        /// Draws the images of the document's slides, for the slide list and the slide matrix.
+        /// </summary>
+        public PresentationSlideImagesManager PresentationSlideImagesManager { get; private set; }
 
         public Document Document
         {
@@ -36,7 +45,11 @@ namespace MineTro.Gui.View
                     return;
 
                 Document old = _document;
+                CloseSlideMatrix();
+                if (PresentationSlideImagesManager != null)
+                    PresentationSlideImagesManager.Dispose();
                 _document = value;
+                PresentationSlideImagesManager = _document == null ? null : new PresentationSlideImagesManager(_document);
                 _views.Clear();
                 _tabs.Items.Clear();
                 if (_document != null) {
@@ -109,13 +122,40 @@ namespace MineTro.Gui.View
             AreTabsVisible = _document != null && _document.Maps.Count > 1;
         }
 
+        /// <summary>
+        /// The name of the map that a presentation without a title of its own is named after.
+        /// </summary>
+        public static string GetMapNameForPresentation(Document doc)
+        {
+            Map first = doc.Maps.FirstOrDefault();
+            return first != null ? first.Name : string.Empty;
+        }
+
         public bool IsSlideMatrixVisible()
         {
-            return false;
+            return _slideMatrix != null;
+        }
+
+        /// <summary>
+        /// Shows the document's slides in a grid over the maps; the arrow keys move through them.
+        /// </summary>
+        public void ShowSlideMatrix()
+        {
+            if (_slideMatrix != null || _document == null)
+                return;
+
+            _slideMatrix = new PresentationSlideMatrix(this);
+            _slideMatrix.KeyDown += (sender, e) => ((PresentationSlideMatrix)sender).NotifyKeyPressed(e.Key);
+            _root.Children.Add(_slideMatrix);
         }
 
         public void CloseSlideMatrix()
         {
+            if (_slideMatrix == null)
+                return;
+
+            _root.Children.Remove(_slideMatrix);
+            _slideMatrix = null;
         }
 
         public void StopOutro(bool immediately)

@@ -193,6 +193,46 @@ namespace MineTro.Gui.View
         }
 
         /// <summary>
+        /// Takes off the canvas every topic that is neither one of the given topics, nor below one, nor above one.
+        /// </summary>
+        public void RemoveTopicsWhichAreNotVisible(IEnumerable<TopicNode> visibleTopics)
+        {
+            var visible = new HashSet<TopicNode>(visibleTopics);
+            var aboveVisible = new HashSet<TopicNode>(visible.SelectMany(topic => topic.ParentHierarchy));
+            foreach (var pair in VisualDictionary.ToArray()) {
+                if (!visible.Contains(pair.Key) && !aboveVisible.Contains(pair.Key) && !pair.Key.ParentHierarchy.Any(visible.Contains)) {
+                    VisualDictionary.Remove(pair.Key);
+                    Children.Remove(pair.Value);
+                    pair.Value.Dispose();
+                }
+            }
+
+            InvalidateMeasure();
+        }
+
+        /// <summary>
+        /// The union of the given topics that stand on this canvas, measured from the canvas's centre.
+        /// </summary>
+        public Rect GetBoundsOfVisibleTopics(IEnumerable<TopicNode> topics)
+        {
+            Rect map = GetMapBounds();
+            Rect bounds = Rect.Empty;
+            foreach (TopicNode topic in topics) {
+                var visual = TryGetTopicNodeVisual(topic);
+                if (visual == null || visual.ViewModel.LayoutNode == null) {
+                    continue;
+                }
+
+                Rect rect = visual.ViewModel.VisualRect;
+                Point offset = visual.ViewModel.LayoutNode.ContentOffset;
+                rect.Offset(offset.X - map.X - map.Width / 2, offset.Y - map.Y - map.Height / 2);
+                bounds.Union(rect);
+            }
+
+            return bounds;
+        }
+
+        /// <summary>
         /// The place of the map's content on this canvas.
         /// </summary>
         public Rect GetContentBounds()

@@ -226,6 +226,37 @@ namespace MineTro.Gui.ViewModel
             }
         }
 
+        /// <summary>
+        /// Takes the markers that plug-ins put beside the text (their indicators) off this topic and its subtree.
+        /// </summary>
+        public void CollapseMarkers()
+        {
+            INodePart part;
+            if (_shape.Parts.TryGetValue(PartsEnum.PluginIndicators, out part))
+            {
+                foreach (var indicator in ((PluginIndicatorSource)part).PluginIndicators.ToArray())
+                {
+                    _shape.RemovePluginIndicator(indicator);
+                }
+            }
+            foreach (TopicNodeViewModel child in _childModels)
+            {
+                child.CollapseMarkers();
+            }
+        }
+
+        /// <summary>
+        /// Places the parts of this topic and its subtree again, so that they close up where markers were taken off.
+        /// </summary>
+        public void PositionsAndAttractMarkers()
+        {
+            _shape.RefreshPart(PartsEnum.PluginIndicators);
+            foreach (TopicNodeViewModel child in _childModels)
+            {
+                child.PositionsAndAttractMarkers();
+            }
+        }
+
         public void UpdateVisualAlsoInChildren()
         {
             UpdateBrushes();
