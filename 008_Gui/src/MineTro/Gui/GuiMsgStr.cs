@@ -119,6 +119,12 @@ namespace MineTro.GUI
         internal static string Weight { get { return ResourceManager.GetString("Weight", Culture); } }
         internal static string Yes { get { return ResourceManager.GetString("Yes", Culture); } }
         internal static string Years { get { return ResourceManager.GetString("Years", Culture); } }
+        internal static string Cancel { get { return ResourceManager.GetString("Cancel", Culture); } }
+        internal static string CouldNotSendErrorReport { get { return ResourceManager.GetString("CouldNotSendErrorReport", Culture); } }
+        internal static string Feedback { get { return ResourceManager.GetString("Feedback", Culture); } }
+        internal static string ReportDefect { get { return ResourceManager.GetString("ReportDefect", Culture); } }
+        internal static string Send { get { return ResourceManager.GetString("Send", Culture); } }
+        internal static string SendindReportToMineTro { get { return ResourceManager.GetString("SendindReportToMineTro", Culture); } }
         internal static string Zoom { get { return ResourceManager.GetString("Zoom", Culture); } }
     }
 }

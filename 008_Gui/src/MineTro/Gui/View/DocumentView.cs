@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using MineTro.Data;
+using MineTro.Wpf.DragAndDrop;
 
 namespace MineTro.Gui.View
 {
@@ -21,6 +22,8 @@ namespace MineTro.Gui.View
             Content = _tabs;
             PresentationNavigator = new PresentationNavigator(this);
             _tabs.SelectionChanged += OnSelectionChanged;
+            DragDropManager.SetDragSourceAdvisor(_tabs, new MapTabDragAdvisor { TabControl = _tabs, DocViewer = this });
+            new MapTabDropAdvisor { TabControl = _tabs, DocViewer = this };
         }
 
         public event RoutedPropertyChangedEventHandler<Document> DocumentChanged;
@@ -36,17 +39,16 @@ namespace MineTro.Gui.View
                     return;
 
                 Document old = _document;
+                if (old != null)
+                    old.Maps.CollectionChanged -= OnMapsChanged;
                 _document = value;
                 _views.Clear();
-                _tabs.Items.Clear();
+                RefreshTabs();
                 if (_document != null) {
-                    foreach (Map map in _document.Maps)
-                        _tabs.Items.Add(new TabItem { Header = map.Name, Tag = map });
-
+                    _document.Maps.CollectionChanged += OnMapsChanged;
                     SelectedMap = _document.SelectedMap;
                 }
 
-                RefreshAreTabsVisible();
                 if (DocumentChanged != null)
                     DocumentChanged(this, new RoutedPropertyChangedEventArgs<Document>(old, value));
             }
@@ -120,6 +122,29 @@ namespace MineTro.Gui.View
 
         public void StopOutro(bool immediately)
         {
+        }
+
+        /// <summary>
+        /// One tab a map, in the document's order; a tab carries its map as its data, which a drag of the tab carries.
+        /// </summary>
+        private void RefreshTabs()
+        {
+            Map selected = SelectedMap;
+            foreach (TabItem tab in _tabs.Items)
+                tab.Content = null;
+            _tabs.Items.Clear();
+            if (_document != null) {
+                foreach (Map map in _document.Maps)
+                    _tabs.Items.Add(new TabItem { Header = new TextBlock { Text = map.Name }, Tag = map, DataContext = map });
+                SelectedMap = selected;
+            }
+
+            RefreshAreTabsVisible();
+        }
+
+        private void OnMapsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            RefreshTabs();
         }
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
