@@ -75,17 +75,17 @@ namespace MineTro.GUI {
             GalleryShapeStyles.Clear();
 
             foreach (Style style in LastUsedStyles) {
-                if ((style.Type == StyleType.Background) && (GalleryBackgroundStyles.Count <= 14))
+                if ((style.Type == StyleType.Map) && (GalleryBackgroundStyles.Count <= 14))
                     GalleryBackgroundStyles.Add(style);
 
-                if ((style.Type == StyleType.Shape) && (GalleryShapeStyles.Count <= 14))
+                if ((style.Type == StyleType.Graphic) && (GalleryShapeStyles.Count <= 14))
                     GalleryShapeStyles.Add(style);
             }
             foreach (Style style in Styles) {
-                if ((style.Type == StyleType.Background) && (GalleryBackgroundStyles.Count <= 14))
+                if ((style.Type == StyleType.Map) && (GalleryBackgroundStyles.Count <= 14))
                     GalleryBackgroundStyles.Add(style);
 
-                if ((style.Type == StyleType.Shape) && (GalleryShapeStyles.Count <= 14))
+                if ((style.Type == StyleType.Graphic) && (GalleryShapeStyles.Count <= 14))
                     GalleryShapeStyles.Add(style);
             }
         }
