@@ -63,7 +63,7 @@ internal class PdfFileConverter : IFileConverter {
 
     public string FriendlyFileFormatName { get { return "XPS"; } }
 
-    public IEnumerable<string> FileExtensions { get { return new[] { "xps" }; } }
+    public IEnumerable<string> FileExtensions { get { return new[] { ".xps" }; } }
 
     // Renders a map visual into an XPS file.
     private void WriteXpsFile(String path, MapVisual visual) {

@@ -7,6 +7,13 @@ namespace MineTro.Data {
     /// Helper class for logic related to themes.
     /// </summary>
     public static class ThemeHelper {
+        /// <summary>
+        /// The theme that a new theme starts from: the program's default theme.
+        /// </summary>
+        public static Theme This {
+            get { return Theme.DefaultTheme; }
+        }
+
         #region Private
 
         /// <summary>

@@ -247,6 +247,14 @@ namespace MineTro.Data
         }
 
         /// <summary>
+        /// Whether the node is selected only through its selected parent topic.
+        /// </summary>
+        public bool IsImplicit
+        {
+            get { return IsParentSelected; }
+        }
+
+        /// <summary>
         /// Whether the topic is drawn with a glow, as a search result is.
         /// </summary>
         public bool IsHighlighted { get; set; }

@@ -29,6 +29,19 @@ namespace Artefact.Animation
         }
 
         /// <summary>
+        /// Fades the element like AlphaTo, and collapses it once it has faded to nothing.
+        /// </summary>
+        public static EaseObject AutoAlphaCollapsedTo(this UIElement element, double alpha, double duration, Func<double, double> ease = null, double delay = 0)
+        {
+            element.Visibility = Visibility.Visible;
+            return element.AlphaTo(alpha, duration, ease, delay).OnComplete((easeObject, percent) =>
+            {
+                if (alpha <= 0)
+                    element.Visibility = Visibility.Collapsed;
+            });
+        }
+
+        /// <summary>
         /// Moves the element's top-left corner on its canvas.
         /// </summary>
         public static EaseObject SlideTo(this UIElement element, double x, double y, double duration, Func<double, double> ease = null, double delay = 0)

@@ -15,6 +15,7 @@ namespace MineTro.Extensibility.ObjectModel {
         bool IsShape { get; }
         bool IsBoundary { get; }
         bool IsLinkLine { get; }
+        bool IsImplicit { get; }
 
         IMap Map { get; }
         ITopicNode Parent { get; }

@@ -27,7 +27,6 @@ using MineTro.Utils;
 using MineTro.Utils.Configuration;
 using MineTro.ErrorReporting;
 using Xceed.Wpf.DataGrid;
-using ResourceManager = global::ResourceManager;
 
 namespace MineTro.MainApplication
 {

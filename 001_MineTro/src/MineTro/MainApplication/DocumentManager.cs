@@ -16,17 +16,34 @@ namespace MineTro.MainApplication
         private Document document;
 
         /// <summary>
-        /// Starts with a new, empty document that has not been saved anywhere.
+        /// Starts with a new blank document that has not been saved anywhere.
         /// </summary>
         public DocumentManager()
         {
-            Document = new Document();
+            Document = CreateBlankDocument();
+        }
+
+        /// <summary>
+        /// A document with one map holding only its central topic, in the user's default theme
+        /// when one is set, and with no changes to save.
+        /// </summary>
+        public static Document CreateBlankDocument()
+        {
+            var document = new Document();
+            var map = new Map();
+            Theme theme = Settings.Shared.CustomDefaultThemeId == null ? null : DataProvider.Get(Settings.Shared.CustomDefaultThemeId);
+            if (theme != null)
+                map.Theme = theme;
+            document.AddMap(map);
+            document.UndoManager.Clear();
+            document.SetManualChangesFlag(false);
+            return document;
         }
 
         /// <summary>
         /// Occurs when another document is set.
         /// </summary>
-        public event EventHandler DocumentChanged;
+        public event EventHandler<GenericOldNewValueEventArgs<Document>> DocumentChanged;
 
         public Document Document
         {
@@ -35,8 +52,9 @@ namespace MineTro.MainApplication
             {
                 if (document == value)
                     return;
+                Document old = document;
                 document = value;
-                DocumentChanged.RaiseEvent(this, EventArgs.Empty);
+                DocumentChanged.RaiseEvent(this, new GenericOldNewValueEventArgs<Document>(old, value));
             }
         }
 

@@ -30,6 +30,8 @@ using MineTro.Utils.IO;
 using MineTro.Utils.Logging;
 using MineTro.Wpf;
 using MineTro.Wpf.Controls;
+using Environment = System.Environment;
+using File = System.IO.File;
 
 namespace MineTro.MainApplication
 {
@@ -340,15 +342,15 @@ namespace MineTro.MainApplication
 
         private void OpenDocumentInfo(documentinfo template)
         {
-            // Two marker URLs are handled before any path is resolved. "@@cancel" calls pm, and
-            // "@@LoadMap" lets the user pick a single file.
-            if (template.url == "@@cancel")
+            // The gallery's two special entries are handled before any path is resolved: the blank
+            // entry calls pm, and new-from-existing lets the user pick a single file.
+            if (template.url == MapLoaderForTemplatesOfNewFile.SPECIAL_DOCUMENT_URL_NEW_BLANK)
             {
                 pm();
                 return;
             }
 
-            if (template.url == "@@LoadMap")
+            if (template.url == MapLoaderForTemplatesOfNewFile.SPECIAL_DOCUMENT_URL_NEW_FROM_EXISTING)
             {
                 System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
                 openFileDialog.Filter = OpenFileFilter;

@@ -34,6 +34,7 @@ using MineTro.MainApplication;
 
 namespace MineTro.MainApplication {
 	using Artefact.Animation;
+	using PresentationSlide = MineTro.Data.PresentationSlide;
 
 	/// <summary>Interaction logic for DocumentWindow.xaml</summary>
 	public partial class DocumentWindow : RibbonWindow,

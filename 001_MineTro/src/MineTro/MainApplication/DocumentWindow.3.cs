@@ -28,6 +28,7 @@ using MineTro.Wpf;
 using MineTro.Gui;
 using MineTro.Gui.Panels;
 using MineTro.ErrorReporting;
+using MineTro.GUI.Dialogs;
 using MineTro.Gui.View;
 using MineTro.MainApplication.Ribbon;
 using MineTro.Utils;
@@ -179,7 +180,7 @@ namespace MineTro.MainApplication
         /// </summary>
         private int GetFilterIndex(string fileTypeFilter, string extension)
         {
-            var matcher = new ExtensionMatcher2 { Suffix = extension };
+            var matcher = new ExtensionMatcher2 { Suffix = extension.TrimStart('.') };
             string[] fileExtFilters = fileTypeFilter.Split('|').Skip(2).ToArray();
             string filterExt = fileExtFilters.FirstOrDefault(matcher.MatchesSuffix);
             if (filterExt != null)
@@ -236,12 +237,13 @@ namespace MineTro.MainApplication
                 return false;
             }
             // The chosen path replaces the hint or key, so SaveToFile always gets a real path.
+            bool asTemplate = file == "SaveAsMineTroTemplate";
             file = sfd.FileName;
 
             // Make sure the maps have thumbnails before saving.
             UpdateMapThumbnails();
 
-            return SaveToFile(file);
+            return SaveToFile(file, asTemplate);
         }
 
         /// <summary>
@@ -318,7 +320,7 @@ namespace MineTro.MainApplication
         /// saving. Otherwise a native save follows, which viewer mode refuses. IO and access errors
         /// are shown to the user and return false; other exceptions propagate.
         /// </summary>
-        private bool SaveToFile(string file)
+        private bool SaveToFile(string file, bool asTemplate)
         {
             var filter = new ExtensionFilterState();
             filter.Name = Path.GetExtension(file);
@@ -339,7 +341,7 @@ namespace MineTro.MainApplication
                 if (Context.Instance.IsViewer)
                     return false;
 
-                var includePropertiesDialog = filter.Name == "SaveAsMineTroTemplate";
+                var includePropertiesDialog = asTemplate;
 
                 // Cancelling the properties dialog cancels the whole save.
                 if (includePropertiesDialog && !ShowDocumentProperties())

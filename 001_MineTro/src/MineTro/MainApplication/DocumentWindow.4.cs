@@ -31,6 +31,7 @@ using MineTro.MainApplication.Update;
 using MineTro.MainApplication.ImportExport;
 using Theme = MineTro.Data.Theme;
 using Map = MineTro.Data.Map;
+using ExtensionMethods = MineTro.ExtensionMethods;
 
 /// <summary>
 /// Interaction logic for DocumentWindow.xaml

@@ -32,6 +32,8 @@ using MineTro.Utils;
 using MineTro.Wpf;
 using MineTro.Wpf.Controls;
 using PdfSharp.Xps;
+using Environment = System.Environment;
+using IUndoSource = MineTro.Extensibility.ObjectModel.IUndoSource;
 
 namespace MineTro.MainApplication
 {
@@ -500,10 +502,10 @@ namespace MineTro.MainApplication
             // act on the shown showcase map.
             this.themeEditorRibbonTab.Close += (sender, e) => LeaveThemeEditor();
             this.themeEditorRibbonTab.Save += (sender, e) => SaveTheme();
-            this.themeEditorRibbonTab.IncreaseThemeLineWidth += (sender, e) => mapView.Map.CurrentIncreasedLineWidthTheme();
-            this.themeEditorRibbonTab.DecreaseThemeLineWidth += (sender, e) => mapView.Map.CurrentDecreasedLineWidthTheme();
-            this.themeEditorRibbonTab.IncreaseThemeFontSize += (sender, e) => mapView.Map.CurrentIncreasedFontSizeTheme();
-            this.themeEditorRibbonTab.DecreaseThemeFontSize += (sender, e) => mapView.Map.CurrentDecreasedFontSizeTheme();
+            this.themeEditorRibbonTab.IncreaseThemeLineWidth += (sender, e) => ChangeLineWidth(1);
+            this.themeEditorRibbonTab.DecreaseThemeLineWidth += (sender, e) => ChangeLineWidth(-1);
+            this.themeEditorRibbonTab.IncreaseThemeFontSize += (sender, e) => ChangeFontSize(2);
+            this.themeEditorRibbonTab.DecreaseThemeFontSize += (sender, e) => ChangeFontSize(-2);
         }
 
         private void ShowImportThemesDialog()

@@ -32,7 +32,7 @@ namespace MineTro.MainApplication.ImportExport {
     /// </summary>
     public override IEnumerable<string> FileExtensions {
             get {
-                return new[]{"opml"};
+                return new[]{".opml"};
         }
       }
 

@@ -1,6 +1,6 @@
 /*
  * Describes a PNG export entry directly through IFileConverter rather than RubyConverter. It
- * supplies its own title, localized description, icon and "png" extension, and reports itself
+ * supplies its own title, localized description, icon and ".png" extension, and reports itself
  * available. Convert always throws NotSupportedException.
  */
 using System;
@@ -65,7 +65,7 @@ namespace MineTro.MainApplication.ImportExport
 		/// <inheritdoc select="summary"/>
 		public IEnumerable<string> FileExtensions
 		{
-			get { return new[]{ "png" }; }
+			get { return new[]{ ".png" }; }
 		}
 
 		/// <inheritdoc select="summary"/>

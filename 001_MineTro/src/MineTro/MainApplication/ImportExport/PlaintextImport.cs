@@ -51,7 +51,7 @@ namespace MineTro.MainApplication.ImportExport
         /// <inheritdoc select="summary"/>
         public override IEnumerable<string> FileExtensions
         {
-            get { return new[] { "txt" }; }
+            get { return new[] { ".txt" }; }
         }
 
         /// <inheritdoc select="summary"/>

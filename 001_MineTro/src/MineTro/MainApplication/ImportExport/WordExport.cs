@@ -1,5 +1,5 @@
 /*
- * Registers a Word export entry for maps. Title, icon, description and the "docx" extension
+ * Registers a Word export entry for maps. Title, icon, description and the ".docx" extension
  * describe the entry to the import/export UI. The conversion itself is handed to RubyConverter's
  * four-argument Convert.
  */
@@ -39,7 +39,7 @@ namespace MineTro.MainApplication.ImportExport
 		/// <inheritdoc select="summary"/>
 		public override IEnumerable<string> FileExtensions
 		{
-			get { return new[]{ "docx" }; }
+			get { return new[]{ ".docx" }; }
 		}
 
 		/// <inheritdoc select="summary"/>

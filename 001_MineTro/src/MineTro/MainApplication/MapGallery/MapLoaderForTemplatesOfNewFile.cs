@@ -25,6 +25,9 @@ using MineTro.Utils.IO;
 using MineTro.MainApplication;
 using System.Reflection;
 using MineTro.ApplicationInfrastructure;
+using Environment = System.Environment;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace MineTro.MainApplication.MapGallery
 {

@@ -10,19 +10,14 @@ namespace MineTro.MainApplication.Ribbon {
     using System.Reflection;
     using System.Windows;
     using System.Windows.Controls;
-    using MineTro.MainApplication.Connect.Tasks.AccountSignOut;
     using MineTro.MainApplication.MapGallery;
-    using MineTro.MainApplication.Subscription;
-    using MineTro.MainApplication.Tasks.ApplicationShutdown;
-    using MineTro.Navigation;
-    using MineTro.ProjectExplorer;
     using MineTro.Subscription;
     using MineTro.Utils;
     using MineTro.Wpf;
     using MineTro.Extensibility;
     using System.Collections.Generic;
-    using MineTro.MainApplication.ServiceFormatting;
     using MineTro.ErrorReporting;
+    using MineTro.GUI.Dialogs;
     using MineTro.MainApplication.Controls;
     using MineTro.Common;
 

@@ -7,7 +7,6 @@
  */
 using System;
 using System.Windows;
-using MineTro.Gui.Ui.Rendering;
 using MineTro.Utils;
 
 namespace MineTro.MainApplication.Ribbon

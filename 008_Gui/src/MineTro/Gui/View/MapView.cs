@@ -2261,6 +2261,14 @@ namespace MineTro.Gui.View
         }
 
         /// <summary>
+        /// Scrolls the map so that the node shows, once the layout has finished.
+        /// </summary>
+        public void BringOnMapListToView(TopicNode node)
+        {
+            MakeVisible(new[] { node }, 20);
+        }
+
+        /// <summary>
         /// Centers the view on the specified node.
         /// </summary>
         /// <param name="node"></param>
