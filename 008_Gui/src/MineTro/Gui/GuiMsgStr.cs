@@ -19,6 +19,15 @@ namespace MineTro.GUI
 
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
 
+        internal static global::System.Drawing.Bitmap CheckMixed { get { return GetBitmap("CheckMixed"); } }
+        internal static global::System.Drawing.Bitmap CheckBoxChecked { get { return GetBitmap("CheckBoxChecked"); } }
+        internal static global::System.Drawing.Bitmap CheckBoxUnchecked { get { return GetBitmap("CheckBoxUnchecked"); } }
+
+        private static global::System.Drawing.Bitmap GetBitmap(string name)
+        {
+            return new global::System.Drawing.Bitmap(typeof(MsgStr).Assembly.GetManifestResourceStream("MineTro.GUI.MsgStr." + name + ".png"));
+        }
+
         internal static string About { get { return ResourceManager.GetString("About", Culture); } }
         internal static string Adornments { get { return ResourceManager.GetString("Adornments", Culture); } }
         internal static string AllocatedResources { get { return ResourceManager.GetString("AllocatedResources", Culture); } }
@@ -110,6 +119,12 @@ namespace MineTro.GUI
         internal static string Weight { get { return ResourceManager.GetString("Weight", Culture); } }
         internal static string Yes { get { return ResourceManager.GetString("Yes", Culture); } }
         internal static string Years { get { return ResourceManager.GetString("Years", Culture); } }
+        internal static string Cancel { get { return ResourceManager.GetString("Cancel", Culture); } }
+        internal static string CouldNotSendErrorReport { get { return ResourceManager.GetString("CouldNotSendErrorReport", Culture); } }
+        internal static string Feedback { get { return ResourceManager.GetString("Feedback", Culture); } }
+        internal static string ReportDefect { get { return ResourceManager.GetString("ReportDefect", Culture); } }
+        internal static string Send { get { return ResourceManager.GetString("Send", Culture); } }
+        internal static string SendindReportToMineTro { get { return ResourceManager.GetString("SendindReportToMineTro", Culture); } }
         internal static string Zoom { get { return ResourceManager.GetString("Zoom", Culture); } }
     }
 }
