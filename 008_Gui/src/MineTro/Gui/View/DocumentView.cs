@@ -18,6 +18,7 @@ namespace MineTro.Gui.View
         private Document _document;
         private bool _areTabsVisible = true;
         private PresentationSlideMatrix _slideMatrix;
+        private PresentationSlideImagesManager _slideImages;
 
         public DocumentView()
         {
@@ -32,9 +33,22 @@ namespace MineTro.Gui.View
         public PresentationNavigator PresentationNavigator { get; private set; }
 
         /// <summary>
-        /// Draws the images of the document's slides, for the slide list and the slide matrix.
+        /// Draws the images of the document's slides, for the slide list and the slide matrix; one for each document shown.
         /// </summary>
-        public PresentationSlideImagesManager PresentationSlideImagesManager { get; private set; }
+        public PresentationSlideImagesManager PresentationSlideImagesManager
+        {
+            get
+            {
+                if (_slideImages != null && _slideImages.Document != _document) {
+                    _slideImages.Dispose();
+                    _slideImages = null;
+                }
+
+                if (_slideImages == null && _document != null)
+                    _slideImages = new PresentationSlideImagesManager(_document);
+                return _slideImages;
+            }
+        }
 
         public Document Document
         {
@@ -45,11 +59,7 @@ namespace MineTro.Gui.View
                     return;
 
                 Document old = _document;
-                CloseSlideMatrix();
-                if (PresentationSlideImagesManager != null)
-                    PresentationSlideImagesManager.Dispose();
                 _document = value;
-                PresentationSlideImagesManager = _document == null ? null : new PresentationSlideImagesManager(_document);
                 _views.Clear();
                 _tabs.Items.Clear();
                 if (_document != null) {
