@@ -393,6 +393,10 @@ namespace MineTro.Gui.View.NodeParts
 
             drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(this.model.Size));
 
+            // A printout that hides the topics' text marks their map so on the printing thread.
+            if (ContextRelatedProperty.GetValue(this.TopicNode.Map, "HideTopicText", false))
+                return;
+
             bool renderAsStrings = this.TopicNode.Map.GetValue<bool>("RenderAsStrings", false);
             if (renderAsStrings)
             {
