@@ -28,5 +28,10 @@ namespace PowerGui.Text
 		{
 			return _text.Substring(0, _length);
 		}
+
+		public string ToString(int start, int length)
+		{
+			return ToString().Substring(start, length);
+		}
 	}
 }

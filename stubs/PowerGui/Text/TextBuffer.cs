@@ -1,5 +1,6 @@
 // Stand-in for PowerGui.Text (not served by any registry): read access to a document's text by line.
 // A line ends after its '\n'; the last line has none.
+using System.Collections.Generic;
 using System.Text;
 
 namespace PowerGui.Text
@@ -22,6 +23,25 @@ namespace PowerGui.Text
 			if (end < _text.Length)
 				end++;
 			return new Fragment(_text.ToString(start, end - start));
+		}
+
+		/// <summary>The range cut at line ends: one fragment per line it touches.</summary>
+		public List<Fragment> GetFragments(int start, int length)
+		{
+			var fragments = new List<Fragment>();
+			int end = System.Math.Min(start + length, _text.Length);
+			while (start < end)
+			{
+				int next = start;
+				while (next < end && _text[next++] != '\n')
+				{
+				}
+				fragments.Add(new Fragment(_text.ToString(start, next - start)));
+				start = next;
+			}
+			if (fragments.Count == 0)
+				fragments.Add(new Fragment(""));
+			return fragments;
 		}
 
 		public int GetLineOffset(int line)

@@ -42,11 +42,15 @@ namespace MineTro.GUI
         internal static string CopyAsPng { get { return ResourceManager.GetString("CopyAsPng", Culture); } }
         internal static string CopyAsRtf { get { return ResourceManager.GetString("CopyAsRtf", Culture); } }
         internal static string Corner { get { return ResourceManager.GetString("Corner", Culture); } }
+        internal static string CouldNotOpen_FILE_ { get { return ResourceManager.GetString("CouldNotOpen_FILE_", Culture); } }
         internal static string Ctrl { get { return ResourceManager.GetString("Ctrl", Culture); } }
         internal static string Dashes { get { return ResourceManager.GetString("Dashes", Culture); } }
         internal static string Days { get { return ResourceManager.GetString("Days", Culture); } }
         internal static string DefaultFill { get { return ResourceManager.GetString("DefaultFill", Culture); } }
         internal static string DefaultOutline { get { return ResourceManager.GetString("DefaultOutline", Culture); } }
+        internal static string DemoMode { get { return ResourceManager.GetString("DemoMode", Culture); } }
+        internal static string DemoModeWarning { get { return ResourceManager.GetString("DemoModeWarning", Culture); } }
+        internal static string Download { get { return ResourceManager.GetString("Download", Culture); } }
         internal static string Exit { get { return ResourceManager.GetString("Exit", Culture); } }
         internal static string FitToWindow { get { return ResourceManager.GetString("FitToWindow", Culture); } }
         internal static string ForDescendants { get { return ResourceManager.GetString("ForDescendants", Culture); } }
@@ -85,6 +89,7 @@ namespace MineTro.GUI
         internal static string Print { get { return ResourceManager.GetString("Print", Culture); } }
         internal static string PrintScreenScript { get { return ResourceManager.GetString("PrintScreenScript", Culture); } }
         internal static string Priority { get { return ResourceManager.GetString("Priority", Culture); } }
+        internal static string Problem { get { return ResourceManager.GetString("Problem", Culture); } }
         internal static string RemovePicture { get { return ResourceManager.GetString("RemovePicture", Culture); } }
         internal static string Reset { get { return ResourceManager.GetString("Reset", Culture); } }
         internal static string ScreenWritingScriptIndicators { get { return ResourceManager.GetString("ScreenWritingScriptIndicators", Culture); } }

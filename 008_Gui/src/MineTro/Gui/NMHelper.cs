@@ -9,6 +9,8 @@ using ICSharpCode.SharpZipLib.Tar;
 using System.IO;
 using MineTro.GUI.ScreenWriter;
 using PowerGui.Text;
+using MineTro.Data.Utils;
+using TextStyle = PowerGui.Text.TextStyle;
 
 namespace MineTro.GUI {
 	internal class NSnapLine : IDisposable {

@@ -51,7 +51,7 @@ namespace MineTro.GUI
         {
             switch (link.LinkType)
             {
-                case NMHyperlinkLinkType.FileLink:
+                case NMHyperlinkLinkType.File:
                     {
                         string filename = link.LinkUrl ?? "";
                         filename = AbsoluteLinkPath(aView, filename);
@@ -68,7 +68,7 @@ namespace MineTro.GUI
                     }
                     break;
 
-                case NMHyperlinkLinkType.URLLink:
+                case NMHyperlinkLinkType.Url:
                     {
                         string url = link.LinkUrl ?? "";
                         // prepend a scheme if the URL has none (no : character inside)
@@ -83,7 +83,7 @@ namespace MineTro.GUI
                     }
                     break;
 
-                case NMHyperlinkLinkType.RemoteNMFile:
+                case NMHyperlinkLinkType.MineTroDocumentUrl:
                     {
                         string filename = link.LinkUrl ?? "";
                         string select = link.LinkArg ?? "";
@@ -99,7 +99,7 @@ namespace MineTro.GUI
                     }
                     break;
 
-                case NMHyperlinkLinkType.NMLink:
+                case NMHyperlinkLinkType.MineTroDocumentFile:
                     {
                         string filename = link.LinkUrl ?? "";
                         string select = link.LinkArg ?? "";
@@ -115,7 +115,7 @@ namespace MineTro.GUI
                     }
                     break;
 
-                case NMHyperlinkLinkType.EMailLink:
+                case NMHyperlinkLinkType.EMail:
                     {
                         string to = link.LinkUrl ?? "";
                         string subject = link.LinkArg ?? "";
