@@ -62,14 +62,9 @@ namespace MineTro.Gui.View
                     return;
 
                 Document old = _document;
-<<<<<<< HEAD
                 CloseSlideMatrix();
-                if (PresentationSlideImagesManager != null)
-                    PresentationSlideImagesManager.Dispose();
                 if (old != null)
                     old.Maps.CollectionChanged -= OnMapsChanged;
-=======
->>>>>>> gui-present
                 _document = value;
                 _views.Clear();
                 RefreshTabs();
