@@ -740,12 +740,15 @@ namespace MineTro.MainApplication
 
         private void ToggleSlideMatrix(object sender, ExecutedRoutedEventArgs e)
         {
-            _documentView.CloseSlideMatrix();
+            if (_documentView.IsSlideMatrixVisible())
+                _documentView.CloseSlideMatrix();
+            else
+                _documentView.ShowSlideMatrix();
         }
 
         private void CanToggleSlideMatrix(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = _documentView.IsSlideMatrixVisible();
+            e.CanExecute = _documentView.Document != null;
         }
 
         /// <summary>
@@ -812,7 +815,11 @@ namespace MineTro.MainApplication
             Settings.Shared.ShowPresentationPanel = true;
             if (slideList == null)
             {
-                slideList = new SlideList { DataContext = _documentView, VerticalAlignment = VerticalAlignment.Bottom, Height = 120 };
+                // Each slide of the list is shown by a PresentationSlide view of this window's document view.
+                var slide = new FrameworkElementFactory(typeof(MineTro.Gui.Presentation.PresentationSlide));
+                slide.SetValue(MineTro.Gui.Presentation.PresentationSlide.DocumentViewProperty, _documentView);
+                slideList = new SlideList { DataContext = _documentView, VerticalAlignment = VerticalAlignment.Bottom, Height = 120,
+                                            ItemTemplate = new DataTemplate { VisualTree = slide } };
                 Grid.SetRow(slideList, 2);
                 windowGrid.Children.Add(slideList);
             }
