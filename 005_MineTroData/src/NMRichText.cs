@@ -13,6 +13,7 @@ using System.Xml.Serialization;
 using PowerGui.Text;
 
 using NScribe;
+using TextAlignment = NScribe.TextAlignment;
 
 using MineTro.Utils;
 using MineTro.Data.Utils;

@@ -5,6 +5,7 @@ using GNUstep.AppKit;
 using GNUstep.Foundation;
 using NScribe;
 using PowerGui.Text;
+using TextAlignment = NScribe.TextAlignment;
 
 namespace MineTro.Data.Utils
 {

@@ -73,9 +73,10 @@ namespace PowerGui.Text
 
 		public void Replace(int start, int length, string text)
 		{
+			int line = Text.GetLineOfOffset(start), lineEndBefore = line + LineBreaks(start, length);
 			RemoveCore(start, length);
 			Insert(start, text, null);
-			OnDocumentChanged();
+			OnDocumentChanged(line, lineEndBefore, line + Count(text));
 		}
 
 		public void Replace(int start, int length, Document doc)
@@ -87,9 +88,10 @@ namespace PowerGui.Text
 			}
 			if (doc == this)
 				doc = Copy();
+			int line = Text.GetLineOfOffset(start), lineEndBefore = line + LineBreaks(start, length);
 			RemoveCore(start, length);
 			Insert(start, doc.ToString(), doc);
-			OnDocumentChanged();
+			OnDocumentChanged(line, lineEndBefore, line + Count(doc.ToString()));
 		}
 
 		public void ApplyTextStyles(int start, int length, Hashtable styles)
@@ -111,7 +113,8 @@ namespace PowerGui.Text
 			else
 				Change(_charStyles, start, Math.Min(start + length, _charStyles.Count), changer);
 			TextStyle.Invalidate();
-			OnDocumentChanged();
+			int first = Text.GetLineOfOffset(start), last = first + LineBreaks(start, length);
+			OnDocumentChanged(first, last, last);
 		}
 
 		/// <summary>Merges the styles into every line that the character range touches.</summary>
@@ -121,7 +124,7 @@ namespace PowerGui.Text
 			int last = length > 0 ? Text.GetLineOfOffset(start + length - 1) : first;
 			Change(_lineStyles, first, last + 1, style => style.Merge(styles));
 			LineStyle.Invalidate();
-			OnDocumentChanged();
+			OnDocumentChanged(first, last, last);
 		}
 
 		static void Change(List<ReadonlyHashtable> styles, int from, int to, StyleChanger changer)
@@ -193,10 +196,28 @@ namespace PowerGui.Text
 			LineStyle.Invalidate();
 		}
 
-		protected virtual void OnDocumentChanged()
+		/// <summary>The line breaks in a range of the text.</summary>
+		int LineBreaks(int start, int length)
+		{
+			start = Math.Max(0, Math.Min(start, _text.Length));
+			length = Math.Max(0, Math.Min(length, _text.Length - start));
+			return Count(_text.ToString(start, length));
+		}
+
+		static int Count(string text)
+		{
+			int breaks = 0;
+			if (text != null)
+				foreach (char c in text)
+					if (c == '\n')
+						breaks++;
+			return breaks;
+		}
+
+		protected virtual void OnDocumentChanged(int lineStart, int lineEndBefore, int lineEndAfter)
 		{
 			if (DocumentChanged != null)
-				DocumentChanged(this, new DocumentEventArgs(this));
+				DocumentChanged(this, new DocumentEventArgs(this, lineStart, lineEndBefore, lineEndAfter));
 		}
 	}
 }

@@ -21,6 +21,28 @@ namespace PowerGui.Text
 			WysiwygUI = wysiwygUI;
 		}
 
+		/// <summary>Lays out with its own font cache.</summary>
+		public DocumentUI(ThreadedGraphicSource graphicSource)
+			: this(graphicSource, null, new OwnFontCache())
+		{
+		}
+
+		class OwnFontCache : IFontCacheSource
+		{
+			readonly FontCache _fontCache = new FontCache();
+
+			public FontCache FontCache
+			{
+				get { return _fontCache; }
+			}
+		}
+
+		/// <summary>A source that measures with the graphics that will be painted on.</summary>
+		public static ThreadedGraphicSource GetSource(Graphics graphics)
+		{
+			return new ThreadedGraphicSource(graphics);
+		}
+
 		public event EventHandler<DocumentEventArgs> DocumentChanged;
 
 		public Document Document
@@ -59,13 +81,23 @@ namespace PowerGui.Text
 			get { return Flow(_graphicSource.Graphics, LineWidth, null); }
 		}
 
-		public void Paint(PaintUIEventArg e)
+		public float DocumentHeight
+		{
+			get { return DocumentSize.Height; }
+		}
+
+		/// <summary>Paints the document; with WholeLine, only the rows that fit whole in the
+		/// rectangle. Returns where painting stopped: the top of the first row below the rectangle
+		/// that was left out, else the document's height.</summary>
+		public float Paint(PaintUIEventArg e)
 		{
 			TextRenderingHint hint = e.Graphics.TextRenderingHint;
 			if (e.FontQuality == FontQuality.AntiAliased)
 				e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
-			Flow(e.Graphics, LineWidth, e.Graphics);
+			float stop;
+			SizeF size = Flow(e.Graphics, LineWidth, e, out stop);
 			e.Graphics.TextRenderingHint = hint;
+			return stop < 0 ? size.Height : stop;
 		}
 
 		public void Dispose()
@@ -89,14 +121,40 @@ namespace PowerGui.Text
 		}
 
 		/// <summary>Places the text word by word, line by line, wrapping at width when it is above
-		/// zero; paints each word when target is set, and returns the size taken.</summary>
-		SizeF Flow(Graphics g, float width, Graphics target)
+		/// zero; paints the rows when paint is set, and returns the size taken.</summary>
+		SizeF Flow(Graphics g, float width, PaintUIEventArg paint)
 		{
+			float stop;
+			return Flow(g, width, paint, out stop);
+		}
+
+		SizeF Flow(Graphics g, float width, PaintUIEventArg paint, out float stop)
+		{
+			stop = -1;
 			if (_document == null)
 				return SizeF.Empty;
+			RectangleF area = paint != null && paint.WholeLine ? paint.Rectangle : RectangleF.Empty;
+			var row = new List<KeyValuePair<PointF, int>>();
+			var words = new List<string>();
+			float y = 0, rowHeight = 0, stopAt = -1;
+			// paints the row just placed when it shows: wholly inside the area (the first row of the
+			// area even when it is higher), or anywhere without WholeLine
+			Action endRow = () =>
+			{
+				bool shows = area.IsEmpty || (y >= area.Top && (y + rowHeight <= area.Bottom || y == area.Top));
+				if (!area.IsEmpty && !shows && y >= area.Top && stopAt < 0)
+					stopAt = y;
+				for (int i = 0; i < row.Count && paint != null && shows; i++)
+				{
+					ReadonlyHashtable style = Style(row[i].Value);
+					paint.Graphics.DrawString(words[i], _fontCacheSource.FontCache.GetFont(style), Brushes(style), row[i].Key, Format);
+				}
+				row.Clear();
+				words.Clear();
+			};
 			FontCache fonts = _fontCacheSource.FontCache;
 			string text = _document.ToString();
-			float maxWidth = 0, y = 0;
+			float maxWidth = 0;
 			int lineStart = 0;
 			for (int line = 0; line < _document.LineCount; line++)
 			{
@@ -104,8 +162,8 @@ namespace PowerGui.Text
 				if (lineEnd < 0)
 					lineEnd = text.Length;
 				float indent = Indent(line, LineStyleFlag.FirstLineIndent);
-				float x = indent, rowHeight = 0;
-				var row = new List<KeyValuePair<PointF, int>>();
+				float x = indent;
+				rowHeight = 0;
 				if (lineEnd == lineStart)
 					rowHeight = fonts.GetFont(Style(lineStart)).GetHeight(g);
 				int pos = lineStart;
@@ -124,20 +182,23 @@ namespace PowerGui.Text
 					float wordWidth = g.MeasureString(word, font, PointF.Empty, Format).Width;
 					if (width > 0 && x + wordWidth > width && x > indent)
 					{
+						endRow();
 						y += rowHeight;
 						x = indent = Indent(line, LineStyleFlag.LineIndent);
 						rowHeight = 0;
 					}
-					if (target != null)
-						target.DrawString(word, font, Brushes(Style(pos)), x, y, Format);
+					row.Add(new KeyValuePair<PointF, int>(new PointF(x, y), pos));
+					words.Add(word);
 					x += wordWidth;
 					rowHeight = Math.Max(rowHeight, font.GetHeight(g));
 					maxWidth = Math.Max(maxWidth, x);
 					pos = end;
 				}
+				endRow();
 				y += rowHeight;
 				lineStart = lineEnd + 1;
 			}
+			stop = stopAt;
 			return new SizeF(maxWidth, y);
 		}
 

@@ -13,6 +13,12 @@ namespace PowerGui.Text
 			_length = _text.Length;
 		}
 
+		/// <summary>The part of another fragment that starts at offset.</summary>
+		public Fragment(Fragment text, int offset, int length)
+			: this(text.ToString().Substring(offset, length))
+		{
+		}
+
 		public int Length
 		{
 			get { return _length; }

@@ -36,6 +36,17 @@ namespace PowerGui.Text
 			return System.Math.Min(offset, _text.Length);
 		}
 
+		public char this[int offset]
+		{
+			get { return _text[offset]; }
+		}
+
+		/// <summary>The same as GetLineOfOffset.</summary>
+		public int GetLineIndex(int offset)
+		{
+			return GetLineOfOffset(offset);
+		}
+
 		public int GetLineOfOffset(int offset)
 		{
 			int line = 0;

@@ -20,6 +20,7 @@ namespace MineTro.GUI
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
 
         internal static string About { get { return ResourceManager.GetString("About", Culture); } }
+        internal static string Action { get { return ResourceManager.GetString("Action", Culture); } }
         internal static string Adornments { get { return ResourceManager.GetString("Adornments", Culture); } }
         internal static string AllocatedResources { get { return ResourceManager.GetString("AllocatedResources", Culture); } }
         internal static string ApplyStyle { get { return ResourceManager.GetString("ApplyStyle", Culture); } }
@@ -27,17 +28,20 @@ namespace MineTro.GUI
         internal static string AutomaticCheckBoxes { get { return ResourceManager.GetString("AutomaticCheckBoxes", Culture); } }
         internal static string Background { get { return ResourceManager.GetString("Background", Culture); } }
         internal static string Baseline { get { return ResourceManager.GetString("Baseline", Culture); } }
+        internal static System.Drawing.Bitmap BorderCircle { get { return (System.Drawing.Bitmap)ResourceManager.GetObject("BorderCircle", Culture); } }
         internal static string Boundaries { get { return ResourceManager.GetString("Boundaries", Culture); } }
         internal static string Boundary { get { return ResourceManager.GetString("Boundary", Culture); } }
         internal static string Branch { get { return ResourceManager.GetString("Branch", Culture); } }
         internal static string BringForward { get { return ResourceManager.GetString("BringForward", Culture); } }
         internal static string BringToFront { get { return ResourceManager.GetString("BringToFront", Culture); } }
         internal static string BrowseStylesWithEllipsis { get { return ResourceManager.GetString("BrowseStylesWithEllipsis", Culture); } }
+        internal static string CharacterName { get { return ResourceManager.GetString("CharacterName", Culture); } }
         internal static string CheckBox { get { return ResourceManager.GetString("CheckBox", Culture); } }
         internal static string CheckBoxes { get { return ResourceManager.GetString("CheckBoxes", Culture); } }
         internal static string CheckForUpdate { get { return ResourceManager.GetString("CheckForUpdate", Culture); } }
         internal static string ChildBranch { get { return ResourceManager.GetString("ChildBranch", Culture); } }
         internal static string ChildrenOutlineNumbersTopDown { get { return ResourceManager.GetString("ChildrenOutlineNumbersTopDown", Culture); } }
+        internal static System.Drawing.Bitmap Circle3 { get { return (System.Drawing.Bitmap)ResourceManager.GetObject("Circle3", Culture); } }
         internal static string ColorMode { get { return ResourceManager.GetString("ColorMode", Culture); } }
         internal static string CopyAsPng { get { return ResourceManager.GetString("CopyAsPng", Culture); } }
         internal static string CopyAsRtf { get { return ResourceManager.GetString("CopyAsRtf", Culture); } }
@@ -47,11 +51,14 @@ namespace MineTro.GUI
         internal static string Days { get { return ResourceManager.GetString("Days", Culture); } }
         internal static string DefaultFill { get { return ResourceManager.GetString("DefaultFill", Culture); } }
         internal static string DefaultOutline { get { return ResourceManager.GetString("DefaultOutline", Culture); } }
+        internal static string Dialogue { get { return ResourceManager.GetString("Dialogue", Culture); } }
+        internal static string DontAskAgain { get { return ResourceManager.GetString("DontAskAgain", Culture); } }
         internal static string Exit { get { return ResourceManager.GetString("Exit", Culture); } }
         internal static string FitToWindow { get { return ResourceManager.GetString("FitToWindow", Culture); } }
         internal static string ForDescendants { get { return ResourceManager.GetString("ForDescendants", Culture); } }
         internal static string Format { get { return ResourceManager.GetString("Format", Culture); } }
         internal static string FormatBackgroundWithEllipsis { get { return ResourceManager.GetString("FormatBackgroundWithEllipsis", Culture); } }
+        internal static string General { get { return ResourceManager.GetString("General", Culture); } }
         internal static string GraphicsLibrary { get { return ResourceManager.GetString("GraphicsLibrary", Culture); } }
         internal static string Hours { get { return ResourceManager.GetString("Hours", Culture); } }
         internal static string Hyperlink { get { return ResourceManager.GetString("Hyperlink", Culture); } }
@@ -73,11 +80,13 @@ namespace MineTro.GUI
         internal static string Notes { get { return ResourceManager.GetString("Notes", Culture); } }
         internal static string NotesIndicators { get { return ResourceManager.GetString("NotesIndicators", Culture); } }
         internal static string Numbering { get { return ResourceManager.GetString("Numbering", Culture); } }
+        internal static string OpenTutorials { get { return ResourceManager.GetString("OpenTutorials", Culture); } }
         internal static string Order { get { return ResourceManager.GetString("Order", Culture); } }
         internal static string OutlineNumbers { get { return ResourceManager.GetString("OutlineNumbers", Culture); } }
         internal static string PageLayout { get { return ResourceManager.GetString("PageLayout", Culture); } }
         internal static string PageOrientation { get { return ResourceManager.GetString("PageOrientation", Culture); } }
         internal static string PageSetup { get { return ResourceManager.GetString("PageSetup", Culture); } }
+        internal static string Parenthetical { get { return ResourceManager.GetString("Parenthetical", Culture); } }
         internal static string PasteAsShape { get { return ResourceManager.GetString("PasteAsShape", Culture); } }
         internal static string PasteAsUnformattedText { get { return ResourceManager.GetString("PasteAsUnformattedText", Culture); } }
         internal static string PercentageComplete { get { return ResourceManager.GetString("PercentageComplete", Culture); } }
@@ -85,13 +94,18 @@ namespace MineTro.GUI
         internal static string Print { get { return ResourceManager.GetString("Print", Culture); } }
         internal static string PrintScreenScript { get { return ResourceManager.GetString("PrintScreenScript", Culture); } }
         internal static string Priority { get { return ResourceManager.GetString("Priority", Culture); } }
+        internal static System.Drawing.Bitmap RainbowSliderEnabledKnob { get { return (System.Drawing.Bitmap)ResourceManager.GetObject("RainbowSliderEnabledKnob", Culture); } }
+        internal static string Remove { get { return ResourceManager.GetString("Remove", Culture); } }
+        internal static string RemoveAll { get { return ResourceManager.GetString("RemoveAll", Culture); } }
         internal static string RemovePicture { get { return ResourceManager.GetString("RemovePicture", Culture); } }
         internal static string Reset { get { return ResourceManager.GetString("Reset", Culture); } }
+        internal static string Scene { get { return ResourceManager.GetString("Scene", Culture); } }
         internal static string ScreenWritingScriptIndicators { get { return ResourceManager.GetString("ScreenWritingScriptIndicators", Culture); } }
         internal static string Select { get { return ResourceManager.GetString("Select", Culture); } }
         internal static string SelectAll { get { return ResourceManager.GetString("SelectAll", Culture); } }
         internal static string SelectChildren { get { return ResourceManager.GetString("SelectChildren", Culture); } }
         internal static string SelectDescendants { get { return ResourceManager.GetString("SelectDescendants", Culture); } }
+        internal static string SelectFiles { get { return ResourceManager.GetString("SelectFiles", Culture); } }
         internal static string SelectSiblings { get { return ResourceManager.GetString("SelectSiblings", Culture); } }
         internal static string SendBackward { get { return ResourceManager.GetString("SendBackward", Culture); } }
         internal static string SendToBack { get { return ResourceManager.GetString("SendToBack", Culture); } }
@@ -101,13 +115,18 @@ namespace MineTro.GUI
         internal static string ShapeOutline { get { return ResourceManager.GetString("ShapeOutline", Culture); } }
         internal static string Shapes { get { return ResourceManager.GetString("Shapes", Culture); } }
         internal static string Shift { get { return ResourceManager.GetString("Shift", Culture); } }
+        internal static string Shot { get { return ResourceManager.GetString("Shot", Culture); } }
         internal static string SnapLines { get { return ResourceManager.GetString("SnapLines", Culture); } }
+        internal static string Title { get { return ResourceManager.GetString("Title", Culture); } }
+        internal static string Transition { get { return ResourceManager.GetString("Transition", Culture); } }
+        internal static string TutorialMessageBoxText { get { return ResourceManager.GetString("TutorialMessageBoxText", Culture); } }
         internal static string Unlicensed { get { return ResourceManager.GetString("Unlicensed", Culture); } }
         internal static string Value { get { return ResourceManager.GetString("Value", Culture); } }
         internal static string VisitMineTroToPurchase { get { return ResourceManager.GetString("VisitMineTroToPurchase", Culture); } }
         internal static string Website { get { return ResourceManager.GetString("Website", Culture); } }
         internal static string Weeks { get { return ResourceManager.GetString("Weeks", Culture); } }
         internal static string Weight { get { return ResourceManager.GetString("Weight", Culture); } }
+        internal static string XFiles { get { return ResourceManager.GetString("XFiles", Culture); } }
         internal static string Yes { get { return ResourceManager.GetString("Yes", Culture); } }
         internal static string Years { get { return ResourceManager.GetString("Years", Culture); } }
         internal static string Zoom { get { return ResourceManager.GetString("Zoom", Culture); } }

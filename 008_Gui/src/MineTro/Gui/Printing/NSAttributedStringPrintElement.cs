@@ -1,11 +1,14 @@
 using System;
 using PowerGui.Text;
+using Document = PowerGui.Text.Document;
 using System.Drawing;
 using System.Drawing.Printing;
 using MineTro.Data;
 
 namespace MineTro.GUI.Printing
 {
+	using TX_INCL = MineTro.Data.TX_INCL;
+
 	/// <summary>
 	/// A print element that wrap one document object
 	/// </summary>
@@ -73,23 +76,23 @@ namespace MineTro.GUI.Printing
 				return;
 			}
 
-			TX_INCL incl = TX_INCL.BaseBranchTitle;
+			TX_INCL incl = TX_INCL.BR_TEXT;
 
 			if (Option.IncludeBranchLongText)
 			{
-				incl |= TX_INCL.BaseBranchLongText;
+				incl |= TX_INCL.LONG_TEXT;
 			}
 			if (Option.IncludeAttachedText)
 			{
-				incl |= TX_INCL.AttachedText;
+				incl |= TX_INCL.ATTACHED_GR_TEXT;
 			}
 			if (Option.IncludeScreenWriter)
 			{
-				incl |= TX_INCL.ScreenwriterText;
+				incl |= TX_INCL.SW_SCRIPT;
 			}
 			if (Option.IncludeHiddenBranch)
 			{
-				incl |= TX_INCL.HiddenBranchAll;
+				incl |= TX_INCL.HIDDEN;
 			}
             this.document = Map.ToTextDocument(new TextExportOption(incl));
 			this.docUI = new DocumentUI(DocumentUI.GetSource(e.Graphics));

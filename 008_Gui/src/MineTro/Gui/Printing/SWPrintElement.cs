@@ -4,9 +4,11 @@ using MineTro.GUI.ScreenWriter;
 using System.Drawing.Printing;
 using System.Drawing;
 using PowerGui.Text;
+using Document = PowerGui.Text.Document;
 
 
 namespace MineTro.GUI.Printing {
+	using SW_INCL = MineTro.Data.SW_INCL;
 	public class SWPrintElement : IPrintElement , IDisposable {
 		/// <summary>
 		/// 出力するマップ
@@ -53,18 +55,18 @@ namespace MineTro.GUI.Printing {
 				return;
 			SW_INCL selectionType = 0;
 			if (Option.includeMindMapText) {
-				selectionType |= SW_INCL.CHILD;
+				selectionType |= SW_INCL.MM_TEXT;
 				if (Option.includeBranchLongText)
-					selectionType |= SW_INCL.CHILD_NAME;
+					selectionType |= SW_INCL.LONG_TEXT;
 				if (Option.includeAttachTextGraphics)
-					selectionType |= SW_INCL.BRANCH;
+					selectionType |= SW_INCL.ATTACHED_GR_TEXT;
 				if (Option.includeBranchWithoutScript)
-					selectionType |= SW_INCL.CHILD_WITHOUT_DIRECTION;
+					selectionType |= SW_INCL.BR_WO_SCRIPT;
 			}
 			if (Option.includeHiddenBranches)
-				selectionType |= SW_INCL.CHILD_WITHOUT_DIRECTION;
+				selectionType |= SW_INCL.HIDDEN;
 			if (Option.allScriptEvenIfDisabled)
-				selectionType |= SW_INCL.RECURSE_CHILD_WITHOUT_ENABLED;
+				selectionType |= SW_INCL.ALL_SCRIPT;
 			this.document = Map.Root.ToScreenWriterDocument(selectionType);
 			this.docUI = new SWDocUI();
 			docUI.Document = document;

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using MineTro.Data;
 using PowerGui.Text;
+using Document = PowerGui.Text.Document;
 using PowerGui.Utils;
 using System.Collections.Generic;
 using System.Drawing.Drawing2D;

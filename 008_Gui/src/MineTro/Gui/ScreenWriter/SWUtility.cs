@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using PowerGui.Text;
 using MineTro.Data;
 using System.Xml;
+using Document = PowerGui.Text.Document;
 
 namespace MineTro.GUI.ScreenWriter {
 	/// <summary>

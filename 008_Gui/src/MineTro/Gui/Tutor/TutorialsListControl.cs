@@ -125,7 +125,7 @@ namespace MineTro.GUI.Tutor
             {
                 TutorialData data = (sender as CheckBoxItem).Tag as TutorialData;
 
-                data.State = e.NewChecked.Checked ? TutorialData.TutorialState.Completed : TutorialData.TutorialState.NotCompleted;
+                data.State = e.NewChecked.Checked ? TutorialData.TutorialState.Completed : TutorialData.TutorialState.NotStarted;
 
                 // Builds a fresh list and assigns the whole array back to the settings. For
                 // example, stored ["a","b"] becomes ["b"] after unticking "a".
