@@ -1,9 +1,13 @@
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using MineTro.Data;
 using MineTro.GUI;
 using MineTro.GUI.ImportExports;
+using MineTro.GUI.Printing;
 using MineTro.GUI.ScreenWriter;
 using MineTro.GUI.Tutor;
 using Document = PowerGui.Text.Document;
@@ -25,6 +29,23 @@ namespace MineTro.Tests
             }
         }
 
+        /// <summary>Sends a key to a control as the keyboard would: down, then the character.</summary>
+        static void Press(Control control, Keys key)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
+        }
+
+        static void Type(Control control, string text)
+        {
+            foreach (char c in text)
+                typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyPressEventArgs(c) });
+        }
+
+        static SWStyle[] Styles(Document script)
+        {
+            return Enumerable.Range(0, script.LineCount).Select(line => SWUtility.GetStyle(script, line)).ToArray();
+        }
+
         [Fact]
         public void ScriptKeepsEachLineStyleThroughItsXml()
         {
@@ -39,8 +60,109 @@ namespace MineTro.Tests
             Document read = SWUtility.FromXmlString(SWUtility.ToXmlString(script));
 
             Assert.Equal("INT. HOUSE - DAY\nANNA\nHello.", read.ToString());
-            Assert.Equal(new[] { SWStyle.Scene, SWStyle.CharacterName, SWStyle.Dialogue },
-                Enumerable.Range(0, read.LineCount).Select(line => SWUtility.GetStyle(read, line)).ToArray());
+            Assert.Equal(new[] { SWStyle.Scene, SWStyle.CharacterName, SWStyle.Dialogue }, Styles(read));
+        }
+
+        [Fact]
+        public void TabAndEnterInTheEditorWriteTheNextElements()
+        {
+            using (var form = new ScreenwritingForm())
+            {
+                var changed = new List<string>();
+                form.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+                Type(form.View, "Anna");
+                Press(form.View, Keys.Tab);
+                Press(form.View, Keys.Enter);
+                Type(form.View, "Hello.");
+
+                Assert.Equal("Anna\nHello.", form.View.Text);
+                Assert.Equal(new[] { SWStyle.CharacterName, SWStyle.Dialogue }, Styles(form.View.Document));
+                Assert.Equal("Parenthetical", form.TabStyle);
+                Assert.Equal("Action", form.EnterStyle);
+                Assert.Contains("EnterStyle", changed);
+            }
+        }
+
+        [Fact]
+        public void SceneHeadingsAndNamesAreCompletedFromTheScript()
+        {
+            using (var form = new ScreenwritingForm())
+            {
+                form.Show();
+                SWView view = form.View;
+                view.SelectionStyle = SWStyle.Scene;
+                Type(view, "in");
+                Press(view, Keys.Enter);
+                Type(view, " HOUSE - ni");
+                Press(view, Keys.Enter);
+                Assert.Equal("INT. HOUSE - NIGHT", view.Text);
+
+                Press(view, Keys.Enter);
+                view.SelectionStyle = SWStyle.CharacterName;
+                Type(view, "Anna");
+                Press(view, Keys.Enter);
+                Type(view, "Hi.");
+                Press(view, Keys.Enter);
+                view.SelectionStyle = SWStyle.CharacterName;
+                Type(view, "an");
+                Press(view, Keys.Enter);
+                Assert.EndsWith("\nANNA", view.Text);
+            }
+        }
+
+        [Fact]
+        public void RibbonPanelAndEditorShowTheSameElement()
+        {
+            using (var form = new ScreenwritingForm())
+            using (var panel = new SWRibbonPanel())
+            {
+                SWView view = form.View;
+                view.Document = SWUtility.FromXmlString(SWUtility.ToXmlString(Script("ANNA", "Hello.")));
+                panel.TextView = view;
+                ComboBox elements = All(panel).OfType<ComboBox>().Single();
+
+                view.Select(6, 0);
+                Assert.Equal((int)SWStyle.Dialogue - 1, elements.SelectedIndex);
+                Assert.Contains(All(panel).OfType<Label>(), label => label.Text == "Parenthetical");
+
+                elements.SelectedIndex = (int)SWStyle.Shot - 1;
+                Assert.Equal(SWStyle.Shot, view.SelectionStyle);
+            }
+        }
+
+        /// <summary>A script of pairs of a character's name and a line of dialogue.</summary>
+        static Document Script(params string[] nameAndLines)
+        {
+            Document script = SWUtility.CreateNewSWScript();
+            for (int i = 0; i < nameAndLines.Length; i++)
+            {
+                if (i > 0)
+                    script.Append("\n");
+                script.Append(nameAndLines[i]);
+                SWUtility.SetStyle(script, script.Length, i % 2 == 0 ? SWStyle.CharacterName : SWStyle.Dialogue);
+            }
+            return script;
+        }
+
+        [Fact]
+        public void PrintedScriptRunsOverAsManyPagesAsItsLinesFill()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            // 40 names (a blank line before each) and 40 lines of dialogue fill 120 rows of 59 a page
+            doc.Maps[0].Root.ScreenwriterText.SetText(Script(Enumerable.Range(0, 80).Select(i => i % 2 == 0 ? "ANNA" : "Hello.").ToArray()));
+            var element = new SWPrintElement { Map = doc.Maps[0], Option = new SWPrintElement.SWOption { allScriptEvenIfDisabled = true } };
+            int pages = 0;
+            PrintPageEventArgs e;
+            using (var page = new Bitmap(816, 1056))
+            using (Graphics g = Graphics.FromImage(page))
+                do
+                {
+                    pages++;
+                    e = new PrintPageEventArgs(g, new Rectangle(0, 0, 816, 1056), new Rectangle(0, 0, 816, 1056), null);
+                    element.PrintPage(e);
+                } while (e.HasMorePages && pages < 10);
+
+            Assert.Equal(3, pages);
         }
 
         [Fact]

@@ -11,6 +11,9 @@ namespace PowerGui.Text
 
 		SizeF DocumentSize { get; }
 
+		/// <summary>The width that lines wrap at.</summary>
+		float LineWidth { get; set; }
+
 		/// <summary>Raised when the layout changes, with the area to paint again.</summary>
 		event EventHandler<DocumentUIEventArgs> DocumentChanged;
 

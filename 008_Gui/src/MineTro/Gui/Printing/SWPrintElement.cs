@@ -69,6 +69,7 @@ namespace MineTro.GUI.Printing {
 				selectionType |= SW_INCL.ALL_SCRIPT;
 			this.document = Map.Root.ToScreenWriterDocument(selectionType);
 			this.docUI = new SWDocUI();
+			docUI.DocumentMap = Map;
 			docUI.Document = document;
 			this.currentPage = 0;
 		}
