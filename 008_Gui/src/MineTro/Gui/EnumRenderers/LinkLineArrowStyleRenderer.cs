@@ -58,7 +58,7 @@ namespace MineTro.GUI.EnumRenderers
             dc.DrawLine(p, a, b);
             switch (LinkLineArrowStyle)
             {
-                case LinkLineArrowStyle.FilledOpenArrow:
+                case LinkLineArrowStyle.Arrow:
                     dc.DrawGeometry(Brushes.Black, p,
                         new PathGeometry()
                         {
