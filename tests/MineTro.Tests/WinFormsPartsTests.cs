@@ -188,6 +188,49 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void ScriptPrintOptionsComeFromTheMapsPrintSettings()
+        {
+            var settings = new PrintDictionary { SWIncludeMapText = false, SWIncludeNotesText = true, SWAllScript = true };
+            using (var layout = new ScreenWriterLayout())
+            {
+                layout.Set(settings);
+                SWPrintElement.SWOption options = layout.GetOptions();
+
+                Assert.False(options.includeMindMapText);
+                Assert.True(options.includeBranchLongText);
+                Assert.True(options.allScriptEvenIfDisabled);
+                Assert.False(All(layout).OfType<CheckBox>().Single(box => box.Name == "checkIncBranchNote").Parent.Enabled);
+            }
+        }
+
+        [Fact]
+        public void PrintedOutlineGoesOnWherePreviousPageStopped()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMapBranch root = doc.Maps[0].Root;
+            root.EnclosedTextArea.Text.String = "Plan";
+            for (int i = 0; i < 150; i++)
+                root.CreateChild(MineTro.Data.GRAPHIC_CLASS.LINE, "Step " + i, PointF.Empty);
+            var element = new NSAttributedStringPrintElement
+            {
+                Map = doc.Maps[0],
+                Option = new NSAttributedStringPrintElement.TextOption { Margins = new Margins(50, 50, 50, 50) }
+            };
+            int pages = 0;
+            PrintPageEventArgs e;
+            using (var page = new Bitmap(816, 1056))
+            using (Graphics g = Graphics.FromImage(page))
+                do
+                {
+                    pages++;
+                    e = new PrintPageEventArgs(g, new Rectangle(50, 50, 716, 956), new Rectangle(0, 0, 816, 1056), null);
+                    element.PrintPage(e);
+                } while (e.HasMorePages && pages < 20);
+
+            Assert.InRange(pages, 2, 5);
+        }
+
+        [Fact]
         public void TickingATutorialStoresItsIdOnceAndUntickingRemovesIt()
         {
             WindowSettings.Shared.CompletedTutorialIDs = new[] { "intro" };
