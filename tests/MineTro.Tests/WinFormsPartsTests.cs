@@ -70,7 +70,9 @@ namespace MineTro.Tests
             {
                 var changed = new List<string>();
                 form.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+                Assert.Equal("Action", form.TabStyle);
                 Type(form.View, "Anna");
+                Assert.Equal("Character name", form.TabStyle);
                 Press(form.View, Keys.Tab);
                 Press(form.View, Keys.Enter);
                 Type(form.View, "Hello.");
@@ -166,14 +168,6 @@ namespace MineTro.Tests
         }
 
         [Fact]
-        public void TabAndEnterMoveToTheScreenplaysNextElement()
-        {
-            Assert.Equal(SWStyle.Dialogue, SWUtility.NextStyle(SWStyle.CharacterName, true, false));
-            Assert.Equal(SWStyle.Parenthetical, SWUtility.NextStyle(SWStyle.Dialogue, false, true));
-            Assert.Equal(SWStyle.CharacterName, SWUtility.NextStyle(SWStyle.Action, false, false));
-        }
-
-        [Fact]
         public void AutoCompleteSelectsTheLongestMatchAndStaysInTheList()
         {
             using (var form = new AutoCompleteForm())
@@ -228,6 +222,40 @@ namespace MineTro.Tests
                 } while (e.HasMorePages && pages < 20);
 
             Assert.InRange(pages, 2, 5);
+        }
+
+        [Fact]
+        public void FileListButtonCountsTheChosenFilesAndGoesBackToItsText()
+        {
+            using (var button = new FileListButtonX { Text = "Attach" })
+            {
+                string[] announced = null;
+                button.FileNamesChanged += (sender, e) => announced = e.Value;
+                button.FileNames = new[] { "/tmp/one.txt", "/tmp/a-rather-long-name.txt" };
+
+                Assert.Equal(new[] { "/tmp/one.txt", "/tmp/a-rather-long-name.txt" }, button.FileNames);
+                Assert.Equal(button.FileNames, announced);
+                Assert.Equal("2 files", button.Text);
+
+                button.FileNames = new string[0];
+                Assert.Equal("Attach", button.Text);
+            }
+        }
+
+        [Fact]
+        public void RainbowSliderKeysTurnTheAngleRoundTheCircle()
+        {
+            using (var slider = new RainbowSlider())
+            {
+                int changes = 0;
+                slider.AngleChanged += delegate { changes++; };
+                MethodInfo dialogKey = typeof(RainbowSlider).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance);
+                dialogKey.Invoke(slider, new object[] { Keys.PageUp });
+                dialogKey.Invoke(slider, new object[] { Keys.Down });
+
+                Assert.Equal(351, slider.DegreeAngle);
+                Assert.Equal(2, changes);
+            }
         }
 
         [Fact]
