@@ -19,6 +19,15 @@ namespace MineTro.GUI
 
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
 
+        internal static global::System.Drawing.Bitmap BorderCircle { get { return GetBitmap("BorderCircle"); } }
+        internal static global::System.Drawing.Bitmap Circle3 { get { return GetBitmap("Circle3"); } }
+        internal static global::System.Drawing.Bitmap RainbowSliderEnabledKnob { get { return GetBitmap("RainbowSliderEnabledKnob"); } }
+
+        private static global::System.Drawing.Bitmap GetBitmap(string name)
+        {
+            return new global::System.Drawing.Bitmap(typeof(MsgStr).Assembly.GetManifestResourceStream("MineTro.GUI.MsgStr." + name + ".png"));
+        }
+
         internal static string About { get { return ResourceManager.GetString("About", Culture); } }
         internal static string Action { get { return ResourceManager.GetString("Action", Culture); } }
         internal static string Adornments { get { return ResourceManager.GetString("Adornments", Culture); } }
@@ -28,7 +37,6 @@ namespace MineTro.GUI
         internal static string AutomaticCheckBoxes { get { return ResourceManager.GetString("AutomaticCheckBoxes", Culture); } }
         internal static string Background { get { return ResourceManager.GetString("Background", Culture); } }
         internal static string Baseline { get { return ResourceManager.GetString("Baseline", Culture); } }
-        internal static System.Drawing.Bitmap BorderCircle { get { return (System.Drawing.Bitmap)ResourceManager.GetObject("BorderCircle", Culture); } }
         internal static string Boundaries { get { return ResourceManager.GetString("Boundaries", Culture); } }
         internal static string Boundary { get { return ResourceManager.GetString("Boundary", Culture); } }
         internal static string Branch { get { return ResourceManager.GetString("Branch", Culture); } }
@@ -41,7 +49,6 @@ namespace MineTro.GUI
         internal static string CheckForUpdate { get { return ResourceManager.GetString("CheckForUpdate", Culture); } }
         internal static string ChildBranch { get { return ResourceManager.GetString("ChildBranch", Culture); } }
         internal static string ChildrenOutlineNumbersTopDown { get { return ResourceManager.GetString("ChildrenOutlineNumbersTopDown", Culture); } }
-        internal static System.Drawing.Bitmap Circle3 { get { return (System.Drawing.Bitmap)ResourceManager.GetObject("Circle3", Culture); } }
         internal static string ColorMode { get { return ResourceManager.GetString("ColorMode", Culture); } }
         internal static string CopyAsPng { get { return ResourceManager.GetString("CopyAsPng", Culture); } }
         internal static string CopyAsRtf { get { return ResourceManager.GetString("CopyAsRtf", Culture); } }
@@ -99,7 +106,6 @@ namespace MineTro.GUI
         internal static string PrintScreenScript { get { return ResourceManager.GetString("PrintScreenScript", Culture); } }
         internal static string Priority { get { return ResourceManager.GetString("Priority", Culture); } }
         internal static string Problem { get { return ResourceManager.GetString("Problem", Culture); } }
-        internal static System.Drawing.Bitmap RainbowSliderEnabledKnob { get { return (System.Drawing.Bitmap)ResourceManager.GetObject("RainbowSliderEnabledKnob", Culture); } }
         internal static string Remove { get { return ResourceManager.GetString("Remove", Culture); } }
         internal static string RemoveAll { get { return ResourceManager.GetString("RemoveAll", Culture); } }
         internal static string RemovePicture { get { return ResourceManager.GetString("RemovePicture", Culture); } }
