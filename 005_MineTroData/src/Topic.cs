@@ -406,7 +406,7 @@ namespace MineTro.Data
 			get
 			{
 				var notes = Notes;
-				var nmText = notes == null ? null : Notes.Element("nmText");
+				var nmText = notes == null ? null : Notes.Element("Paragraphs");
 				return nmText != null && nmText.IsEmpty == false;
 			}
 		}
@@ -754,15 +754,13 @@ namespace MineTro.Data
 				nmTextBoxes.Add(NMText);
 
 				if (HasNotes)
-					nmTextBoxes.Add(Notes.Element("nmText"));
+					nmTextBoxes.Add(Notes.Element("Paragraphs"));
 
 				foreach (var nmText in nmTextBoxes)
 				{
 					if (nmText == null || nmText.IsEmpty) continue;
-					foreach (var image in nmText.Elements("t").Elements("img"))
-						yield return image.Attribute("ResourceId").Value;
-					foreach (var image in nmText.Elements("img"))
-						yield return image.Attribute("ResourceId").Value;
+					foreach (var image in nmText.Descendants("Image"))
+						yield return image.Attribute("src").Value;
 				}
 
 				NMImage[] images = { LeftImage, RightImage, TopImage, BottomImage };
@@ -798,7 +796,7 @@ namespace MineTro.Data
 				yield return new TextChunk { Text = new StringReader(PlainText), Category = SearchCategory.Topic };
 
 			if (Notes != null && !string.IsNullOrEmpty(Notes.Value))
-				yield return new TextChunk { Text = new StringReader(GetTopicText(Notes.Element("nmText"))), Category = SearchCategory.Note };
+				yield return new TextChunk { Text = new StringReader(GetTopicText(Notes.Element("Paragraphs"))), Category = SearchCategory.Note };
 		}
 
 		/// <summary>
@@ -852,7 +850,7 @@ namespace MineTro.Data
 			{
 				XElement beforeReplace = Notes;
 				XElement newX = new XElement(this.Notes);
-				var nmText = newX.Element("nmText");
+				var nmText = newX.Element("Paragraphs");
 				ReplaceTextInNMText(nmText, index, length, newValue);
 				UndoManager.Add("Find/Replace in Notes", new System.Action(() =>
 				{

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using MineTro.Data;
+using MineTro.Extensibility;
+using MineTro.Extensibility.ObjectModel;
 using MineTro.Gui.ViewModel;
 using MineTro.Search;
 using MineTro.Utils;
@@ -13,9 +15,22 @@ namespace MineTro.Gui.View
 {
     /// <summary>
     /// A topic on the map: holds the part that draws the topic and places it where the layout put it.
+    /// Plug-ins put their panels, action items and indicators on the topic's shape through it.
     /// </summary>
-    public class TopicNodeVisual : Canvas
+    public class TopicNodeVisual : Canvas, ITopicNodeVisual
     {
+        /// <summary>
+        /// Raised once, when the visual is first shown in a window, for the window to hand it on to the plug-ins.
+        /// </summary>
+        public static readonly RoutedEvent InitializeTopicNodeVisualEvent = EventManager.RegisterRoutedEvent(
+            "InitializeTopicNodeVisual", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(TopicNodeVisual));
+
+        private readonly List<TopicNodeVisualPart> _pluginPanels = new List<TopicNodeVisualPart>();
+
+        private readonly List<TopicNodeVisualPart> _actionItems = new List<TopicNodeVisualPart>();
+
+        private readonly List<TopicNodeVisualPart> _pluginIndicators = new List<TopicNodeVisualPart>();
+
         private bool _isControllerAdornerEnabled = true;
 
         private Vector _offsetBeforeMove;
@@ -35,13 +50,21 @@ namespace MineTro.Gui.View
             Children.Add(ActualVisual);
             UpdateLocation();
             TopicNode.View.IsEditingChanged += OnIsEditingChanged;
+            Loaded += OnFirstLoaded;
         }
 
         public event EventHandler IsInEditingModeChanged;
 
+        public event EventHandler Disposing;
+
         public TopicNode TopicNode
         {
             get { return ViewModel.TopicNode; }
+        }
+
+        ITopicNode ITopicNodeVisual.TopicNode
+        {
+            get { return TopicNode; }
         }
 
         public TopicNodeViewModel ViewModel { get; private set; }
@@ -165,8 +188,49 @@ namespace MineTro.Gui.View
             }
         }
 
+        private void OnFirstLoaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= OnFirstLoaded;
+            RaiseEvent(new RoutedEventArgs(InitializeTopicNodeVisualEvent));
+        }
+
+        public IPluginPanel AddPluginPanel(IPlugin owner, UIElement panel, PluginPanelLocation location)
+        {
+            ViewModel.TopicShapeModel.AddPluginPanel(location, panel);
+            return new TopicNodeVisualPart(this, owner, panel, _pluginPanels, p => ViewModel.TopicShapeModel.RemovePluginPanel(location, panel));
+        }
+
+        public IEnumerable<IPluginPanel> GetPluginPanels(IPlugin owner)
+        {
+            return _pluginPanels.Where(p => p.Owner == owner).ToArray();
+        }
+
+        public IActionItem AddActionItem(IPlugin owner, UIElement content)
+        {
+            ViewModel.TopicShapeModel.AddActionItem(content);
+            return new TopicNodeVisualPart(this, owner, content, _actionItems, p => ViewModel.TopicShapeModel.RemoveActionItem(content));
+        }
+
+        public IEnumerable<IActionItem> GetActionItems(IPlugin owner)
+        {
+            return _actionItems.Where(p => p.Owner == owner).ToArray();
+        }
+
+        public IPluginIndicator AddPluginIndicator(IPlugin owner, string id, UIElement indicator, Func<UIElement> createContentCallback)
+        {
+            var part = new TopicNodeVisualPart(this, owner, indicator, _pluginIndicators, p => ViewModel.TopicShapeModel.RemovePluginIndicator(p), id, createContentCallback);
+            ViewModel.TopicShapeModel.AddPluginIndicator(part);
+            return part;
+        }
+
+        public IEnumerable<IPluginIndicator> GetPluginIndicators(IPlugin owner)
+        {
+            return _pluginIndicators.Where(p => p.Owner == owner).ToArray();
+        }
+
         public void Dispose()
         {
+            Disposing.RaiseEvent(this, EventArgs.Empty);
             TopicNode.View.IsEditingChanged -= OnIsEditingChanged;
             ActualVisual.Dispose();
         }
