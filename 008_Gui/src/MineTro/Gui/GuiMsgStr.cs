@@ -123,6 +123,7 @@ namespace MineTro.GUI
         internal static string Weeks { get { return ResourceManager.GetString("Weeks", Culture); } }
         internal static string Weight { get { return ResourceManager.GetString("Weight", Culture); } }
         internal static string Yes { get { return ResourceManager.GetString("Yes", Culture); } }
+        internal static string WouldYouAbortDownload { get { return ResourceManager.GetString("WouldYouAbortDownload", Culture); } }
         internal static string Years { get { return ResourceManager.GetString("Years", Culture); } }
         internal static string Cancel { get { return ResourceManager.GetString("Cancel", Culture); } }
         internal static string CouldNotSendErrorReport { get { return ResourceManager.GetString("CouldNotSendErrorReport", Culture); } }
