@@ -412,7 +412,7 @@ namespace MineTro.Data
 
         private int CreateDaysAvailableBitMask()
         {
-            if (DaysPerWeekAvailable == 0)
+            if (DaysPerWeekAvailable != 0)
                 return 0;
 
             int bitMask = 0;

@@ -50,7 +50,9 @@ namespace MineTro.Tests
         [Fact]
         public void ResourceEditedThroughItsWrapperKeepsItsDaysAndCostType()
         {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
             var resource = new NMResource("Anna");
+            doc.Resources.Add(resource);
             var wrapper = new NMResourceWrapper(resource);
             wrapper.Role = "Designer";
             wrapper.AvailableAnyDays = false;
@@ -66,6 +68,12 @@ namespace MineTro.Tests
             Assert.False(reread.AvailableAnyDays);
             Assert.True(reread.AvailableOnMonday && reread.AvailableOnFriday && !reread.AvailableOnSunday);
             Assert.Equal(ResourceCostTypes.CostPerUse, reread.CostType);
+
+            string path = Path.Combine(_folder, "team.nm");
+            doc.Save(path, true);
+            var loaded = new NMResourceWrapper(new NMDocumentImport().ImportDocument(path).Resources.Single());
+            Assert.False(loaded.AvailableAnyDays);
+            Assert.True(loaded.AvailableOnMonday && loaded.AvailableOnFriday && !loaded.AvailableOnSunday);
 
             wrapper.AvailableAnyDays = true;
             Assert.Equal(0, resource.AvailableDays);
