@@ -125,7 +125,7 @@ namespace MineTro.Gui.View
         }
 
         /// <summary>
-        /// One tab a map, in the document's order; a tab carries its map as its data, which a drag of the tab carries.
+        /// One tab a map, in the document's order; a tab's header carries its map as its data, which a drag of the header carries.
         /// </summary>
         private void RefreshTabs()
         {
@@ -135,7 +135,7 @@ namespace MineTro.Gui.View
             _tabs.Items.Clear();
             if (_document != null) {
                 foreach (Map map in _document.Maps)
-                    _tabs.Items.Add(new TabItem { Header = new TextBlock { Text = map.Name }, Tag = map, DataContext = map });
+                    _tabs.Items.Add(new TabItem { Header = new TextBlock { Text = map.Name, DataContext = map }, Tag = map });
                 SelectedMap = selected;
             }
 
