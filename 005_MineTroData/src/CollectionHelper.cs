@@ -24,6 +24,12 @@ namespace MineTro.Data
 		/// <summary>The same test over the items that pass the filter; any tells whether one did.</summary>
 		public static bool AreAllSameValue<TValue>(IEnumerable<T> items, Func<T, bool> filter, out bool any, Func<T, TValue> selector, out TValue value)
 		{
+			return AreAllSameValue(items, filter, out any, selector, (a, b) => EqualityComparer<TValue>.Default.Equals(a, b) ? 0 : 1, out value);
+		}
+
+		/// <summary>The same test, where compare gives 0 for values that count as the same.</summary>
+		public static bool AreAllSameValue<TValue>(IEnumerable<T> items, Func<T, bool> filter, out bool any, Func<T, TValue> selector, Func<TValue, TValue, int> compare, out TValue value)
+		{
 			any = false;
 			value = default(TValue);
 			foreach (T item in items)
@@ -36,7 +42,7 @@ namespace MineTro.Data
 					any = true;
 					value = itemValue;
 				}
-				else if (!EqualityComparer<TValue>.Default.Equals(value, itemValue))
+				else if (compare(value, itemValue) != 0)
 					return false;
 			}
 			return true;

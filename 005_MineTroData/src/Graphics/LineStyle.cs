@@ -1,7 +1,7 @@
 namespace MineTro.Data.Graphics
 {
 	/// <summary>
-	/// The dash pattern of a graphic's stroke, saved in documents as its number.
+	/// The dash pattern of a graphic's stroke, or no stroke, saved in documents as its number.
 	/// </summary>
 	public enum LineStyle
 	{
@@ -11,6 +11,7 @@ namespace MineTro.Data.Graphics
 		Dash_Dot,
 		Long_Dash,
 		Long_Dash_Dot,
-		Long_Dash_Dot_Dot
+		Long_Dash_Dot_Dot,
+		NoLine
 	}
 }

@@ -1,10 +1,12 @@
-// Stand-in for PowerGui.Text (not served by any registry): keeps one Font per distinct character style.
+// Stand-in for PowerGui.Text (not served by any registry): keeps one Font per distinct character style,
+// released on Dispose.
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 
 namespace PowerGui.Text
 {
-	public class FontCache
+	public class FontCache : IDisposable
 	{
 		readonly Dictionary<string, Font> _fonts = new Dictionary<string, Font>();
 
@@ -17,6 +19,13 @@ namespace PowerGui.Text
 			if (!_fonts.TryGetValue(key, out font))
 				_fonts[key] = font = textStyle.GetFont();
 			return font;
+		}
+
+		public void Dispose()
+		{
+			foreach (Font font in _fonts.Values)
+				font.Dispose();
+			_fonts.Clear();
 		}
 	}
 }

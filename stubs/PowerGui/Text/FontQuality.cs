@@ -4,6 +4,7 @@ namespace PowerGui.Text
 	public enum FontQuality
 	{
 		Default,
-		AntiAliased
+		AntiAliased,
+		Best
 	}
 }

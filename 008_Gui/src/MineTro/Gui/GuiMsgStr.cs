@@ -52,7 +52,10 @@ namespace MineTro.GUI
         internal static string CopyAsRtf { get { return ResourceManager.GetString("CopyAsRtf", Culture); } }
         internal static string Corner { get { return ResourceManager.GetString("Corner", Culture); } }
         internal static string CouldNotOpen_FILE_ { get { return ResourceManager.GetString("CouldNotOpen_FILE_", Culture); } }
+        internal static string CreateBranches { get { return ResourceManager.GetString("CreateBranches", Culture); } }
+        internal static string CreateLinkedGraphics { get { return ResourceManager.GetString("CreateLinkedGraphics", Culture); } }
         internal static string Ctrl { get { return ResourceManager.GetString("Ctrl", Culture); } }
+        internal static string Cut { get { return ResourceManager.GetString("Cut", Culture); } }
         internal static string Dashes { get { return ResourceManager.GetString("Dashes", Culture); } }
         internal static string Days { get { return ResourceManager.GetString("Days", Culture); } }
         internal static string DefaultFill { get { return ResourceManager.GetString("DefaultFill", Culture); } }
@@ -61,6 +64,8 @@ namespace MineTro.GUI
         internal static string DemoModeWarning { get { return ResourceManager.GetString("DemoModeWarning", Culture); } }
         internal static string Download { get { return ResourceManager.GetString("Download", Culture); } }
         internal static string Exit { get { return ResourceManager.GetString("Exit", Culture); } }
+        internal static string ExportsToXXXFile { get { return ResourceManager.GetString("ExportsToXXXFile", Culture); } }
+        internal static string file_AllFiles { get { return ResourceManager.GetString("file_AllFiles", Culture); } }
         internal static string FitToWindow { get { return ResourceManager.GetString("FitToWindow", Culture); } }
         internal static string ForDescendants { get { return ResourceManager.GetString("ForDescendants", Culture); } }
         internal static string Format { get { return ResourceManager.GetString("Format", Culture); } }
@@ -68,6 +73,7 @@ namespace MineTro.GUI
         internal static string GraphicsLibrary { get { return ResourceManager.GetString("GraphicsLibrary", Culture); } }
         internal static string Hours { get { return ResourceManager.GetString("Hours", Culture); } }
         internal static string Hyperlink { get { return ResourceManager.GetString("Hyperlink", Culture); } }
+        internal static string JpgQuality { get { return ResourceManager.GetString("JpgQuality", Culture); } }
         internal static string Kerning { get { return ResourceManager.GetString("Kerning", Culture); } }
         internal static string LinkLine { get { return ResourceManager.GetString("LinkLine", Culture); } }
         internal static string LinkLines { get { return ResourceManager.GetString("LinkLines", Culture); } }
@@ -86,6 +92,7 @@ namespace MineTro.GUI
         internal static string Notes { get { return ResourceManager.GetString("Notes", Culture); } }
         internal static string NotesIndicators { get { return ResourceManager.GetString("NotesIndicators", Culture); } }
         internal static string Numbering { get { return ResourceManager.GetString("Numbering", Culture); } }
+        internal static string OpenImageFileDialogFilter { get { return ResourceManager.GetString("OpenImageFileDialogFilter", Culture); } }
         internal static string Order { get { return ResourceManager.GetString("Order", Culture); } }
         internal static string OutlineNumbers { get { return ResourceManager.GetString("OutlineNumbers", Culture); } }
         internal static string PageLayout { get { return ResourceManager.GetString("PageLayout", Culture); } }

@@ -18,13 +18,13 @@ using MineTro.Data.Graphics;
 using MineTro.Data.Utils;
 using MineTro.Utils.Drawing;
 using NScribe;
-using DevComponents.WpfEditors;
-using DevComponents.DotNetBar;
 using PowerGui.Utils;
 using PowerGui.Controls;
 using System.Threading;
 using System.Collections;
 using GNUstep.AppKit;
+using LineStyle = MineTro.Data.Graphics.LineStyle;
+using NMImage = MineTro.Data.Graphics.NMImage;
 namespace MineTro.GUI{
     public class NMMapDrawing : IDisposable
     {
@@ -399,7 +399,7 @@ namespace MineTro.GUI{
             if (branch.Map.ShowAttachedGraphics)
             {
                 attachedGraphics = new NMGraphic[branch.AttachedGraphics.Count];
-                branch.AttachedGraphics.CopyTo(attachedGraphics);
+                branch.AttachedGraphics.CopyTo(attachedGraphics, 0);
                 List<NMGraphic> list = new List<NMGraphic>(attachedGraphics);
                 list.Sort(new NMGraphicDepthSorter());
                 attachedGraphics = list.ToArray();
@@ -453,8 +453,8 @@ namespace MineTro.GUI{
                 }  
 
                 bool textIsInShape = (!main.DrawsFill || (main is NMLine) || (main is NMFlexiBranch) ||
-                  ((branch.TextRelativePosition == TextRelativePosition.Inside ||
-                    branch.TextRelativePosition == TextRelativePosition.Underneath) &&
+                  ((branch.TextRelativePosition == TextRelativePosition.Centered ||
+                    branch.TextRelativePosition == TextRelativePosition.Below) &&
                    (main is NMCircle || main is NMCloud || main is NMCustomBranchShape)));
                 foreach (NMEnclosedGraphic gro in branch.EnclosedGraphics)
                 {
@@ -735,34 +735,34 @@ namespace MineTro.GUI{
         {
             Color c = GetHandleColor(gr);
 
-            NMKnobMasks mask = gr.KnobMask();
+            MineTro.Data.NMKnobMasks mask = gr.KnobMask();
             RectangleF b = gr.Bounds;
             if (Geometry.IsNaN(b))
                 return;
 
 
-            if (((mask & NMKnobMasks.TopLeft) == NMKnobMasks.TopLeft))
+            if (((mask & MineTro.Data.NMKnobMasks.UpperLeft) == MineTro.Data.NMKnobMasks.UpperLeft))
                 DrawCircleHandle(e, b.Location, c);
 
-            if (((mask & NMKnobMasks.TopCentre) == NMKnobMasks.TopCentre))
+            if (((mask & MineTro.Data.NMKnobMasks.UpperMiddle) == MineTro.Data.NMKnobMasks.UpperMiddle))
                 DrawHandle(e, new PointF(b.X + b.Width / 2, b.Y), c);
 
-            if (((mask & NMKnobMasks.TopRight) == NMKnobMasks.TopRight))
+            if (((mask & MineTro.Data.NMKnobMasks.UpperRight) == MineTro.Data.NMKnobMasks.UpperRight))
                 DrawCircleHandle(e, new PointF(b.Right, b.Y), c);
 
-            if (((mask & NMKnobMasks.CentreLeft) == NMKnobMasks.CentreLeft))
+            if (((mask & MineTro.Data.NMKnobMasks.MiddleLeft) == MineTro.Data.NMKnobMasks.MiddleLeft))
                 DrawHandle(e, new PointF(b.X, b.Y + b.Height / 2), c);
 
-            if (((mask & NMKnobMasks.CentreRight) == NMKnobMasks.CentreRight))
+            if (((mask & MineTro.Data.NMKnobMasks.MiddleRight) == MineTro.Data.NMKnobMasks.MiddleRight))
                 DrawHandle(e, new PointF(b.Right, b.Y + b.Height / 2), c);
 
-            if (((mask & NMKnobMasks.BottomLeft) == NMKnobMasks.BottomLeft))
+            if (((mask & MineTro.Data.NMKnobMasks.LowerLeft) == MineTro.Data.NMKnobMasks.LowerLeft))
                 DrawCircleHandle(e, new PointF(b.X, b.Y + b.Height), c);
 
-            if (((mask & NMKnobMasks.BottomCentre) == NMKnobMasks.BottomCentre))
+            if (((mask & MineTro.Data.NMKnobMasks.LowerMiddle) == MineTro.Data.NMKnobMasks.LowerMiddle))
                 DrawHandle(e, new PointF(b.X + b.Width / 2, b.Y + b.Height), c);
 
-            if (((mask & NMKnobMasks.BottomRight) == NMKnobMasks.BottomRight))
+            if (((mask & MineTro.Data.NMKnobMasks.LowerRight) == MineTro.Data.NMKnobMasks.LowerRight))
                 DrawCircleHandle(e, new PointF(b.Right, b.Y + b.Height), c);
         }
 
@@ -918,7 +918,7 @@ namespace MineTro.GUI{
                         Brush b = DrawCache.GetBrush(gr.InheritedFillColor());
                         e.Graphics.FillPath(b, p);
 
-                        if (gr.OverlayTpe == GraphicOverlayType.Elliptic)
+                        if (gr.OverlayTpe == GraphicOverlayType.Glass)
                         {
                             System.Drawing.Drawing2D.GraphicsState save = 
                                 e.Graphics.Save();
@@ -1133,19 +1133,19 @@ namespace MineTro.GUI{
         {
             switch (style)
             {
-                case LineStyle.LineStyle1:
+                case LineStyle.Solid:
                     break;
-                case LineStyle.LineStyle2:
+                case LineStyle.Dots:
                     return DrawCache.GetPen(c, w, new[] { 1f, 2f });
-                case LineStyle.LineStyle3:
+                case LineStyle.Dashes:
                     return DrawCache.GetPen(c, w, new[] { 3f, 2f });
-                case LineStyle.LineStyle4:
+                case LineStyle.Dash_Dot:
                     return DrawCache.GetPen(c, w, new[] { 3f, 2f, 1f, 2f });
-                case LineStyle.LineStyle5:
+                case LineStyle.Long_Dash:
                     return DrawCache.GetPen(c, w, new[] { 7f, 3f });
-                case LineStyle.LineStyle6:
+                case LineStyle.Long_Dash_Dot:
                     return DrawCache.GetPen(c, w, new[] { 7f, 2f, 1f, 2f });
-                case LineStyle.LineStyle7:
+                case LineStyle.Long_Dash_Dot_Dot:
                     return DrawCache.GetPen(c, w, new[] { 7f, 2f, 1f, 2f, 1f, 2f });
                 case LineStyle.NoLine:
                     return null;
@@ -1422,10 +1422,10 @@ namespace MineTro.GUI{
                     g.DrawImage(img, shifter,
                         new RectangleF(new PointF(), new SizeF(img.Width, img.Height)), GraphicsUnit.Pixel);
                     break;
-                case EnclosedImageLayoutMode.Center:
+                case EnclosedImageLayoutMode.Stretch:
                     g.DrawImage(img, bounds);
                     break;
-                case EnclosedImageLayoutMode.Stretch:
+                case EnclosedImageLayoutMode.Fit:
                 default:
                     MineTro.Utils.Drawing.Image.DrawSizedImage(g, img, bounds, PictureBoxSizeMode.Zoom);
                     break;

@@ -17,7 +17,6 @@ namespace MineTro.GUI
     using DataObject = System.Windows.Forms.DataObject;
     using Document = PowerGui.Text.Document;
     using IDataObject = System.Windows.Forms.IDataObject;
-    using MsgStr = MineTro.Data.Resources.MsgStr;
 
     /// <summary>
     /// An expansion of the class <see cref="NMMap" /> to hold methods and properties relevant to the GUI.
@@ -54,7 +53,7 @@ namespace MineTro.GUI
 
                 using (MineTro.Utils.UndoManager.BeginGroup(this.Map, MsgStr.CreateLinkedGraphics))
                 {
-                    this.Map.Document.AttachedGraphicClassIdentifier = GRAPHIC_CLASS.TEXTURED_OVERLAY;
+                    this.Map.Document.AttachedGraphicClassIdentifier = MineTro.Data.GRAPHIC_CLASS.IMAGE;
 
                     List<NMGraphic> graphics = new List<NMGraphic>();
                     foreach (NMMapBranch branch in this.SelectedBranches)
@@ -68,7 +67,7 @@ namespace MineTro.GUI
                         graphicBounds.Size = new SizeF(imageWidth, imageHeight);
                         graphics.Add(
                                      branch.CreateLinkedGraphic(
-                                                                GRAPHIC_CLASS.TEXTURED_OVERLAY,
+                                                                MineTro.Data.GRAPHIC_CLASS.IMAGE,
                                                                 graphicBounds,
                                                                 imageData));
                     }
@@ -248,11 +247,11 @@ namespace MineTro.GUI
                 // its a branch
                 io.SetData(NMDataTypes.XmlMapBranch, copyTarget.Branch.XmlCopy());
 
-                TX_INCL teo = TX_INCL.BRANCH_SELF;
-                teo |= TX_INCL.BRANCH_CHILDREN;
-                teo |= TX_INCL.BRANCH_ATTACHED_GRAPHICS;
-                teo |= TX_INCL.BRANCH_GRAPHIC_CHILREN;
-                teo |= TX_INCL.UNIQUEIDS_AS_COMMENTS;
+                MineTro.Data.TX_INCL teo = MineTro.Data.TX_INCL.BR_TEXT;
+                teo |= MineTro.Data.TX_INCL.LONG_TEXT;
+                teo |= MineTro.Data.TX_INCL.ATTACHED_GR_TEXT;
+                teo |= MineTro.Data.TX_INCL.SW_SCRIPT;
+                teo |= MineTro.Data.TX_INCL.HIDDEN;
                 Document doc = copyTarget.Branch.ToTextDocument(new TextExportOption(teo));
                 PowerGui.Text.DocExchange.GetData(io, doc);
             }

@@ -35,6 +35,7 @@ namespace MineTro.GUI
 			}
 		}
 
+		EventHandler ik;
 		public event EventHandler IsPreviewingChanged
 		{
 			add { ik += value; }
@@ -331,7 +332,7 @@ namespace MineTro.GUI
 				nv = (GraphicColoringMode) value;
 			else
 			{
-				nv = EnumHelper<GraphicColoringMode>.NextValueInSet(nv, GraphicColoringMode.ColorLines, GraphicColoringMode.Rainbow);
+				nv = EnumHelper<GraphicColoringMode>.NextValueInSet(nv, GraphicColoringMode.Fixed, GraphicColoringMode.Rainbow);
 			}
 
 			Map.GraphicColoringMode = nv;
@@ -580,7 +581,7 @@ namespace MineTro.GUI
 		private void CreateBranchNote(NMMapBranch branch, string note)
 		{
 			var link_info = new NMAttachedText();
-			link_info.Text = new NMRichText(branch, new Document(note));
+			link_info.Text = new NMRichText(branch, new PowerGui.Text.Document(note));
 
 			branch.BranchNotes.Add(link_info);
 		}

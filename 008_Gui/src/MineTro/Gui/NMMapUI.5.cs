@@ -82,10 +82,10 @@ namespace MineTro.GUI
 
             MineTro.Data.TextRelativePosition pos = (MineTro.Data.TextRelativePosition)Enum.Parse(typeof(MineTro.Data.TextRelativePosition), (string)parameter);           
             bool? modeSame = null;
-            MineTro.Data.TextRelativePosition modeVal = MineTro.Data.TextRelativePosition.Left;
+            MineTro.Data.TextRelativePosition modeVal = MineTro.Data.TextRelativePosition.Centered;
             foreach (MineTro.Data.NMMapBranch branch in this.SelectedBranches)
             {
-                if ((branch.MainGraphic.TextPosition != MineTro.Data.TEXT_POSITION.NONE) || branch.EnclosedImage != null)
+                if ((branch.MainGraphic.TextPosition != MineTro.Data.TEXT_POSITION.ON_TOP) || branch.EnclosedImage != null)
                 {
                     if (modeSame == null)
                     {
@@ -326,9 +326,9 @@ namespace MineTro.GUI
             {
                 MineTro.Data.NMGraphic[] graphicArray = Array.FindAll<MineTro.Data.NMGraphic>(this.AllSelectedTextArea, gr => gr is MineTro.Data.Graphics.NMTextArea);
                 System.Drawing.Color color2;
-                if (CollectionHelper<MineTro.Data.NMGraphic>.AreAllSameValue<System.Drawing.Color>(graphicArray, getValue, out color2) && !color2.IsEmpty)
+                if (CollectionHelper<MineTro.Data.NMGraphic>.AreAllSameValue<System.Drawing.Color>(graphicArray, getValue.Invoke, out color2) && !color2.IsEmpty)
                 {
-                    color = MineTro.Utils.Drawing.Color.ToColor(color2);
+                    color = MineTro.Utils.Drawing.ColorHelper.ToColor(color2);
                 }
             }
             return flag;
@@ -574,14 +574,14 @@ namespace MineTro.GUI
                 return;
             }
             object parameter = CommandTool.GetParameter(e);
-            MineTro.Data.LineStyle straight = MineTro.Data.LineStyle.Straight;
-            if (parameter is MineTro.Data.LineStyle)
+            MineTro.Data.Graphics.LineStyle straight = MineTro.Data.Graphics.LineStyle.Solid;
+            if (parameter is MineTro.Data.Graphics.LineStyle)
             {
-                straight = (MineTro.Data.LineStyle)parameter;
+                straight = (MineTro.Data.Graphics.LineStyle)parameter;
             }
             else if (parameter is string)
             {
-                straight = (MineTro.Data.LineStyle)Enum.Parse(typeof(MineTro.Data.LineStyle), (string)parameter);
+                straight = (MineTro.Data.Graphics.LineStyle)Enum.Parse(typeof(MineTro.Data.Graphics.LineStyle), (string)parameter);
             }
             else
             {
@@ -603,24 +603,24 @@ namespace MineTro.GUI
                 return;
             }
             object parameter = CommandTool.GetParameter(e);
-            MineTro.Data.LineStyle straight = MineTro.Data.LineStyle.Straight;
-            if (parameter is MineTro.Data.LineStyle)
+            MineTro.Data.Graphics.LineStyle straight = MineTro.Data.Graphics.LineStyle.Solid;
+            if (parameter is MineTro.Data.Graphics.LineStyle)
             {
-                straight = (MineTro.Data.LineStyle)parameter;
+                straight = (MineTro.Data.Graphics.LineStyle)parameter;
             }
             else if (parameter is string)
             {
-                straight = (MineTro.Data.LineStyle)Enum.Parse(typeof(MineTro.Data.LineStyle), (string)parameter);
+                straight = (MineTro.Data.Graphics.LineStyle)Enum.Parse(typeof(MineTro.Data.Graphics.LineStyle), (string)parameter);
             }
             List<MineTro.Data.NMGraphic> list = this.GetStrokeCommandTargets();
             e.CanExecute = list.Count > 0;
             if (e.CanExecute)
             {
-                MineTro.Data.LineStyle checkedVal;
-                bool flag = CollectionHelper<MineTro.Data.NMGraphic>.AreAllSameValue<MineTro.Data.LineStyle>(list, gr => gr.StrokeStyle, out checkedVal);
+                MineTro.Data.Graphics.LineStyle checkedVal;
+                bool flag = CollectionHelper<MineTro.Data.NMGraphic>.AreAllSameValue<MineTro.Data.Graphics.LineStyle>(list, gr => gr.StrokeStyle, out checkedVal);
                 if (!flag)
                 {
-                    checkedVal = MineTro.Data.LineStyle.Solid;
+                    checkedVal = MineTro.Data.Graphics.LineStyle.Solid;
                 }
                 CommandTool.SetIsChecked(e, ((flag && (checkedVal == straight)) && (parameter != null)));
                 CommandTool.SetValue(e, checkedVal);
@@ -635,14 +635,14 @@ namespace MineTro.GUI
                 return;
             }
             object parameter = CommandTool.GetParameter(e);
-            MineTro.Data.LineStyle straight = MineTro.Data.LineStyle.Straight;
-            if (parameter is MineTro.Data.LineStyle)
+            MineTro.Data.Graphics.LineStyle straight = MineTro.Data.Graphics.LineStyle.Solid;
+            if (parameter is MineTro.Data.Graphics.LineStyle)
             {
-                straight = (MineTro.Data.LineStyle)parameter;
+                straight = (MineTro.Data.Graphics.LineStyle)parameter;
             }
             else if (parameter is string)
             {
-                straight = (MineTro.Data.LineStyle)Enum.Parse(typeof(MineTro.Data.LineStyle), (string)parameter);
+                straight = (MineTro.Data.Graphics.LineStyle)Enum.Parse(typeof(MineTro.Data.Graphics.LineStyle), (string)parameter);
             }
             else
             {
@@ -663,14 +663,14 @@ namespace MineTro.GUI
         private void cmd_BranchConnectionLineStyle(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
         {
             object parameter = CommandTool.GetParameter(e);
-            MineTro.Data.LineStyle straight = MineTro.Data.LineStyle.Straight;
-            if (parameter is MineTro.Data.LineStyle)
+            MineTro.Data.Graphics.LineStyle straight = MineTro.Data.Graphics.LineStyle.Solid;
+            if (parameter is MineTro.Data.Graphics.LineStyle)
             {
-                straight = (MineTro.Data.LineStyle)parameter;
+                straight = (MineTro.Data.Graphics.LineStyle)parameter;
             }
             else if (parameter is string)
             {
-                straight = (MineTro.Data.LineStyle)Enum.Parse(typeof(MineTro.Data.LineStyle), (string)parameter);
+                straight = (MineTro.Data.Graphics.LineStyle)Enum.Parse(typeof(MineTro.Data.Graphics.LineStyle), (string)parameter);
             }
             List<MineTro.Data.NMMapBranch> list = new List<MineTro.Data.NMMapBranch>(this.SelectedBranches);
             int index = list.Count;
@@ -684,11 +684,11 @@ namespace MineTro.GUI
             e.CanExecute = list.Count > 0;
             if (e.CanExecute)
             {
-                MineTro.Data.LineStyle checkedVal;
-                bool flag = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<MineTro.Data.LineStyle>(list, br => br.ConnectionGraphic.StrokeStyle, out checkedVal);
+                MineTro.Data.Graphics.LineStyle checkedVal;
+                bool flag = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<MineTro.Data.Graphics.LineStyle>(list, br => br.ConnectionGraphic.StrokeStyle, out checkedVal);
                 if (!flag)
                 {
-                    checkedVal = MineTro.Data.LineStyle.Solid;
+                    checkedVal = MineTro.Data.Graphics.LineStyle.Solid;
                 }
                 CommandTool.SetIsChecked(e, ((flag && (checkedVal == straight)) && (parameter != null)));
                 CommandTool.SetValue(e, checkedVal);
@@ -698,7 +698,7 @@ namespace MineTro.GUI
 
         private void command_SetCornerAmount_can(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
         {
-            MineTro.Data.NMGraphic item = Array.Find<MineTro.Data.NMGraphic>(this.LogicalSelectedGraphics, gr => gr.CanHaveCorner && (gr.CornerMode != MineTro.Data.CornerStyle.None));
+            MineTro.Data.NMGraphic item = Array.Find<MineTro.Data.NMGraphic>(this.LogicalSelectedGraphics, gr => gr.CanHaveCorner && (gr.CornerMode != MineTro.Data.CornerStyle.Square));
             e.CanExecute = item != null;
             if (e.CanExecute)
             {

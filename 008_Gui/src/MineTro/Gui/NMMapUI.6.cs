@@ -50,9 +50,9 @@ namespace MineTro.GUI
                 {
                     switch (cs)
                     {
-                        case CornerStyle.None:
-                        case CornerStyle.BottomLeftRounded:
-                        case CornerStyle.BottomRightRounded:
+                        case CornerStyle.Square:
+                        case CornerStyle.Rounded:
+                        case CornerStyle.Chamfered:
                             {
                                 tms.Add(t);
                             }
@@ -74,7 +74,7 @@ namespace MineTro.GUI
 
             object prm = CommandTool.GetParameter(e);
 
-            CornerStyle cs = CornerStyle.None;
+            CornerStyle cs = CornerStyle.Square;
 
             if (prm is string)
             {
@@ -106,7 +106,7 @@ namespace MineTro.GUI
 
             object prm = CommandTool.GetParameter(e);
 
-            CornerStyle cs = CornerStyle.None;
+            CornerStyle cs = CornerStyle.Square;
 
             if (prm is string)
             {
@@ -118,7 +118,7 @@ namespace MineTro.GUI
             }
             else
             {
-                cs = CornerStyle.None;
+                cs = CornerStyle.Square;
             }
 
             var l = this.GetCornerCommandTargets(cs);
@@ -132,7 +132,7 @@ namespace MineTro.GUI
 
                 if (!same)
                 {
-                    value = CornerStyle.None;
+                    value = CornerStyle.Square;
                 }
 
                 CommandTool.SetIsChecked(e, same && value == cs && prm != null);
@@ -271,7 +271,7 @@ namespace MineTro.GUI
 
                 if (prm != null && prm is string)
                 {
-                    var gc = (GRAPHIC_CLASS)Enum.Parse(typeof(GRAPHIC_CLASS),
+                    var gc = (MineTro.Data.GRAPHIC_CLASS)Enum.Parse(typeof(MineTro.Data.GRAPHIC_CLASS),
                         prm as string);
 
                     CreateChildrenOfTypeCustomBranchNameAndSelectNewBranches(gc);
@@ -291,7 +291,7 @@ namespace MineTro.GUI
             if (e.CanExecute)
             {
                 bool any;
-                GRAPHIC_CLASS t;
+                MineTro.Data.GRAPHIC_CLASS t;
                 bool same = CollectionHelper<NMMapBranch>.AreAllSameValue(SelectedBranches,
                     br =>
                         true, out any,
@@ -316,7 +316,7 @@ namespace MineTro.GUI
 
                 if (prm != null && prm is string)
                 {
-                    var gc = (GRAPHIC_CLASS)Enum.Parse(typeof(GRAPHIC_CLASS),
+                    var gc = (MineTro.Data.GRAPHIC_CLASS)Enum.Parse(typeof(MineTro.Data.GRAPHIC_CLASS),
                         prm as string);
 
                     CreateSiblingsOfTypeCustomBranchNameAndSelectNewBranches(gc);
@@ -339,7 +339,7 @@ namespace MineTro.GUI
             if (e.CanExecute)
             {
                 bool any;
-                GRAPHIC_CLASS t;
+                MineTro.Data.GRAPHIC_CLASS t;
                 bool same = CollectionHelper<NMMapBranch>.AreAllSameValue(SelectedBranches, br =>
                         true, out any, br => br.GetDefaultSiblingType(), out t);
 
@@ -368,7 +368,7 @@ namespace MineTro.GUI
 
                 if (prm != null && prm is string)
                 {
-                    var gc = (GRAPHIC_CLASS)Enum.Parse(typeof(GRAPHIC_CLASS),
+                    var gc = (MineTro.Data.GRAPHIC_CLASS)Enum.Parse(typeof(MineTro.Data.GRAPHIC_CLASS),
                         prm as string);
 
                     CreateLinkedGraphic(gc);

@@ -9,13 +9,11 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 
-using PowerGui.Mx;
 using MineTro.Utils;
 using MineTro.Data;
 using MineTro.GUI.ImportExports;
 using Orientation = System.Windows.Controls.Orientation;
 using System.Windows.Media;
-using DevComponents.DotNetBar;
 
 using SD = System.Drawing;
 using Color = System.Windows.Media.Color;
@@ -232,7 +230,7 @@ namespace MineTro.GUI
                 string val;
                 bool isAll = AllTextSame(ta => ta.Text.FontFamily, out val);
 
-                CommandTool.SetValue(e, isAll ? val : new TextStyle().ActualFamily.Name);
+                CommandTool.SetValue(e, isAll ? val : new PowerGui.Text.TextStyle().ActualFamily.Name);
                 CommandTool.SetIsChecked(e, isAll && newValue == val);
                 CommandTool.SetUndoSource(e, Map);
             }
@@ -405,6 +403,7 @@ namespace MineTro.GUI
 
         #region CommandBinding handler: ZoomAmount
 
+        EventHandler il;
         public event EventHandler ZoomToFitEvent
         {
             add { il += value; }
@@ -437,6 +436,7 @@ namespace MineTro.GUI
 
         #endregion
 
+        EventHandler im;
         public event EventHandler ScaleToFitEvent
         {
             add { im += value; }
@@ -481,7 +481,7 @@ namespace MineTro.GUI
                     return;
 
                 string fileName = dlg.FileName;
-                SD.Image image = ImageUtil.GetImage(fileName);
+                SD.Image image = MineTro.Data.Utils.ImageUtil.GetImage(fileName);
 
                 if (image != null)
                 {
@@ -495,7 +495,7 @@ namespace MineTro.GUI
 
                     foreach (NMMapBranch br in SelectedBranches)
                     {
-                        var img = new NMImage();
+                        var img = new MineTro.Data.Graphics.NMImage();
                         img.Image = image;
                         img.Size = imageSize;
                         br.EnclosedImage = img;
@@ -503,9 +503,9 @@ namespace MineTro.GUI
 
                     foreach (NMGraphic gr in SelectedGraphics)
                     {
-                        if (!gr.IsBranchGraphic && gr.CanHavePicture && gr is NMImage)
+                        if (!gr.IsBranchGraphic && gr.CanHavePicture && gr is MineTro.Data.Graphics.NMImage)
                         {
-                            NMImage img = gr as NMImage;
+                            MineTro.Data.Graphics.NMImage img = gr as MineTro.Data.Graphics.NMImage;
                             img.Image = image;
                             img.Size = imageSize;
                         }
@@ -528,7 +528,7 @@ namespace MineTro.GUI
         private void command_RemoveShapePicture_can(object sender, CanExecuteRoutedEventArgs e)
         {
             NMMapBranch br = Array.Find(SelectedBranches,
-                br2 => br2.EnclosedImage != null && (br2.EnclosedImage as NMImage).ImageFilename != null);
+                br2 => br2.EnclosedImage != null && (br2.EnclosedImage as MineTro.Data.Graphics.NMImage).ImageFilename != null);
             e.CanExecute = (br != null);
             CommandTool.SetUndoSource(e, Map);
         }
@@ -544,8 +544,8 @@ namespace MineTro.GUI
 
         private void CopyAsRtf(object sender, ExecutedRoutedEventArgs e)
         {
-            const TX_INCL includeFlag = TX_INCL.StrokeActes | TX_INCL.Screenwriting
-                                        | TX_INCL.Relations | TX_INCL.Charsheet | TX_INCL.AllscrAreas;
+            const MineTro.Data.TX_INCL includeFlag = MineTro.Data.TX_INCL.LONG_TEXT | MineTro.Data.TX_INCL.SW_SCRIPT
+                                        | MineTro.Data.TX_INCL.ATTACHED_GR_TEXT | MineTro.Data.TX_INCL.HIDDEN | MineTro.Data.TX_INCL.BR_TEXT;
             string rtf = RtfExports.ToRtf(Map, includeFlag);
             System.Windows.Forms.Clipboard.SetData(DataFormats.Rtf, rtf);
         }

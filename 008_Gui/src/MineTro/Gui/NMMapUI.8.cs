@@ -172,7 +172,7 @@ namespace MineTro.GUI
                     object param = Wpf.CommandTool.GetParameter(e);
                     if (param is string)
                     {
-                        GRAPHIC_CLASS cl = (GRAPHIC_CLASS) Enum.Parse(typeof (GRAPHIC_CLASS), param as string);
+                        MineTro.Data.GRAPHIC_CLASS cl = (MineTro.Data.GRAPHIC_CLASS) Enum.Parse(typeof (MineTro.Data.GRAPHIC_CLASS), param as string);
                         foreach (NMMapBranch br in SelectedBranches)
                         {
                             br.BranchType = cl;
@@ -182,11 +182,11 @@ namespace MineTro.GUI
                     {
                         foreach (NMMapBranch br in SelectedBranches)
                         {
-                            br.BranchType = EnumHelper<GRAPHIC_CLASS>.NextValueInSet(br.BranchType,
-                                                                                     GRAPHIC_CLASS.BEAM,
-                                                                                     GRAPHIC_CLASS.EDGE,
-                                                                                     GRAPHIC_CLASS.ROUND,
-                                                                                     GRAPHIC_CLASS.TOPIC);
+                            br.BranchType = EnumHelper<MineTro.Data.GRAPHIC_CLASS>.NextValueInSet(br.BranchType,
+                                                                                     MineTro.Data.GRAPHIC_CLASS.LINE,
+                                                                                     MineTro.Data.GRAPHIC_CLASS.RECTANGLE,
+                                                                                     MineTro.Data.GRAPHIC_CLASS.OVAL,
+                                                                                     MineTro.Data.GRAPHIC_CLASS.FLEXIBRANCH);
                         }
                     }
                 }
@@ -207,8 +207,8 @@ namespace MineTro.GUI
                 if (param is string)
                 {
                     CommandTool.SetUndoSource(e, Map);
-                    GRAPHIC_CLASS cl = (GRAPHIC_CLASS)Enum.Parse(typeof(GRAPHIC_CLASS), (string)param);
-                    GRAPHIC_CLASS b;
+                    MineTro.Data.GRAPHIC_CLASS cl = (MineTro.Data.GRAPHIC_CLASS)Enum.Parse(typeof(MineTro.Data.GRAPHIC_CLASS), (string)param);
+                    MineTro.Data.GRAPHIC_CLASS b;
                     bool newVal = CollectionHelper<NMMapBranch>.AreAllSameValue(SelectedBranches, br => br.BranchType, out b);
                     CommandTool.SetIsChecked(e, newVal && cl == b);
                 }

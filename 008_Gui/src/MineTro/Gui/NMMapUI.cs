@@ -334,7 +334,7 @@ namespace MineTro.GUI
 		}
 		
 		#region child
-		public void CreateSiblingsOfTypeCustomBranchNameAndSelectNewBranches(GRAPHIC_CLASS? type)
+		public void CreateSiblingsOfTypeCustomBranchNameAndSelectNewBranches(MineTro.Data.GRAPHIC_CLASS? type)
 		{
 			if (Map == null) { return; }
 			using (UndoManager.BeginGroup(Map, MsgStr.CreateBranches)) {
@@ -350,7 +350,7 @@ namespace MineTro.GUI
 		}
 		
 		
-		public void CreateChildrenOfTypeCustomBranchNameAndSelectNewBranches(GRAPHIC_CLASS? type)
+		public void CreateChildrenOfTypeCustomBranchNameAndSelectNewBranches(MineTro.Data.GRAPHIC_CLASS? type)
 		{
 			if (Map == null) { return; }
 			using (UndoManager.BeginGroup(Map, MsgStr.CreateBranches)) {
@@ -369,9 +369,9 @@ namespace MineTro.GUI
 		#endregion
 		#region linked
 		
-		public void CreateLinkedGraphic(GRAPHIC_CLASS graphicClass)
+		public void CreateLinkedGraphic(MineTro.Data.GRAPHIC_CLASS graphicClass)
 		{
-			if (graphicClass == GRAPHIC_CLASS.NMImage) {
+			if (graphicClass == MineTro.Data.GRAPHIC_CLASS.IMAGE) {
 				CreateLinkedImage();
 				return;
 			}

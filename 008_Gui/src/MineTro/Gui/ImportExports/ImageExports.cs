@@ -1,4 +1,5 @@
 using MineTro.Data;
+using MineTro.Data.Utils;
 using System.Windows.Forms;
 using NScribe;
 using System.Drawing;

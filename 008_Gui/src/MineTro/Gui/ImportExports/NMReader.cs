@@ -90,6 +90,14 @@ namespace MineTro.GUI.ImportExports
             }
         }
 
+        /// <summary>
+        /// Reads a document of this program's own format; readers of other formats override it.
+        /// </summary>
+        public virtual NMMapsDoc LoadFile(string filename)
+        {
+            return new NMDocumentImport().ImportDocument(filename);
+        }
+
         public virtual String OpenFileFilter
         {
             get

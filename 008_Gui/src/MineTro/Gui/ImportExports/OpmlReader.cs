@@ -1,5 +1,5 @@
 using GNUstep.Foundation;
-using MineTro.Datas;
+using MineTro.Data;
 
 namespace MineTro.GUI.ImportExports
 {
@@ -11,8 +11,8 @@ namespace MineTro.GUI.ImportExports
 			using (NMOPMLImportExport imex = new NMOPMLImportExport()) {
 				((NSObject)imex).Init();
 				NMMap map = NMReader.CreateMap();
-				if (imex.ImportFileIntoMap(new NSString(filename), map)) return map.Document();
-				((id)map).Dispose();
+				if (imex.ImportFileIntoMap(new NSString(filename), map)) return map.Document;
+				map.Document.Dispose();
 				return null;
 			}
 		}

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using MineTro.Data;
 
-using MineTro.GUI.Properties;
 using MineTro.Utils.Logging;
 
 using PdfSharp.Drawing;
@@ -240,7 +239,7 @@ namespace MineTro.GUI.ImportExports
                     // Width and height are measured in inches
                     page.Width = new XUnit(widthPixel, XGraphicsUnit.Inch);
                     page.Height = new XUnit(heightPixel, XGraphicsUnit.Inch);
-                    gfx.DrawImage(XImage.FromGdiPlusImage(bitmap), 0, 0, widthPixel, heightPixel);
+                    gfx.DrawImage(XImage.FromStream(new System.IO.MemoryStream(MineTro.Data.Utils.ImageUtil.GetData(bitmap))), 0, 0, widthPixel, heightPixel);
                 }
                 finally
                 {

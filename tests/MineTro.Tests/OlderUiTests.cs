@@ -1,0 +1,123 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using MineTro.Data;
+using MineTro.GUI;
+using MineTro.GUI.ImportExports;
+using Xunit;
+
+namespace MineTro.Tests
+{
+    public class OlderUiTests : IDisposable
+    {
+        readonly string _folder = Path.Combine(Path.GetTempPath(), "OlderUiTests_" + Guid.NewGuid().ToString("N"));
+
+        public OlderUiTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        static NMMap NewMap()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMap map = doc.Maps[0];
+            map.Root.EnclosedTextArea.Text.String = "Plan";
+            map.Root.CreateChild(doc.GraphicClassIdentifier, "Budget", PointF.Empty);
+            map.Root.CreateChild(doc.GraphicClassIdentifier, "Team", PointF.Empty);
+            return map;
+        }
+
+        static string TextOf(NMMapBranch branch)
+        {
+            return branch.EnclosedTextArea.Text.String;
+        }
+
+        class PngExport : ImageExports
+        {
+            public PngExport() : base(ImageExportType.Png)
+            {
+            }
+
+            public void Write(NMMap map, string file)
+            {
+                SaveFile(map, file);
+            }
+        }
+
+        [Fact]
+        public void MapIsDrawnIntoABitmapThatIsNotBlank()
+        {
+            using (Bitmap bitmap = Map2Image.ToBitmap(NewMap(), false))
+            {
+                Color first = bitmap.GetPixel(0, 0);
+                bool drawn = false;
+                for (int x = 0; x < bitmap.Width && !drawn; x++)
+                    for (int y = 0; y < bitmap.Height && !drawn; y++)
+                        drawn = bitmap.GetPixel(x, y) != first;
+                Assert.True(drawn);
+            }
+        }
+
+        [Fact]
+        public void ImageExportWritesAPngFile()
+        {
+            string file = Path.Combine(_folder, "plan.png");
+            new PngExport().Write(NewMap(), file);
+
+            using (Image image = Image.FromFile(file))
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Png, image.RawFormat);
+        }
+
+        [Fact]
+        public void PdfExportWritesAPageForEachMap()
+        {
+            string file = Path.Combine(_folder, "plan.pdf");
+            PdfExport.ExportToFile(NewMap(), file, true);
+
+            using (var pdf = PdfSharp.Pdf.IO.PdfReader.Open(file, PdfSharp.Pdf.IO.PdfDocumentOpenMode.ReadOnly))
+                Assert.Equal(1, pdf.PageCount);
+        }
+
+        [Fact]
+        public void OpmlOutlineIsReadIntoBranches()
+        {
+            string file = Path.Combine(_folder, "plan.opml");
+            File.WriteAllText(file, "<opml version=\"2.0\"><head><title>Plans</title></head><body>"
+                + "<outline text=\"Plan\"><outline text=\"Budget\"><outline text=\"Q3\"/></outline><outline text=\"Team\"/></outline>"
+                + "</body></opml>");
+
+            NMMapBranch root = new OpmlReader().LoadFile(file).Maps.Single().Root;
+
+            Assert.Equal("Plan", TextOf(root));
+            Assert.Equal(new[] { "Budget", "Team" }, root.Children.Select(TextOf).OrderBy(t => t));
+            Assert.Equal("Q3", TextOf(root.Children.Single(b => TextOf(b) == "Budget").Children.Single()));
+        }
+
+        [Fact]
+        public void FileThatIsNotOpmlGivesNoDocument()
+        {
+            string file = Path.Combine(_folder, "notes.xml");
+            File.WriteAllText(file, "<notes><note>Plan</note></notes>");
+
+            Assert.Null(new OpmlReader().LoadFile(file));
+        }
+
+        [Fact]
+        public void ReaderLoadsADocumentOfTheProgramsOwnFormat()
+        {
+            string file = Path.Combine(_folder, "plan.nm");
+            NMMap map = NewMap();
+            map.Document.Save(file, true);
+
+            NMMapBranch root = new NMReader().LoadFile(file).Maps.Single().Root;
+
+            Assert.Equal(map.Root.Children.Select(TextOf), root.Children.Select(TextOf));
+        }
+    }
+}
