@@ -36,7 +36,7 @@ namespace MineTro.GUI
 				return;
 			
 			if (Branch != null)
-				Drawing.DrawBranchShowHideSymbol(g, Bounds, false);
+				MineTro.Utils.Drawing.Drawing.DrawBranchShowHideSymbol(g, Bounds, false);
 		}
 
 		public override RectangleF Bounds

@@ -1,11 +1,9 @@
 using System;
 using MineTro.Data;
-using NovaView;
+using ReparentOperation = MineTro.GUI.NovaView.ReparentOperation;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using PowerGui.Util;
-using PowerGui.Drawing;
 using PowerGui.Controls;
 
 namespace MineTro.GUI

@@ -18,6 +18,7 @@ using Color=System.Drawing.Color;
 using Geometry=MineTro.Utils.Geometry;
 using Size=System.Drawing.Size;
 using Style=MineTro.Data.Styles.Style;
+using Theme=MineTro.Data.Styles.Theme;
 
 namespace MineTro.GUI
 {
@@ -504,7 +505,7 @@ namespace MineTro.GUI
 		{
 			object param = CommandTool.GetParameter(e);
 			if (!(param is System.Windows.Media.Color)) return;
-			Color col = MineTro.Utils.Drawing.Color.ToColor((System.Windows.Media.Color) param);
+			Color col = MineTro.Utils.Drawing.ColorHelper.ToColor((System.Windows.Media.Color) param);
 			using (UndoManager.BeginGroup(Document))
 			{
 				foreach (NMMap map in SelectedMaps)
@@ -522,7 +523,7 @@ namespace MineTro.GUI
 				Color setting;
 				bool all_same = CollectionHelper<NMMap>.AreAllSameValue(SelectedMaps, map => map.BackgroundSettings.Color, out setting);
 				if (setting.IsEmpty || !all_same) setting = Color.White;
-				p.ReturnValue = MineTro.Utils.Drawing.Color.ToColor(setting);
+				p.ReturnValue = MineTro.Utils.Drawing.ColorHelper.ToColor(setting);
 			}
 			e.CanExecute = SelectedMaps.Count > 0;
 		}
@@ -605,7 +606,7 @@ namespace MineTro.GUI
 			foreach (NMMap map in SelectedMaps)
 			{
 				if (map.BackgroundSettings.Image != null)
-					map.BackgroundSettings.ImageSize = ImageUtil.GetPointSize(map.BackgroundSettings.Image);
+					map.BackgroundSettings.ImageSize = MineTro.Data.Utils.ImageUtil.GetPointSize(map.BackgroundSettings.Image);
 			}
 		}
 
@@ -644,7 +645,7 @@ namespace MineTro.GUI
 		{
 			object param = CommandTool.GetParameter(e);
 			System.Drawing.Image image = param as System.Drawing.Image;
-			if (param is string) image = ImageUtil.GetImage(param as string);
+			if (param is string) image = MineTro.Data.Utils.ImageUtil.GetImage(param as string);
 			if (image == null) return;
 			using (UndoManager.BeginGroup(Document))
 			{
@@ -802,7 +803,7 @@ namespace MineTro.GUI
 			if (Document != null)
 			{
 				string rtf;
-				rtf = RtfExports.ToRtf(Document, TX_INCL.COLORTABLE | TX_INCL.TX_INCL_FONT | TX_INCL.MAPTEXTFONT | TX_INCL.SHAPETEXTFONT);
+				rtf = RtfExports.ToRtf(Document, MineTro.Data.TX_INCL.BR_TEXT | MineTro.Data.TX_INCL.LONG_TEXT | MineTro.Data.TX_INCL.ATTACHED_GR_TEXT | MineTro.Data.TX_INCL.SW_SCRIPT);
 				System.Windows.Clipboard.SetData(System.Windows.DataFormats.Rtf, rtf);
 			}
 		}
@@ -887,7 +888,7 @@ namespace MineTro.GUI
 		{
 			GraphicColoringMode setting;
 			bool same = AllMapSame(out setting, map => map.GraphicColoringMode);
-			if (!same) setting = GraphicColoringMode.Normal;
+			if (!same) setting = GraphicColoringMode.Fixed;
 			object param = CommandTool.GetParameter(e);
 			if (param is GraphicColoringMode)
 			{
@@ -895,7 +896,7 @@ namespace MineTro.GUI
 			}
 			else
 			{
-				setting = EnumHelper<GraphicColoringMode>.NextValueInSet(setting, new GraphicColoringMode[] { GraphicColoringMode.Normal, GraphicColoringMode.Rainbow });
+				setting = EnumHelper<GraphicColoringMode>.NextValueInSet(setting, new GraphicColoringMode[] { GraphicColoringMode.Fixed, GraphicColoringMode.Rainbow });
 			}
 			using (UndoManager.BeginGroup(Document))
 			{
