@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using MineTro.Data;
@@ -50,18 +51,44 @@ namespace MineTro.Tests
             }
         }
 
+        static bool IsBlank(Bitmap bitmap)
+        {
+            Color first = bitmap.GetPixel(0, 0);
+            for (int x = 0; x < bitmap.Width; x++)
+                for (int y = 0; y < bitmap.Height; y++)
+                    if (bitmap.GetPixel(x, y) != first)
+                        return false;
+            return true;
+        }
+
         [Fact]
         public void MapIsDrawnIntoABitmapThatIsNotBlank()
         {
             using (Bitmap bitmap = Map2Image.ToBitmap(NewMap(), false))
+                Assert.False(IsBlank(bitmap));
+        }
+
+        [Fact]
+        public void PrintedMapMarksOneOfItsPages()
+        {
+            var element = new MineTro.GUI.Printing.NMMapPrintElement { Map = NewMap() };
+            element.PageLayout.PrintMargins = new System.Drawing.Printing.Margins(50, 50, 50, 50);
+            bool marked = false;
+            using (var page = new Bitmap(850, 1100))
+            using (Graphics g = Graphics.FromImage(page))
             {
-                Color first = bitmap.GetPixel(0, 0);
-                bool drawn = false;
-                for (int x = 0; x < bitmap.Width && !drawn; x++)
-                    for (int y = 0; y < bitmap.Height && !drawn; y++)
-                        drawn = bitmap.GetPixel(x, y) != first;
-                Assert.True(drawn);
+                // as the print document does: each page in turn until the element has none left
+                element.Reset();
+                for (int pages = 0; pages < 20 && element.MoveMext(); pages++)
+                {
+                    GraphicsState state = g.Save();
+                    g.Clear(Color.White);
+                    element.PrintPage(new System.Drawing.Printing.PrintPageEventArgs(g, new Rectangle(50, 50, 750, 1000), new Rectangle(0, 0, 850, 1100), null));
+                    g.Restore(state);
+                    marked |= !IsBlank(page);
+                }
             }
+            Assert.True(marked);
         }
 
         [Fact]

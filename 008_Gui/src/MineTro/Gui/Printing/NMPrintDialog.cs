@@ -5,35 +5,73 @@ using MineTro.Data;
 namespace MineTro.GUI.Printing
 {
     /// <summary>
-    /// The printing dialogs of a map. ConfigurePrinting shows the page setup and keeps what the user
-    /// chose (printer, paper, orientation, margins) in the map's print dictionary.
+    /// The printing dialogs of a map, over a print document that holds the map. The page setup keeps
+    /// what the user chose (printer, paper, orientation, margins) in the map's print dictionary;
+    /// printing and the preview take the map's print settings from there.
     /// </summary>
     public class NMPrintDialog : IDisposable
     {
         readonly MineTro.Data.PrintDictionary settings;
+        readonly NMPrintDocument document = new NMPrintDocument();
+        readonly NMMapPrintElement element = new NMMapPrintElement();
 
         public NMPrintDialog(NMMap map)
         {
             settings = MineTro.Data.PrintDictionary.FromDocument(map);
+            element.Map = map;
+            document.DocumentName = map.MapName;
+            document.AddElement(element);
+        }
+
+        void ApplySettings()
+        {
+            document.PageSettings = settings.GetPageSettings();
+            element.PageLayout.PrintBackground = settings.MapPrintBackground;
+            element.PageLayout.PrintNoText = settings.MapPrintNoText;
+            element.PageLayout.Landscape = settings.MapLandscape;
+            element.PageLayout.PrintMargins = settings.MapMargins;
+            element.ApplyPageSettings(document.PageSettings);
         }
 
         public void ConfigurePrinting()
         {
-            System.Drawing.Printing.PageSettings page = settings.GetPageSettings();
-            page.Landscape = settings.MapLandscape;
-            page.Margins = settings.MapMargins;
-            using (PageSetupDialog dialog = new PageSetupDialog { PageSettings = page })
+            ApplySettings();
+            using (PageSetupDialog dialog = new PageSetupDialog { PageSettings = document.PageSettings })
             {
                 if (dialog.ShowDialog() != DialogResult.OK)
                     return;
-                settings.ApplyPageSettings(page);
-                settings.MapLandscape = page.Landscape;
-                settings.MapMargins = page.Margins;
+                settings.ApplyPageSettings(dialog.PageSettings);
+                settings.MapLandscape = dialog.PageSettings.Landscape;
+                settings.MapMargins = dialog.PageSettings.Margins;
             }
+        }
+
+        public void PrintDocument()
+        {
+            ApplySettings();
+            using (PrintDialog dialog = new PrintDialog { Document = document, UseEXDialog = true })
+            {
+                if (dialog.ShowDialog() == DialogResult.OK)
+                    document.Print();
+            }
+        }
+
+        public void QuickPrintDocument()
+        {
+            ApplySettings();
+            document.Print();
+        }
+
+        public void PreviewDocument()
+        {
+            ApplySettings();
+            using (PrintPreviewDialog dialog = new PrintPreviewDialog { Document = document })
+                dialog.ShowDialog();
         }
 
         public void Dispose()
         {
+            document.Dispose();
         }
     }
 }
