@@ -432,6 +432,13 @@ namespace PowerGui.Controls
 			}
 		}
 
+		/// <summary>Drags the value, showing the dragging form's image over the page rectangle that is dragged.</summary>
+		public DragDropEffects StartDraging(DragDropEffects effect, object value, Rectangle bounds)
+		{
+			DragingForm.MouseOffset = new Size(ToControl(bounds).Location - new Size(PointToClient(Control.MousePosition)));
+			return StartDraging(effect, value);
+		}
+
 		protected override void OnGiveFeedback(GiveFeedbackEventArgs gfbevent)
 		{
 			if (DragingForm.Visible)

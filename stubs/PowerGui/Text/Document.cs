@@ -140,6 +140,42 @@ namespace PowerGui.Text
 			}
 		}
 
+		/// <summary>The key under which a character's style holds the graphic that stands for it.</summary>
+		static readonly object GraphicKey = new object();
+
+		/// <summary>Makes the character at offset (an object replacement character) stand for graphic.</summary>
+		public void SetGraphic(int offset, object graphic)
+		{
+			ChangeTextStyle(offset, 1, style => style.Merge(new Hashtable { { GraphicKey, graphic } }));
+		}
+
+		/// <summary>The graphics in the text, in order, with where each stands.</summary>
+		public List<RangedObject.InnerObject> Graphics
+		{
+			get
+			{
+				var graphics = new List<RangedObject.InnerObject>();
+				for (int i = 0; i < _charStyles.Count; i++)
+					if (_charStyles[i][GraphicKey] != null && _text[i] == '\uFFFC')
+						graphics.Add(new RangedObject.InnerObject(i, _charStyles[i][GraphicKey]));
+				return graphics;
+			}
+		}
+
+		/// <summary>A copy of the text from start on, with its styles.</summary>
+		public Document Subdocument(int start)
+		{
+			return Subdocument(start, Length - start);
+		}
+
+		public Document Subdocument(int start, int length)
+		{
+			Document copy = Copy();
+			copy.RemoveCore(start + length, Length - start - length);
+			copy.RemoveCore(0, start);
+			return copy;
+		}
+
 		Document Copy()
 		{
 			Document copy = new Document();
@@ -177,6 +213,13 @@ namespace PowerGui.Text
 			bool atLineStart = start == 0 || _text[start - 1] == '\n';
 			// Plain text takes the style of the character before it, or the typing style.
 			ReadonlyHashtable style = start > 0 ? _charStyles[start - 1] : (_charStyles.Count > 0 ? _charStyles[0] : _typingStyle);
+			if (style.Contains(GraphicKey))
+			{
+				// typed text does not take the graphic of the character before it
+				Hashtable plain = style.ToHashtable();
+				plain.Remove(GraphicKey);
+				style = new ReadonlyHashtable(plain);
+			}
 			_text.Insert(start, text);
 			if (source != null)
 				_charStyles.InsertRange(start, source._charStyles);

@@ -1,5 +1,6 @@
 // Stand-in for PowerGui.Text (not served by any registry): lays a document out in lines with
-// System.Drawing, measures it (unwrapped, or wrapped at LineWidth) and paints it.
+// System.Drawing, measures it (unwrapped, or wrapped at LineWidth), paints it with its selection, and
+// finds the offset at a point and the box of an offset for a text view.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -8,7 +9,7 @@ using System.Drawing.Text;
 
 namespace PowerGui.Text
 {
-	public class DocumentUI : IDisposable
+	public class DocumentUI : IDocumentUI
 	{
 		readonly ThreadedGraphicSource _graphicSource;
 		readonly IFontCacheSource _fontCacheSource;
@@ -41,6 +42,12 @@ namespace PowerGui.Text
 		public static ThreadedGraphicSource GetSource(Graphics graphics)
 		{
 			return new ThreadedGraphicSource(graphics);
+		}
+
+		/// <summary>A source that measures as the control paints.</summary>
+		public static ThreadedGraphicSource GetSource(System.Windows.Forms.Control control)
+		{
+			return new ThreadedGraphicSource(control.CreateGraphics());
 		}
 
 		public event EventHandler<DocumentEventArgs> DocumentChanged;
@@ -94,6 +101,7 @@ namespace PowerGui.Text
 			TextRenderingHint hint = e.Graphics.TextRenderingHint;
 			if (e.FontQuality == FontQuality.AntiAliased)
 				e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
+			PaintSelection(e);
 			float stop;
 			SizeF size = Flow(e.Graphics, LineWidth, e, out stop);
 			e.Graphics.TextRenderingHint = hint;
@@ -105,11 +113,151 @@ namespace PowerGui.Text
 			Document = null;
 		}
 
+		EventHandler<DocumentUIEventArgs> _layoutChanged;
+
+		event EventHandler<DocumentUIEventArgs> IDocumentUI.DocumentChanged
+		{
+			add { _layoutChanged += value; }
+			remove { _layoutChanged -= value; }
+		}
+
 		void OnDocumentChanged(object sender, DocumentEventArgs e)
 		{
 			if (DocumentChanged != null)
 				DocumentChanged(this, e);
+			if (_layoutChanged != null)
+				_layoutChanged(this, new DocumentUIEventArgs(e, new RectangleF(PointF.Empty, DocumentSize)));
 		}
+
+		#region offsets and boxes
+
+		/// <summary>The box of every character and, last, of the end of the text, in layout order.</summary>
+		List<RectangleF> CharBoxes(Graphics g)
+		{
+			var boxes = new List<RectangleF>();
+			if (_document == null)
+				return boxes;
+			FontCache fonts = _fontCacheSource.FontCache;
+			string text = _document.ToString();
+			float y = 0;
+			int lineStart = 0;
+			for (int line = 0; line < _document.LineCount; line++)
+			{
+				int lineEnd = text.IndexOf('\n', lineStart);
+				if (lineEnd < 0)
+					lineEnd = text.Length;
+				float indent = Indent(line, LineStyleFlag.FirstLineIndent), x = indent;
+				float rowHeight = fonts.GetFont(Style(lineStart)).GetHeight(g);
+				int rowStart = boxes.Count;
+				for (int pos = lineStart, end; pos < lineEnd; pos = end)
+				{
+					end = pos;
+					while (end < lineEnd && !char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
+						end++;
+					while (end < lineEnd && char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
+						end++;
+					if (end == pos)
+						end++;
+					Font font = fonts.GetFont(Style(pos));
+					string word = text.Substring(pos, end - pos);
+					float wordWidth = g.MeasureString(word, font, PointF.Empty, Format).Width;
+					if (LineWidth > 0 && x + wordWidth > LineWidth && x > indent)
+					{
+						SetRow(boxes, rowStart, rowHeight);
+						y += rowHeight;
+						x = indent = Indent(line, LineStyleFlag.LineIndent);
+						rowStart = boxes.Count;
+					}
+					float before = 0;
+					for (int i = 1; i <= word.Length; i++)
+					{
+						float after = g.MeasureString(word.Substring(0, i), font, PointF.Empty, Format).Width;
+						boxes.Add(new RectangleF(x + before, y, after - before, 0));
+						before = after;
+					}
+					x += wordWidth;
+					rowHeight = Math.Max(rowHeight, font.GetHeight(g));
+				}
+				boxes.Add(new RectangleF(x, y, 0, 0));
+				SetRow(boxes, rowStart, rowHeight);
+				y += rowHeight;
+				lineStart = lineEnd + 1;
+			}
+			return boxes;
+		}
+
+		static void SetRow(List<RectangleF> boxes, int from, float height)
+		{
+			for (int i = from; i < boxes.Count; i++)
+				boxes[i] = new RectangleF(boxes[i].X, boxes[i].Y, boxes[i].Width, height);
+		}
+
+		public int HitTest(PointF location)
+		{
+			List<RectangleF> boxes = CharBoxes(_graphicSource.Graphics);
+			if (boxes.Count == 0)
+				return 0;
+			float row = boxes[boxes.Count - 1].Y;
+			foreach (RectangleF box in boxes)
+				if (location.Y < box.Bottom)
+				{
+					row = box.Y;
+					break;
+				}
+			int last = 0;
+			for (int i = 0; i < boxes.Count; i++)
+				if (boxes[i].Y == row)
+				{
+					if (location.X < boxes[i].X + boxes[i].Width / 2)
+						return i;
+					last = i;
+				}
+			return last;
+		}
+
+		public void GetNextChar(int offset, out RectangleF tightBounds, out RectangleF lineBounds)
+		{
+			List<RectangleF> boxes = CharBoxes(_graphicSource.Graphics);
+			lineBounds = boxes.Count == 0 ? RectangleF.Empty : boxes[Math.Max(0, Math.Min(offset, boxes.Count - 1))];
+			tightBounds = lineBounds;
+		}
+
+		public int NextOffset(int offset, bool forward, ScriptMove move)
+		{
+			int length = _document == null ? 0 : _document.Length;
+			int step = forward ? 1 : -1;
+			int next = Math.Max(0, Math.Min(length, offset + step));
+			if (move == ScriptMove.Word)
+			{
+				string text = _document.ToString();
+				// over the blanks, then to the end of the word
+				while (next > 0 && next < length && char.IsWhiteSpace(text[forward ? next - 1 : next]))
+					next += step;
+				while (next > 0 && next < length && !char.IsWhiteSpace(text[forward ? next : next - 1]))
+					next += step;
+			}
+			return next;
+		}
+
+		public int LineUp(int offset)
+		{
+			RectangleF tight, line;
+			GetNextChar(offset, out tight, out line);
+			return line.Y <= 0 ? 0 : HitTest(new PointF(line.X, line.Y - line.Height / 2));
+		}
+
+		void PaintSelection(PaintUIEventArg e)
+		{
+			int from = Math.Min(e.SelectionStart, e.SelectionEnd), to = Math.Max(e.SelectionStart, e.SelectionEnd);
+			if (from == to)
+				return;
+			List<RectangleF> boxes = CharBoxes(e.Graphics);
+			using (Brush back = new SolidBrush(e.SelectionBack.IsEmpty ? SystemColors.Highlight : e.SelectionBack))
+				for (int i = from; i < to && i < boxes.Count; i++)
+					e.Graphics.FillRectangle(back, boxes[i]);
+		}
+
+		#endregion
 
 		static readonly StringFormat Format = CreateFormat();
 

@@ -77,6 +77,12 @@ namespace PowerGui.Tree
 		/// <summary>Where a drag over the view would drop, or null.</summary>
 		public DropState DropTarget { get; private set; }
 
+		/// <summary>The page point at a control point, in whole pixels, as rows are laid out.</summary>
+		public new Point ToClient(Point point)
+		{
+			return Point.Round(base.ToClient(point));
+		}
+
 		internal static int RowHeight(TreeNode node)
 		{
 			return Math.Max(18, node.Size.Height);

@@ -8,10 +8,10 @@ namespace MineTro.GUI.Text
 	using System.Drawing;
 	using System.Drawing.Drawing2D;
 	using MineTro.Data;
-	using NRichEdit.Framework;
 	using PowerGui.Text;
 	using System.Drawing.Text;
 	using System.Windows.Forms;
+	using Document = PowerGui.Text.Document;
 	
 	public class BranchTextEditor : TextViewEx
 	{
