@@ -112,6 +112,16 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void MapCopiedAsRtfHoldsItsBranchTextsAsParagraphs()
+        {
+            string rtf = RtfExports.ToRtf(NewMap(), MineTro.Data.TX_INCL.All);
+
+            Assert.StartsWith(@"{\rtf1", rtf);
+            Assert.Equal(3, rtf.Split(new[] { @"\par}" }, StringSplitOptions.None).Length - 1);
+            Assert.True(new[] { "Plan", "Budget", "Team" }.All(rtf.Contains));
+        }
+
+        [Fact]
         public void OpmlOutlineIsReadIntoBranches()
         {
             string file = Path.Combine(_folder, "plan.opml");
