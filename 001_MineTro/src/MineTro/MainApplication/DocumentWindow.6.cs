@@ -522,7 +522,7 @@ namespace MineTro.MainApplication
 
         private bool CanStartPresentation
         {
-            get { return !IsPresentationMode && !IsThemeEditorVisible && CurrentMapView != null && Common.Context.Instance.PlatinumFeaturesEnabled; }
+            get { return !IsPresentationMode && !IsThemeEditorVisible && CurrentMapView != null; }
         }
 
         private void executePresentMode(object sender, ExecutedRoutedEventArgs e)
