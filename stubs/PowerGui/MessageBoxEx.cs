@@ -19,5 +19,10 @@ namespace PowerGui
 		{
 			return MessageBox.Show(text, caption, buttons);
 		}
+
+		public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+		{
+			return MessageBox.Show(text, caption, buttons, icon);
+		}
 	}
 }

@@ -20,5 +20,11 @@ namespace PowerGui.Controls
 		public Control Control { get; private set; }
 
 		public Point Location { get; private set; }
+
+		/// <summary>The location on the screen.</summary>
+		public Point ScreenLocation
+		{
+			get { return Control.PointToScreen(Location); }
+		}
 	}
 }

@@ -18,6 +18,8 @@ namespace PowerGui.Text
 		Strikethrough = 0x80,
 		StrikethroughColor = 0x100,
 		Kerning = 0x200,
-		Baseline = 0x400
+		Baseline = 0x400,
+		/// <summary>The address that the characters link to.</summary>
+		Link = 0x800
 	}
 }

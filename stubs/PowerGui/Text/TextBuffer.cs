@@ -56,6 +56,11 @@ namespace PowerGui.Text
 			return System.Math.Min(offset, _text.Length);
 		}
 
+		public string ToPlainText()
+		{
+			return _text.ToString();
+		}
+
 		public char this[int offset]
 		{
 			get { return _text[offset]; }

@@ -382,6 +382,187 @@ namespace PowerGui.Text
 			base.OnPaint(e);
 		}
 
+		#region styles of the selection
+
+		// Each style reads at the start of the selection and applies to the whole selection (to what
+		// is typed next when nothing is selected), as one step to undo.
+
+		object StyleAt(object key)
+		{
+			return _document == null ? null : _document.TextStyle.GetAttribute(SelectionStart, key);
+		}
+
+		void ApplyStyle(object key, object value)
+		{
+			if (_document != null)
+				Edit(() => _document.SetTextStyle(SelectionStart, SelectionLength, key, value));
+		}
+
+		void ApplyLineStyle(object key, object value)
+		{
+			if (_document != null)
+				Edit(() => _document.ApplyLineStyles(SelectionStart, SelectionLength, new System.Collections.Hashtable { { key, value } }));
+		}
+
+		T StyleAt<T>(object key, T otherwise)
+		{
+			object value = StyleAt(key);
+			return value is T ? (T)value : otherwise;
+		}
+
+		public bool Bold
+		{
+			get { return StyleAt(StyleFlag.Bold, false); }
+			set { ApplyStyle(StyleFlag.Bold, value); }
+		}
+
+		public bool Italic
+		{
+			get { return StyleAt(StyleFlag.Italic, false); }
+			set { ApplyStyle(StyleFlag.Italic, value); }
+		}
+
+		public byte Underline
+		{
+			get { return StyleAt(StyleFlag.Underline, (byte)0); }
+			set { ApplyStyle(StyleFlag.Underline, value); }
+		}
+
+		public byte Strikeout
+		{
+			get { return StyleAt(StyleFlag.Strikethrough, (byte)0); }
+			set { ApplyStyle(StyleFlag.Strikethrough, value); }
+		}
+
+		public float Kerning
+		{
+			get { return StyleAt(StyleFlag.Kerning, 0f); }
+			set { ApplyStyle(StyleFlag.Kerning, value); }
+		}
+
+		public float BaseLine
+		{
+			get { return StyleAt(StyleFlag.Baseline, 0f); }
+			set { ApplyStyle(StyleFlag.Baseline, value); }
+		}
+
+		public string FontFamily
+		{
+			get { return StyleAt(StyleFlag.FontFamily, new TextStyle().ActualFamily.Name); }
+			set { ApplyStyle(StyleFlag.FontFamily, value); }
+		}
+
+		public float EmSize
+		{
+			get { return StyleAt(StyleFlag.EmSize, TextStyle.DefaultEmSize); }
+			set { ApplyStyle(StyleFlag.EmSize, value); }
+		}
+
+		public Color TextColor
+		{
+			get { return StyleAt(StyleFlag.ForegroundColor, Color.Empty); }
+			set { ApplyStyle(StyleFlag.ForegroundColor, value); }
+		}
+
+		public Color UnderlineColor
+		{
+			get { return StyleAt(StyleFlag.UnderlineColor, Color.Empty); }
+			set { ApplyStyle(StyleFlag.UnderlineColor, value); }
+		}
+
+		public Color StrikeoutColor
+		{
+			get { return StyleAt(StyleFlag.StrikethroughColor, Color.Empty); }
+			set { ApplyStyle(StyleFlag.StrikethroughColor, value); }
+		}
+
+		/// <summary>The address that the selected text links to, or null.</summary>
+		public string Link
+		{
+			get { return StyleAt(StyleFlag.Link) as string; }
+			set { ApplyStyle(StyleFlag.Link, value); }
+		}
+
+		/// <summary>Grows the selection by one point of font size, each character from its own size.</summary>
+		public void SelectionBigger()
+		{
+			ChangeEmSize(1);
+		}
+
+		public void SelectionSmaller()
+		{
+			ChangeEmSize(-1);
+		}
+
+		void ChangeEmSize(float by)
+		{
+			if (_document == null)
+				return;
+			Edit(() => _document.ChangeTextStyle(SelectionStart, SelectionLength, style =>
+			{
+				TextStyle t = new TextStyle(style);
+				if (t.EmSize + by < 1f)
+					return style;
+				t.EmSize += by;
+				return style.Merge(t.ToHashtable(StyleFlag.EmSize));
+			}));
+		}
+
+		/// <summary>The alignment of the selected lines, kept as the paragraph alignment of NScribe.</summary>
+		public TextAlignment TextAlignment
+		{
+			get
+			{
+				object value = _document == null ? null : _document.LineStyle.GetAttribute(_document.Text.GetLineOfOffset(SelectionStart), LineStyleFlag.Alignment);
+				if (value is NScribe.TextAlignment && (NScribe.TextAlignment)value == NScribe.TextAlignment.Center)
+					return TextAlignment.Center;
+				return value is NScribe.TextAlignment && (NScribe.TextAlignment)value == NScribe.TextAlignment.Far ? TextAlignment.Right : TextAlignment.Left;
+			}
+			set
+			{
+				ApplyLineStyle(LineStyleFlag.Alignment, value == TextAlignment.Center ? NScribe.TextAlignment.Center
+					: value == TextAlignment.Right ? NScribe.TextAlignment.Far : NScribe.TextAlignment.Near);
+			}
+		}
+
+		public NScribe.BidiLevel BidiLevel
+		{
+			get
+			{
+				object value = _document == null ? null : _document.LineStyle.GetAttribute(_document.Text.GetLineOfOffset(SelectionStart), LineStyleFlag.BidiLevel);
+				return value is NScribe.BidiLevel ? (NScribe.BidiLevel)value : NScribe.BidiLevel.LeftToRight;
+			}
+			set { ApplyLineStyle(LineStyleFlag.BidiLevel, value); }
+		}
+
+		/// <summary>The selected text with its styles.</summary>
+		public Document Selection()
+		{
+			return _document.Subdocument(SelectionStart, SelectionLength);
+		}
+
+		/// <summary>
+		/// With nothing selected, selects what a link would cover: the link the caret stands in, or
+		/// else the word around the caret.
+		/// </summary>
+		public void ExtendSelectionForLink()
+		{
+			if (_document == null || SelectionLength > 0)
+				return;
+			string text = _document.ToString(), link = Link;
+			Func<int, bool> inside = i => link != null
+				? Equals(_document.TextStyle.GetAttribute(i, StyleFlag.Link), link)
+				: char.IsLetterOrDigit(text[i]);
+			int start = _caret, end = _caret;
+			while (start > 0 && inside(start - 1))
+				start--;
+			while (end < text.Length && inside(end))
+				end++;
+			SetSelection(start, end);
+		}
+
+		#endregion
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && _documentUI != null)

@@ -158,5 +158,24 @@ namespace MineTro.GUI
         internal static string Send { get { return ResourceManager.GetString("Send", Culture); } }
         internal static string SendindReportToMineTro { get { return ResourceManager.GetString("SendindReportToMineTro", Culture); } }
         internal static string Zoom { get { return ResourceManager.GetString("Zoom", Culture); } }
+        internal static string ReOrderAdornmentGraphics { get { return ResourceManager.GetString("ReOrderAdornmentGraphics", Culture); } }
+        internal static string MoveBranches { get { return ResourceManager.GetString("MoveBranches", Culture); } }
+        internal static string Zooming { get { return ResourceManager.GetString("Zooming", Culture); } }
+        internal static string LinkTextFile { get { return ResourceManager.GetString("LinkTextFile", Culture); } }
+        internal static string LinkTextUrl { get { return ResourceManager.GetString("LinkTextUrl", Culture); } }
+        internal static string LinkTextNMUrl { get { return ResourceManager.GetString("LinkTextNMUrl", Culture); } }
+        internal static string LinkTextNMFile { get { return ResourceManager.GetString("LinkTextNMFile", Culture); } }
+        internal static string LinkTextEmail { get { return ResourceManager.GetString("LinkTextEmail", Culture); } }
+        internal static string MultipleSelection { get { return ResourceManager.GetString("MultipleSelection", Culture); } }
+        internal static string CannotMoveUnlessFreeLayoutMode { get { return ResourceManager.GetString("CannotMoveUnlessFreeLayoutMode", Culture); } }
+        internal static string AttachImage { get { return ResourceManager.GetString("AttachImage", Culture); } }
+        internal static string Paste { get { return ResourceManager.GetString("Paste", Culture); } }
+        internal static string AttachText { get { return ResourceManager.GetString("AttachText", Culture); } }
+        internal static string Delete { get { return ResourceManager.GetString("Delete", Culture); } }
+        internal static string PrintingFailed { get { return ResourceManager.GetString("PrintingFailed", Culture); } }
+        internal static string PasteBranch { get { return ResourceManager.GetString("PasteBranch", Culture); } }
+        internal static string Resource { get { return ResourceManager.GetString("Resource", Culture); } }
+        internal static string Assigned { get { return ResourceManager.GetString("Assigned", Culture); } }
+        internal static string MindMapFiles { get { return ResourceManager.GetString("MindMapFiles", Culture); } }
     }
 }

@@ -605,11 +605,11 @@ namespace MineTro.GUI
 			{
 				case NMHyperlinkLinkType.File:
 					return DefaultFileColor;
-				case NMHyperlinkLinkType.URL:
+				case NMHyperlinkLinkType.Url:
 					return DefaultUrlColor;
-				case NMHyperlinkLinkType.MinetroDocument:
+				case NMHyperlinkLinkType.MineTroDocumentUrl:
 					return DefaultMinetroDocumentUrlColor;
-				case NMHyperlinkLinkType.MinetroDocumentFile:
+				case NMHyperlinkLinkType.MineTroDocumentFile:
 					return DefaultMinetroDocumentFileColor;
 				default:
 					return DefaultMailColor;
@@ -630,20 +630,20 @@ namespace MineTro.GUI
 					RefreshFilePanel();
 					ActivatePanel(panelLocalFile);
 					break;
-				case NMHyperlinkLinkType.URL:
+				case NMHyperlinkLinkType.Url:
 					panelURL.BringToFront();
 					radioURL.Checked = true;
 					RefreshUrlPanel();
 					ActivatePanel(panelURL);
 					break;
-				case NMHyperlinkLinkType.MinetroDocument:
+				case NMHyperlinkLinkType.MineTroDocumentUrl:
 					// Aktiveren des MineTro-Document-Panels
 					panelNovaUrl.BringToFront();
 					radioNovaUrl.Checked = true;
 					RefreshMinetroDocumentUrlPanel();
 					ActivatePanel(panelNovaUrl);
 					break;
-				case NMHyperlinkLinkType.MinetroDocumentFile:
+				case NMHyperlinkLinkType.MineTroDocumentFile:
 					// Aktiveren des MineTro-Document-File-Panels
 					panelNovaFile.BringToFront();
 					radioNovaFile.Checked = true;
@@ -742,7 +742,7 @@ namespace MineTro.GUI
 			if (type != NMHyperlinkLinkType.EMail)
 				_arg2 = null;
 
-			if (type == NMHyperlinkLinkType.URL || type == NMHyperlinkLinkType.File)
+			if (type == NMHyperlinkLinkType.Url || type == NMHyperlinkLinkType.File)
 				_arg1 = null;
 
 			// With the default colour radio checked the link stores Color.Empty, which UpdateUI
@@ -762,13 +762,13 @@ namespace MineTro.GUI
 				return NMHyperlinkLinkType.File;
 
 			if (radioNovaFile.Checked)
-				return NMHyperlinkLinkType.MinetroDocumentFile;
+				return NMHyperlinkLinkType.MineTroDocumentFile;
 
 			if (radioNovaUrl.Checked)
-				return NMHyperlinkLinkType.MinetroDocument;
+				return NMHyperlinkLinkType.MineTroDocumentUrl;
 
 			// URL is the fallback when none of the other four radios is checked.
-			return NMHyperlinkLinkType.URL;
+			return NMHyperlinkLinkType.Url;
 		}
 
 		private void HChooseLocalFile(object sender, EventArgs e)

@@ -141,7 +141,7 @@ namespace MineTro.GUI
             {
                 // The new link is made through the branch with FTP_URL type and null values, then
                 // selected so it shows in the editor.
-                NMHyperlink h = _branch.CreateHyperlink(NMHyperlinkLinkType.FTP_URL, null, null, null,null);
+                NMHyperlink h = _branch.CreateHyperlink(NMHyperlinkLinkType.Url, null, null, null,null);
                 listControl.SelectedHyperlink = h;
 
             }

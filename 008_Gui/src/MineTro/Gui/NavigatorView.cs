@@ -1,6 +1,7 @@
 using DevComponents.DotNetBar;
 using MineTro.Data;
 using MineTro.Data.Graphics;
+using NMImage = MineTro.Data.Graphics.NMImage;
 using MineTro.Utils;
 using System.Drawing;
 using System.Drawing.Drawing2D;

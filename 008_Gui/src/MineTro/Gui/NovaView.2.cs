@@ -12,6 +12,9 @@ using MineTro.Data.Graphics;
 using MineTro.GUI;
 using MineTro.GUI.Text;
 using MineTro.Utils;
+using Document = PowerGui.Text.Document;
+using MineTro.Data.Utils;
+using NMImage = MineTro.Data.Graphics.NMImage;
 using PowerGui.Controls;
 using PowerGui.DragAndDrop;
 using PowerGui.Text;
@@ -381,7 +384,7 @@ namespace MineTro.GUI
                 RectangleF rect = new RectangleF(p, new SizeF());
                 rect.Inflate(size.Width/2, size.Height/2);
                 NMImage child = (NMImage)branch.CreateLinkedGraphic(
-                    GRAPHIC_CLASS.IMAGE_GRAPHIC, rect, data);
+                    Data.GRAPHIC_CLASS.IMAGE, rect, data);
                 Select(new NMGraphic[] { child });
             }
         }
@@ -400,7 +403,7 @@ namespace MineTro.GUI
             {
                 NMHyperlinkLinkType type = NMHyperlinkLinkType.File;
                 if (Path.GetExtension(filename).ToLower() == ".nmind")
-                    type = NMHyperlinkLinkType.MineTroFile;
+                    type = NMHyperlinkLinkType.MineTroDocumentFile;
 
                 switch (type)
                 {
@@ -408,7 +411,7 @@ namespace MineTro.GUI
                         branch.CreateHyperlinkFile(filename);
                         break;
 
-                    case NMHyperlinkLinkType.MineTroFile:
+                    case NMHyperlinkLinkType.MineTroDocumentFile:
                         branch.CreateHyperlinkMineTroDocument(filename, null);
                         break;
 
@@ -442,7 +445,7 @@ namespace MineTro.GUI
                 return;
 
             NMTextArea child = (NMTextArea)branch.CreateLinkedGraphic(
-                GRAPHIC_CLASS.TEXT_GRAPHIC,
+                Data.GRAPHIC_CLASS.TEXT,
                 new RectangleF(ToClient(PointToClient(Control.MousePosition)), docUI.DocumentPreferredSize),
                 null);
             child.Text.Text.Replace(0, child.Text.Text.Length, doc);
@@ -464,17 +467,17 @@ namespace MineTro.GUI
 
             BeginInvoke((NoParameterDelegate)delegate
             {
-                NMHyperlinkLinkType type = NMHyperlinkLinkType.HyperLink;
+                NMHyperlinkLinkType type = NMHyperlinkLinkType.Url;
                 if (Path.GetExtension(url).ToLower() == ".nmind")
-                    type = NMHyperlinkLinkType.MineTroMap;
+                    type = NMHyperlinkLinkType.MineTroDocumentUrl;
 
                 switch (type)
                 {
-                    case NMHyperlinkLinkType.HyperLink:
+                    case NMHyperlinkLinkType.Url:
                         branch.CreateHyperlinkUrl(url);
                         break;
 
-                    case NMHyperlinkLinkType.MineTroMap:
+                    case NMHyperlinkLinkType.MineTroDocumentUrl:
                         branch.CreateHyperlinkMineTroDocument(url, null);
                         break;
 

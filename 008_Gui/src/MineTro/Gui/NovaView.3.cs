@@ -13,6 +13,8 @@ using System.Media;
 
 #endregion
 
+using NMImage = MineTro.Data.Graphics.NMImage;
+
 namespace MineTro.GUI
 {
 	public partial class NovaView : ScrollView, IEditTarget
@@ -160,7 +162,7 @@ namespace MineTro.GUI
         }
 
         Dictionary<NMGraphic, NMGraphic> GetSelectableGraphics(GraphicEnumFlags grFlags) {
-            grFlags |= GraphicEnumFlags.IncludeAttached;
+            grFlags |= GraphicEnumFlags.AttachedGraphics;
             Dictionary<NMGraphic, NMGraphic> dictTmp = new Dictionary<NMGraphic, NMGraphic>();
             if (Map == null)
                 return dictTmp;
@@ -501,9 +503,9 @@ namespace MineTro.GUI
             clientMouseLast = clientMouseDown;
 
 
-            rubberBandSelectableGraphicsTmp = GetSelectableGraphics(GraphicEnumFlags.Selectable);
+            rubberBandSelectableGraphicsTmp = GetSelectableGraphics(GraphicEnumFlags.AllGraphics);
 
-            mouseDownGraphic = Map.GraphicUnderPoint(clientMouseDown, selection0, GraphicEnumFlags.Selectable, false);
+            mouseDownGraphic = Map.GraphicUnderPoint(clientMouseDown, selection0, GraphicEnumFlags.AllGraphics, false);
             if (e.Button != MouseButtons.Left)
                 return;
 
@@ -712,8 +714,8 @@ namespace MineTro.GUI
                             MapUI.GraphicsSelection.SelectExclusive(mouseClickGraphic);
                     }
                     
-                    OnContextMenuEvent (new NovaViewContextMenuEventArgs(mouseDownGraphic == null ? NovaViewContextMenuEventArgs.ContextMenuType.EmptyArea
-                        : NovaViewContextMenuEventArgs.ContextMenuType.GraphicSelected,
+                    OnContextMenuEvent (new NovaViewContextMenuEventArgs(mouseDownGraphic == null ? NovaViewContextMenuEventArgs.ContextMenuType.Background
+                        : NovaViewContextMenuEventArgs.ContextMenuType.Graphic,
                         ContextMenuReason.MouseBlankAreaRight, this, e.Location));
                 }
 

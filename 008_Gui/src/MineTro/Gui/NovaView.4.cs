@@ -12,7 +12,6 @@ namespace MineTro.GUI
     using System.Windows.Forms;
     using Data;
     using Data.Graphics;
-    using Data.Graphics.Styles;
     using PowerGui;
     using PowerGui.Controls;
     using Properties;
@@ -114,7 +113,7 @@ namespace MineTro.GUI
                     sb.Append(":\n");
                     sb.Append(link.LinkUrl);
                     break;
-                case NMHyperlinkLinkType.NMUrl:
+                case NMHyperlinkLinkType.MineTroDocumentUrl:
                     sb.Append(MsgStr.LinkTextNMUrl);
                     sb.Append(":\n");
                     sb.Append(link.LinkUrl);
@@ -124,7 +123,7 @@ namespace MineTro.GUI
                         sb.AppendFormat(" -> {0}", s);
                     }
                     break;
-                case NMHyperlinkLinkType.NMFile:
+                case NMHyperlinkLinkType.MineTroDocumentFile:
                     sb.Append(MsgStr.LinkTextNMFile);
                     sb.Append(":\n");
                     sb.Append(link.LinkUrl);
@@ -134,7 +133,7 @@ namespace MineTro.GUI
                         sb.AppendFormat(" -> {0}", s);
                     }
                     break;
-                case NMHyperlinkLinkType.Email:
+                case NMHyperlinkLinkType.EMail:
                     sb.Append(MsgStr.LinkTextEmail);
                     sb.Append(":\n");
                     sb.Append(link.LinkUrl);
@@ -155,27 +154,27 @@ namespace MineTro.GUI
                 return;
             }
 
-            if (Mode == ViewMode.Select)
+            if (Mode == ViewMode.Default)
             {
                 NMGraphic graphic = Map.GraphicUnderPoint(currentPoint, this.MapUI.SelectedGraphics, true);
                 if (graphic != null && this.MapUI.GraphicsSelection.IsSelected(graphic))
                 {
                     switch (graphic.KnobAt(currentPoint))
                     {
-                        case NMKnob.TopLeft:
-                        case NMKnob.BottomRight:
+                        case NMKnob.UpperLeft:
+                        case NMKnob.LowerRight:
                             this.Cursor = Cursors.SizeNWSE;
                             return;
-                        case NMKnob.Top:
-                        case NMKnob.Bottom:
+                        case NMKnob.UpperMiddle:
+                        case NMKnob.LowerMiddle:
                             this.Cursor = Cursors.SizeNS;
                             return;
-                        case NMKnob.TopRight:
-                        case NMKnob.BottomLeft:
+                        case NMKnob.UpperRight:
+                        case NMKnob.LowerLeft:
                             this.Cursor = Cursors.SizeNESW;
                             return;
-                        case NMKnob.Left:
-                        case NMKnob.Right:
+                        case NMKnob.MiddleLeft:
+                        case NMKnob.MiddleRight:
                             this.Cursor = Cursors.SizeWE;
                             return;
                     }
@@ -465,7 +464,7 @@ namespace MineTro.GUI
                             this.UpdateSelectionFromRect();
                             if (this.MapUI.GraphicsSelection.Count == 0)
                             {
-                                var br = Map.GraphicUnderPoint(point, null, GraphicEnumFlags.Boundary, false) as NMBoundary;
+                                var br = Map.GraphicUnderPoint(point, null, GraphicEnumFlags.Boundaries, false) as NMBoundary;
                                 if (br != null)
                                 {
                                     this.MapUI.GraphicsSelection.SelectExclusive(new[] { (NMGraphic)br });
@@ -570,7 +569,7 @@ namespace MineTro.GUI
                         var layoutMode = (LayoutAssistanceMode)LayoutMode;
 
                         // if multiple graphics are selected there's no holding back
-                        if (mouseDownInfo.MovingGraphics.Length > 1 && layoutMode != LayoutAssistanceMode.Free)
+                        if (mouseDownInfo.MovingGraphics.Length > 1 && layoutMode != LayoutAssistanceMode.FreeLayout)
                         {
                             string errorCaption = MsgStr.MultipleSelection;
                             string errorText = MsgStr.CannotMoveUnlessFreeLayoutMode;
@@ -579,8 +578,8 @@ namespace MineTro.GUI
                                 mouseDownAction = MouseDownAction.Nothing;
                                 return;
                             }
-                            LayoutMode = LayoutAssistanceMode.Free;
-                            layoutMode = LayoutAssistanceMode.Free;
+                            LayoutMode = LayoutAssistanceMode.FreeLayout;
+                            layoutMode = LayoutAssistanceMode.FreeLayout;
                         }
 
                         var graphic = mouseDownInfo.MovingGraphics[0];
@@ -647,14 +646,14 @@ namespace MineTro.GUI
                                     case MouseDownAction.ModifySelection:
                                         switch (layoutMode)
                                         {
-                                            case LayoutAssistanceMode.Loose:
+                                            case LayoutAssistanceMode.AssistedLayout:
                                                 moveGraphics = graphic.Branch != null && graphic.Branch.LayoutEngine.IsLooseLayoutAllowingMove(graphic, ref reqPos);
                                                 dp = new PointF(reqPos.X - oldGraphicBounds.Location.X, reqPos.Y - oldGraphicBounds.Location.Y);
                                                 break;
-                                            case LayoutAssistanceMode.StrictPreventSameLevel:
+                                            case LayoutAssistanceMode.ControlledLayout:
                                                 moveGraphics = !graphic.IsBranchMainGraphic;
                                                 break;
-                                            case LayoutAssistanceMode.Free:
+                                            case LayoutAssistanceMode.FreeLayout:
                                                 // nothing to do here.
                                                 break;
                                         }
@@ -678,7 +677,7 @@ namespace MineTro.GUI
                         if (commit)
                         {
                             // reparenting
-                            if (mouseDownInfo.GraftTarget != null && mouseDownInfo.GraftOperation != ReparentOperation.None)
+                            if (mouseDownInfo.GraftTarget != null && mouseDownInfo.GraftOperation != ReparentOperation.Moving)
                             {
                                 this.DoGrafting();
                             }
@@ -742,7 +741,7 @@ namespace MineTro.GUI
                                     }
                                     if (NMPreferences.Instance.SnapLines &&
                                         mouseDownInfo.MovingGraphics.Length == 1 &&
-                                        (layoutMode != LayoutAssistanceMode.StrictPreventSameLevel) &&
+                                        (layoutMode != LayoutAssistanceMode.ControlledLayout) &&
                                         !graphic.Branch.AttachedGraphics.Contains(graphic) &&
                                         !MapUI.IsBranchSelected(Map.Root))
                                     {
@@ -829,7 +828,7 @@ namespace MineTro.GUI
             if (this.mouseDownInfo.MovingGraphics == null || this.mouseDownInfo.MovingGraphics.Length == 0) return;
             if (this.mouseDownInfo.CanGraft == false) return;
             if (this.mouseDownInfo == null) return;
-            if (this.mouseDownInfo.GraftTarget == null || this.mouseDownInfo.GraftOperation == ReparentOperation.None) return;
+            if (this.mouseDownInfo.GraftTarget == null || this.mouseDownInfo.GraftOperation == ReparentOperation.Moving) return;
 
             //
             // Find grafting result parent

@@ -14,7 +14,8 @@ using MineTro.Utils;
 using MineTro.GUI.Text;
 using DragEventArgs=System.Windows.Forms.DragEventArgs;
 using MineTro.Common;
-using PowerGui.Interfaces.Common;
+
+using NMImage = MineTro.Data.Graphics.NMImage;
 
 namespace MineTro.GUI {
   public partial class NovaView : ScrollView, IEditTarget {
@@ -329,15 +330,15 @@ namespace MineTro.GUI {
       }
       bool equal = false;
       switch (mouseDownKnob) {
-        case NMKnob.TopLeft:
-        case NMKnob.TopRight:
-        case NMKnob.BottomLeft:
-        case NMKnob.BottomRight:
+        case NMKnob.UpperLeft:
+        case NMKnob.UpperRight:
+        case NMKnob.LowerLeft:
+        case NMKnob.LowerRight:
           if((mouseDownGraphic is NMImage && (ModifierKeys & Keys.Shift) == 0) || (!(mouseDownGraphic is NMImage) && (ModifierKeys & Keys.Shift) != 0)) {
             equal = true;
           }
           break;
-        case NMKnob.TopMiddle:
+        case NMKnob.UpperMiddle:
           break;
         case NMKnob.MiddleLeft:
           break;
@@ -476,7 +477,7 @@ namespace MineTro.GUI {
 
     protected override bool ProcessCmdKey(ref Message msg, Keys keyData) {
       if(keyData == Keys.Apps) {
-        OnContextMenuEvent(new NovaViewContextMenuEventArgs(MapUI.HasGraphicSelection ? NovaViewContextMenuEventArgs.ContextMenuType.Graphic : NovaViewContextMenuEventArgs.ContextMenuType.Branch,
+        OnContextMenuEvent(new NovaViewContextMenuEventArgs(MapUI.HasGraphicSelection ? NovaViewContextMenuEventArgs.ContextMenuType.Graphic : NovaViewContextMenuEventArgs.ContextMenuType.Background,
             ContextMenuReason.Keyboard,
             this,
             ContextMenuDefaultLocation

@@ -19,6 +19,9 @@ using PowerGui.Text;
 
 #endregion
 
+using MineTro.Data.Utils;
+using NMImage = MineTro.Data.Graphics.NMImage;
+
 namespace MineTro.GUI {
     /// <summary>
     /// GDI+ based control that draws and interacts the visual presentation of some NMMap content.
@@ -51,11 +54,8 @@ namespace MineTro.GUI {
                 ido.SetData(NMDataTypes.XmlGraphic, selected.XmlCopy());
             } else {
                 ido.SetData(NMDataTypes.XmlMapBranch, selected.Branch.XmlCopy());
-                TX_INCL flags = TX_INCL.ExportPlainTextBranchAttribute |
-                    TX_INCL.TextExportName |
-                    TX_INCL.ExportPlainTextAttribute |
-                    TX_INCL.ExportPlainTextBranchText |
-                    TX_INCL.AttachedGraphicText;
+                Data.TX_INCL flags = Data.TX_INCL.BR_TEXT |
+                    Data.TX_INCL.ATTACHED_GR_TEXT;
                 PowerGui.Text.Document doc =
                     selected.Branch.ToTextDocument(new TextExportOption(flags));
                 PowerGui.Text.DocExchange.GetData(ido, doc);
@@ -170,7 +170,7 @@ namespace MineTro.GUI {
                     using (branch.UndoManager.BeginGroup(MsgStr.AttachImage)) {
                         NMImage objimg = (NMImage)
                                          branch.CreateLinkedGraphic(
-                                             GRAPHIC_CLASS.IMAGE
+                                             Data.GRAPHIC_CLASS.IMAGE
                                              , new RectangleF(
                                                    new PointF(),
                                                    ImageUtil.GetPointSize(img))
@@ -214,7 +214,7 @@ namespace MineTro.GUI {
                         rect.Location = new PointF(rect.Location.X + 20, rect.Location.Y - 20);
                         NMTextArea textarea =
                             (NMTextArea)branch.CreateLinkedGraphic
-                                (GRAPHIC_CLASS.TEXTAREA, rect, null);
+                                (Data.GRAPHIC_CLASS.TEXT, rect, null);
                         textarea.Text.String = text;
                         textarea.Size = textarea.RequiredSize(99999);
                         Map.ShowAttachedGraphics = true;
@@ -250,7 +250,7 @@ namespace MineTro.GUI {
                         rect.Location = new PointF(rect.Location.X + 20, rect.Location.Y - 20);
                         NMTextArea textarea =
                             (NMTextArea)branch.CreateLinkedGraphic
-                                (GRAPHIC_CLASS.TEXTAREA, rect, null);
+                                (Data.GRAPHIC_CLASS.TEXT, rect, null);
                         textarea.Text.SetText(doc);
                         textarea.Size = textarea.RequiredSize(99999);
                         Map.ShowAttachedGraphics = true;
@@ -631,7 +631,7 @@ namespace MineTro.GUI {
             if (PreviewMode) {
                 this.documentUI.CurrentDrawFlag &= ~(
                     NMMapDrawing.DrawingFlag.Selection |
-                    NMMapDrawing.DrawingFlag.Connector);
+                    NMMapDrawing.DrawingFlag.Handles);
             }
             if (!CanSelect) {
                 this.documentUI.CurrentDrawFlag &= ~NMMapDrawing.DrawingFlag.Selection;

@@ -343,13 +343,6 @@ namespace MineTro.GUI {
             }
         }
         #endregion
-        #region Copy and Paste
-        public enum PasteMode {
-            Object,
-            Text,
-            Graphic
-        }
-        #endregion
         #region Graft
         public bool PageView
         {

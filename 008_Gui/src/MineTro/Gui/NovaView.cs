@@ -810,7 +810,7 @@ namespace MineTro.GUI
 
         private bool _rapidFire;
 
-        public event EventHandler<GenericEventArgs<bool>> RapidFireChanged;
+        private EventHandler<GenericEventArgs<bool>> gj;
 
         private AnimationCollection animations;
         private Animation dragAnimation;
@@ -831,7 +831,7 @@ namespace MineTro.GUI
 
         NMGraphic mouseDownGraphic;
 
-        public event EventHandler SelectionChanged;
+        private EventHandler gk;
 
         private MouseDownAction _mouseDownAction;
         private UndoManagerGroup _mouseDownUndoGroup;
@@ -857,14 +857,14 @@ namespace MineTro.GUI
 
         private NMMapBranch.ClickCallbacks _rightEndGraphicClickCallbackObject;
 
-        public event EventHandler<GenericEventArgs<NMMapBranch>> ExpanderClicked;
-        public event EventHandler<GenericEventArgs<NMMapBranch>> BranchClicked;
-        public event EventHandler<GenericEventArgs<NMGraphic>> TextAreaClicked;
+        private EventHandler<GenericEventArgs<NMMapBranch>> gl;
+        private EventHandler<GenericEventArgs<NMMapBranch>> gm;
+        private EventHandler<GenericEventArgs<NMGraphic>> gn;
 
         private BranchHideSymbolAnimation _branchHideSymbolAnimation;
         private GraftingAnimation graftAnimation;
 
-        public event EventHandler<NovaViewContextMenuEventArgs> ContextMenuInvoked;
+        private EventHandler<NovaViewContextMenuEventArgs> go;
 
         #endregion //auto scroll
 

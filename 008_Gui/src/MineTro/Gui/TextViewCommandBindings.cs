@@ -9,12 +9,13 @@ using NScribe;
 using MineTro.Utils;
 using MineTro.Utils.Drawing;
 using MineTro.Wpf.Dialogs;
+using MineTro.Gui.Controls;
 
 namespace MineTro.GUI
 {
     internal class TextViewCommandBindings
     {
-        Text.TextView view;
+        PowerGui.Text.TextView view;
 
         internal delegate bool GeneralCanExecuteTarget();
         GeneralCanExecuteTarget generalCanExecute;
@@ -23,7 +24,7 @@ namespace MineTro.GUI
             return generalCanExecute == null || generalCanExecute();
         }
 
-        TextViewCommandBindings(UIElement element, Text.TextView view,
+        TextViewCommandBindings(UIElement element, PowerGui.Text.TextView view,
                 GeneralCanExecuteTarget target)
         {
             generalCanExecute = target;
@@ -55,12 +56,12 @@ namespace MineTro.GUI
             CommandManager.InvalidateRequerySuggested();
         }
 
-        internal static void InitializeBindings(UIElement element, Text.TextView view)
+        internal static void InitializeBindings(UIElement element, PowerGui.Text.TextView view)
         {
             InitializeBindings(element, view, null);
         }
 
-        internal static void InitializeBindings(UIElement element, Text.TextView view,
+        internal static void InitializeBindings(UIElement element, PowerGui.Text.TextView view,
                 GeneralCanExecuteTarget target)
         {
             new TextViewCommandBindings(element, view, target);
@@ -117,7 +118,7 @@ namespace MineTro.GUI
                 if (parameter is string && byte.TryParse((string)parameter, out byteValue))
                 {
                     CommandTool.SetValue(e, view.Strikeout);
-                    CommandTool.SetUndoSource(e, view.Document);
+                    CommandTool.SetUndoSource(e, view.Document.UndoSource);
                     CommandTool.SetIsChecked(e, byteValue == view.Strikeout);
                 }
             }
@@ -139,7 +140,7 @@ namespace MineTro.GUI
             CanEditText(sender, e);
             if (e.CanExecute)
             {
-                CommandTool.SetUndoSource(e, view.Document);
+                CommandTool.SetUndoSource(e, view.Document.UndoSource);
                 object parameter = CommandTool.GetParameter(e);
                 byte byteValue;
                 if (parameter is string && byte.TryParse((string)parameter, out byteValue))
@@ -149,38 +150,38 @@ namespace MineTro.GUI
 
         void command_AlignLeft(object sender, ExecutedRoutedEventArgs e)
         {
-            view.TextAlignment = Text.TextAlignment.Left;
+            view.TextAlignment = PowerGui.Text.TextAlignment.Left;
         }
 
         void command_AlignLeft(object sender, CanExecuteRoutedEventArgs e)
         {
             CanEditText(sender, e);
             if (e.CanExecute)
-                CommandTool.SetIsChecked(e, view.TextAlignment == Text.TextAlignment.Left);
+                CommandTool.SetIsChecked(e, view.TextAlignment == PowerGui.Text.TextAlignment.Left);
         }
 
         void command_AlignCenter(object sender, ExecutedRoutedEventArgs e)
         {
-            view.TextAlignment = Text.TextAlignment.Center;
+            view.TextAlignment = PowerGui.Text.TextAlignment.Center;
         }
 
         void command_AlignCenter(object sender, CanExecuteRoutedEventArgs e)
         {
             CanEditText(sender, e);
             if (e.CanExecute)
-                CommandTool.SetIsChecked(e, view.TextAlignment == Text.TextAlignment.Center);
+                CommandTool.SetIsChecked(e, view.TextAlignment == PowerGui.Text.TextAlignment.Center);
         }
 
         void command_AlignRight(object sender, ExecutedRoutedEventArgs e)
         {
-            view.TextAlignment = Text.TextAlignment.Right;
+            view.TextAlignment = PowerGui.Text.TextAlignment.Right;
         }
 
         void command_AlignRight(object sender, CanExecuteRoutedEventArgs e)
         {
             CanEditText(sender, e);
             if (e.CanExecute)
-                CommandTool.SetIsChecked(e, view.TextAlignment == Text.TextAlignment.Right);
+                CommandTool.SetIsChecked(e, view.TextAlignment == PowerGui.Text.TextAlignment.Right);
         }
 
         void command_Kerning(object sender, ExecutedRoutedEventArgs e)
@@ -200,7 +201,7 @@ namespace MineTro.GUI
                 float actual = NumericConverter.ConvertTo<float>(value);
                 CommandTool.SetValue(e, view.Kerning);
                 CommandTool.SetIsChecked(e, actual == view.Kerning);
-                CommandTool.SetUndoSource(e, view.Document);
+                CommandTool.SetUndoSource(e, view.Document.UndoSource);
             }
         }
 
@@ -221,7 +222,7 @@ namespace MineTro.GUI
                 float actual = NumericConverter.ConvertTo<float>(value);
                 CommandTool.SetValue(e, view.BaseLine);
                 CommandTool.SetIsChecked(e, System.Math.Abs(actual - view.BaseLine) < 0.1f);
-                CommandTool.SetUndoSource(e, view.Document);
+                CommandTool.SetUndoSource(e, view.Document.UndoSource);
             }
         }
 
@@ -240,7 +241,7 @@ namespace MineTro.GUI
                 string family = CommandTool.GetParameter(e) as string;
                 CommandTool.SetValue(e, view.FontFamily);
                 CommandTool.SetIsChecked(e, family == view.FontFamily);
-                CommandTool.SetUndoSource(e, view.Document);
+                CommandTool.SetUndoSource(e, view.Document.UndoSource);
             }
         }
 
@@ -258,7 +259,7 @@ namespace MineTro.GUI
             if (e.CanExecute)
             {
                 CommandTool.SetValue(e, view.EmSize);
-                CommandTool.SetUndoSource(e, view.Document);
+                CommandTool.SetUndoSource(e, view.Document.UndoSource);
             }
         }
 
@@ -274,26 +275,26 @@ namespace MineTro.GUI
 
         void command_WritingDirectionLTR(object sender, ExecutedRoutedEventArgs e)
         {
-            view.BidiLevel = BidiLevel.Ltr;
+            view.BidiLevel = BidiLevel.LeftToRight;
         }
 
         void command_WritingDirectionLTR(object sender, CanExecuteRoutedEventArgs e)
         {
             CanEditText(sender, e);
             if (e.CanExecute)
-                CommandTool.SetIsChecked(e, view.BidiLevel == BidiLevel.Ltr);
+                CommandTool.SetIsChecked(e, view.BidiLevel == BidiLevel.LeftToRight);
         }
 
         void command_WritingDirectionRTL(object sender, ExecutedRoutedEventArgs e)
         {
-            view.BidiLevel = BidiLevel.Rtl;
+            view.BidiLevel = BidiLevel.RightToLeft;
         }
 
         void command_WritingDirectionRTL(object sender, CanExecuteRoutedEventArgs e)
         {
             CanEditText(sender, e);
             if (e.CanExecute)
-                CommandTool.SetIsChecked(e, view.BidiLevel == BidiLevel.Rtl);
+                CommandTool.SetIsChecked(e, view.BidiLevel == BidiLevel.RightToLeft);
         }
 
         void command_SetUnderlineColor_exec(object sender, ExecutedRoutedEventArgs e)
@@ -302,7 +303,7 @@ namespace MineTro.GUI
             if (parameter is System.Windows.Media.Color)
             {
                 System.Windows.Media.Color mediaColor = (System.Windows.Media.Color)parameter;
-                view.UnderlineColor = Color.ToColor(mediaColor);
+                view.UnderlineColor = ColorHelper.ToColor(mediaColor);
             }
         }
 
@@ -312,7 +313,7 @@ namespace MineTro.GUI
             if (parameter is System.Windows.Media.Color)
             {
                 System.Windows.Media.Color mediaColor = (System.Windows.Media.Color)parameter;
-                view.TextColor = Color.ToColor(mediaColor);
+                view.TextColor = ColorHelper.ToColor(mediaColor);
             }
         }
 
@@ -321,7 +322,7 @@ namespace MineTro.GUI
             CanEditText(sender, e);
             if (e.CanExecute)
             {
-                CommandTool.SetValue(e, Color.ToColor(view.TextColor));
+                CommandTool.SetValue(e, ColorHelper.ToColor(view.TextColor));
             }
         }
 
@@ -331,7 +332,7 @@ namespace MineTro.GUI
             if (parameter is System.Windows.Media.Color)
             {
                 System.Windows.Media.Color mediaColor = (System.Windows.Media.Color)parameter;
-                view.StrikeoutColor = Color.ToColor(mediaColor);
+                view.StrikeoutColor = ColorHelper.ToColor(mediaColor);
             }
         }
 
@@ -339,10 +340,10 @@ namespace MineTro.GUI
         {
             HyperlinkWindow hyperlinkWindow = new HyperlinkWindow();
             view.ExtendSelectionForLink();
-            hyperlinkWindow.Text = view.Selection().Text.ToPlainText();
-            hyperlinkWindow.Link = view.Link;
+            hyperlinkWindow.DisplayName = view.Selection().Text.ToPlainText();
+            hyperlinkWindow.Url = view.Link;
             if (hyperlinkWindow.ShowDialog() == true)
-                view.Link = hyperlinkWindow.Link;
+                view.Link = hyperlinkWindow.Url;
         }
 
         void command_SetTextColor_can(object sender, CanExecuteRoutedEventArgs e)
@@ -351,7 +352,7 @@ namespace MineTro.GUI
             if (e.Parameter is CommandCanExecuteParameter)
             {
                 CommandCanExecuteParameter parameter = e.Parameter as CommandCanExecuteParameter;
-                parameter.ReturnValue = Color.ToColor(view.TextColor);
+                parameter.ReturnValue = ColorHelper.ToColor(view.TextColor);
             }
         }
 
@@ -361,7 +362,7 @@ namespace MineTro.GUI
             if (e.Parameter is CommandCanExecuteParameter)
             {
                 CommandCanExecuteParameter parameter = e.Parameter as CommandCanExecuteParameter;
-                parameter.ReturnValue = Color.ToColor(view.UnderlineColor);
+                parameter.ReturnValue = ColorHelper.ToColor(view.UnderlineColor);
             }
         }
 
@@ -371,7 +372,7 @@ namespace MineTro.GUI
             if (e.Parameter is CommandCanExecuteParameter)
             {
                 CommandCanExecuteParameter parameter = e.Parameter as CommandCanExecuteParameter;
-                parameter.ReturnValue = Color.ToColor(view.StrikeoutColor);
+                parameter.ReturnValue = ColorHelper.ToColor(view.StrikeoutColor);
             }
         }
         #endregion

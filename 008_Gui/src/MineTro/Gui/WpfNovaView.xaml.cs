@@ -11,7 +11,6 @@ using MineTro.Data;
 using MineTro.Search;
 using MineTro.Utils;
 using System.Windows.Threading;
-using Nitrogen;
 using MineTro.Data.Graphics;
 using PowerGui.Text;
 

@@ -192,7 +192,7 @@ namespace MineTro.GUI
 
 		private void cmd_NewSiblingBranch(object sender, ExecutedRoutedEventArgs e)
 		{
-			View.AddChildren();
+			View.AddSibling();
 		}
 
 		private void cmd_Collapse(object sender, ExecutedRoutedEventArgs e)
