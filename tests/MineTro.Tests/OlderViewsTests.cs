@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Windows.Forms;
 using System.Linq;
 using MineTro.Data;
 using MineTro.GUI;
@@ -28,12 +29,18 @@ namespace MineTro.Tests
         }
 
         [Fact]
-        public void MapViewAddsABranchToTheMapAndUndoesIt()
+        public void MapViewShowsTheMapAndAddsABranchThatUndoRemoves()
         {
             NMMap map = NewMap();
             using (var view = new NovaView { Size = new Size(600, 400) })
             {
                 view.Map = map;
+                using (var shown = new Bitmap(view.Width, view.Height))
+                {
+                    view.DrawToBitmap(shown, new Rectangle(Point.Empty, shown.Size));
+                    Color back = shown.GetPixel(0, 0);
+                    Assert.Contains(Enumerable.Range(0, shown.Width * shown.Height), i => shown.GetPixel(i % shown.Width, i / shown.Width) != back);
+                }
                 string[] before = Texts(map.Root);
                 view.Select(map.Root);
                 view.AddBranch(false);
@@ -45,6 +52,26 @@ namespace MineTro.Tests
                 view.Undo();
                 Assert.Equal(before, Texts(map.Root));
                 Assert.False(view.IsEditing);
+            }
+        }
+
+        [Fact]
+        public void TextTypedInTheMapViewNamesTheNewBranch()
+        {
+            NMMap map = NewMap();
+            using (var view = new NovaView { Size = new Size(600, 400) })
+            {
+                view.Map = map;
+                view.Select(map.Root.Children[0]);
+                view.AddBranch(true);
+                NMMapBranch added = view.MapUI.SelectedBranches.Single();
+                var onKeyPress = typeof(Control).GetMethod("OnKeyPress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                foreach (char c in "Costs")
+                    onKeyPress.Invoke(view.EditingTextView, new object[] { new KeyPressEventArgs(c) });
+                view.StopEditing();
+
+                Assert.Equal("Costs", added.EnclosedTextArea.Text.String);
+                Assert.Same(map.Root, added.Parent);
             }
         }
 
@@ -84,6 +111,84 @@ namespace MineTro.Tests
                 outline.MoveRight();
                 Assert.Equal(new[] { order[0] }, Texts(budget));
                 Assert.Equal(new[] { order[1] }, Texts(budget.Children[0]));
+            }
+        }
+        static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in All(child))
+                    yield return grandChild;
+            }
+        }
+
+        [Fact]
+        public void LinkEditedInTheSettingsReplacesTheBranchsLink()
+        {
+            NMMapBranch branch = NewMap().Root.Children[0];
+            branch.CreateHyperlinkUrl("http://example.org/");
+            branch.CreateHyperlink(NMHyperlinkLinkType.MineTroDocumentFile, "plan.nmind", "Budget", null, null);
+            using (var settings = new HyperlinkSettingsControl())
+            {
+                settings.Init();
+                settings.EditHyperlinks(branch, null);
+                All(settings).OfType<TextBox>().Single(t => t.Name == "textNovaFileSelect").Text = "Team";
+
+                NMHyperlink link = branch.Hyperlinks[1];
+                Assert.Equal(NMHyperlinkLinkType.MineTroDocumentFile, link.LinkType);
+                Assert.Equal("plan.nmind", link.LinkUrl);
+                Assert.Equal("Team", link.LinkArg);
+                Assert.Equal("http://example.org/", branch.Hyperlinks[0].LinkUrl);
+            }
+        }
+        [Fact]
+        public void NavigatorClickMovesTheMapViewThere()
+        {
+            using (var view = new NovaView { Size = new Size(600, 400) })
+            using (var navigator = new NavigatorView { View = view })
+            {
+                view.Map = NewMap();
+                var onMouseDown = typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                onMouseDown.Invoke(navigator, new object[] { new MouseEventArgs(MouseButtons.Left, 1, navigator.Width / 2, navigator.Height / 2, 0) });
+                PointF middle = view.GetCenter();
+                onMouseDown.Invoke(navigator, new object[] { new MouseEventArgs(MouseButtons.Left, 1, navigator.Width / 4, navigator.Height / 4, 0) });
+                Assert.True(view.GetCenter().X < middle.X && view.GetCenter().Y < middle.Y);
+            }
+        }
+
+        [Fact]
+        public void GraftTargetIsChosenByWhereTheDraggedBranchIsDropped()
+        {
+            NMMap map = NewMap();
+            NMMapBranch child = map.Root.Children[0];
+            RectangleF root = map.Root.BranchBounds, bounds = child.BranchBounds;
+            PointF middle = new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
+            float outward = child.IsLeftOfRoot ? -10 : 10;
+
+            Assert.Equal(NovaView.ReparentOperation.GraftRoot, GraftingAnimation.HitTest(map.Root, new PointF(root.X + root.Width / 2, root.Y + root.Height / 2), 20));
+            Assert.Equal(NovaView.ReparentOperation.Moving, GraftingAnimation.HitTest(child, new PointF(middle.X, middle.Y + 30), 20));
+            Assert.Equal(NovaView.ReparentOperation.GraftAsAboveSibling, GraftingAnimation.HitTest(child, new PointF(middle.X, middle.Y - 10), 20));
+            Assert.Equal(NovaView.ReparentOperation.GraftAsBelowSibling, GraftingAnimation.HitTest(child, new PointF(middle.X, middle.Y + 10), 20));
+            Assert.Equal(NovaView.ReparentOperation.GraftAsChild, GraftingAnimation.HitTest(child, new PointF(middle.X + outward, middle.Y), 20));
+            Assert.Equal(NovaView.ReparentOperation.Moving, GraftingAnimation.HitTest(child, new PointF(middle.X - outward, middle.Y), 20));
+        }
+
+        [Fact]
+        public void ResourcesListShowsEachResourceWithItsUses()
+        {
+            NMMap map = NewMap();
+            NMMapsDoc doc = map.Document;
+            var anna = new NMResource("Anna");
+            doc.Resources.Add(anna);
+            doc.Resources.Add(new NMResource("Ben"));
+            map.Root.Children[0].AllocatedResourcesIdentifiers.Add(anna.ResourceIdentifier);
+            using (var list = new ResourcesListControl())
+            {
+                list.LoadDataFromDocument(doc);
+                ListView rows = list.Controls.OfType<ListView>().Single();
+                Assert.Equal(new[] { "Anna 1", "Ben 0" }, rows.Items.Cast<ListViewItem>().Select(r => r.Text.Trim() + " " + r.SubItems[1].Text));
+                Assert.Equal("Ben", list.SelectedItem.Name);
             }
         }
     }

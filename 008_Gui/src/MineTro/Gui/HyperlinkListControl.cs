@@ -47,7 +47,7 @@ namespace MineTro.GUI
         {
             NMHyperlink selected = SelectedHyperlink;
             Reload();
-            if (Items.Contains(selected))
+            if (selected != null && Items.Contains(selected))
                 SelectedHyperlink = selected;
         }
 
