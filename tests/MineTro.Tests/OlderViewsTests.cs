@@ -1,4 +1,6 @@
+using System;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Linq;
 using MineTro.Data;
@@ -65,7 +67,7 @@ namespace MineTro.Tests
                 view.Select(map.Root.Children[0]);
                 view.AddBranch(true);
                 NMMapBranch added = view.MapUI.SelectedBranches.Single();
-                var onKeyPress = typeof(Control).GetMethod("OnKeyPress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                var onKeyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
                 foreach (char c in "Costs")
                     onKeyPress.Invoke(view.EditingTextView, new object[] { new KeyPressEventArgs(c) });
                 view.StopEditing();
@@ -73,6 +75,34 @@ namespace MineTro.Tests
                 Assert.Equal("Costs", added.EnclosedTextArea.Text.String);
                 Assert.Same(map.Root, added.Parent);
             }
+        }
+
+        [Fact]
+        public void BranchDraggedOntoAnotherIsGraftedThere()
+        {
+            NMMap map = NewMap();
+            using (var view = new NovaView { Size = new Size(800, 600) })
+            {
+                view.Map = map;
+                NMMapBranch dragged = map.Root.Children[0], target = map.Root.Children[1];
+                Func<NMMapBranch, Point> middle = br => view.ToControl(new PointF(br.BranchBounds.X + br.BranchBounds.Width / 2, br.BranchBounds.Y + br.BranchBounds.Height / 2));
+                Point from = middle(dragged), to = middle(target);
+                to.X += target.IsLeftOfRoot ? -8 : 8; // the outer side of the target: graft as its child
+
+                Mouse(view, "OnMouseDown", MouseButtons.Left, from);
+                view.Capture = true; // as the mouse button down does
+                for (int i = 1; i <= 10; i++)
+                    Mouse(view, "OnMouseMove", MouseButtons.Left, new Point(from.X + (to.X - from.X) * i / 10, from.Y + (to.Y - from.Y) * i / 10));
+                Mouse(view, "OnMouseUp", MouseButtons.Left, to);
+
+                Assert.Same(target, dragged.Parent);
+                Assert.Equal(new[] { target }, map.Root.Children);
+            }
+        }
+
+        static void Mouse(Control control, string handler, MouseButtons button, Point at)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new MouseEventArgs(button, 1, at.X, at.Y, 0) });
         }
 
         static OutlineNode Row(OutlineView outline, string text)
@@ -99,8 +129,8 @@ namespace MineTro.Tests
                 string[] order = Texts(budget);
                 outline.Selection.AddNodes(Row(outline, order[1]));
                 outline.MoveUp();
-                Assert.Equal(order.Reverse(), Texts(budget));
-                Assert.Equal(order.Reverse(), Row(outline, "Budget").ChildNodes.Cast<OutlineNode>().Select(n => n.Text.ToString()));
+                Assert.Equal(Enumerable.Reverse(order), Texts(budget));
+                Assert.Equal(Enumerable.Reverse(order), Row(outline, "Budget").ChildNodes.Cast<OutlineNode>().Select(n => n.Text.ToString()));
 
                 // the map's change reloads an outline that has no focus, which clears its selection
                 outline.Selection.AddNodes(Row(outline, order[1]));
@@ -149,10 +179,9 @@ namespace MineTro.Tests
             using (var navigator = new NavigatorView { View = view })
             {
                 view.Map = NewMap();
-                var onMouseDown = typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                onMouseDown.Invoke(navigator, new object[] { new MouseEventArgs(MouseButtons.Left, 1, navigator.Width / 2, navigator.Height / 2, 0) });
+                Mouse(navigator, "OnMouseDown", MouseButtons.Left, new Point(navigator.Width / 2, navigator.Height / 2));
                 PointF middle = view.GetCenter();
-                onMouseDown.Invoke(navigator, new object[] { new MouseEventArgs(MouseButtons.Left, 1, navigator.Width / 4, navigator.Height / 4, 0) });
+                Mouse(navigator, "OnMouseDown", MouseButtons.Left, new Point(navigator.Width / 4, navigator.Height / 4));
                 Assert.True(view.GetCenter().X < middle.X && view.GetCenter().Y < middle.Y);
             }
         }
