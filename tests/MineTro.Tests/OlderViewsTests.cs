@@ -1,18 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
-using System.Windows.Forms;
 using System.Linq;
+using System.Windows.Forms;
 using MineTro.Data;
 using MineTro.GUI;
-using PowerGui.Tree;
 using Xunit;
 using OutlineView = MineTro.GUI.OutlineView;
 
 namespace MineTro.Tests
 {
     /// <summary>The older WinForms views of MineTro.Gui: the map view (NovaView), the outline, the
-    /// hyperlink editor. The controls need a display (xvfb-run under Linux).</summary>
+    /// hyperlink editor, the navigator, the resources list. The controls need a display (xvfb-run under Linux).</summary>
     public class OlderViewsTests
     {
         static NMMap NewMap()
@@ -28,6 +28,38 @@ namespace MineTro.Tests
         static string[] Texts(NMMapBranch parent)
         {
             return parent.Children.Select(b => b.EnclosedTextArea.Text.String).ToArray();
+        }
+
+        /// <summary>Runs a control's handler of a mouse or key event, as the event would.</summary>
+        static void Raise(Control control, string handler, EventArgs e)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+        }
+
+        static void Mouse(Control control, string handler, Point at)
+        {
+            Raise(control, handler, new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+        }
+
+        static void Type(Control control, string text)
+        {
+            foreach (char c in text)
+                Raise(control, "OnKeyPress", new KeyPressEventArgs(c));
+        }
+
+        static OutlineNode Row(OutlineView outline, string text)
+        {
+            return outline.Nodes.AllNodes.Cast<OutlineNode>().Single(n => n.Text.ToString() == text);
+        }
+
+        static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in All(child))
+                    yield return grandChild;
+            }
         }
 
         [Fact]
@@ -67,9 +99,7 @@ namespace MineTro.Tests
                 view.Select(map.Root.Children[0]);
                 view.AddBranch(true);
                 NMMapBranch added = view.MapUI.SelectedBranches.Single();
-                var onKeyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
-                foreach (char c in "Costs")
-                    onKeyPress.Invoke(view.EditingTextView, new object[] { new KeyPressEventArgs(c) });
+                Type(view.EditingTextView, "Costs");
                 view.StopEditing();
 
                 Assert.Equal("Costs", added.EnclosedTextArea.Text.String);
@@ -89,25 +119,34 @@ namespace MineTro.Tests
                 Point from = middle(dragged), to = middle(target);
                 to.X += target.IsLeftOfRoot ? -8 : 8; // the outer side of the target: graft as its child
 
-                Mouse(view, "OnMouseDown", MouseButtons.Left, from);
+                Mouse(view, "OnMouseDown", from);
                 view.Capture = true; // as the mouse button down does
                 for (int i = 1; i <= 10; i++)
-                    Mouse(view, "OnMouseMove", MouseButtons.Left, new Point(from.X + (to.X - from.X) * i / 10, from.Y + (to.Y - from.Y) * i / 10));
-                Mouse(view, "OnMouseUp", MouseButtons.Left, to);
+                    Mouse(view, "OnMouseMove", new Point(from.X + (to.X - from.X) * i / 10, from.Y + (to.Y - from.Y) * i / 10));
+                Mouse(view, "OnMouseUp", to);
 
                 Assert.Same(target, dragged.Parent);
                 Assert.Equal(new[] { target }, map.Root.Children);
             }
         }
 
-        static void Mouse(Control control, string handler, MouseButtons button, Point at)
+        [Fact]
+        public void TextTypedInTheOutlineRenamesTheBranch()
         {
-            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new MouseEventArgs(button, 1, at.X, at.Y, 0) });
-        }
+            NMMap map = NewMap();
+            using (var outline = new OutlineView { Size = new Size(300, 200) })
+            {
+                outline.Document = map.Document;
+                outline.FilterMap = map;
+                outline.FocusedNode = Row(outline, "Budget");
+                Raise(outline, "OnKeyDown", new KeyEventArgs(Keys.F2));
+                var editor = ((OutlineCell)outline.Cells.DefaultValue).Control;
+                editor.SelectAll();
+                Type(editor, "Money");
+                outline.StopEditing();
 
-        static OutlineNode Row(OutlineView outline, string text)
-        {
-            return outline.Nodes.AllNodes.Cast<OutlineNode>().Single(n => n.Text.ToString() == text);
+                Assert.Equal(new[] { "Money", "Team" }, Texts(map.Root).OrderBy(t => t));
+            }
         }
 
         [Fact]
@@ -143,15 +182,6 @@ namespace MineTro.Tests
                 Assert.Equal(new[] { order[1] }, Texts(budget.Children[0]));
             }
         }
-        static System.Collections.Generic.IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child))
-                    yield return grandChild;
-            }
-        }
 
         [Fact]
         public void LinkEditedInTheSettingsReplacesTheBranchsLink()
@@ -172,6 +202,7 @@ namespace MineTro.Tests
                 Assert.Equal("http://example.org/", branch.Hyperlinks[0].LinkUrl);
             }
         }
+
         [Fact]
         public void NavigatorClickMovesTheMapViewThere()
         {
@@ -179,9 +210,9 @@ namespace MineTro.Tests
             using (var navigator = new NavigatorView { View = view })
             {
                 view.Map = NewMap();
-                Mouse(navigator, "OnMouseDown", MouseButtons.Left, new Point(navigator.Width / 2, navigator.Height / 2));
+                Mouse(navigator, "OnMouseDown", new Point(navigator.Width / 2, navigator.Height / 2));
                 PointF middle = view.GetCenter();
-                Mouse(navigator, "OnMouseDown", MouseButtons.Left, new Point(navigator.Width / 4, navigator.Height / 4));
+                Mouse(navigator, "OnMouseDown", new Point(navigator.Width / 4, navigator.Height / 4));
                 Assert.True(view.GetCenter().X < middle.X && view.GetCenter().Y < middle.Y);
             }
         }
