@@ -894,19 +894,39 @@ namespace MineTro.Data
 					toSkip = Math.Max(0, length - (tval.Length - (index - total)));
 					var first = tval.Substring(0, index - total);
 					var last = tval.Substring(index - total + length - toSkip);
-					t.Value = first + newValue + last;
+					// Text is replaced in the text nodes, so line ends and images inside a paragraph stay.
+					if (t.Value == tval)
+						ReplaceInTextNodes(t, index - total, length - toSkip, newValue);
+					else
+						t.Value = first + newValue + last;
 				}
 				else
 				{ // might have to replace a whole block 
 					if (toSkip != 0)
 					{
-						t.Value = toSkip >= t.Value.Length ? string.Empty : t.Value.Substring(toSkip);
+						ReplaceInTextNodes(t, 0, toSkip, string.Empty);
 						toSkip = Math.Max(0, toSkip - tval.Length);
 					}
 				}
 				if (total > index + length)
 					break;
 				total += tval.Length;
+			}
+		}
+
+		private static void ReplaceInTextNodes(XElement element, int start, int count, string newValue)
+		{
+			int position = 0;
+			foreach (var node in element.DescendantNodes().OfType<XText>().ToList())
+			{
+				string value = node.Value;
+				int from = start - position, to = from + count;
+				position += value.Length;
+				bool holdsStart = from >= 0 && from < value.Length;
+				if (!holdsStart && (to <= 0 || from >= value.Length))
+					continue;
+				int cutFrom = Math.Max(from, 0), cutTo = Math.Min(Math.Max(to, cutFrom), value.Length);
+				node.Value = value.Substring(0, cutFrom) + (holdsStart ? newValue : string.Empty) + value.Substring(cutTo);
 			}
 		}
 

@@ -26,6 +26,8 @@ namespace MineTro.Tests
             Assert.Equal(11, hits.Single().Start);
             Replacer.Replace(topic, hits.Single(), "Monday", hits);
             Assert.Equal("by Monday", topic.Notes.Element("Paragraphs").Elements("Para").Last().Value);
+            // The paragraph's image stays where it was.
+            Assert.NotNull(topic.Notes.Element("Paragraphs").Elements("Para").Last().Element("Image"));
         }
     }
 }
