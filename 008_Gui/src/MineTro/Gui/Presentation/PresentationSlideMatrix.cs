@@ -86,6 +86,10 @@ namespace MineTro.Gui.Presentation
             FocusVisualStyle = null;
             Loaded += PresentationSlideMatrix_Loaded;
             MouseUp += PresentationSlideMatrix_MouseUp;
+            // The scrolling zones at the top and bottom scroll the matrix while the mouse is in them.
+            InitializeSlideMatrix();
+            mouseOutOfMatrixTimer.Elapsed += ScrollViewerTimer_Elapsed;
+            Unloaded += (sender, e) => mouseOutOfMatrixTimer.Enabled = false;
         }
 
         #endregion
@@ -297,6 +301,7 @@ namespace MineTro.Gui.Presentation
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
+            mouseOutOfMatrixTimer.Enabled = true;
             Point newMousePosition = e.GetPosition(this);
             if (hasMouseMoved)
             {
