@@ -145,7 +145,7 @@ namespace MineTro.Gui.Presentation
 
         private void SlideList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var slide = e.Source as MineTro.Data.PresentationSlide;
+            var slide = e.AddedItems.Count > 0 ? e.AddedItems[0] as MineTro.Data.PresentationSlide : null;
             if (slide != null)
                 PresentationCommands.SelectPresentationSlide.Execute(slide, null);
 
