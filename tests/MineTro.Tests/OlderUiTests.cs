@@ -24,7 +24,8 @@ namespace MineTro.Tests
             Directory.Delete(_folder, true);
         }
 
-        static NMMap NewMap()
+        /// <summary>An older map with a central topic and two branches; the older views' tests use it too.</summary>
+        internal static NMMap NewMap()
         {
             NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
             NMMap map = doc.Maps[0];

@@ -15,16 +15,6 @@ namespace MineTro.Tests
     /// hyperlink editor, the navigator, the resources list. The controls need a display (xvfb-run under Linux).</summary>
     public class OlderViewsTests
     {
-        static NMMap NewMap()
-        {
-            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
-            NMMap map = doc.Maps[0];
-            map.Root.EnclosedTextArea.Text.String = "Plan";
-            map.Root.CreateChild(doc.GraphicClassIdentifier, "Budget", PointF.Empty);
-            map.Root.CreateChild(doc.GraphicClassIdentifier, "Team", PointF.Empty);
-            return map;
-        }
-
         static string[] Texts(NMMapBranch parent)
         {
             return parent.Children.Select(b => b.EnclosedTextArea.Text.String).ToArray();
@@ -65,7 +55,7 @@ namespace MineTro.Tests
         [Fact]
         public void MapViewShowsTheMapAndAddsABranchThatUndoRemoves()
         {
-            NMMap map = NewMap();
+            NMMap map = OlderUiTests.NewMap();
             using (var view = new NovaView { Size = new Size(600, 400) })
             {
                 view.Map = map;
@@ -92,7 +82,7 @@ namespace MineTro.Tests
         [Fact]
         public void TextTypedInTheMapViewNamesTheNewBranch()
         {
-            NMMap map = NewMap();
+            NMMap map = OlderUiTests.NewMap();
             using (var view = new NovaView { Size = new Size(600, 400) })
             {
                 view.Map = map;
@@ -110,7 +100,7 @@ namespace MineTro.Tests
         [Fact]
         public void BranchDraggedOntoAnotherIsGraftedThere()
         {
-            NMMap map = NewMap();
+            NMMap map = OlderUiTests.NewMap();
             using (var view = new NovaView { Size = new Size(800, 600) })
             {
                 view.Map = map;
@@ -133,7 +123,7 @@ namespace MineTro.Tests
         [Fact]
         public void TextTypedInTheOutlineRenamesTheBranch()
         {
-            NMMap map = NewMap();
+            NMMap map = OlderUiTests.NewMap();
             using (var outline = new OutlineView { Size = new Size(300, 200) })
             {
                 outline.Document = map.Document;
@@ -152,7 +142,7 @@ namespace MineTro.Tests
         [Fact]
         public void OutlineListsTheMapsBranchesAndMovesThemInTheMap()
         {
-            NMMap map = NewMap();
+            NMMap map = OlderUiTests.NewMap();
             using (var outline = new OutlineView())
             {
                 outline.Document = map.Document;
@@ -186,7 +176,7 @@ namespace MineTro.Tests
         [Fact]
         public void LinkEditedInTheSettingsReplacesTheBranchsLink()
         {
-            NMMapBranch branch = NewMap().Root.Children[0];
+            NMMapBranch branch = OlderUiTests.NewMap().Root.Children[0];
             branch.CreateHyperlinkUrl("http://example.org/");
             branch.CreateHyperlink(NMHyperlinkLinkType.MineTroDocumentFile, "plan.nmind", "Budget", null, null);
             using (var settings = new HyperlinkSettingsControl())
@@ -209,7 +199,7 @@ namespace MineTro.Tests
             using (var view = new NovaView { Size = new Size(600, 400) })
             using (var navigator = new NavigatorView { View = view })
             {
-                view.Map = NewMap();
+                view.Map = OlderUiTests.NewMap();
                 Mouse(navigator, "OnMouseDown", new Point(navigator.Width / 2, navigator.Height / 2));
                 PointF middle = view.GetCenter();
                 Mouse(navigator, "OnMouseDown", new Point(navigator.Width / 4, navigator.Height / 4));
@@ -220,7 +210,7 @@ namespace MineTro.Tests
         [Fact]
         public void GraftTargetIsChosenByWhereTheDraggedBranchIsDropped()
         {
-            NMMap map = NewMap();
+            NMMap map = OlderUiTests.NewMap();
             NMMapBranch child = map.Root.Children[0];
             RectangleF root = map.Root.BranchBounds, bounds = child.BranchBounds;
             PointF middle = new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
@@ -237,7 +227,7 @@ namespace MineTro.Tests
         [Fact]
         public void ResourcesListShowsEachResourceWithItsUses()
         {
-            NMMap map = NewMap();
+            NMMap map = OlderUiTests.NewMap();
             NMMapsDoc doc = map.Document;
             var anna = new NMResource("Anna");
             doc.Resources.Add(anna);

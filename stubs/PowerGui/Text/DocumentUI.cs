@@ -151,13 +151,7 @@ namespace PowerGui.Text
 				int rowStart = boxes.Count;
 				for (int pos = lineStart, end; pos < lineEnd; pos = end)
 				{
-					end = pos;
-					while (end < lineEnd && !char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
-						end++;
-					while (end < lineEnd && char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
-						end++;
-					if (end == pos)
-						end++;
+					end = WordEnd(text, pos, lineEnd);
 					Font font = fonts.GetFont(Style(pos));
 					string word = text.Substring(pos, end - pos);
 					float wordWidth = g.MeasureString(word, font, PointF.Empty, Format).Width;
@@ -184,6 +178,17 @@ namespace PowerGui.Text
 				lineStart = lineEnd + 1;
 			}
 			return boxes;
+		}
+
+		/// <summary>The end of the word at pos with its trailing blanks, inside one style run and the line.</summary>
+		int WordEnd(string text, int pos, int lineEnd)
+		{
+			int end = pos;
+			while (end < lineEnd && !char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
+				end++;
+			while (end < lineEnd && char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
+				end++;
+			return end == pos ? end + 1 : end;
 		}
 
 		static void SetRow(List<RectangleF> boxes, int from, float height)
@@ -317,14 +322,7 @@ namespace PowerGui.Text
 				int pos = lineStart;
 				while (pos < lineEnd)
 				{
-					// one word with its trailing blanks, inside one style run
-					int end = pos;
-					while (end < lineEnd && !char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
-						end++;
-					while (end < lineEnd && char.IsWhiteSpace(text[end]) && ReferenceEquals(Style(end), Style(pos)))
-						end++;
-					if (end == pos)
-						end++;
+					int end = WordEnd(text, pos, lineEnd);
 					Font font = fonts.GetFont(Style(pos));
 					string word = text.Substring(pos, end - pos);
 					float wordWidth = g.MeasureString(word, font, PointF.Empty, Format).Width;
