@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
@@ -146,13 +147,10 @@ namespace MineTro.Tests
             return script;
         }
 
-        [Fact]
-        public void PrintedScriptRunsOverAsManyPagesAsItsLinesFill()
+        /// <summary>Prints pages of a letter-size sheet (816 x 1056) with the given margins until the
+        /// element has no more, or most pages; gives the number printed.</summary>
+        static int PagesPrinted(Action<PrintPageEventArgs> printPage, Rectangle margins, int most)
         {
-            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
-            // 40 names (a blank line before each) and 40 lines of dialogue fill 120 rows of 59 a page
-            doc.Maps[0].Root.ScreenwriterText.SetText(Script(Enumerable.Range(0, 80).Select(i => i % 2 == 0 ? "ANNA" : "Hello.").ToArray()));
-            var element = new SWPrintElement { Map = doc.Maps[0], Option = new SWPrintElement.SWOption { allScriptEvenIfDisabled = true } };
             int pages = 0;
             PrintPageEventArgs e;
             using (var page = new Bitmap(816, 1056))
@@ -160,11 +158,20 @@ namespace MineTro.Tests
                 do
                 {
                     pages++;
-                    e = new PrintPageEventArgs(g, new Rectangle(0, 0, 816, 1056), new Rectangle(0, 0, 816, 1056), null);
-                    element.PrintPage(e);
-                } while (e.HasMorePages && pages < 10);
+                    e = new PrintPageEventArgs(g, margins, new Rectangle(0, 0, 816, 1056), null);
+                    printPage(e);
+                } while (e.HasMorePages && pages < most);
+            return pages;
+        }
 
-            Assert.Equal(3, pages);
+        [Fact]
+        public void PrintedScriptRunsOverAsManyPagesAsItsLinesFill()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            // 40 names (a blank line before each) and 40 lines of dialogue fill 120 rows of 59 a page
+            doc.Maps[0].Root.ScreenwriterText.SetText(Script(Enumerable.Range(0, 80).Select(i => i % 2 == 0 ? "ANNA" : "Hello.").ToArray()));
+            var element = new SWPrintElement { Map = doc.Maps[0], Option = new SWPrintElement.SWOption { allScriptEvenIfDisabled = true } };
+            Assert.Equal(3, PagesPrinted(element.PrintPage, new Rectangle(0, 0, 816, 1056), 10));
         }
 
         [Fact]
@@ -210,18 +217,7 @@ namespace MineTro.Tests
                 Map = doc.Maps[0],
                 Option = new NSAttributedStringPrintElement.TextOption { Margins = new Margins(50, 50, 50, 50) }
             };
-            int pages = 0;
-            PrintPageEventArgs e;
-            using (var page = new Bitmap(816, 1056))
-            using (Graphics g = Graphics.FromImage(page))
-                do
-                {
-                    pages++;
-                    e = new PrintPageEventArgs(g, new Rectangle(50, 50, 716, 956), new Rectangle(0, 0, 816, 1056), null);
-                    element.PrintPage(e);
-                } while (e.HasMorePages && pages < 20);
-
-            Assert.InRange(pages, 2, 5);
+            Assert.InRange(PagesPrinted(element.PrintPage, new Rectangle(50, 50, 716, 956), 20), 2, 5);
         }
 
         [Fact]
