@@ -98,6 +98,31 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void TextRetypedInTheMapViewIsUndoneAndCancelled()
+        {
+            NMMap map = OlderUiTests.NewMap();
+            NMRichText text = map.Root.Children[0].EnclosedTextArea.Text;
+            string before = text.String;
+            using (var view = new NovaView { Size = new Size(600, 400) })
+            {
+                view.Map = map;
+                view.Select(map.Root.Children[0]);
+                view.StartEditing();
+                Type(view.EditingTextView, "Costs");
+                for (int i = 0; i < "Costs".Length; i++)
+                    view.Undo();
+                Assert.Equal(before, text.String);
+                view.StopEditing();
+
+                view.StartEditing();
+                Type(view.EditingTextView, "Oops");
+                Assert.Equal("Oops", text.String);
+                view.CancelEditing();
+                Assert.Equal(before, text.String);
+            }
+        }
+
+        [Fact]
         public void BranchDraggedOntoAnotherIsGraftedThere()
         {
             NMMap map = OlderUiTests.NewMap();

@@ -1,10 +1,12 @@
 // Stand-in for PowerGui.Text (not served by any registry): a rich text document. It holds the text
 // with a style table for every character and one for every line, replaces and removes ranges,
-// applies and changes styles over ranges, and raises DocumentChanged after each change.
+// applies and changes styles over ranges, and raises DocumentChanged after each change. A document
+// with an undo source registers each change, with what it sets off, as one step on the source's manager.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using MineTro.Utils;
 
 namespace PowerGui.Text
 {
@@ -73,10 +75,13 @@ namespace PowerGui.Text
 
 		public void Replace(int start, int length, string text)
 		{
-			int line = Text.GetLineOfOffset(start), lineEndBefore = line + LineBreaks(start, length);
-			RemoveCore(start, length);
-			Insert(start, text, null);
-			OnDocumentChanged(line, lineEndBefore, line + Count(text));
+			using (RecordUndo())
+			{
+				int line = Text.GetLineOfOffset(start), lineEndBefore = line + LineBreaks(start, length);
+				RemoveCore(start, length);
+				Insert(start, text, null);
+				OnDocumentChanged(line, lineEndBefore, line + Count(text));
+			}
 		}
 
 		public void Replace(int start, int length, Document doc)
@@ -88,10 +93,13 @@ namespace PowerGui.Text
 			}
 			if (doc == this)
 				doc = Copy();
-			int line = Text.GetLineOfOffset(start), lineEndBefore = line + LineBreaks(start, length);
-			RemoveCore(start, length);
-			Insert(start, doc.ToString(), doc);
-			OnDocumentChanged(line, lineEndBefore, line + Count(doc.ToString()));
+			using (RecordUndo())
+			{
+				int line = Text.GetLineOfOffset(start), lineEndBefore = line + LineBreaks(start, length);
+				RemoveCore(start, length);
+				Insert(start, doc.ToString(), doc);
+				OnDocumentChanged(line, lineEndBefore, line + Count(doc.ToString()));
+			}
 		}
 
 		public void ApplyTextStyles(int start, int length, Hashtable styles)
@@ -108,13 +116,16 @@ namespace PowerGui.Text
 
 		public void ChangeTextStyle(int start, int length, StyleChanger changer)
 		{
-			if (length <= 0 || _charStyles.Count == 0)
-				_typingStyle = changer(_typingStyle) ?? _typingStyle;
-			else
-				Change(_charStyles, start, Math.Min(start + length, _charStyles.Count), changer);
-			TextStyle.Invalidate();
-			int first = Text.GetLineOfOffset(start), last = first + LineBreaks(start, length);
-			OnDocumentChanged(first, last, last);
+			using (RecordUndo())
+			{
+				if (length <= 0 || _charStyles.Count == 0)
+					_typingStyle = changer(_typingStyle) ?? _typingStyle;
+				else
+					Change(_charStyles, start, Math.Min(start + length, _charStyles.Count), changer);
+				TextStyle.Invalidate();
+				int first = Text.GetLineOfOffset(start), last = first + LineBreaks(start, length);
+				OnDocumentChanged(first, last, last);
+			}
 		}
 
 		/// <summary>Merges the styles into every line that the character range touches.</summary>
@@ -122,9 +133,12 @@ namespace PowerGui.Text
 		{
 			int first = Text.GetLineOfOffset(start);
 			int last = length > 0 ? Text.GetLineOfOffset(start + length - 1) : first;
-			Change(_lineStyles, first, last + 1, style => style.Merge(styles));
-			LineStyle.Invalidate();
-			OnDocumentChanged(first, last, last);
+			using (RecordUndo())
+			{
+				Change(_lineStyles, first, last + 1, style => style.Merge(styles));
+				LineStyle.Invalidate();
+				OnDocumentChanged(first, last, last);
+			}
 		}
 
 		static void Change(List<ReadonlyHashtable> styles, int from, int to, StyleChanger changer)
@@ -174,6 +188,18 @@ namespace PowerGui.Text
 			copy.RemoveCore(start + length, Length - start - length);
 			copy.RemoveCore(0, start);
 			return copy;
+		}
+
+		/// <summary>Opens one step on the undo source's manager that brings back the text and styles as they stand.</summary>
+		IDisposable RecordUndo()
+		{
+			UndoManagerGroup group = UndoManager.BeginGroup(UndoSource);
+			if (group != null)
+			{
+				Document before = Copy();
+				UndoManager.Add(UndoSource, () => Replace(0, Length, before));
+			}
+			return group;
 		}
 
 		Document Copy()
