@@ -125,16 +125,16 @@ namespace MineTro.Tests
         [Fact]
         public void OpmlOutlineIsReadIntoBranches()
         {
-            string file = Path.Combine(_folder, "plan.opml");
+            string file = Path.Combine(_folder, "trip.opml");
             File.WriteAllText(file, "<opml version=\"2.0\"><head><title>Plans</title></head><body>"
-                + "<outline text=\"Plan\"><outline text=\"Budget\"><outline text=\"Q3\"/></outline><outline text=\"Team\"/></outline>"
+                + "<outline text=\"Trip\"><outline text=\"Flights\"><outline text=\"Book seats\"/></outline><outline text=\"Hotel\"/><outline text=\"Visa\"/></outline>"
                 + "</body></opml>");
 
             NMMapBranch root = new OpmlReader().LoadFile(file).Maps.Single().Root;
 
-            Assert.Equal("Plan", TextOf(root));
-            Assert.Equal(new[] { "Budget", "Team" }, root.Children.Select(TextOf).OrderBy(t => t));
-            Assert.Equal("Q3", TextOf(root.Children.Single(b => TextOf(b) == "Budget").Children.Single()));
+            Assert.Equal("Trip", TextOf(root));
+            Assert.Equal(new[] { "Flights", "Hotel", "Visa" }, root.Children.Select(TextOf));
+            Assert.Equal("Book seats", TextOf(root.Children[0].Children.Single()));
         }
 
         [Fact]

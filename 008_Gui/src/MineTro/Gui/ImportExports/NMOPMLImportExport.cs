@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Xml;
 using GNUstep.Foundation;
@@ -37,24 +38,34 @@ namespace MineTro.GUI.ImportExports
             }
             XmlNodeList top = body.SelectNodes("outline");
             XmlNode title = xml.SelectSingleNode("/opml/head/title");
+            List<NMMapBranch> outlineOrder;
             if (top.Count == 1)
             {
                 map.Root.EnclosedTextArea.Text.String = ((XmlElement)top[0]).GetAttribute("text");
-                ImportChildren(top[0], map.Root);
+                outlineOrder = ImportChildren(top[0], map.Root);
             }
             else
             {
                 if (title != null)
                     map.Root.EnclosedTextArea.Text.String = title.InnerText;
-                ImportChildren(body, map.Root);
+                outlineOrder = ImportChildren(body, map.Root);
             }
+            // a new root child takes the widest gap around the root, and the children follow their places:
+            // put them back in the outline's order and lay them out around the root in that order
+            map.Root.Children.CocktailSort((a, b) => outlineOrder.IndexOf(a) - outlineOrder.IndexOf(b));
+            map.LayoutEngine.TightLayout(map.Root);
             return true;
         }
 
-        static void ImportChildren(XmlNode outline, NMMapBranch branch)
+        static List<NMMapBranch> ImportChildren(XmlNode outline, NMMapBranch branch)
         {
+            var children = new List<NMMapBranch>();
             foreach (XmlElement child in outline.SelectNodes("outline"))
-                ImportChildren(child, branch.CreateChild(branch.GetDefaultChildrenType(), child.GetAttribute("text"), PointF.Empty));
+            {
+                children.Add(branch.CreateChild(branch.GetDefaultChildrenType(), child.GetAttribute("text"), PointF.Empty));
+                ImportChildren(child, children[children.Count - 1]);
+            }
+            return children;
         }
     }
 }
