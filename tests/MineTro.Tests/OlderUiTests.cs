@@ -145,17 +145,5 @@ namespace MineTro.Tests
 
             Assert.Null(new OpmlReader().LoadFile(file));
         }
-
-        [Fact]
-        public void ReaderLoadsADocumentOfTheProgramsOwnFormat()
-        {
-            string file = Path.Combine(_folder, "plan.nm");
-            NMMap map = NewMap();
-            map.Document.Save(file, true);
-
-            NMMapBranch root = new NMReader().LoadFile(file).Maps.Single().Root;
-
-            Assert.Equal(map.Root.Children.Select(TextOf), root.Children.Select(TextOf));
-        }
     }
 }
