@@ -506,6 +506,14 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
+        /// The slide a presentation starts from when none is chosen: the first that is not hidden.
+        /// </summary>
+        private PresentationSlide FirstSlide
+        {
+            get { return Slides.FirstOrDefault(slide => !slide.IsHidden) ?? Slides.First(); }
+        }
+
+        /// <summary>
         /// Presents the map in the given mode, from the given slide when it presents slides.
         /// </summary>
         private void StartPresentation(PresentationMode mode, PresentationSlide firstSlide)
@@ -525,19 +533,29 @@ namespace MineTro.MainApplication
             get { return !IsPresentationMode && !IsThemeEditorVisible && CurrentMapView != null; }
         }
 
+        /// <summary>
+        /// With no slides, a message offers the walkthrough instead.
+        /// </summary>
         private void executePresentMode(object sender, ExecutedRoutedEventArgs e)
         {
-            StartPresentation(PresentationMode.Slides, e.Parameter as PresentationSlide ?? Slides.First());
+            if (Slides.Count == 0)
+            {
+                var message = new NoSlidesMessage { Owner = this };
+                message.StartWalkthroughClicked += (s, args) => StartPresentation(PresentationMode.Walkthrough, null);
+                message.ShowDialog();
+                return;
+            }
+            StartPresentation(PresentationMode.Slides, e.Parameter as PresentationSlide ?? FirstSlide);
         }
 
         private void canExecutePresentMode(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = CanStartPresentation && Slides.Count > 0;
+            e.CanExecute = CanStartPresentation;
         }
 
         private void executePresentModeFromSelectedSlide(object sender, ExecutedRoutedEventArgs e)
         {
-            StartPresentation(PresentationMode.Slides, CurrentSlide ?? Slides.First());
+            StartPresentation(PresentationMode.Slides, CurrentSlide ?? FirstSlide);
         }
 
         private void canExecutePresentModeFromSelectedSlide(object sender, CanExecuteRoutedEventArgs e)
@@ -558,7 +576,7 @@ namespace MineTro.MainApplication
         private void executeActivatePresentationMode(object sender, ExecutedRoutedEventArgs e)
         {
             if (Slides.Count > 0)
-                StartPresentation(PresentationMode.Slides, CurrentSlide ?? Slides.First());
+                StartPresentation(PresentationMode.Slides, CurrentSlide ?? FirstSlide);
             else
                 StartPresentation(PresentationMode.Walkthrough, null);
         }
@@ -595,21 +613,27 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
-        /// Steps through the slides while presenting slides, and through the topics in reading
-        /// order during a walkthrough.
+        /// Steps through the slides that are not hidden while presenting slides, and through the
+        /// topics in reading order during a walkthrough, which opens the topic's parents and, when
+        /// it collapses topics, closes the topics it leaves.
         /// </summary>
         private void Step(int direction)
         {
             MapView view = CurrentMapView;
             if (view.PresentationMode == PresentationMode.Slides)
             {
-                int index = Slides.IndexOf(CurrentSlide) + direction;
-                _documentView.PresentationNavigator.ShowSlide(Slides[index]);
+                _documentView.PresentationNavigator.ShowSlide(NextSlide(direction));
                 return;
             }
-            TopicNode[] topics = view.Map.RootTopic.AllTopicNodesIncludingSelf.ToArray();
-            int position = Array.IndexOf(topics, _documentView.PresentationNavigator.CurrentPresentationNode) + direction;
-            _documentView.PresentationNavigator.CurrentPresentationNode = topics[position];
+            TopicNode current = _documentView.PresentationNavigator.CurrentPresentationNode;
+            TopicNode next = NextTopic(view.Map, direction);
+            if (current != null && WalkthroughSettings.Shared.AutoCollapseTopics)
+            {
+                TopicNode[] kept = next.ParentHierarchy.Concat(new[] { next }).ToArray();
+                foreach (TopicNode left in current.ParentHierarchy.Concat(new[] { current }).Except(kept).Where(node => node.HasSubTopics))
+                    left.IsExpanded = false;
+            }
+            view.PreviewNavigateToNode(next, () => _documentView.PresentationNavigator.CurrentPresentationNode = next);
         }
 
         private bool CanStep(int direction)
@@ -618,13 +642,37 @@ namespace MineTro.MainApplication
             if (!IsPresentationMode || view == null)
                 return false;
             if (view.PresentationMode == PresentationMode.Slides)
-            {
-                int index = Slides.IndexOf(CurrentSlide) + direction;
-                return index >= 0 && index < Slides.Count;
-            }
-            TopicNode[] topics = view.Map.RootTopic.AllTopicNodesIncludingSelf.ToArray();
-            int position = Array.IndexOf(topics, _documentView.PresentationNavigator.CurrentPresentationNode) + direction;
-            return position >= 0 && position < topics.Length;
+                return NextSlide(direction) != null;
+            return NextTopic(view.Map, direction) != null;
+        }
+
+        /// <summary>
+        /// The slide next to the current one in the given direction, passing over hidden slides;
+        /// null past either end.
+        /// </summary>
+        private PresentationSlide NextSlide(int direction)
+        {
+            int index = Slides.IndexOf(CurrentSlide) + direction;
+            while (index >= 0 && index < Slides.Count && Slides[index].IsHidden)
+                index += direction;
+            return index >= 0 && index < Slides.Count ? Slides[index] : null;
+        }
+
+        /// <summary>
+        /// The topic a walkthrough steps to in reading order: any topic when it visits all topics,
+        /// else those down to the levels it expands. From a topic it does not visit, it goes on
+        /// from that topic's nearest visited parent; null past either end.
+        /// </summary>
+        private TopicNode NextTopic(Map map, int direction)
+        {
+            WalkthroughSettings settings = WalkthroughSettings.Shared;
+            TopicNode[] topics = map.RootTopic.AllTopicNodesIncludingSelf
+                .Where(node => settings.VisitAllTopics || node.Level <= settings.ExpandTopicLevels).ToArray();
+            TopicNode current = _documentView.PresentationNavigator.CurrentPresentationNode;
+            while (current != null && !topics.Contains(current))
+                current = current.ParentTopicNode;
+            int position = Array.IndexOf(topics, current) + direction;
+            return position >= 0 && position < topics.Length ? topics[position] : null;
         }
 
         private void GoToNextSlide(object sender, ExecutedRoutedEventArgs e)

@@ -43,10 +43,21 @@ namespace MineTro.Presenter
                 cachedBackgroundContent.CacheMode = new BitmapCache(Math.Min(1, renderSize / ActualWidth));
         }
 
-        public void StartAnimation(AnimationItem item)
+        /// <summary>
+        /// Shows the title and subtitle in front of the animation and scrolls the given strings
+        /// behind it; "%TIME%" and "%DATE%" scroll the current time and date.
+        /// </summary>
+        public void ShowTitle(string title, string subTitle, string[] scrollingText)
+        {
+            titleHost.Content = new TitlePresenter(title, subTitle);
+            step35.Strings = scrollingText;
+        }
+
+        /// <returns>The running animation of the item.</returns>
+        public ILayerAnimation StartAnimation(AnimationItem item)
         {
             if (animationPoolMap.ContainsKey(item))
-                return;
+                return animationPoolMap[item];
             var animation = item.CreateAnimation();
             animationPoolMap.Add(item, animation);
             var element = animation.LayerElement;
@@ -63,6 +74,7 @@ namespace MineTro.Presenter
                 element.Opacity = 0;
                 element.AlphaTo(1, 1);
             }
+            return animation;
         }
 
         /// <param name="terminate">Ends the animation at once instead of letting it run out.</param>

@@ -27,6 +27,13 @@ namespace MineTro.Gui.Presentation
             get { return (PresentationSettings)GetValue(SettingsProperty); }
             set { SetValue(SettingsProperty, value); }
         }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == SettingsProperty)
+                settingsView.Settings = Settings;
+        }
         #endregion
     }
 }

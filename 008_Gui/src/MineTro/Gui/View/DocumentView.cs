@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Artefact.Animation;
 using MineTro.Data;
 using MineTro.Gui.Presentation;
+using MineTro.Presenter;
 using MineTro.Wpf.DragAndDrop;
 
 namespace MineTro.Gui.View
@@ -20,6 +23,9 @@ namespace MineTro.Gui.View
         private bool _areTabsVisible = true;
         private PresentationSlideMatrix _slideMatrix;
         private PresentationSlideImagesManager _slideImages;
+        private PresentationPanel _presentationPanel;
+        private AnimationCombo _outro;
+        private ILayerAnimation _outroBubbles;
 
         public DocumentView()
         {
@@ -109,7 +115,25 @@ namespace MineTro.Gui.View
             get { return SelectedView != null && SelectedView.IsMouseOver; }
         }
 
-        public bool IsPresentationPanelVisible { get; set; }
+        /// <summary>
+        /// The panel over the map that shows how the map is presented, made when it is first shown.
+        /// </summary>
+        public bool IsPresentationPanelVisible
+        {
+            get { return _presentationPanel != null && _presentationPanel.Visibility == Visibility.Visible; }
+            set
+            {
+                if (_presentationPanel == null) {
+                    if (!value)
+                        return;
+                    _presentationPanel = new PresentationPanel { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Bottom };
+                    _root.Children.Add(_presentationPanel);
+                }
+
+                _presentationPanel.PresentationMode = SelectedView == null ? PresentationMode.Edit : SelectedView.PresentationMode;
+                _presentationPanel.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
 
         public bool HasView(Map map)
         {
@@ -171,8 +195,47 @@ namespace MineTro.Gui.View
             _slideMatrix = null;
         }
 
+        /// <summary>
+        /// Shows the welcome screen over the map: the presentation's title and subtitle (the map's
+        /// name when it has no title) on the animated background, with its scrolling text and the time.
+        /// Clicks go through to the map, which steps on.
+        /// </summary>
+        public void ShowOutro()
+        {
+            PresentationSettings settings = _document.PresentationSettings;
+            if (_outro == null) {
+                _outro = new AnimationCombo { IsHitTestVisible = false };
+                if (Debugger.IsAttached) {
+                    var controls = new AnimationControlWindow();
+                    controls.SetAnimationCombo(_outro);
+                    controls.Show();
+                }
+            }
+
+            string[] scrollingText = settings.ScrollingText ?? new string[0];
+            _outro.ShowTitle(string.IsNullOrEmpty(settings.Title) ? GetMapNameForPresentation(_document) : settings.Title, settings.SubTitle,
+                settings.DisplayTime ? scrollingText.Concat(new[] { "%TIME%" }).ToArray() : scrollingText);
+            if (!_root.Children.Contains(_outro))
+                _root.Children.Insert(1, _outro);
+            if (_outroBubbles == null)
+                _outroBubbles = _outro.StartAnimation(new AnimationItem(typeof(BackgroundBubbles)));
+            _outro.AlphaTo(1, 1);
+        }
+
+        /// <summary>
+        /// Ends the welcome screen: at once, or letting it fade out.
+        /// </summary>
         public void StopOutro(bool immediately)
         {
+            if (_outroBubbles == null)
+                return;
+
+            _outro.StopAnimation(_outroBubbles, immediately);
+            _outroBubbles = null;
+            if (immediately)
+                _root.Children.Remove(_outro);
+            else
+                _outro.AlphaTo(0, 1).OnComplete((ease, percent) => _root.Children.Remove(_outro));
         }
 
         /// <summary>

@@ -43,6 +43,10 @@ namespace MineTro.Gui.View
                 return;
 
             _documentView.Document.View.CurrentPresentationSlide = slide;
+            if (view.IsPresentationMode && slide == _documentView.Document.WelcomeScreenSlide)
+                _documentView.ShowOutro();
+            else
+                _documentView.StopOutro(false);
             TopicNode[] nodes = slide.TopicNodeIds.Select(id => view.Map.GetTopicNodeWithIdOrDefault(id)).Where(node => node != null).ToArray();
             view.PresentNodes(nodes, false, slide.ZoomSetting);
         }
@@ -53,11 +57,12 @@ namespace MineTro.Gui.View
                 _documentView.Document.View.CurrentEditingSlide = null;
         }
 
+        /// <summary>
+        /// Ends the presentation through the window that runs it.
+        /// </summary>
         public void StopPresentation()
         {
-            var view = _documentView.SelectedView;
-            if (view != null)
-                view.IsPresentationMode = false;
+            PresentationCommands.ExitPresentation.Execute(null, _documentView);
         }
     }
 }
