@@ -3,7 +3,8 @@
  * modal dialog or window, open a page in the browser, or ask the main window to check for updates.
  * The only state kept here is two dependency properties for importers and exporters. Changes to
  * these are copied by hand into the two XAML lists. The new-file template gallery is reloaded on
- * request from other code in the assembly through a loader declared as a XAML resource.
+ * request from other code in the assembly through a loader declared as a XAML resource. The commands
+ * that plug-ins register for the application menu's area are listed as buttons.
  */
 namespace MineTro.MainApplication.Ribbon {
     using System.IO;
@@ -20,6 +21,7 @@ namespace MineTro.MainApplication.Ribbon {
     using MineTro.GUI.Dialogs;
     using MineTro.MainApplication.Controls;
     using MineTro.Common;
+    using MineTro.Gui;
 
     /// <summary>
     /// Interaction logic for ApplicationMenu.xaml
@@ -30,6 +32,18 @@ namespace MineTro.MainApplication.Ribbon {
             // Must run first, since it creates importersList, exportersList and the resources used
             // later.
             this.InitializeComponent();
+            RefreshApplicationAreaCommands();
+            (Application.Current.MainWindow as DocumentWindow).GuiCommandsChanged += (sender, e) => RefreshApplicationAreaCommands();
+        }
+
+        /// <summary>
+        /// Lists the commands registered for UIArea.ApplicationAreaMenu, one drop-down button each,
+        /// as the insert tab lists those of UIArea.Ribbon; rebuilt whenever the window's commands change.
+        /// </summary>
+        private void RefreshApplicationAreaCommands() {
+            applicationAreaCommands.Children.Clear();
+            foreach (var command in (Application.Current.MainWindow as DocumentWindow).GetGuiCommands(UIArea.ApplicationAreaMenu))
+                applicationAreaCommands.Children.Add(GuiCommand.CreateNMButtonDropdown(command));
         }
 
         private void HandleMenuFooterExitClick(object sender, RoutedEventArgs e) {
