@@ -16,6 +16,7 @@ internal sealed class LicenseInfo
         Tier = key[7].Byte;
         ProductId = key[8].Short;
         Serial = key[10].Int;
+        HasValidChecksum = key[14].Byte == key.Checksum(14);
 
         Key = code;
     }
@@ -80,4 +81,5 @@ internal sealed class LicenseInfo
     }
 
     public int Serial { get; private set; }
+    public bool HasValidChecksum { get; private set; }
 }

@@ -1,7 +1,7 @@
 /*
  * Holds the licence of this installation. The key entered by the user is kept in the shared
  * configuration and counts only while it passes LicenseManager.IsLicenseValid: a well-formed key
- * that has not expired and is not on the revocation list. The context's edition comes from that
+ * whose decrypted bytes carry their own checksum, that has not expired and is not on the revocation list. The context's edition comes from that
  * licence; without one the program runs as a trial, with no pro or platinum features.
  */
 using System;
@@ -46,6 +46,8 @@ internal static class LicenseManager
 
     internal static bool IsLicenseValid(LicenseInfo info)
     {
+        if (!info.HasValidChecksum)
+            return false;
         if (info.Expiry.HasValue && info.Expiry.Value < DateTime.Today)
             return false;
         return !LicenseBlacklist.Instance.IsBlacklisted(info);
