@@ -625,8 +625,6 @@ namespace MineTro.Data
                     zip.CloseEntry();
                 }
             }
-
-            _hasChanges = false;
         }
 
         public static Document LoadDocument(string path)

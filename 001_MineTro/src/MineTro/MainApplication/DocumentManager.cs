@@ -123,7 +123,8 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
-        /// Saves the document to the file. A template copy leaves the document's own file as it was.
+        /// Saves the document to the file. A template copy leaves the document's own file, its changed
+        /// state and the recent files as they were.
         /// </summary>
         public void SaveDocument(string path, bool isTemplate)
         {
@@ -131,9 +132,10 @@ namespace MineTro.MainApplication
             {
                 Document.SaveDocument(stream);
             }
-            AddToRecentFiles(path);
             if (isTemplate)
                 return;
+            AddToRecentFiles(path);
+            Document.SetManualChangesFlag(false);
             DocumentFilePath = path;
             CustomName = null;
             Document.DocumentSourcePath = path;
