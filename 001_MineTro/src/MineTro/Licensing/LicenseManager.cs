@@ -1,8 +1,9 @@
 /*
  * Holds the licence of this installation. The key entered by the user is kept in the shared
  * configuration and counts only while it passes LicenseManager.IsLicenseValid: a well-formed key
- * whose decrypted bytes carry their own checksum, that has not expired and is not on the revocation list. The context's edition comes from that
- * licence; without one the program runs as a trial, with no pro or platinum features.
+ * whose decrypted bytes carry their own checksum, that has not expired and is not on the revocation
+ * list. The context's edition comes from that licence; without one the program runs as a trial, with
+ * no pro or platinum features.
  */
 using System;
 using System.Windows;
