@@ -191,7 +191,8 @@ namespace MineTro.MainApplication
                 try
                 {
                     UpdateMapThumbnails();
-                    DocumentManager.SaveDocument();
+                    if (!SaveUserDocument(DocumentManager.DocumentFilePath))
+                        return false;
                 }
                 catch (IOException ex)
                 {
@@ -204,6 +205,23 @@ namespace MineTro.MainApplication
                     return false;
                 }
             }
+            return true;
+        }
+
+        /// <summary>
+        /// The user's save of the document to the file: the plug-ins hear of it before, and can
+        /// cancel it, and after; the document's autosave is then deleted.
+        /// </summary>
+        private bool SaveUserDocument(string path)
+        {
+            var saving = new DocumentSavingEventArgs(Document, false);
+            RaiseDocumentSaving(saving);
+            if (saving.Cancel)
+                return false;
+            string autoSave = AutoSaveFilePath;
+            DocumentManager.SaveDocument(path, false);
+            DeleteAutoSave(autoSave);
+            OnDocumentSaved(new DocumentSavedEventArgs(Document, false));
             return true;
         }
 
@@ -393,6 +411,8 @@ namespace MineTro.MainApplication
 
                 if (isDocument)
                 {
+                    if (!CloseShownDocument())
+                        return;
                     if (NeedsUpgrade(fileName))
                     {
                         // Open import window to convert it.
@@ -409,7 +429,8 @@ namespace MineTro.MainApplication
                     // can claim a given extension.
                     if (converter.FileExtensions.Any(matcher.MatchesTarget))
                     {
-                        ImportWithConverter(converter, fileName);
+                        if (CloseShownDocument())
+                            ImportWithConverter(converter, fileName);
                         return;
                     }
                 }

@@ -347,7 +347,11 @@ namespace MineTro.MainApplication
                 if (includePropertiesDialog && !ShowDocumentProperties())
                     return false;
 
-                DocumentManager.SaveDocument(file, includePropertiesDialog);
+                // A template copy leaves the document, its autosave and the plug-ins alone.
+                if (includePropertiesDialog)
+                    DocumentManager.SaveDocument(file, true);
+                else if (!SaveUserDocument(file))
+                    return false;
 
                 if (includePropertiesDialog)
                 {
@@ -759,6 +763,8 @@ namespace MineTro.MainApplication
         /// </summary>
         internal void OpenSampleAndPresent()
         {
+            if (!CloseShownDocument())
+                return;
             using (MemoryStream stream = new MemoryStream(MineTro.MainApplication.Properties.Resources.MineTro5))
             {
                 DocumentManager.OpenDocument(stream);
@@ -845,6 +851,10 @@ namespace MineTro.MainApplication
         {
             try
             {
+                // Topics are selected on their own map, which is shown first.
+                var first = nodes.OfType<MineTro.Data.TopicNode>().FirstOrDefault();
+                if (first != null)
+                    Select(first.Map);
                 if (CurrentMapView == null)
                     return;
                 CurrentMapView.ClearSelection();
@@ -876,6 +886,9 @@ namespace MineTro.MainApplication
                 return;
 
             this.DocumentManager.SelectedMap = map as MineTro.Data.Map;
+            // The document view shows the selected map.
+            if (map is MineTro.Data.Map)
+                _documentView.SelectedMap = (MineTro.Data.Map)map;
         }
         /// <summary>
         /// Forwards to the shared plugin manager's enabled plugins.

@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,6 +26,7 @@ using MineTro.MainApplication.ImportExport;
 using MineTro.MainApplication.MapGallery;
 using MineTro.Search;
 using MineTro.Utils;
+using MineTro.Utils.Logging;
 using MineTro.Wpf;
 using PresentationSlide = MineTro.Data.PresentationSlide;
 
@@ -35,6 +37,9 @@ namespace MineTro.MainApplication
         private Map shownMap;
         private MapView shownMapView;
         private WindowState windowStateBeforeFullscreen;
+        private DispatcherTimer documentAutoSaveTimer;
+        private string autoSaveFilePath;
+        private static bool hasCheckedForUpdates;
 
         static DocumentWindow()
         {
@@ -93,6 +98,10 @@ namespace MineTro.MainApplication
             _documentView.Document = DocumentManager.Document;
             OnShownMapChanged();
             RaiseDocumentLoaded(DocumentManager.Document);
+
+            // Find searches the document that the active window shows.
+            if (ActiveWindow == this)
+                ActiveWindow = this;
         }
 
         private void OnDocumentViewSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -194,15 +203,25 @@ namespace MineTro.MainApplication
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
+            e.Cancel = !CloseShownDocument();
+            if (!e.Cancel)
+                OnContextClosed();
+            base.OnClosing(e);
+        }
+
+        /// <summary>
+        /// Before the window closes or replaces its document: asks to save it when it has changes,
+        /// then deletes its autosave and tells the plug-ins it has closed. False when the user cancels.
+        /// </summary>
+        private bool CloseShownDocument()
+        {
             var args = new DocumentClosingEventArgs(Document);
             HandleDocumentClosing(args);
-            e.Cancel = args.Cancel;
-            if (!e.Cancel)
-            {
-                OnContextClosed();
-                RaiseDocumentClosed(Document);
-            }
-            base.OnClosing(e);
+            if (args.Cancel)
+                return false;
+            DeleteAutoSave(AutoSaveFilePath);
+            RaiseDocumentClosed(Document);
+            return true;
         }
 
         private void ExecutePrint(object sender, ExecutedRoutedEventArgs e)
@@ -334,8 +353,12 @@ namespace MineTro.MainApplication
         /// </summary>
         private void pm()
         {
+            if (!CloseShownDocument())
+                return;
             DocumentManager.Document = DocumentManager.CreateBlankDocument();
             DocumentManager.DocumentFilePath = null;
+            DocumentManager.CustomName = null;
+            RaiseDocumentCreated(DocumentManager.Document);
             _startupPanelPresenter.Hide(1);
         }
 
@@ -452,17 +475,29 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
-        /// Once the window has been drawn, the memory its start used is given back a little later.
+        /// Once the window has been drawn, the memory its start used is given back a little later,
+        /// the autosave starts, and the first window of the start looks for updates silently when
+        /// automatic updates are on.
         /// </summary>
         private void InitializeAfterRender()
         {
             StartDelayedCallback(5000);
+            documentAutoSaveTimer = new DispatcherTimer { Interval = TimeSpan.FromMinutes(NMPreferences.Instance.AutoSaveTime) };
+            documentAutoSaveTimer.Tick += OnAutoSaveTimerTick;
+            documentAutoSaveTimer.Start();
+            if (!hasCheckedForUpdates && MineTro.GUI.WindowSettings.Shared.EnableAutomaticUpdates)
+            {
+                hasCheckedForUpdates = true;
+                CheckForUpdates(true);
+            }
         }
 
         private void StopTimers()
         {
             if (autoSaveTimer != null)
                 autoSaveTimer.Stop();
+            if (documentAutoSaveTimer != null)
+                documentAutoSaveTimer.Stop();
             AllowDisplaySleep();
         }
 
@@ -858,6 +893,71 @@ namespace MineTro.MainApplication
         private void OnExitDuringUpdateDownload()
         {
             isCheckingForUpdates = true;
+        }
+
+        #endregion
+
+        #region Autosave
+
+        /// <summary>
+        /// The file the shown document was autosaved to, or the autosave it was restored from (whose
+        /// name the start keeps as the document's custom name); null while it has none.
+        /// </summary>
+        private string AutoSaveFilePath
+        {
+            get
+            {
+                if (autoSaveFilePath == null && DocumentManager.CustomName != null)
+                    return Path.Combine(DocumentManager.AutoSaveDirectory, DocumentManager.CustomName);
+                return autoSaveFilePath;
+            }
+        }
+
+        /// <summary>
+        /// Writes a changed document to its autosave file, named after the document under the
+        /// autosave prefix, and leaves it changed; the plug-ins hear of the save as an autosave.
+        /// </summary>
+        private void OnAutoSaveTimerTick(object sender, EventArgs e)
+        {
+            Document document = DocumentManager.Document;
+            if (document == null || !document.HasChanges)
+                return;
+
+            autoSaveFilePath = AutoSaveFilePath;
+            if (autoSaveFilePath == null)
+            {
+                string name = DocumentManager.AutoSavePrefix + (Path.GetFileNameWithoutExtension(CurrentFilePath) ?? GetDefaultFileName(document));
+                autoSaveFilePath = Path.Combine(DocumentManager.AutoSaveDirectory, name + StringTable.LookupString(36864));
+                // The autosave of another window's document keeps its file.
+                for (int i = 2; File.Exists(autoSaveFilePath); i++)
+                    autoSaveFilePath = Path.Combine(DocumentManager.AutoSaveDirectory, name + " " + i + StringTable.LookupString(36864));
+            }
+
+            var saving = new DocumentSavingEventArgs(document, true);
+            RaiseDocumentSaving(saving);
+            if (saving.Cancel)
+                return;
+            try
+            {
+                DocumentManager.SaveDocument(autoSaveFilePath, true);
+            }
+            catch (IOException ex)
+            {
+                Logger.Shared.Log(LogSeverity.Warning, "Autosave failed", autoSaveFilePath, ex);
+                return;
+            }
+            document.SetManualChangesFlag(true);
+            OnDocumentSaved(new DocumentSavedEventArgs(document, true));
+        }
+
+        /// <summary>
+        /// Deletes the autosave of a document that has been saved or closed.
+        /// </summary>
+        private void DeleteAutoSave(string path)
+        {
+            if (File.Exists(path))
+                File.Delete(path);
+            autoSaveFilePath = null;
         }
 
         #endregion
