@@ -994,7 +994,6 @@ namespace MineTro.MainApplication
                 Logger.Shared.Log(LogSeverity.Warning, "Autosave failed", autoSaveFilePath, ex);
                 return;
             }
-            document.SetManualChangesFlag(true);
             OnDocumentSaved(new DocumentSavedEventArgs(document, true));
         }
 
