@@ -1,6 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Xml.Linq;
 using MineTro.Data;
+using MineTro.Data.ProjectManagement;
+using MineTro.ProjectManagement.OnTopicUI;
 using MineTro.Search;
 using MineTro.Utils;
 using Xunit;
@@ -28,6 +33,19 @@ namespace MineTro.Tests
             Assert.Equal("by Monday", topic.Notes.Element("Paragraphs").Elements("Para").Last().Value);
             // The paragraph's image stays where it was.
             Assert.NotNull(topic.Notes.Element("Paragraphs").Elements("Para").Last().Element("Image"));
+        }
+
+        [Fact]
+        public void TheTopicPanelsCheckReportsATaskWithADurationAsChangedAndAnEmptyTaskAsNot()
+        {
+            // The check that the controller runs for each topic visual; its panel is WPF, so the check is called alone.
+            var check = typeof(OnTopicUIController).GetMethod("ChangedTaskProperties", BindingFlags.NonPublic | BindingFlags.Instance);
+            var controller = FormatterServices.GetUninitializedObject(typeof(OnTopicUIController));
+            var planned = new Topic("Plan") { UndoManager = new UndoManager() };
+            planned.TaskData.Duration = 3;
+
+            Assert.Equal(new[] { TaskData.DurationProperty.Name }, (List<string>)check.Invoke(controller, new object[] { planned.TaskData }));
+            Assert.Empty((List<string>)check.Invoke(controller, new object[] { new Topic("Idea").TaskData }));
         }
     }
 }

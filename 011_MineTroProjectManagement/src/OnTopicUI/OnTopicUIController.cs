@@ -119,7 +119,7 @@ namespace MineTro.ProjectManagement.OnTopicUI
 
 			var result = new List<string>();
 			foreach (var property in taskPropertyArray) {
-				var taskvalue = GetTaskPropertyValue(property.Name, task);
+				var taskvalue = GetTaskPropertyValue(property, task);
 				var defaultvalue = property.PropertyMetadata != null && property.PropertyMetadata.DefaultValueSet ? property.PropertyMetadata.DefaultValue : property.Type.GetDefaultValue();
 				if (defaultvalue != null) {
 					if (!(defaultvalue.Equals(taskvalue)))
@@ -136,12 +136,12 @@ namespace MineTro.ProjectManagement.OnTopicUI
 			return result;
 		}
 
-		object GetTaskPropertyValue(string prop, TaskData task)
+		object GetTaskPropertyValue(AttachedProperty property, TaskData task)
 		{
-			// Resolves the CLR property by the descriptor's name, so TaskData must expose a public
-			// instance property with exactly that name.
-			var property = typeof(TaskData).GetProperty(prop, BindingFlags.Public | BindingFlags.Instance);
-			return property.GetValue(task, null);
+			// Reads the value through the attached property itself, as the task stores it (the
+			// property's registered name is not a CLR property name of TaskData).
+			var getValue = typeof(AttachedObject).GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance);
+			return getValue.MakeGenericMethod(property.Type).Invoke(task, new object[] { property });
 		}
 	}
 }
