@@ -64,6 +64,7 @@ namespace MineTro.MainApplication
 
             DocumentManager.DocumentChanged += (sender, e) => ShowDocument();
             _documentView.AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(OnDocumentViewSelectionChanged));
+            _documentView.MapViewCreated += (sender, e) => BindMapViewCommands((MapView)sender);
             AddHandler(TopicNodeVisual.InitializeTopicNodeVisualEvent, new RoutedEventHandler((sender, e) => OnInitializeTopicNodeVisual((ITopicNodeVisual)e.OriginalSource)));
             Activated += (sender, e) => OnIsContextActiveChanged();
             Deactivated += (sender, e) => OnIsContextActiveChanged();

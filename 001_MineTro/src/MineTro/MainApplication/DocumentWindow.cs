@@ -273,6 +273,18 @@ namespace MineTro.MainApplication
 
         #endregion
 
+        /// <summary>
+        /// Binds the topic and shape commands to a map view of the document, as the theme editor's
+        /// view is bound; in viewer mode the topic bindings leave out the editing commands and the
+        /// shape commands are not bound.
+        /// </summary>
+        private void BindMapViewCommands(MapView view)
+        {
+            if (!Common.Context.Instance.IsViewer)
+                NMShapeCommandBindings.AddCommandBindings(view, new MapSelectionService(view, true), false);
+            TopicNodeCommandBindings.AddCommandBindings(view, new MapSelectionService(view, false), Common.Context.Instance.IsViewer);
+        }
+
         #region Theme editor methods.
 
         /// <summary>Shows the theme editor and hides the editor for the document.</summary>

@@ -33,6 +33,11 @@ namespace MineTro.Gui.View
 
         public event RoutedPropertyChangedEventHandler<Document> DocumentChanged;
 
+        /// <summary>
+        /// Raised with each map view, as its sender, when the view is made, so that the window can bind its commands to it.
+        /// </summary>
+        public event System.EventHandler MapViewCreated;
+
         public PresentationNavigator PresentationNavigator { get; private set; }
 
         /// <summary>
@@ -122,6 +127,8 @@ namespace MineTro.Gui.View
             if (!_views.TryGetValue(map, out view)) {
                 view = new MapView { Document = this, Map = map };
                 _views.Add(map, view);
+                if (MapViewCreated != null)
+                    MapViewCreated(view, System.EventArgs.Empty);
             }
 
             return view;
