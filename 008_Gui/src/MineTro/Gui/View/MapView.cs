@@ -874,8 +874,8 @@ namespace MineTro.Gui.View
             else
             {
                 ContextMenu = ContextMenuExport;
-                AddGuiCommandMenuItems();
                 RemoveCommandMenuItem();
+                AddGuiCommandMenuItems();
 
                 var visual = MapVisual.GetTopicNodeVisual(SelectedNodes.First());
 
