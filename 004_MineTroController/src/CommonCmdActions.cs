@@ -138,7 +138,7 @@ namespace MineTro.Controller
                 // cannot create new node - return
                 return result;
             }
-            if (node.TopicNodeType == TopicNodeType.Floating)
+            if (node.TopicNodeType == TopicNodeType.FloatingTopic)
             {
                 selection.ToList().ForEach(nd => nd.IsSelected = false);
                 node.ParentTopicNode.IsSelected = true;
@@ -517,8 +517,8 @@ namespace MineTro.Controller
                     newNode = new TopicNode(new Topic(Messages.Title)); // new node to hold grouping
                     if (closestNode.IsFloatingTopic)
                     {
-                        newNode.TopicNodeType = TopicNodeType.Floating;
-                        closestNode.TopicNodeType = TopicNodeType.Normal;
+                        newNode.TopicNodeType = TopicNodeType.FloatingTopic;
+                        closestNode.TopicNodeType = TopicNodeType.Topic;
                         newNode.View.ManualLocation = closestNode.View.ManualLocation;
                         closestNode.View.TopicNodeStyle.LayoutStyle.LayoutMode = LayoutMode.Outline;
                     }

@@ -279,7 +279,7 @@ public class TopicNodeCommandBindings {
 					
 					rootNode.Remove();
 					bool newRootWasFloating = rootNode.IsFloatingTopic;
-					rootNode.TopicNodeType = TopicNodeType.Branch;
+					rootNode.TopicNodeType = TopicNodeType.Topic;
 					map.SetRootTopicUnsafe(rootNode);
 					
 					if(!newRootWasFloating)
@@ -428,7 +428,7 @@ public class TopicNodeCommandBindings {
 		
 		TopicNode floatingNode = null;
 		
-		TopicNode floatingTopicNode = new TopicNode() {TopicNodeType = TopicNodeType.Floating};
+		TopicNode floatingTopicNode = new TopicNode() {TopicNodeType = TopicNodeType.FloatingTopic};
 		floatingTopicNode.Topic = new Topic(Resources.NewFloatingTopic);
 		floatingNode = floatingTopicNode;
 

@@ -113,7 +113,7 @@ namespace MineTro.Data
 
         internal virtual bool InheritFromParent(AttachedProperty property) {
             switch (this.TopicNodeView.Node.TopicNodeType) {
-                case TopicNodeType.Subtree: {
+                case TopicNodeType.Topic: {
                     TopicNode parentNode = this.TopicNodeView.Node.ParentTopicNode;
                     if (parentNode != null) {
                         Style parentSubtreeStyle = parentNode.View.TopicNodeStyle.EnclosedStyles.FirstOrDefault(

@@ -131,7 +131,7 @@ namespace MineTro.Data
 
         public bool IsFloatingTopic
         {
-            get { return TopicNodeType == TopicNodeType.FloatingTopic || TopicNodeType == TopicNodeType.Floating; }
+            get { return TopicNodeType == TopicNodeType.FloatingTopic; }
         }
 
         public bool IsShape

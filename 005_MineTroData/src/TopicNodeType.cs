@@ -14,29 +14,7 @@ namespace MineTro.Data
 
         LinkLine,
 
-        Floating,
-
-        Normal,
-
-        Default,
-
-        Centered,
-
-        Root,
-
-        Main,
-
-        Sub,
-
-        Branch,
-
-        Subtree,
-
-        Image,
-
-        Picture,
-
-        Icon
+        Centered
     }
 
 }

@@ -78,8 +78,9 @@ class EmbeddedFilesCommand
 	{
 		var node = e as TopicNode;
 
+		// The topics that can hold an image, a picture or an icon, as the model tells them.
 		if (node != null)
-			return (node.TopicNodeType.IsEqualToAny(TopicNodeType.Image, TopicNodeType.Picture, TopicNodeType.Icon));
+			return node.Topic != null && node.CanHaveContentImage;
 
 		return false;
 	}

@@ -450,24 +450,26 @@ namespace MineTro.Gui
 
         #region Topic styles helper functions.
 
+        // The model tells the central topic (level 0), main topics (level 1) and sub-topics (below)
+        // by the level of a topic of the default type.
         static bool CanRoot (TopicNode node)
         {
-            return node.TopicNodeType.IsEqualToAny(TopicNodeType.Root, TopicNodeType.Floating, TopicNodeType.Main, TopicNodeType.Sub, TopicNodeType.Boundary);
+            return node.IsDefaultTopicType || node.TopicNodeType.IsEqualToAny(TopicNodeType.FloatingTopic, TopicNodeType.Boundary);
         }
 
         static bool CanFloatingMainSub(TopicNode node)
         {
-            return node.TopicNodeType.IsEqualToAny(TopicNodeType.Floating,TopicNodeType.Main, TopicNodeType.Sub, TopicNodeType.Boundary);
+            return (node.IsDefaultTopicType && node.Level > 0) || node.TopicNodeType.IsEqualToAny(TopicNodeType.FloatingTopic, TopicNodeType.Boundary);
         }
 
         static bool CanMainSubBoundary(TopicNode node)
         {
-            return node.TopicNodeType.IsEqualToAny(TopicNodeType.Floating, TopicNodeType.Main, TopicNodeType.Boundary);
+            return (node.IsDefaultTopicType && node.Level == 1) || node.TopicNodeType.IsEqualToAny(TopicNodeType.FloatingTopic, TopicNodeType.Boundary);
         }
 
         static bool CanMainSubBoundaryWithoutEllipse(TopicNode node)
         {
-            return node.TopicNodeType.IsEqualToAny(TopicNodeType.Floating, TopicNodeType.Main, TopicNodeType.Sub, TopicNodeType.Boundary) && node.View.TopicNodeStyle.ShapeStyle.ShapeType != ShapeType.Oval;
+            return CanFloatingMainSub(node) && node.View.TopicNodeStyle.ShapeStyle.ShapeType != ShapeType.Oval;
         }
 
         #endregion

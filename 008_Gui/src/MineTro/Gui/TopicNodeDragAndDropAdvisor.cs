@@ -370,7 +370,7 @@ namespace MineTro.Gui
             {
                 if (topicNode.IsFloatingTopic && !(targetTopicNode is null))
                 {
-                    topicNode.TopicNodeType = TopicNodeType.Default;
+                    topicNode.TopicNodeType = TopicNodeType.Topic;
                 }
 
                 if (topicNode.IsDefaultTopicType)
@@ -389,7 +389,7 @@ namespace MineTro.Gui
                 point -= offset;
                 foreach (var node in copiedData.TopLevelTopicNodes)
                 {
-                    node.TopicNodeType = TopicNodeType.Floating;
+                    node.TopicNodeType = TopicNodeType.FloatingTopic;
 
                     node.RemoveCustomLayoutLocation();
                     node.View.ManualLocation = point;

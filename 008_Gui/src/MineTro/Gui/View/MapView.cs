@@ -397,7 +397,7 @@ namespace MineTro.Gui.View
                     return child;
             }
 
-            if (node.TopicNodeType != TopicNodeType.Normal)
+            if (node.TopicNodeType != TopicNodeType.Topic)
             {
                 TopicNode nearest = FindNearestInDirection(node, direction);
                 if (nearest != null)
@@ -508,7 +508,7 @@ namespace MineTro.Gui.View
 
             foreach (TopicNode child in node.SubTopics)
             {
-                if (child.TopicNodeType == TopicNodeType.Normal)
+                if (child.TopicNodeType == TopicNodeType.Topic)
                     return child;
             }
             return null;
@@ -545,8 +545,8 @@ namespace MineTro.Gui.View
                 return null;
 
             TopicNode sibling = node.ParentTopicNode.SubTopics[index];
-            if (node.TopicNodeType == TopicNodeType.Normal
-                && sibling.TopicNodeType.IsEqualToAny(TopicNodeType.Callout, TopicNodeType.Boundary, TopicNodeType.Floating))
+            if (node.TopicNodeType == TopicNodeType.Topic
+                && sibling.TopicNodeType.IsEqualToAny(TopicNodeType.Callout, TopicNodeType.Boundary, TopicNodeType.FloatingTopic))
                 return null;
 
             TopicNodeVisual visual = MapVisual.GetTopicNodeVisual(sibling);
