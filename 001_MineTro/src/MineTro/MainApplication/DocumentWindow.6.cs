@@ -65,6 +65,8 @@ namespace MineTro.MainApplication
             DocumentManager.DocumentChanged += (sender, e) => ShowDocument();
             _documentView.AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(OnDocumentViewSelectionChanged));
             _documentView.MapViewCreated += (sender, e) => BindMapViewCommands((MapView)sender);
+            // The model asks the plug-in host for the enabled plug-ins (a drop on a topic goes to them).
+            BaseObject.SetPluginHost(this);
             AddHandler(TopicNodeVisual.InitializeTopicNodeVisualEvent, new RoutedEventHandler((sender, e) => OnInitializeTopicNodeVisual((ITopicNodeVisual)e.OriginalSource)));
             Activated += (sender, e) => OnIsContextActiveChanged();
             Deactivated += (sender, e) => OnIsContextActiveChanged();

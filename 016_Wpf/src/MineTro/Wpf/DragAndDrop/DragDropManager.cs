@@ -92,9 +92,11 @@ namespace MineTro.Wpf.DragAndDrop
             target.DragOver -= Target_DragOver;
             target.DragLeave -= Target_DragLeave;
             target.Drop -= Target_Drop;
-            target.AllowDrop = e.NewValue != null;
+            // An element whose advisor is removed keeps AllowDrop, since other handlers on it (the
+            // plug-ins' drop advisor on a map view) still take drops.
             if (e.NewValue == null)
                 return;
+            target.AllowDrop = true;
             ((IDropTargetAdvisor)e.NewValue).TargetUI = target;
             target.DragEnter += Target_DragOver;
             target.DragOver += Target_DragOver;
