@@ -644,9 +644,9 @@ namespace MineTro.Gui.Printing
 
         private void AddPrintFooterAndHeaderInfo(PrintHelperBase printHelper)
         {
-            var topicsCount = Document.GetDocumentTitle();
-            printHelper.AddOrSetFieldValue("TopicsCount", topicsCount);
-            printHelper.AddOrSetFieldValue("CurrentDate", string.IsNullOrEmpty(this._documentFullPath) ? "" : System.IO.Path.GetFileName(this._documentFullPath));
+            var topicsCount = Document.Maps.Sum(map => map.AllTopicNodes.Count());
+            printHelper.AddOrSetFieldValue("TopicsCount", topicsCount.ToString());
+            printHelper.AddOrSetFieldValue("CurrentDate", DateTime.Now.ToShortDateString());
             printHelper.AddOrSetFieldValue("FilePath", this._documentFullPath);
         }
 
