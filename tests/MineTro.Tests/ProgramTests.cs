@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using MineTro.Data;
 using MineTro.Utils.Configuration;
 using Xunit;
 
@@ -20,6 +23,19 @@ namespace MineTro.Tests
             {
                 ConfigurationProvider.Shared.SetValue<string>("LicenseKey", null);
             }
+        }
+
+        // The start panel opens the sample through DocumentManager.OpenDocument(stream), that is
+        // Document.LoadDocument. Under Mono the loader's string values (ids, texts) don't read,
+        // since XmlHelper.ReadSimpleValue names the WPF-backed NMColor; the tree of nodes does.
+        [Fact]
+        public void TheStartPanelSampleHoldsOneMapWithARootTopicAndItsSubtopics()
+        {
+            Document sample = Document.LoadDocument(new MemoryStream(MineTro.MainApplication.Properties.Resources.MineTro5));
+
+            Map map = sample.Maps.Single();
+            Assert.Equal(3, map.RootTopic.SubTopics.Count);
+            Assert.Equal(4, sample.Topics.Count());
         }
     }
 }
