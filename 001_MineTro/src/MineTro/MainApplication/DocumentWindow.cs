@@ -275,13 +275,11 @@ namespace MineTro.MainApplication
 
         /// <summary>
         /// Binds the topic and shape commands to a map view of the document, as the theme editor's
-        /// view is bound; in viewer mode the topic bindings leave out the editing commands and the
-        /// shape commands are not bound.
+        /// view is bound; in viewer mode the topic bindings leave out the editing commands.
         /// </summary>
         private void BindMapViewCommands(MapView view)
         {
-            if (!Common.Context.Instance.IsViewer)
-                NMShapeCommandBindings.AddCommandBindings(view, new MapSelectionService(view, true), false);
+            NMShapeCommandBindings.AddCommandBindings(view, new MapSelectionService(view, true), false);
             TopicNodeCommandBindings.AddCommandBindings(view, new MapSelectionService(view, false), Common.Context.Instance.IsViewer);
         }
 

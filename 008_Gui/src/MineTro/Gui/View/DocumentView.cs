@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -26,6 +25,7 @@ namespace MineTro.Gui.View
         private PresentationPanel _presentationPanel;
         private AnimationCombo _outro;
         private ILayerAnimation _outroBubbles;
+        private AnimationControlWindow _outroControls;
 
         public DocumentView()
         {
@@ -204,33 +204,31 @@ namespace MineTro.Gui.View
 
         /// <summary>
         /// Shows the welcome screen over the map: the presentation's title and subtitle (the map's
-        /// name when it has no title) on the animated background, with its scrolling text and the time.
-        /// Clicks go through to the map, which steps on.
+        /// name when it has no title) on the animated background, with its scrolling text and the time,
+        /// and the animations' control window beside it. Clicks go through to the map, which steps on.
         /// </summary>
         public void ShowOutro()
         {
             PresentationSettings settings = _document.PresentationSettings;
-            if (_outro == null) {
+            if (_outro == null)
                 _outro = new AnimationCombo { IsHitTestVisible = false };
-                if (Debugger.IsAttached) {
-                    var controls = new AnimationControlWindow();
-                    controls.SetAnimationCombo(_outro);
-                    controls.Show();
-                }
-            }
 
             string[] scrollingText = settings.ScrollingText ?? new string[0];
             _outro.ShowTitle(string.IsNullOrEmpty(settings.Title) ? GetMapNameForPresentation(_document) : settings.Title, settings.SubTitle,
                 settings.DisplayTime ? scrollingText.Concat(new[] { "%TIME%" }).ToArray() : scrollingText);
             if (!_root.Children.Contains(_outro))
                 _root.Children.Insert(1, _outro);
-            if (_outroBubbles == null)
+            if (_outroBubbles == null) {
                 _outroBubbles = _outro.StartAnimation(new AnimationItem(typeof(BackgroundBubbles)));
+                _outroControls = new AnimationControlWindow();
+                _outroControls.SetAnimationCombo(_outro);
+                _outroControls.Show();
+            }
             _outro.AlphaTo(1, 1);
         }
 
         /// <summary>
-        /// Ends the welcome screen: at once, or letting it fade out.
+        /// Ends the welcome screen and closes its control window: at once, or letting it fade out.
         /// </summary>
         public void StopOutro(bool immediately)
         {
@@ -239,6 +237,7 @@ namespace MineTro.Gui.View
 
             _outro.StopAnimation(_outroBubbles, immediately);
             _outroBubbles = null;
+            _outroControls.Close();
             if (immediately)
                 _root.Children.Remove(_outro);
             else
