@@ -18,6 +18,7 @@ using System.Xml;
 using System.IO;
 using MineTro.Gui;
 using System.Text.RegularExpressions;
+using System.Security;
 
 namespace MineTro.MainApplication
 {
@@ -78,12 +79,17 @@ namespace MineTro.MainApplication
 
 		private static string ConvertToHyperlink(string hyperlink)
 		{
-			foreach (Match item in Regex.Matches(hyperlink, "(http|https)://([a-zA-Z0-9./])*"))
+			var b = new StringBuilder();
+			int last = 0;
+			foreach (Match item in Regex.Matches(hyperlink, "(http|https)://([a-zA-Z0-9./:?=&%#_~+-])*"))
 			{
-				hyperlink = hyperlink.Replace(item.Value, "<Hyperlink NavigateUri=\"{0}\">{0}</Hyperlink>".FormatWith(item.Value));
+				b.Append(SecurityElement.Escape(hyperlink.Substring(last, item.Index - last)));
+				b.Append("<Hyperlink NavigateUri=\"{0}\">{0}</Hyperlink>".FormatWith(SecurityElement.Escape(item.Value)));
+				last = item.Index + item.Length;
 			}
+			b.Append(SecurityElement.Escape(hyperlink.Substring(last)));
 
-			return hyperlink;
+			return b.ToString();
 		}
 
 		private void OnHyperlikClick(object sender, RoutedEventArgs e)
