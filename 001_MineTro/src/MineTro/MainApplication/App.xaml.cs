@@ -162,7 +162,7 @@ namespace MineTro.MainApplication
 
             // The autosave list is read before the command-line files are opened. Each entry is
             // then opened as its own document after those windows.
-            string[] autoSaveFiles = Directory.GetFiles(DocumentManager.AutoSaveDirectory, DocumentManager.AutoSavePrefix + @"*");
+            string[] autoSaveFiles = Directory.GetFiles(DocumentManager.AutoSaveDirectory, DocumentManager.AutoSavePrefix + @"*").Where(f => !f.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase)).ToArray();
 
             OpenWindowsFromArgs(e.Args);
 
@@ -186,6 +186,8 @@ namespace MineTro.MainApplication
                     }
                     catch (Exception)
                     {
+                        if (File.Exists(path + ".tmp"))
+                            File.Delete(path + ".tmp");
                         File.Move(path, path + ".tmp");//don't try to restore this file
                     }
                 }
@@ -274,8 +276,8 @@ namespace MineTro.MainApplication
 
             try
             {
-                // If any document refuses to close, nothing else happens and the application keeps
-                // running.
+                // If any document refuses to close, a pending restart is dropped and the application
+                // keeps running.
                 if (QueryCloseAllDocuments())
                 {
                     if (_executeInsteadOfExiting != null)
@@ -286,6 +288,10 @@ namespace MineTro.MainApplication
                     {
                         GlobalExceptionHandler.ShutdownApplication(exitCode);
                     }
+                }
+                else
+                {
+                    _isRestarting = false;
                 }
             }
             finally
@@ -320,10 +326,11 @@ namespace MineTro.MainApplication
                     if (window is DocumentWindow)
                     {
                         DocumentWindow docWindow = window as DocumentWindow;
+                        int countBeforeClose = Windows.Count;
                         docWindow.Close();
 
                         // Check that the window has closed
-                        if (Windows.Count == windows.Length)
+                        if (Windows.Count == countBeforeClose)
                         {
                             break; // e.g. when user cancel a close operation, break and return false
                         }
