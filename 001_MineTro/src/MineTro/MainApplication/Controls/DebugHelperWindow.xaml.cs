@@ -37,8 +37,9 @@ namespace MineTro.MainApplication.Controls
             // the increment and the reset need no locking.
             var frameCount = 0;
 
-            CompositionTarget.Rendering += 
+            EventHandler onRendering =
                 (e, x) => frameCount++;
+            CompositionTarget.Rendering += onRendering;
 
             var timer = new DispatcherTimer(
                 TimeSpan.FromSeconds(1),
@@ -53,6 +54,12 @@ namespace MineTro.MainApplication.Controls
                 Dispatcher);
 
             timer.Start();
+
+            Closed += (e, x) =>
+            {
+                CompositionTarget.Rendering -= onRendering;
+                timer.Stop();
+            };
         }
 
         public int FramesPerSeconds
@@ -74,7 +81,7 @@ namespace MineTro.MainApplication.Controls
 
         [DllImport("kernel32.dll", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
         static extern int SetProcessWorkingSetSize(
-            IntPtr process, int minSize, int maxSize);
+            IntPtr process, IntPtr minSize, IntPtr maxSize);
 
         public static void ReleaseUnusedMemory()
         {
@@ -85,7 +92,7 @@ namespace MineTro.MainApplication.Controls
             // Passing -1 for both sizes asks Windows to remove as many pages as possible from the
             // working set. The return value is ignored.
             SetProcessWorkingSetSize(
-                Process.GetCurrentProcess().Handle, -1, -1);
+                Process.GetCurrentProcess().Handle, new IntPtr(-1), new IntPtr(-1));
 
         }
     }
