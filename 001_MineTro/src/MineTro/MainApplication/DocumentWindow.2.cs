@@ -81,11 +81,11 @@ namespace MineTro.MainApplication
                         ? 12d
                         : node.View.TopicNodeStyle.TextStyle.FontSize;
 
-                    // Example: a size of 4 with change -2 would give 2, which is below 3, so the
-                    // method returns at that node and the loop ends there.
+                    // Example: a size of 4 with change -2 would give 2, which is below 3, so that
+                    // node is skipped and the loop goes on.
                     if (change + fontSize < 3d)
                     {
-                        return;
+                        continue;
                     }
                     node.View.TopicNodeStyle.TextStyle.FontSize = fontSize + change;
                 }
@@ -370,14 +370,16 @@ namespace MineTro.MainApplication
 
             if (template.url == MapLoaderForTemplatesOfNewFile.SPECIAL_DOCUMENT_URL_NEW_FROM_EXISTING)
             {
-                System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
-                openFileDialog.Filter = OpenFileFilter;
-                openFileDialog.Multiselect = false;
-
-                if (openFileDialog.ShowDialog(this.ToWin32Window()) == System.Windows.Forms.DialogResult.OK)
+                using (System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog())
                 {
-                    string fileName = openFileDialog.FileName;
-                    OpenFile(fileName, true);
+                    openFileDialog.Filter = OpenFileFilter;
+                    openFileDialog.Multiselect = false;
+
+                    if (openFileDialog.ShowDialog(this.ToWin32Window()) == System.Windows.Forms.DialogResult.OK)
+                    {
+                        string fileName = openFileDialog.FileName;
+                        OpenFile(fileName, true);
+                    }
                 }
                 return;
             }
