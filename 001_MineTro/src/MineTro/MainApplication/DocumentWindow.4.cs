@@ -262,7 +262,8 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 
 			ExtensionMethods.Send(Application.Current, () => {
 				if (IsCloseRequested) {
-					DocumentWindow.CreateUpdateProgressWindow(Loader).Show();
+					ProgressWindow = DocumentWindow.CreateUpdateProgressWindow(Loader);
+					ProgressWindow.Show();
 				}
 
 				// If the user keeps any document open, the progress window closes and installation
