@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Markup;
 using System.Windows.Media.Imaging;
 using MineTro.Extensibility;
 
@@ -44,16 +45,12 @@ namespace MineTro.MainApplication.ImportExport
 			string resource = ExtensionMethods.FormatWith(
 				StringTable.LookupString(39534),
 				"exporter_icon_png.xaml");
-			// UriSource has to be set between BeginInit and EndInit, and the image loads at
-			// EndInit. Freeze makes the bitmap read-only so it can be shared across threads.
-			var info = new BitmapImage();
-			info.BeginInit();
-			info.UriSource = new Uri(resource);
-			info.EndInit();
-			info.Freeze();
-
-			var image = new Image { Source = info };
-			return image;
+			// The XAML resource is read as a stream and parsed into the icon element.
+			var info = Application.GetResourceStream(new Uri(resource));
+			using (info.Stream)
+			{
+				return (UIElement)XamlReader.Load(info.Stream);
+			}
 		}
 
 		/// <inheritdoc select="summary"/>
