@@ -95,6 +95,10 @@ namespace MineTro.MainApplication.ImportExport
 					Logger.Shared.Log(LogSeverity.Info, ExtensionMethods.FormatWith("Encoding of text file could not be detected. It will be assumed to be in {0}.", Encoding.Default.EncodingName), rex);
 					TransvertToUtf8(output, Encoding.Default, contents);
 				}
+				else
+				{
+					throw;
+				}
 			}
 		}
 
