@@ -182,9 +182,11 @@ namespace MineTro.MainApplication.MapGallery
         [DoNotObfuscate]
         void cancelButton_Click(object sender, RoutedEventArgs e)
         {
-            // Cancelling makes the completion handler set _cancelled, which DoDownload checks
-            // after the wait.
-            wc.CancelAsync();
+            // Cancelling makes the completion handler set _cancelled (or sets it here when no
+            // client exists yet), which DoDownload checks after the wait.
+            var client = wc;
+            if (client != null) client.CancelAsync();
+            else _cancelled = true;
         }
     }
 }
