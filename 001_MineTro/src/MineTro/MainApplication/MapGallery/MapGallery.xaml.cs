@@ -68,7 +68,14 @@ namespace MineTro.MainApplication.MapGallery
 
         private static void LoaderPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((MapGallery)d).LoadDataLoader();
+            MapGallery gallery = (MapGallery)d;
+            IGalleryMapLoader oldLoader = e.OldValue as IGalleryMapLoader;
+            if (oldLoader != null)
+            {
+                oldLoader.DataChanged -= new EventHandler(gallery.Loader_DataChanged);
+                oldLoader.ErrorOccured -= gallery.Loader_ErrorOccured;
+            }
+            gallery.LoadDataLoader();
         }
 
         public MapGallery()
@@ -156,6 +163,10 @@ namespace MineTro.MainApplication.MapGallery
         {
             // A loader that finished before it was attached is shown at once; later loads arrive
             // through DataChanged.
+            if (Loader == null)
+            {
+                return;
+            }
             if (Loader.IsDataLoaded)
             {
                 Loading_Completed();
@@ -326,7 +337,7 @@ namespace MineTro.MainApplication.MapGallery
                         return;
                     }
                 }
-                galleryList.SelectedItem = 0;
+                galleryList.SelectedIndex = 0;
                 return;
             }
             // Each newly chosen map starts at its first thumbnail.
