@@ -64,8 +64,8 @@ namespace MineTro.MainApplication.MapGallery
         List<double> rotations;
 
         /// <summary>
-        /// Filled by the thumbnail callbacks: each entry goes in at its map's position in
-        /// DocumentInfo.map when the list is long enough, otherwise at the end.
+        /// Filled by the thumbnail callbacks: each entry goes in after the entries whose maps come
+        /// earlier in DocumentInfo.map, so the list keeps document order.
         /// </summary>
         private NMList<MapInfo> maps = new NMList<MapInfo>();
 
@@ -167,10 +167,11 @@ namespace MineTro.MainApplication.MapGallery
                     {
                         Map = info
                     };
-                    // Insert needs index <= Count. For example, if map 2 answers first into an
-                    // empty list it is appended; map 0 then goes in at 0 and map 1 at 1, giving 0,
-                    // 1, 2.
-                    if(Maps.Count >= index) Maps.Insert(index, mapInfo); else Maps.Add(mapInfo);
+                    // The entry goes after every entry whose map comes earlier in the document.
+                    // For example, if maps answer 2, 1, 0, map 1 goes in at 0 and map 0 at 0,
+                    // giving 0, 1, 2.
+                    int position = Maps.Count(m => DocumentInfo.map.IndexOf(m.Map) < index);
+                    Maps.Insert(position, mapInfo);
 
                     // Only the first callback finds the indicator; clearing the field stops later
                     // callbacks from removing it again.
