@@ -72,7 +72,8 @@ namespace MineTro.MainApplication.MapGallery
                 // Installed entries all get the templates category and the "Templates/" wrapper,
                 // which ResolveLocalPath relies on.
                 FixPathAndCategoryInMetadata(metadata, MineTro.Common.Resources.Gallery.templatesCatagory, "Templates/");
-                documents.AddRange(metadata.document);
+                if(metadata.document != null)
+                    documents.AddRange(metadata.document);
             }
         }
 
