@@ -103,7 +103,17 @@ namespace MineTro.MainApplication.MapGallery
         public WebGalleryMapLoader()
         {
             if (File.Exists(LocalGalleryInfo))
-                LoadDataFromFile();
+            {
+                try
+                {
+                    LoadDataFromFile();
+                }
+                catch (Exception e)
+                {
+                    Data = null;
+                    Logger.Shared.Log(LogSeverity.Error, new object[] { "Failed to load cached gallery data:", e });
+                }
+            }
 
             LoadData();
         }
@@ -138,6 +148,7 @@ namespace MineTro.MainApplication.MapGallery
                 byte[] data = NetworkUtility.PerformNetworkAccessWithProxyAuthentication(net =>
                 {
                     WebClient webclient = new WebClient();
+                    webclient.Proxy.Credentials = net;
                     return webclient.DownloadData(uri);
                 }, new Uri(uri)) as byte[];
                 using (MemoryStream ms = new MemoryStream(data))
@@ -159,7 +170,9 @@ namespace MineTro.MainApplication.MapGallery
                 else
                 {
                     Error = e;
-                    Dispatcher.BeginInvoke(ErrorOccured, this, EventArgs.Empty);
+                    EventHandler handler = ErrorOccured;
+                    if (handler != null)
+                        Dispatcher.BeginInvoke(handler, this, EventArgs.Empty);
                 }
             }
         }
@@ -266,7 +279,11 @@ namespace MineTro.MainApplication.MapGallery
                 im.Freeze();
                 this.Dispatcher.BeginInvoke(callback, new object[] { map, im });
             }
-            catch { }
+            catch (Exception e)
+            {
+                Logger.Shared.Log(LogSeverity.Error, new object[] { "Failed to load gallery image:", e });
+                this.Dispatcher.BeginInvoke(callback, new object[] { map, null });
+            }
         }
 
         /// <summary>
