@@ -45,7 +45,7 @@ namespace MineTro.MainApplication.Ribbon
         void CreateGrouping()
         {
             var view = System.Windows.Data.CollectionViewSource.GetDefaultView( ColorSets ) as System.Windows.Data.ListCollectionView;
-            view.GroupDescriptions.Add( new System.Windows.Data.PropertyGroupDescription( "IsBuiltInSet", new Wpf.GenericConverter( b =>
+            view.GroupDescriptions.Add( new System.Windows.Data.PropertyGroupDescription( null, new Wpf.GenericConverter( b =>
             {
                 var t = b as IColorSetFontSet;
                 if( t != null )
