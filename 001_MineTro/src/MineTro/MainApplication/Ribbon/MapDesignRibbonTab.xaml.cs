@@ -49,6 +49,7 @@ namespace MineTro.MainApplication.Ribbon
 			// added only when it is non-null.
 			Window = System.Windows.Window.GetWindow(this) as DocumentWindow;
 			Window.DocumentManager.DocumentChanged += OnDocumentChanged;
+			Window.Closed += OnWindowClosed;
 
 			var themeCollectionView = CollectionViewSource.GetDefaultView(Themes) as ListCollectionView;
 			themeCollectionView.GroupDescriptions.Add(new PropertyGroupDescription("Group"));
@@ -135,6 +136,15 @@ namespace MineTro.MainApplication.Ribbon
 		private void OnDocumentChanged(object sender, Utils.GenericOldNewValueEventArgs<Data.Document> e)
 		{
 			SetThemeCollectionData();
+		}
+
+		private void OnWindowClosed(object sender, EventArgs e)
+		{
+			Window.Closed -= OnWindowClosed;
+			DataProvider.Themes.CollectionChanged -= OnThemesCollectionChanged;
+			Settings.Shared.FavoriteThemesChanged -= OnFavoriteThemesChanged;
+			Settings.Shared.CustomDefaultThemeIdChanged -= OnCustomDefaultThemeIdChanged;
+			Window.DocumentManager.DocumentChanged -= OnDocumentChanged;
 		}
 	}
 
