@@ -2,7 +2,7 @@
  * Lists the recent files from Settings and the distinct folders that hold them, exposed as
  * dependency properties that bind through the panel's own DataContext. The constructor subscribes
  * to changes in Settings.RecentFiles and fills both lists right away, and every later change
- * rebuilds them from scratch.
+ * while the panel is loaded rebuilds them from scratch.
  */
 using MineTro.Common;
 using MineTro.Gui;
@@ -25,6 +25,13 @@ namespace MineTro.MainApplication.Ribbon
         {
             InitializeComponent();
             Settings.RecentFiles.CollectionChanged += OnRecentFilesChanged;
+            Loaded += (s, e) =>
+            {
+                Settings.RecentFiles.CollectionChanged -= OnRecentFilesChanged;
+                Settings.RecentFiles.CollectionChanged += OnRecentFilesChanged;
+                _Update();
+            };
+            Unloaded += (s, e) => Settings.RecentFiles.CollectionChanged -= OnRecentFilesChanged;
             _Update();
             // Set after the first _Update, so the bindings read values that are already filled.
             this.DataContext = this;
