@@ -13,7 +13,7 @@ namespace MineTro.MediaLibrary
 			if (parameter != null)
 			{
 				double factor;
-				if (Double.TryParse(parameter.ToString(), out factor))
+				if (Double.TryParse(parameter.ToString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out factor))
 				{
 					return (double)value * factor;
 				}

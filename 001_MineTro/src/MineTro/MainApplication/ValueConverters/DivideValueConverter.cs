@@ -34,7 +34,7 @@ namespace MineTro.MainApplication.ValueConverters
             // Both inputs go through System.Convert, so numbers or numeric strings work. For value
             // 30 and parameter "2" the result is 15.0, and a null value counts as 0.
             var textHeight = System.Convert.ToDouble(value);
-            var maxHeight = System.Convert.ToDouble(parameter);
+            var maxHeight = System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
             // Double division never throws. A parameter of 0 gives positive or negative infinity,
             // or NaN when the value is also 0. The result is always a boxed double, whatever
             // targetType asks for.
