@@ -41,7 +41,7 @@ internal class PdfFileConverter : IFileConverter {
 
     // http://stackoverflow.com/questions/216447/how-do-you-have-an-image-in-wpf-obtained-through-an-iconextractor
     public UIElement CreateIcon() {
-        string uri = "plugin-resources/XpsSerializerIcon.png".FormatWith(StringTable.LookupString(39991));
+        string uri = StringTable.LookupString(39991).FormatWith("plugin-resources/XpsSerializerIcon.png");
 
         // Get source image.
         BitmapImage bmp_image = new BitmapImage();
