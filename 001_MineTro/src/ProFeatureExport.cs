@@ -59,7 +59,7 @@ internal class ProFeatureExport : RubyConverter
 		{
 			return;
 		}
-		bool flag = Path.GetExtension(input) == ".xmind";
+		bool flag = string.Equals(Path.GetExtension(input), ".xmind", System.StringComparison.OrdinalIgnoreCase);
 		string filter;
 		if (flag)
 		{
