@@ -340,17 +340,10 @@ internal class UpdateChecker
                 contents += StringTable.LookupString(48436).FormatWith(Assembly.GetEntryAssembly().Location);
             }
             String batFile = Path.Combine(Path.GetTempPath(), file + StringTable.LookupString(48440));
-            if (File.Exists(batFile))
-            {
-                Shell.ExecuteShell(file, null, false);
-            }
-            else
-            {
-                File.WriteAllText(batFile, contents);
+            File.WriteAllText(batFile, contents);
 
-                // Always run the updater silently
-                Shell.ExecuteShell(batFile, null, false, true);
-            }
+            // Always run the updater silently
+            Shell.ExecuteShell(batFile, null, false, true);
         }
         finally
         {
