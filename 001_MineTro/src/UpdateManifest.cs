@@ -42,8 +42,8 @@ internal class UpdateManifest
     /// </summary>
     public bool IsNewerThan(Version other)
     {
-        int otherVersionOrder = other.Major * 10000 + other.Minor * 1000 + other.Build;
-        int myVersionOrder = Major * 10000 + Minor * 1000 + Build;
-        return myVersionOrder > otherVersionOrder;
+        if (Major != other.Major) return Major > other.Major;
+        if (Minor != other.Minor) return Minor > other.Minor;
+        return Build > other.Build;
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using MineTro.Data;
@@ -36,6 +37,16 @@ namespace MineTro.Tests
             Map map = sample.Maps.Single();
             Assert.Equal(3, map.RootTopic.SubTopics.Count);
             Assert.Equal(4, sample.Topics.Count());
+        }
+
+        // The update check offers a release only when UpdateManifest.IsNewerThan the running version.
+        [Fact]
+        public void AReleaseOfTheNextMajorVersionIsNewerThanARunningVersionWithATwoDigitMinor()
+        {
+            var release = new UpdateManifest("<update><version>6.0.0</version><installer>setup.exe</installer>"
+                + "<nextVersion><major>6</major><minor>0</minor><build>0</build></nextVersion></update>");
+
+            Assert.True(release.IsNewerThan(new Version(5, 11, 0)));
         }
     }
 }
