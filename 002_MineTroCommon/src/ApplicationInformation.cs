@@ -39,16 +39,16 @@ namespace MineTro.Common
 			XPathDocument doc = new XPathDocument(reader);
 			XPathNavigator navigator = doc.CreateNavigator();
 
-			XPathNavigator valueNode = navigator.SelectSingleNode("@ProductVersionId");
+			XPathNavigator valueNode = navigator.SelectSingleNode("//AppInfo/ProductVersionId");
 			if (valueNode != null) ProductVersionId = valueNode.Value;
 
-			valueNode = navigator.SelectSingleNode("@Name");
+			valueNode = navigator.SelectSingleNode("//AppInfo/Name");
 			if (valueNode != null) Name = valueNode.Value;
 
-			valueNode = navigator.SelectSingleNode("@Edition");
+			valueNode = navigator.SelectSingleNode("//AppInfo/Edition");
 			if (valueNode != null) Edition = valueNode.Value;
 
-			valueNode = navigator.SelectSingleNode("@Version");
+			valueNode = navigator.SelectSingleNode("//AppInfo/Version");
 			if (valueNode != null) Version = valueNode.Value;
 		}
 

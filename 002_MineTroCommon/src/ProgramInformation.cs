@@ -65,7 +65,7 @@ namespace MineTro.Common
 		{
 			XPathNavigator		navigator		= new XPathDocument(reader).CreateNavigator();
 
-			XPathNavigator		appNode			= navigator.SelectSingleNode("//applicationInformation");
+			XPathNavigator		appNode			= navigator.SelectSingleNode("//AppInfo");
 			if (appNode != null)
 			{
 				_application = new ApplicationInformation();
