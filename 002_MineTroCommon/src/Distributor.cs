@@ -39,6 +39,7 @@ namespace MineTro.Common
 				this.WebsiteUrl = productKey.GetValue("website_url") as string;
 				this.PurchaseUrl = productKey.GetValue("purchase_url") as string;
 				this.IsDefault = false;
+				productKey.Close();
 			}
 			else
 				this.ResetToDefaultValues();
