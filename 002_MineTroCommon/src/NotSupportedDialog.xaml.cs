@@ -19,6 +19,7 @@ namespace MineTro.Common
 			DataContext = this;
 
 			Context.Instance.PropertyChanged += Context_PropertyChanged;
+			Closed += (s, args) => Context.Instance.PropertyChanged -= Context_PropertyChanged;
 
 			UpdateWindowTitle();
 		}
