@@ -35,10 +35,10 @@ namespace MineTro.Common
 			XPathDocument doc = new XPathDocument(reader);
 			XPathNavigator navigator = doc.CreateNavigator();
 
-			XPathNavigator valueNode = navigator.SelectSingleNode("@Name");
+			XPathNavigator valueNode = navigator.SelectSingleNode("//PlatformInfo/Name");
 			if (valueNode != null) Name = valueNode.Value;
 
-			valueNode = navigator.SelectSingleNode("@Version");
+			valueNode = navigator.SelectSingleNode("//PlatformInfo/Version");
 			if (valueNode != null) Version = valueNode.Value;
 		}
 

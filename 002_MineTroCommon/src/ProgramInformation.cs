@@ -72,7 +72,7 @@ namespace MineTro.Common
 				_application.ReadXml(appNode.ReadSubtree());
 			}
 
-			XPathNavigator		platformNode	= navigator.SelectSingleNode("//platformInformation");
+			XPathNavigator		platformNode	= navigator.SelectSingleNode("//PlatformInfo");
 			if (platformNode != null)
 			{
 				_platform = new PlatformInformation();
