@@ -75,7 +75,7 @@ class AppSettings : DefaultConfigurationBase
         {
             encrypted = ProtectedData.Protect(data, entropy, DataProtectionScope.CurrentUser);
         }
-        catch (CryptographicException) { }
+        catch (CryptographicException) { throw; }
         return encrypted;
     }
     public bool RememberMe
