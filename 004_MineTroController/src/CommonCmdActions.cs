@@ -486,6 +486,8 @@ namespace MineTro.Controller
                                 continue;
 
                             var index = parent.ParentTopicNode.SubTopics.IndexOf(parent);
+                            while (index + 1 < parent.ParentTopicNode.SubTopics.Count && movedNodes.Contains(parent.ParentTopicNode.SubTopics[index + 1]))
+                                index++;
 
                             parent.SubTopics.Remove(node);
                             parent.ParentTopicNode.SubTopics.Insert(index + 1, node);

@@ -78,6 +78,10 @@ namespace MineTro.Tests
             Assert.Equal("B", Texts(Child(root, "A")));
             CommonCmdActions.MoveLeft_CmdExecuted(new[] { b });
             Assert.Equal("A,B", Texts(root));
+
+            TopicNode a = Child(root, "A");
+            CommonCmdActions.MoveLeft_CmdExecuted(new[] { a.AddTopic(new Topic("A1")), a.AddTopic(new Topic("A2")) });
+            Assert.Equal("A,A1,A2,B", Texts(root));
         }
 
         [Fact]
