@@ -391,7 +391,7 @@ public class TopicNodeCommandBindings {
 		TopicNode firstCallout = null;
 		using( UndoManagerGroup undoGroup = UndoManager.BeginGroup(this.SelectedTopicNodes.First()) )
 		{
-			foreach (TopicNode node in this.SelectedTopicNodes){
+			foreach (TopicNode node in this.SelectedTopicNodes.Where(n => n.CanAddChildNode).ToArray()){
 				TopicNode callout = new TopicNode() {
 					TopicNodeType = TopicNodeType.Callout, 
 					Topic = new Topic(Resources.NewCallout)};
