@@ -153,7 +153,7 @@ namespace MineTro.Data
         }
         public override int GetHashCode()
         {
-            return Angle.GetHashCode() ^ Mode.GetHashCode() ^ this.ColorStops.GetHashCode();
+            return Angle.GetHashCode() ^ Mode.GetHashCode() ^ this.ColorStops.Count.GetHashCode();
         }
 
         private bool CompareColorStops(List<ColorStop> source, List<ColorStop> target)
