@@ -6,8 +6,9 @@ using MineTro.Utils;
 
 class AlphabeticSequenceGenerator : ISequenceGenerator
 {
-    static string[] alphabet = new string[10] { "a", "b", "c", "d", "e",
-        "f", "g", "h", "i", "j" };
+    static string[] alphabet = new string[26] { "a", "b", "c", "d", "e",
+        "f", "g", "h", "i", "j", "k", "l", "m", "n", "o", "p", "q", "r",
+        "s", "t", "u", "v", "w", "x", "y", "z" };
 
     private bool isLowercase;
     public AlphabeticSequenceGenerator(bool lowercase)
@@ -28,15 +29,15 @@ class AlphabeticSequenceGenerator : ISequenceGenerator
     public string ConvertToSequenceString(int num)
     {
         string ans = BuildSequence(num);
-        if (!isLowercase)
+        if (isLowercase)
             return ans.ToLower();
         return ans.ToUpper();
     }
 
     private string BuildSequence(int num)
     {
-        if (num > 10)
-            return "A" + BuildSequence(num - 10);
+        if (num > alphabet.Length)
+            return "A" + BuildSequence(num - alphabet.Length);
         return alphabet[num - 1];
     }
 }

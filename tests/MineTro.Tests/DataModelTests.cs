@@ -74,5 +74,13 @@ namespace MineTro.Tests
 
             Assert.Equal("Kick-off" + System.Environment.NewLine + "start review", topic.PlainText);
         }
+
+        [Fact]
+        public void AlphabeticNumberingGoesThroughTheAlphabetInItsOwnCase()
+        {
+            var sequences = MineTro.Data.Styles.NumberingSequence.SequenceProvider.Instance;
+            Assert.Equal("K", sequences["UppercaseAlphabetNumbering"].ConvertToSequenceString(11));
+            Assert.Equal("z", sequences["LowercaseAlphabetNumbering"].ConvertToSequenceString(26));
+        }
     }
 }
