@@ -33,10 +33,10 @@ namespace MineTro.Data
 		{
 			Type listType = typeof(NMList<>).MakeGenericType(itemType);
 			object[] source = items != null ? items.ToArray() : new object[0];
-			object[] typedItems = Array.CreateInstance(itemType, source.Length) as object[];
+			Array typedItems = Array.CreateInstance(itemType, source.Length);
 			for (int i = 0; i < typedItems.Length; i++)
 			{
-				typedItems[i] = source[i];
+				typedItems.SetValue(source[i], i);
 			}
 
 			return Activator.CreateInstance(listType, typedItems, owner);
