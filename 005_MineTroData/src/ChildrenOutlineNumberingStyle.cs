@@ -221,7 +221,7 @@ namespace MineTro.Data
             if (FormatArray != null)
             {
                 var clonedFormatArray = new List<OutlineFormatStyle>();
-                foreach (var format in InternalFormatArray)
+                foreach (var format in FormatArray)
                 {
                     var clonedFormat = style.CreateFormatObject() as OutlineFormatStyle;
                     Debug.Assert(clonedFormat != null);
