@@ -263,6 +263,7 @@ namespace MineTro.Data
 
             themeStyle.ColoringMode = ColoringMode;
             themeStyle.RainbowAngle = RainbowAngle;
+            themeStyle.RainbowAlternating = RainbowAlternating;
             themeStyle.RainbowSaturation = RainbowSaturation;
             themeStyle.RainbowBrightness = RainbowBrightness;
             themeStyle.ColorArray = ColorArray == null ? null : ColorArray.Clone() as NMColor[];
