@@ -107,7 +107,10 @@ namespace MineTro.Data.Graphics
 			{
 				GraphicsPath path = GetGraphicsPath();
 				if (Branch == null)
+				{
+					_cachedHitTestPath = path;
 					return path;
+				}
 				using (GraphicsPath original = PathCrawler.Offset(path, -Branch.EnclosedTextArea.Bounds.Height))
 				{
 					original.Reverse();
