@@ -391,6 +391,10 @@ public class NMTitleConnection : TorneRoionGraphic
 
 	public override Color InheritedStrokeColor()
 	{
+		if (ChildGraphic == null)
+		{
+			return Color.Empty;
+		}
 		return ChildGraphic.InheritedStrokeColor();
 	}
 
