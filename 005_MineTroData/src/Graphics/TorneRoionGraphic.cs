@@ -143,7 +143,7 @@ namespace MineTro.Data.Graphics {
 
         public override bool DrawsShadow {
             get {
-                return ChildGraphic.DrawsShadow;
+                return ChildGraphic != null ? ChildGraphic.DrawsShadow : false;
             }
             set {
                 base.DrawsShadow = value;
@@ -259,7 +259,13 @@ namespace MineTro.Data.Graphics {
 
             XPathNavigator tmp = null;
             tmp = navigator.SelectSingleNode("NMGraphic/connectionFromParentSide");
+            if (tmp != null) {
+                SideToParent = NMXmlHelper.EnumReader<ConnectionSide>.Read(tmp.ValueAsInt);
+            }
             tmp = navigator.SelectSingleNode("NMGraphic/connectionToParentSide");
+            if (tmp != null) {
+                SideToChild = NMXmlHelper.EnumReader<ConnectionSide>.Read(tmp.ValueAsInt);
+            }
             tmp = navigator.SelectSingleNode("NMGraphic/parentConnectionLineStyle");
             if (tmp != null) {
                 Style = NMXmlHelper.EnumReader<ConnectionStyle>.Read(tmp.ValueAsInt);
