@@ -198,12 +198,10 @@ namespace MineTro.Data
             if (e.OldValue != null)
             {
                 e.OldValue.BranchChanged -= graphic_BranchChanged;
-                e.OldValue.BranchChanged -= graphic_BranchChanged;
             }
 
             if (e.Value != null)
             {
-                e.Value.BranchChanged += graphic_BranchChanged;
                 e.Value.BranchChanged += graphic_BranchChanged;
             }
 
