@@ -656,7 +656,7 @@ namespace MineTro.Data
 				if (profileTheme == null)
 				{
 					string id = BackgroundStyleName;
-					if (id == null)
+					if (id == null && Document != null)
 					{
 						using (UndoManager.DisableRegistrations(this))
 						{
@@ -680,13 +680,15 @@ namespace MineTro.Data
 							}
 
 							// if no such theme, it's reasonable to pull the default
-							profileTheme = Theme.DefaultTheme;
+							var defaultTheme = Theme.DefaultTheme;
+							string invalidId = BackgroundStyleName;
 							// and save it
-							BackgroundStyleName = profileTheme.Id;
+							BackgroundStyleName = defaultTheme.Id;
+							profileTheme = defaultTheme;
 
 							// log a warning (we aren't expecting this to happen but it may happen during an undo)
 
-							Logger.Shared.Log(LogSeverity.Warning, "Invalid Background Theme Id: '{0}'".FormatWith(BackgroundStyleName), "This represents an invalid operation so it has been fixed.");
+							Logger.Shared.Log(LogSeverity.Warning, "Invalid Background Theme Id: '{0}'".FormatWith(invalidId), "This represents an invalid operation so it has been fixed.");
 						}
 					}
 				}
@@ -742,7 +744,7 @@ namespace MineTro.Data
 				{
 					if (ColorSetName == null)
 					{
-						_colorSet = Theme.ColorSet ?? ColorSet.DefaultColorSet;
+						_colorSet = (Theme != null ? Theme.ColorSet : null) ?? ColorSet.DefaultColorSet;
 					}
 
 					if (Document != null && ColorSetName != null)
@@ -871,7 +873,7 @@ namespace MineTro.Data
 				{
 					if (FontSetName == null)
 					{
-						_fontSet = Theme.FontSet ?? FontSet.DefaultFontSet;
+						_fontSet = (Theme != null ? Theme.FontSet : null) ?? FontSet.DefaultFontSet;
 					}
 
 					if (Document != null && FontSetName != null)
@@ -999,6 +1001,11 @@ namespace MineTro.Data
 
 			foreach (TopicNode node in map.RootTopic.AllTopicNodesIncludingSelf)
 				node.Topic = allTopics[node.blw];
+
+			if (map.RootTopic.Topic != null)
+			{
+				map.RootTopic.Topic.PropertyChanged += map.OnRootTopicPropertyChanged;
+			}
 
 			return map;
 		}
