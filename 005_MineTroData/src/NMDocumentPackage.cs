@@ -265,6 +265,8 @@ namespace MineTro.Data
             {
                 StreamHelper.Copy(reader, writer);
             }
+            _dataCache.Remove(name);
+            _imageCache.Remove(name);
         }
 
         public void RemoveObject(string name)
@@ -274,6 +276,8 @@ namespace MineTro.Data
             {
                 File.Delete(filePath);
             }
+            _dataCache.Remove(name);
+            _imageCache.Remove(name);
         }
 
         public NMMapsDoc GetDocument()
