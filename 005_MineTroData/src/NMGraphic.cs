@@ -955,9 +955,9 @@ namespace MineTro.Data
 				{
 					IsDirty = true;
 
+					DrawingImage = null;
 					_image = null; // could replace this logic with an event to the resource provider, but 
 					//this is ok for now (it'll be the only one lost if images are preloaded at the parent branch)
-					DrawingImage = null;
 
 					string oldValue = _imageFilename;
 					UndoManager.Add(
@@ -999,6 +999,7 @@ namespace MineTro.Data
 							this.TextureImageFilename = oldValue;
 						});
 
+					_textureImage = null;
 					_textureImageFilename = value;
 					OnInvalidateArea(DrawingBounds());
 					OnTextureImageFilenameChanged(new GenericEventArgs<string>(value));
@@ -1061,7 +1062,10 @@ namespace MineTro.Data
 
 						if (FlippedHorizontally || FlippedVertically)
 						{
+							Image flipSource = drawingImage;
 							drawingImage = drawingImage.Clone() as Image;
+							if (flipSource != _image)
+								flipSource.Dispose();
 
 							RotateFlipType flip;
 							if (FlippedVertically && FlippedHorizontally)
@@ -1104,6 +1108,9 @@ namespace MineTro.Data
 
 									MineTro.Utils.Drawing.Image.ApplyAlphaMask(original as Bitmap, maskImage);
 								}
+								roundedPath.Dispose();
+								if (drawingImage != _image)
+									drawingImage.Dispose();
 								drawingImage = original;
 							}
 						}
@@ -1114,6 +1121,8 @@ namespace MineTro.Data
 			}
 			private set
 			{
+				if (_drawingImage != null && _drawingImage != value && _drawingImage != _image)
+					_drawingImage.Dispose();
 				_drawingImage = value;
 				if (value == null)
 					ReflectionDrawingImage = null;
@@ -1131,6 +1140,8 @@ namespace MineTro.Data
 			}
 			private set
 			{
+				if (_reflectionDrawingImage != null && _reflectionDrawingImage != value)
+					_reflectionDrawingImage.Dispose();
 				_reflectionDrawingImage = value;
 			}
 		}
@@ -1314,7 +1325,7 @@ namespace MineTro.Data
 							// if corner amount is 0 and we want to round the corners, make them sensible - you
 							// can add some to see some dramatic changes if needed, or store the initial amount
 							// when first going into square and back into rounded
-							if (CornerAmount == 0) CornerAmount = 10f;
+							if (_cornerAmount == 0) CornerAmount = 10f;
 							break;
 						case CornerStyle.Square:
 						case CornerStyle.Wavy:
