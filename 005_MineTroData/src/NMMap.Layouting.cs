@@ -993,7 +993,7 @@ namespace MineTro.Data
 
         public void ResetToThemeStyle(NMMapBranch branch)
         {
-            ResetToThemeStyle(branch, branch.Level);
+            ResetToThemeStyle(branch, 0);
         }
         public void ResetToThemeStyle(NMMapBranch branch, int startLevel)
         {
@@ -1004,14 +1004,15 @@ namespace MineTro.Data
 
             foreach (var loopChildBranch in branch.AllBranches(false))
             {
-                var branchStyle = this.Theme.GetBranchStyle(level);
+                int childLevel = level + loopChildBranch.Level - branch.Level;
+                var branchStyle = this.Theme.GetBranchStyle(childLevel);
                 if (branchStyle != null)
                 {
                     branchStyle.ApplyStyle(new object[] { loopChildBranch });
                     branchStyle.ApplyStyle(new object[] { loopChildBranch.MainGraphic });
                 }
 
-                var graphicStyle = Theme.GetGraphicStyle(level);
+                var graphicStyle = Theme.GetGraphicStyle(childLevel);
                 if (graphicStyle != null)
                 {
                     graphicStyle.ApplyStyle(
