@@ -147,7 +147,10 @@ namespace MineTro.Data
 			}
 			if (ret is string)
 			{
-				int.TryParse(ret as string, out val);
+				if (!int.TryParse(ret as string, out val))
+				{
+					val = _default;
+				}
 			}
 			return val;
 		}
@@ -201,7 +204,10 @@ namespace MineTro.Data
 			}
 			if (ret is string)
 			{
-				float.TryParse(ret as string, out val);
+				if (!float.TryParse(ret as string, out val))
+				{
+					val = _default;
+				}
 			}
 			return val;
 		}
@@ -424,7 +430,9 @@ namespace MineTro.Data
                 // papersize that is the same as the one selected as well
                 System.Drawing.Printing.PageSettings page = printer.DefaultPageSettings;
                 page.PrinterResolution = PrinterResolution;
-                page.PaperSource.RawKind = PrinterRawPaperSource;
+                System.Drawing.Printing.PaperSource paperSource = page.PaperSource;
+                paperSource.RawKind = PrinterRawPaperSource;
+                page.PaperSource = paperSource;
 
                 bool hasCustomPageSize = false;
                 bool foundPageSize = false;
@@ -821,7 +829,8 @@ namespace MineTro.Data
 
         bool ICollection<KeyValuePair<string, string>>.Contains(KeyValuePair<string, string> item)
         {
-            return _keyvalues.ContainsKey(item.Key);
+            string value;
+            return ((IDictionary<string, string>)this).TryGetValue(item.Key, out value) && value == item.Value;
         }
 
         void ICollection<KeyValuePair<string, string>>.CopyTo(KeyValuePair<string, string>[] array, int arrayIndex)
@@ -841,7 +850,7 @@ namespace MineTro.Data
 
         bool ICollection<KeyValuePair<string, string>>.Remove(KeyValuePair<string, string> item)
         {
-            return _keyvalues.Remove(item.Key);
+            return ((ICollection<KeyValuePair<string, string>>)this).Contains(item) && _keyvalues.Remove(item.Key);
         }
 
         #endregion
@@ -852,7 +861,7 @@ namespace MineTro.Data
         {
             foreach (string key in _keyvalues.Keys)
             {
-                yield return new KeyValuePair<string, string>(key, _keyvalues[key].ToString());
+                yield return new KeyValuePair<string, string>(key, _keyvalues[key] != null ? _keyvalues[key].ToString() : null);
             }
         }
 
