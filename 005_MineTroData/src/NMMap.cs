@@ -1388,9 +1388,6 @@ namespace MineTro.Data
 
             NMXmlHelper.WriteString(writer, "defaultGraphicStyleID", DefaultGraphicStyleID);
 
-            if (Root != null)
-                BranchHideLevel = Root.GetMaximumBranchLevel();
-
             NMXmlHelper.WriteString(writer, "branchHideLevel", BranchHideLevel.ToString());
 
             NMXmlHelper.WriteBoolean(writer, "showingLinks", ShowLinkLines);

@@ -57,6 +57,7 @@ namespace MineTro.Tests
             NMMapBranch root;
             NMMapsDoc doc = NewDocument(out root);
             root.EnclosedTextArea.Text.Bold = true;
+            doc.Maps[0].BranchHideLevel = 1;
             string path = Path.Combine(_folder, "plan.nm");
             doc.Save(path, true);
 
@@ -69,6 +70,7 @@ namespace MineTro.Tests
             Assert.True(loadedRoot.EnclosedTextArea.Text.Bold);
             Assert.Equal(root.Children.Select(TextOf), loadedRoot.Children.Select(TextOf));
             Assert.Equal("Q3", TextOf(Find(loaded.Maps[0], "Budget").Children.Single()));
+            Assert.Equal(1, loaded.Maps[0].BranchHideLevel);
         }
 
         [Fact]
