@@ -357,8 +357,8 @@ namespace MineTro.Data
 
                     if (Map.DisplayingOutlineNumbers && !String.IsNullOrEmpty(OutlineNumber))
                     {
-                        doc.Append(OutlineNumber);
-                        doc.Append(" ");
+                        doctritem.Append(OutlineNumber);
+                        doctritem.Append(" ");
                     }
                     doctritem.Append(EnclosedTextArea.Text.Text);
                     if (doctritem.Length > 0)
@@ -468,7 +468,10 @@ namespace MineTro.Data
             get
             {
                 if (_screenwriterText == null)
-                    ScreenwriterText = new NMRichText(this);
+                {
+                    _screenwriterText = new NMRichText(this);
+                    _screenwriterText.TextChanged += _screenwriterText_DocumentChanged;
+                }
 
                 return _screenwriterText;
             }
