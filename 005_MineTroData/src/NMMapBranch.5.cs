@@ -427,6 +427,7 @@ namespace MineTro.Data
                     return;
                 using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ChildrenHidden")))
                 {
+                    IsDirty = true;
                     bool oldValue = _childrenHidden;
                     UndoManager.Add(this, delegate { ChildrenHidden = oldValue; });
                     InvalidateTree(false);
