@@ -162,6 +162,8 @@ namespace MineTro.Data {
         public event EventHandler<GenericEventArgs<EnclosedImageLayoutMode>> EnclosedImageLayoutModeChanged;
 
         protected virtual void OnEnclosedImageLayoutModeChanged(GenericEventArgs<EnclosedImageLayoutMode> e) {
+            OnPropertyChanged("EnclosedImageLayoutMode");
+
             EventHandler<GenericEventArgs<EnclosedImageLayoutMode>> temp = EnclosedImageLayoutModeChanged;
             if(temp != null) {
                 temp(this, e);
@@ -274,6 +276,8 @@ namespace MineTro.Data {
         public event EventHandler<GenericEventArgs<ChildrenConnectionStyle>> ConnectionStyleForChildrenChanged;
 
         protected virtual void OnConnectionStyleForChildrenChanged(GenericEventArgs<ChildrenConnectionStyle> e) {
+            OnPropertyChanged("ConnectionStyleForChildren");
+
             EventHandler<GenericEventArgs<ChildrenConnectionStyle>> temp = ConnectionStyleForChildrenChanged;
             if(temp != null) {
                 temp(this, e);
