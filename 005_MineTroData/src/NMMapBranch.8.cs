@@ -153,7 +153,10 @@ namespace MineTro.Data
             if (excludeHiddenBranchesAndGraphics && IsHidden)
                 yield break;
             
-            List<NMGraphic> graphics = new List<NMGraphic>(this.AllGraphics(GraphicEnumFlags.AllGraphics));
+            GraphicEnumFlags graphicFlags = excludeHiddenBranchesAndGraphics
+                ? GraphicEnumFlags.AllGraphics & ~GraphicEnumFlags.IncludeHidden
+                : GraphicEnumFlags.AllGraphics | GraphicEnumFlags.IncludeHidden;
+            List<NMGraphic> graphics = new List<NMGraphic>(this.AllGraphics(graphicFlags));
 
             foreach (NMGraphic graph in graphics)
                 yield return graph;
