@@ -593,7 +593,7 @@ namespace MineTro.Data
                         {
                             if (graphicStyle.CanApply(new object[] { graphicChild }))
                             {
-                                graphicStyle.ApplyStyle(new object[] { graphicChild }, ThemeStyleProvider.LoadStyle(new Guid(graphicChild.StyleId)));
+                                graphicStyle.ApplyStyle(new object[] { graphicChild }, string.IsNullOrEmpty(graphicChild.StyleId) ? null : ThemeStyleProvider.LoadStyle(new Guid(graphicChild.StyleId)));
                             }
                         }
                     }
@@ -709,7 +709,7 @@ namespace MineTro.Data
 
         public NMHyperlink CreateHyperlinkMineTroDocument(string url, string title, Color color)
         {
-            return CreateHyperlink(NMHyperlinkLinkType.MineTroDocumentUrl, url, title, null, color);
+            return CreateHyperlink(NMHyperlinkLinkType.MineTroDocumentFile, url, title, null, color);
         }
 
         public NMHyperlink CreateHyperlinkEMail(string mailTo, string subject, string body)
@@ -867,6 +867,7 @@ namespace MineTro.Data
             {
                 RectangleF area = _cachedBoundaryPath.GetBounds();
                 area.Inflate(this.BoundarySettings.LineWidth, this.BoundarySettings.LineWidth);
+                _cachedBoundaryPath.Dispose();
                 _cachedBoundaryPath = null;
                 OnInvalidateArea(area);
             }
