@@ -89,6 +89,7 @@ namespace MineTro.Data
             _defaultBoundarySettings.InheritsLineColor = NMPreferences.Instance.BoundaryDefaultInheritsLineColor;
             _defaultBoundarySettings.DrawsFill = NMPreferences.Instance.BoundaryDefaultDrawsFill;
             _defaultBoundarySettings.DrawsLine = NMPreferences.Instance.BoundaryDefaultDrawsLine;
+            OutlineFormatSettings.Clear();
             OutlineFormatSettings.AddRange(NMPreferences.Instance.OutlineFormat);
             PrintSetupDictionary.PrintMap = true;
             IsDirty = false;
@@ -468,7 +469,7 @@ namespace MineTro.Data
             {
                 if( _currentMapNumber >= Maps.Count)
                 {
-                    _currentMapNumber--;
+                    _currentMapNumber = Maps.Count - 1;
                     OnCurrentMapNumberChanged(new GenericEventArgs<int>(_currentMapNumber));
                 }
                             
@@ -1475,7 +1476,7 @@ namespace MineTro.Data
             }
             ReadMetadataFromXml(navigator);
             ReadMiscDataFromXml(navigator);
-            n = navigator.SelectSingleNode("additionalData");
+            n = navigator.SelectSingleNode("NMMapsDoc/additionalData");
             if (n != null)
                 NMXmlHelper.FillDictionaryFromNSDictionaryNode(AdditionalData.Data, n.ReadSubtree(), this);
     }
@@ -1565,6 +1566,8 @@ namespace MineTro.Data
             if (node != null)
                 OutlineNumbersToLevel = node.ValueAsInt;
             // outlineFormatSettings
+            if (navigator.SelectSingleNode("/NMMapsDoc/outlineFormatSettings") != null)
+                OutlineFormatSettings.Clear();
             foreach (XPathNavigator nd in navigator.Select("/NMMapsDoc/outlineFormatSettings/string"))
             {
                 string os = nd.Value;
@@ -1619,6 +1622,10 @@ namespace MineTro.Data
             node = navigator.SelectSingleNode("/NMMapsDoc/continuousSpellCheck");
             if (node != null)
                 ContinuousSpellCheck = NMXmlHelper.ReadBoolean(node.ReadSubtree());
+            // displayingBoundaries
+            node = navigator.SelectSingleNode("/NMMapsDoc/displayingBoundaries");
+            if (node != null)
+                DisplayingBoundaries = NMXmlHelper.ReadBoolean(node.ReadSubtree());
             // rainbowSaturation            
             node = navigator.SelectSingleNode("/NMMapsDoc/rainbowSaturation");
             if (node != null)

@@ -57,6 +57,8 @@ namespace MineTro.Tests
             NMMapBranch root;
             NMMapsDoc doc = NewDocument(out root);
             root.EnclosedTextArea.Text.Bold = true;
+            doc.DisplayingBoundaries = false;
+            doc.AdditionalData.SetValue("plugin.owner", "Anna");
             doc.Maps[0].BranchHideLevel = 1;
             string path = Path.Combine(_folder, "plan.nm");
             doc.Save(path, true);
@@ -70,6 +72,8 @@ namespace MineTro.Tests
             Assert.True(loadedRoot.EnclosedTextArea.Text.Bold);
             Assert.Equal(root.Children.Select(TextOf), loadedRoot.Children.Select(TextOf));
             Assert.Equal("Q3", TextOf(Find(loaded.Maps[0], "Budget").Children.Single()));
+            Assert.False(loaded.DisplayingBoundaries);
+            Assert.Equal("Anna", loaded.AdditionalData.GetValue<string>("plugin.owner"));
             Assert.Equal(1, loaded.Maps[0].BranchHideLevel);
         }
 
