@@ -431,8 +431,17 @@ namespace MineTro.Data
         {
             if (GetDayAvailability(day) != value)
             {
-                _dayAvailableSundayToSaturday[day] = value;
-                OnPropertyChanged(null);
+                using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "DayAvailability")))
+                {
+                    IsDirty = true;
+
+                    bool oldValue = _dayAvailableSundayToSaturday[day];
+                    UndoManager.Add(this,
+                        new SimpleAction(delegate { SetDayAvailability(day, oldValue); }));
+
+                    _dayAvailableSundayToSaturday[day] = value;
+                    OnPropertyChanged(null);
+                }
             }
         }
 
