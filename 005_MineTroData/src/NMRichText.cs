@@ -36,6 +36,8 @@ namespace MineTro.Data {
 		}
 
 		public void Dispose() {
+			if(text != null)
+				text.DocumentChanged -= text_DocumentChanged;
 			if(_textCell != null) {
 				_textCell.Dispose();
 				_textCell = null;
