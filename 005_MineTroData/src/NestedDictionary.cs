@@ -68,9 +68,10 @@ namespace MineTro.Data
                 }
                 else
                 {
-                    Logger.Shared.Log(LogSeverity.Fatal,
-                        string.Format("expected the key {0} to be a Dictionary<string,object> but was {1}",
-                        subKey, data[subKey].GetType().ToString()));
+                    string message = string.Format("expected the key {0} to be a Dictionary<string,object> but was {1}",
+                        subKey, data[subKey].GetType().ToString());
+                    Logger.Shared.Log(LogSeverity.Fatal, message);
+                    throw new InvalidOperationException(message);
                 }
             }
             key = keys[keys.Length - 1];
@@ -195,7 +196,7 @@ namespace MineTro.Data
                     }
                     else
                     {
-                        Data[key + "." + kvp.Key] = kvp.Value;
+                        SetValue<object>(key + "." + kvp.Key, kvp.Value);
                     }
                 }
             }
