@@ -74,6 +74,7 @@ namespace MineTro.Data
                 return;
 
             OnPropertyChanged("HasChild");
+            IsChildVisible = HasChild && IsExpanded;
 
 			if (!HasChild)
 				return;
