@@ -61,7 +61,7 @@ namespace MineTro.Data
                 try
                 {
                     Document document = (Document)this.Parent;
-                    if (document.WelcomeScreenSlide == this)
+                    if (document != null && document.WelcomeScreenSlide == this)
                     {
                         document.PresentationSettings.IsHidden = value;
                     }
