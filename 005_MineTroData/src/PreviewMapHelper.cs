@@ -42,8 +42,8 @@ for (int i = 0; i < levels; i++)
 	TopicNode topicNode = new TopicNode(text);
 	currentNode.AddTopicNode(topicNode);
 
-	//store the second child of this level
-	if (j == 1)
+	//store the second child of this level, or the first if there is only one
+	if (j == 1 || oldNode == null)
 		{oldNode = topicNode;}
 					
 	}
