@@ -164,7 +164,7 @@ namespace MineTro.Data.Resources
 
             if (element.HasElements)
             {
-                foreach (XElement innerElement in element.Elements())
+                foreach (XElement innerElement in new List<XElement>(element.Elements()))
                 {
                     innerElement.Remove();
                     _innerElements.Add(innerElement);
