@@ -158,6 +158,7 @@ namespace MineTro.Data
 
         public static double CorrectAngle(double angle)
         {
+            angle = angle % 360;
             if (angle >= 360)
             {
                 angle = angle - 360;
