@@ -225,6 +225,8 @@ namespace MineTro.Data
         }
 
         internal T0 ResolveCachedValue<T0>(AttachedProperty a) {
+            if (HasValue(a))
+                return GetValue<T0>(a);
             if (_inheritedPropertyCache.ContainsKey(a)) {
                 return (T0)_inheritedPropertyCache[a];
             }
