@@ -148,7 +148,7 @@ namespace MineTro.Data.Styles
     private bool MatchesFillSettings(NMGraphic graphic)
     {
       bool match =
-        graphic.FillColor == FillColor &&
+        graphic.FillColor.ToArgb() == FillColor.ToArgb() &&
         graphic.InheritsFill == InheritsFill &&
         graphic.DrawsFill == DrawsFill &&
         this.MatchesTextureImage(graphic) &&
@@ -328,9 +328,11 @@ namespace MineTro.Data.Styles
       }
     }
 
+    private static readonly Font DefaultWinFont = new Font("Tahoma", 12);
+
     public Font WinFont
     {
-      get { return GetValue<Font>("stringAttributes.NMWinFont", new Font("Tahoma", 12)); }
+      get { return GetValue<Font>("stringAttributes.NMWinFont", DefaultWinFont); }
       set { SetValue("stringAttributes.NMWinFont", value); }
     }
 
