@@ -40,7 +40,7 @@ namespace MineTro.Data.Styles.NumberingSequence
             
             if (q > 0)
             {
-                list = ConvertToSeqString(q) + list;
+                list = ConvertToSeqString(q - 1) + list;
             }
 
             return list;
