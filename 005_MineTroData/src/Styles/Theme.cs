@@ -430,6 +430,8 @@ namespace MineTro.Data.Styles
 				foreach (NMMapBranch b in map.AllBranches())
 				{
 					Style branchStyle = GetBranchStyle(b.Level);
+					if (branchStyle != null)
+					{
  
 					branchStyle.ApplyStyle(new object[] { b }, 
 					                       map.Theme != null ? map.Theme.GetBranchStyle(b.Level, false) : null);
@@ -437,7 +439,10 @@ namespace MineTro.Data.Styles
 					branchStyle.ApplyStyle(new object[] { b.MainGraphic }, 
 					                       map.Theme != null ? map.Theme.GetBranchStyle(b.Level, false) : null);
 					
+					}
+
 					Style graphicStyle = GetGraphicStyle(b.Level);
+					if (graphicStyle != null)
 					graphicStyle.ApplyStyle(b.AllGraphics(GraphicEnumFlags.IncludeHidden | GraphicEnumFlags.AttachedGraphics),
 					                        map.Theme != null ? map.Theme.GetGraphicStyle(b.Level) : null);
 				}
