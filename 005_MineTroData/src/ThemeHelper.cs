@@ -83,7 +83,9 @@ namespace MineTro.Data {
             }
 
             if (calloutStyle.ChildrenDefaultStyle == null) {
-                calloutStyle.ColoringModeStyle = rootStyle.ColoringModeStyle.Clone() as ColoringModeStyle;
+                if (calloutStyle.ColoringModeStyle == null) {
+                    calloutStyle.ColoringModeStyle = rootStyle.ColoringModeStyle.Clone() as ColoringModeStyle;
+                }
                 TopicNodeStyle t = rootStyle.ChildrenDefaultStyle;
                 for (int i = 0; i < 2 && t.ChildrenDefaultStyle != null; t = t.ChildrenDefaultStyle, i++) {
                 }
@@ -301,7 +303,7 @@ namespace MineTro.Data {
                     ThemeHelper.AddSubTopicsWithStyle(t, style.ChildrenDefaultStyle);
 
                     if (style.CalloutStyle != null) {
-                        ThemeHelper.CreateCallout(style.CalloutStyle);
+                        t.AddTopicNode(ThemeHelper.CreateCallout(style.CalloutStyle));
                     }
                 }
             }
