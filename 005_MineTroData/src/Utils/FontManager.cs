@@ -142,6 +142,7 @@ namespace MineTro.Data.Utils {
 			if(!fam.IsStyleAvailable(fs)) {
 				bool italic = ((fs & FontStyle.Italic) != 0);
 				bool bold = ((fs & FontStyle.Bold) != 0);
+				FontStyle deco = fs & (FontStyle.Underline | FontStyle.Strikeout);
 				if(fam.IsStyleAvailable(GetStyle(!italic, bold))) {
 					fs = GetStyle(!italic, bold);
 				} else if(fam.IsStyleAvailable(GetStyle(italic, !bold))) {
@@ -151,6 +152,7 @@ namespace MineTro.Data.Utils {
 				} else {
 					throw new ArgumentException("fs");
 				}
+				fs |= deco;
 			}
 			if(emHeight <= 0) {
 				emHeight = 12; // roughly 16px
