@@ -67,7 +67,7 @@ namespace MineTro.Data.Utils
 				!File.Exists(filename))
 				return null;
 
-			return GetImage(new FileStream(filename, FileMode.Open, FileAccess.Read));
+			return GetImage(File.ReadAllBytes(filename));
 		}
 
 		public static Bitmap GetImage(Stream stream)
@@ -79,7 +79,11 @@ namespace MineTro.Data.Utils
 
 			try
 			{
-				return To32bppArgb(new Bitmap(stream));
+				Bitmap source = new Bitmap(stream);
+				Bitmap converted = To32bppArgb(source);
+				if (converted != source)
+					source.Dispose();
+				return converted;
 			}
 			catch (ArgumentException ae)
 			{
@@ -127,7 +131,7 @@ namespace MineTro.Data.Utils
 			get
 			{
 				return MsgStr.ImageFiles + "|" +
-				       "*.gif;*.jpg;*.jepg;*.bmp;*.png;*.tif;*.tiff";
+				       "*.gif;*.jpg;*.jpeg;*.bmp;*.png;*.tif;*.tiff";
 			}
 		}
 		
@@ -209,7 +213,18 @@ namespace MineTro.Data.Utils
 		/// <returns>standard image extension, png by default</returns>
 		public static string GetExtension(byte[] data)
 		{
-			return GetExtension(GetImage(data));
+			if (data == null)
+				return "";
+
+			try
+			{
+				using (Image img = Image.FromStream(new MemoryStream(data)))
+					return GetExtension(img);
+			}
+			catch (ArgumentException)
+			{
+				return "";
+			}
 		}
 
 		/// <summary>
