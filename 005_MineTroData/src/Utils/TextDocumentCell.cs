@@ -49,7 +49,8 @@ namespace MineTro.Data.Utils
 					// and adds it to _documentUIList so Dispose reaches it.
 					docUI.Value = new DocumentUI(_graphicSource, null, _fontCache);
 					docUI.Value.Document = _doc;
-					_documentUIList.Add(docUI.Value);
+					lock (_documentUIList)
+						_documentUIList.Add(docUI.Value);
 				}
 				return docUI.Value;
 			}
@@ -162,7 +163,7 @@ namespace MineTro.Data.Utils
 		{
 			// The transform is cloned before any translation and put back in finally, so the
 			// caller's Graphics is unchanged even if painting throws.
-			Matrix origTransform = e.Graphics.Transform.Clone();
+			Matrix origTransform = e.Graphics.Transform;
 			SizeF contextSize = bounds.Size;
 			// The origin is zero because the translations below already move the drawing to the
 			// cell or path start.
@@ -183,10 +184,10 @@ namespace MineTro.Data.Utils
 				}
 				else
 				{
-					// Padding is applied on the left only, and the wrap width is the full bounds
-					// width; this is skipped when a WysiwygUI is present.
+					// Padding is applied on the left by the translation, and the wrap width is the
+					// bounds width less padding on both sides; this is skipped when a WysiwygUI is present.
 					e.Graphics.TranslateTransform(bounds.X + TextPadding, bounds.Y);
-					if (DocUI.WysiwygUI == null) DocUI.LineWidth = bounds.Width;
+					if (DocUI.WysiwygUI == null) DocUI.LineWidth = bounds.Width - 2 * TextPadding;
 
 					PaintUIEventArg paintArg = new PaintUIEventArg(e.Graphics, contextBounds);
 					paintArg.FontQuality = FontQuality;
@@ -196,6 +197,7 @@ namespace MineTro.Data.Utils
 			finally
 			{
 				e.Graphics.Transform = origTransform;
+				origTransform.Dispose();
 			}
 		}
 		#endregion
