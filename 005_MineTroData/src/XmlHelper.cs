@@ -112,7 +112,7 @@ namespace MineTro.Data
 			if( t == typeof( string ) )
 				return value;
 			else  if( t == typeof( float ) )
-				return XmlConvert.ToDouble( value );
+				return XmlConvert.ToSingle( value );
 			else if( t == typeof( double ) )
 				return XmlConvert.ToDouble( value );
 			else if( t == typeof( double? ) )
