@@ -39,18 +39,18 @@ internal static class ExternalFileOpener
         internal OpenFileScope(OpenedFile process)
         {
             _process = process;
-            Processes.Add(process);
+            lock (Processes) Processes.Add(process);
         }
 
         public void Dispose()
         {
-            Processes.Remove(_process);
+            lock (Processes) Processes.Remove(_process);
         }
     }
 
     internal static void ForgetOpenedFile(OpenedFile file)
     {
-        _openFiles.Remove(file);
+        lock (_openFiles) _openFiles.Remove(file);
     }
 
     internal static IEnumerable<OpenedFile> FindOpenedFiles(IDocument document)
@@ -96,7 +96,7 @@ internal static class ExternalFileOpener
         }
 
         ShellExecuteAndWait(file);
-        _openFiles.Add(file);
+        lock (_openFiles) _openFiles.Add(file);
     }
 
     internal class OpenedFile
@@ -161,11 +161,12 @@ internal static class ExternalFileOpener
 
     static void watcher_Changed(object sender, FileSystemEventArgs e)
     {
-        if (Processes.ToArray().Any(open => open.LocalPath==e.FullPath)) return;
+        lock (Processes) if (Processes.ToArray().Any(open => open.LocalPath==e.FullPath)) return;
         switch (e.ChangeType)
         {
             case WatcherChangeTypes.Changed:
-                var file = _openFiles.FirstOrDefault(open=>open.LocalPath == e.FullPath);
+                OpenedFile file;
+                lock (_openFiles) file = _openFiles.FirstOrDefault(open=>open.LocalPath == e.FullPath);
                 if(file!=null)
                     file.HasChanged = true;
                 break;
