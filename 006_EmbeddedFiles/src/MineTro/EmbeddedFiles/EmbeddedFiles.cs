@@ -187,6 +187,10 @@ namespace MineTro.EmbeddedFiles
 					{
 						MessageBox.Show(ex.Message);
 					}
+					catch (UnauthorizedAccessException ex)
+					{
+						MessageBox.Show(ex.Message);
+					}
 				}
 
 				if (!cancel)
