@@ -315,6 +315,7 @@ namespace MineTro.EmbeddedFiles
                 { 
                     foreach (var emf in attachments)
                     {
+                        if (cancel) break;
                         var res = ResourceManager.GetResourceWithId(emf.ResourceID);
                         if (res == null) continue;
                         var srcPath = node.Document.GetResourcePath(emf.ResourceID);
@@ -336,6 +337,8 @@ namespace MineTro.EmbeddedFiles
                         progressWnd.Dispatcher.BeginInvoke(new Action(() =>
                             { progressWnd.Title = string.Format(LocalizeStringExtension.Localize("ExportAttachmentFormat"), fileName); }),
                             System.Windows.Threading.DispatcherPriority.Send);
+                        try
+                        {
                         if (fileInfo.Length > 0)
                         {
                             using (var destStrm = File.Create(destPath))
@@ -355,6 +358,17 @@ namespace MineTro.EmbeddedFiles
                         else
                         {
                             File.Copy(srcPath, destPath, true);
+                        }
+                        }
+                        catch (IOException ex)
+                        {
+                            MessageBox.Show(ex.Message, LocalizeStringExtension.Localize("ExportAttachments"),
+                                MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
+                        catch (UnauthorizedAccessException ex)
+                        {
+                            MessageBox.Show(ex.Message, LocalizeStringExtension.Localize("ExportAttachments"),
+                                MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                     }
                     progressWnd.Dispatcher.BeginInvoke(new Action(() => { progressWnd.Close(); }),
@@ -386,8 +400,12 @@ namespace MineTro.EmbeddedFiles
                 }
             }
 
-            txtBox.IsVisibleChanged += (s, args) =>
-            {
+            txtBox.IsVisibleChanged -= OnAttachmentAliasEdit_IsVisibleChanged;
+            txtBox.IsVisibleChanged += OnAttachmentAliasEdit_IsVisibleChanged;
+        }
+
+        private void OnAttachmentAliasEdit_IsVisibleChanged(object s, DependencyPropertyChangedEventArgs args)
+        {
                 var sender1 = s as TextBox;
                 if (sender1 != null)
                 {
@@ -404,7 +422,6 @@ namespace MineTro.EmbeddedFiles
                         sender1.PreviewMouseLeftButtonDown -= OnAttachmentAliasEdit_DeactivateParent;
                     }
                 }
-            };
         }
 
         void OnAttachmentAliasEdit_DeactivateParent(object sender, MouseButtonEventArgs e)
