@@ -74,8 +74,14 @@ namespace MineTro.Extensibility
             // counter going from 2 to 1 keeps the queue, and going from 1 to 0 flushes it.
             if (DelayAddingPropertiesCounter == 0)
             {
-                Properties2Register.ForEach(RegisterProperty);
-                Properties2Register.Clear();
+                try
+                {
+                    Properties2Register.ForEach(RegisterProperty);
+                }
+                finally
+                {
+                    Properties2Register.Clear();
+                }
             }
         }
 
