@@ -51,9 +51,15 @@ class BackgroundJob : IDisposable
 	{
 		while (_WaitEvent.WaitOne())
 		{
-			while (!_queue.IsEmpty())
+			while (true)
 			{
-				var op = _queue.Dequeue();
+				BackgroundJob op;
+				lock (_queue)
+				{
+					if (_queue.IsEmpty())
+						break;
+					op = _queue.Dequeue();
+				}
 				op._Work();
 			}
 		}
@@ -61,7 +67,10 @@ class BackgroundJob : IDisposable
 	
 	static void Enqueue(BackgroundJob op)
 	{
-		_queue.Enqueue(op);
+		lock (_queue)
+		{
+			_queue.Enqueue(op);
+		}
 		_WaitEvent.Set();
 	}
 	#endregion 
