@@ -155,7 +155,7 @@ class DocumentPrinter : PrintHelperBase, IProgressProvider
                 {
                     if (IsCanceled)
                     {
-                        return;
+                        break;
                     }
                     var headerElement = CreateHeaderOrFooter(true, pageSize.Width, pageIndex, _slidesToPrint.Count());
                     var footerElement = CreateHeaderOrFooter(false, pageSize.Width, pageIndex, _slidesToPrint.Count());
@@ -204,12 +204,12 @@ class DocumentPrinter : PrintHelperBase, IProgressProvider
                 {
                     if (IsCanceled)
                     {
-                        return;
+                        break;
                     }
                     var pageContent = CreateManySlideElement(_document, _slidesToPrint.Skip(index * slidesPerPage).Take(slidesPerPage).ToArray(), index * slidesPerPage, _slidesToPrint.Length, index + 1, pageCount);
                     if (IsCanceled)
                     {
-                        return;
+                        break;
                     }
                     PrintDirectly(pageContent, _document.Title);
                     visualSteam.Write(pageContent);

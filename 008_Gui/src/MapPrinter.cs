@@ -91,7 +91,7 @@ class MapPrinter : PrintHelperBase
 				try
 				{
 					if (IsCanceled)
-						return;
+						break;
 
 					PrintMap(collator, mapVisual, mapIndex, _maps.Length, visual2PageIndex[mapVisual], totalPageCount);
 
