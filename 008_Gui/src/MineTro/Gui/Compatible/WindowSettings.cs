@@ -50,6 +50,7 @@ namespace MineTro.GUI.Compatible
                 throw new InvalidProgramException();
             }
             changeLevel--;
+            Save();
         }
         private int changeLevel = 128;
 
