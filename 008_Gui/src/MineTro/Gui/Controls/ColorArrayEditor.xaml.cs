@@ -177,6 +177,7 @@ namespace MineTro.Gui.Controls
             }
 
             ColorSetProvider.ColorSetChanged += new EventHandler(OnColorSetChanged);
+            window.Closed += new EventHandler(OnWindowClosed);
             UpdateColorSet();
         }
 
@@ -205,6 +206,18 @@ namespace MineTro.Gui.Controls
         private void OnColorSetChanged(object sender, EventArgs e)
         {
             UpdateColorSet();
+        }
+
+        /// <summary>
+        /// Window Closed
+        /// </summary>
+        private void OnWindowClosed(object sender, EventArgs e)
+        {
+            ((Window)sender).Closed -= new EventHandler(OnWindowClosed);
+            if (ColorSetProvider != null)
+            {
+                ColorSetProvider.ColorSetChanged -= new EventHandler(OnColorSetChanged);
+            }
         }
 
         #endregion C'tor
