@@ -186,6 +186,7 @@ namespace MineTro.Gui.Controls
             if (DateTime.Now - LastUpdate < EscapeTime) return;
             LastUpdate = DateTime.Now;
             UIElement element = ItemContainerGenerator.ContainerFromItem(actualHovered) as UIElement;
+            if (element == null) return;
             int index = Colors.IndexOf(actualHovered);
             if (mouse.Y < element.DesiredSize.Height)
             {
