@@ -196,6 +196,7 @@ namespace MineTro.Gui.Controls
                 return;
             }
             colorSetProvider.ColorSetChanged += this.ColorSetGallery_ColorSetChanged;
+            currentWindow.Closed += (s, args) => colorSetProvider.ColorSetChanged -= this.ColorSetGallery_ColorSetChanged;
             var converter = this.FindResource("NMColorToGradientConverter") as NMColorToGradientConverter;
             converter.ColorSet = colorSetProvider.ColorSet;
             GalleryColorSet = colorSetProvider.ColorSet;
