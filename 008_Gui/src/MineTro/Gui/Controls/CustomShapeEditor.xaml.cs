@@ -80,8 +80,7 @@ namespace MineTro.Gui.Controls
 			this.IgnoreToggleChange = true;
 			this.selected = this.toggleButtons.IndexOf(item);
 			item.IsChecked = true;
-			this.amountSlider.Value = this.corners[this.selected].Amount;
-			this.SelectCornerType();
+			this.UpdateUIFromData();
 			this.IgnoreToggleChange = false;
 		}
 		#endregion
