@@ -365,6 +365,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
 				curve = FlexibleLineHelper.CreateOffsetCurve(textLayoutPlans[textLayoutPlans.Length - 1].BaseCurve,
 					textLayoutPlans[textLayoutPlans.Length - 1].Height + m_paddingHeight, 0);
 			}
+			textFormatter.Dispose();
 			return result;
 		}
 
@@ -435,6 +436,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
 			int length = 0;
 			TextFormatter textFormatter = TextFormatter.Create();
 			bool recalc = false;
+			TextLineBreak lineBreak = null;
 			for (int i = estimateModifedTextLayoutPlans.Length - 1; i >= currentPos; i--)
 			{
 				if (recalc)
@@ -448,7 +450,6 @@ namespace MineTro.Gui.Controls.FlexibleLine
 						FlexibleLineHelper.GetPathFigureLength(estimateModifedTextLayoutPlans[i].TextCurve);
 				}
 				double estimateTextAreaLength = Math.Max(1, GetTextAreaWidth(estimateModifedTextLayoutPlans[i].LineLength));
-				TextLineBreak lineBreak = null;
 				using (TextLine textLine = textFormatter.FormatLine(flexTextSource,
 					estimateModifedTextLayoutPlans[i].StartTextPosition,
 					estimateTextAreaLength, flexTextSource.TextParagraph.ParagraphProperties, lineBreak))
@@ -475,11 +476,14 @@ namespace MineTro.Gui.Controls.FlexibleLine
 					{
 						if (recalc)
 						{
+							textLine.Dispose();
+							textFormatter.Dispose();
 							return -1;
 						}
 						recalc = true;
 						length -= estimateModifedTextLayoutPlans[i].StartTextPosition + textLine.Length;
 						i = estimateModifedTextLayoutPlans.Length;
+						lineBreak = null;
 						continue;
 					}
 
@@ -487,6 +491,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
 				}
 			}
 
+			textFormatter.Dispose();
 			if (length >= flexTextSource.TextParagraph.TextLength)
 			{
 				return 0;
