@@ -416,7 +416,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
                         var text = run.Text.Substring(runStart + i, 1);
                         var format = new FormattedText(text, run.TextRunProperties.CultureInfo, paragraph.ParagraphProperties.FlowDirection, run.TextRunProperties.Typeface,
                             run.TextRunProperties.FontRenderingEmSize, run.TextRunProperties.ForegroundBrush);
-                        var offSet = GetWidth(line, start + i, textLength);
+                        var offSet = GetWidth(line, start + runStart + i, textLength);
                         var baseOffset = line.Baseline - format.Baseline;
                         var bounds = new Rect(0, 0, format.MinWidth, format.Height);
                         var rect1 = new Rect(offSet, 0, bounds.Width, bounds.Height);
@@ -508,7 +508,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
                     var text = run.Text.Substring(runStart, textLength);
                     var format = new FormattedText(text, run.TextRunProperties.CultureInfo, paragraph.ParagraphProperties.FlowDirection, run.TextRunProperties.Typeface,
                         run.TextRunProperties.FontRenderingEmSize, run.TextRunProperties.ForegroundBrush);
-                    var offSet = GetWidth(line, start, textLength);
+                    var offSet = GetWidth(line, start + runStart, textLength);
                     // baseOffset is the distance between the line's baseline and the formatted
                     // text's baseline. Adding it shifts the glyphs so their baseline matches the
                     // line's.
