@@ -612,7 +612,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
             SetControllEllipseAsSelected(target);
 
             var i = lineSegments.IndexOf(controlLine);
-            if (i < 0)
+            if (i < 0 || i + 1 >= lineSegments.Count)
                 return;
 
             //设置新的顶点选择，同时创建控制柄
@@ -940,10 +940,13 @@ namespace MineTro.Gui.Controls.FlexibleLine
             var point = e.GetPosition(canvas);
 
             var index = RebuildLinesForInsertPoint(point);
-            var lineSegment = lineSegments[index];
-
-            if (index < -1)
+            if (index < 0)
+            {
+                undoGroup.Dispose();
+                undoGroup = null;
                 return;
+            }
+            var lineSegment = lineSegments[index];
 
             var newVertexController = CreateDragController(lineSegment, true);
             var mousePoint = new Point(point.X - Canvas.GetLeft(newVertexController.ControlTarget), point.Y - Canvas.GetTop(newVertexController.ControlTarget));
