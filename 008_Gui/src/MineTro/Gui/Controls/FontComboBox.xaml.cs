@@ -32,6 +32,37 @@ namespace MineTro.Gui.Controls
                 LoadFonts();
             else
                 FontListProvider.Instance.Initialized += new EventHandler(LoadFontsFromProvider);
+            Loaded += FontComboBox_Loaded;
+            Unloaded += FontComboBox_Unloaded;
+        }
+
+        bool isUnloaded;
+
+        void FontComboBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!isUnloaded)
+                return;
+            isUnloaded = false;
+            FontListProvider.Instance.Initialized -= LoadFontsFromProvider;
+            if (!FontListProvider.Instance.IsInitialized)
+            {
+                FontListProvider.Instance.Initialized += LoadFontsFromProvider;
+                return;
+            }
+            FontListProvider.Instance.NMFonts.CollectionChanged -= NewFonts_CollectionChanged;
+            if (CurrentFontSetProvider != null)
+                CurrentFontSetProvider.FontSetChanged -= CurrentFontSetProvider_FontSetChanged;
+            LoadFonts();
+        }
+
+        void FontComboBox_Unloaded(object sender, RoutedEventArgs e)
+        {
+            isUnloaded = true;
+            FontListProvider.Instance.Initialized -= LoadFontsFromProvider;
+            if (FontListProvider.Instance.IsInitialized)
+                FontListProvider.Instance.NMFonts.CollectionChanged -= NewFonts_CollectionChanged;
+            if (CurrentFontSetProvider != null)
+                CurrentFontSetProvider.FontSetChanged -= CurrentFontSetProvider_FontSetChanged;
         }
 
 
@@ -92,6 +123,8 @@ namespace MineTro.Gui.Controls
         {
             var coll = System.Windows.Data.CollectionViewSource.GetDefaultView(Fonts);
 
+            coll.GroupDescriptions.Clear();
+            coll.SortDescriptions.Clear();
             coll.GroupDescriptions.Add(new PropertyGroupDescription("Category"));
             coll.SortDescriptions.Add(new SortDescription("Category", NMFont.AllFontsCategoryString.CompareTo(NMFont.ThemeFontsCategoryString) < 0 ? ListSortDirection.Descending : ListSortDirection.Ascending));
             coll.SortDescriptions.Add(new SortDescription() { Direction = ListSortDirection.Ascending });
