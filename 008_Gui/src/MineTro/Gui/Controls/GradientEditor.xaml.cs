@@ -70,6 +70,8 @@ namespace MineTro.Gui.Controls
             {
                 if (ColorSetProvider != null)
                     ColorSetProvider.ColorSetChanged -= DocumentColorSetChanged;
+                Loaded -= GradientEditor_Loaded;
+                Loaded += GradientEditor_Loaded;
             };
         }
 
@@ -409,7 +411,11 @@ namespace MineTro.Gui.Controls
             Color startValue = before == null ? after.Color.GetColor(ColorSet) : before.Color.GetColor(ColorSet);
             Color endValue = after == null ? before.Color.GetColor(ColorSet) : after.Color.GetColor(ColorSet);
 
-            return new NMColor(Lerp(startValue, endValue, (float) offset));
+            double amount = 0;
+            if (before != null && after != null && after.Location > before.Location)
+                amount = (offset - before.Location) / (after.Location - before.Location);
+
+            return new NMColor(Lerp(startValue, endValue, (float) amount));
         }
         private Color Lerp(Color a, Color b, float amount)
         {
