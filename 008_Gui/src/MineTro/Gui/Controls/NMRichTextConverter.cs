@@ -157,7 +157,7 @@ namespace MineTro.Gui.Controls
 			if (e.Source is BitmapImage)
 			{
 				var bitmap = e.Source as BitmapImage;
-				var uri = bitmap.UriSource.IsAbsoluteUri ? bitmap.UriSource.LocalPath : null;
+				var uri = bitmap.UriSource != null && bitmap.UriSource.IsAbsoluteUri ? bitmap.UriSource.LocalPath : null;
 				var resourcePath = default(string);
 
 				//The image is not a local file. Save it to a temporary file first
@@ -747,7 +747,7 @@ namespace MineTro.Gui.Controls
 					}
 					else if (stringatt == "Left")
 					{
-						//do nothing
+						para.TextAlignment = System.Windows.TextAlignment.Left;
 					}
 					else
 					{
@@ -879,7 +879,7 @@ namespace MineTro.Gui.Controls
 
 						var link = new NMHyperlink();
 						link.Inlines.AddRange(atts);
-						link.Uri = inhyperlink.NavigateUri.ToString();
+						link.Uri = inhyperlink.NavigateUri?.ToString();
 						link.Tag = new NMTextAttributes() { Hyperlink = link.Uri };
 
 						inhyperlink.SiblingInlines.InsertAfter(inhyperlink, link);
