@@ -49,12 +49,12 @@ namespace MineTro.Gui.Controls
 
         private void YOffsetTextBox_ValueChanged(object e, RoutedPropertyChangedEventArgs<decimal?> o)
         {
-            SetOffset(new Point((double) xOffsetTextBox.Value.Value, (double) yOffsetTextBox.Value.Value));
+            SetOffset(new Point((double) xOffsetTextBox.Value.GetValueOrDefault(), (double) yOffsetTextBox.Value.GetValueOrDefault()));
         }
 
         private void XOffsetTextBox_ValueChanged(object e, RoutedPropertyChangedEventArgs<decimal?> o)
         {
-            SetOffset(new Point((double) xOffsetTextBox.Value.Value, (double) yOffsetTextBox.Value.Value));
+            SetOffset(new Point((double) xOffsetTextBox.Value.GetValueOrDefault(), (double) yOffsetTextBox.Value.GetValueOrDefault()));
         }
 
         private void OnIsVisibleChanged(object e, DependencyPropertyChangedEventArgs o)
