@@ -44,7 +44,8 @@ namespace MineTro.Gui.Controls
 
 		private void RedoHandler(object sender, ExecutedRoutedEventArgs e)
 		{
-			NMRichTextBox rtb = this._selectedItems.Value.First();
+			NMRichTextBox rtb = this._selectedItems.Value.FirstOrDefault(r => r.Topic != null && r.Topic.UndoManager != null && r.Topic.UndoManager.CanRedo);
+			if (rtb == null) return;
 			rtb.NeedsReload = true;
 			rtb.Topic.UndoManager.Redo();
 			rtb.NeedsReload = false;
@@ -62,7 +63,8 @@ namespace MineTro.Gui.Controls
 
 		private void UndoHandler(object sender, ExecutedRoutedEventArgs e)
 		{
-			NMRichTextBox rtb = this._selectedItems.Value.First();
+			NMRichTextBox rtb = this._selectedItems.Value.FirstOrDefault(r => r.Topic != null && r.Topic.UndoManager != null && r.Topic.UndoManager.CanUndo);
+			if (rtb == null) return;
 			rtb.NeedsReload = true;
 			rtb.Topic.UndoManager.Undo();
 			rtb.NeedsReload = false;
@@ -167,7 +169,9 @@ namespace MineTro.Gui.Controls
 					{
 						var nmAttributes = NMTextAttributes.GetNMAttributes(run);
 						var nmAttributes2 = nmAttributes.Clone();
-						UndoManager.Add(preUndoManager, () => NMTextAttributes.SetNMAttributes(rtb.Selection, nmAttributes2));
+						var runStart = run.ContentStart;
+						var runEnd = run.ContentEnd;
+						UndoManager.Add(preUndoManager, () => RestoreRunAttributes(rtb, runStart, runEnd, nmAttributes2));
 						if (font.IsThemeFont)
 						{
 							nmAttributes.WinFontWeight = null;
@@ -221,6 +225,15 @@ namespace MineTro.Gui.Controls
 			if (font != null)
 				MineTro.Wpf.CommandTool.SetValue(e, font.GetDisplayName(rtb.TopicNode.Map));
 			MineTro.Wpf.CommandTool.SetUndoSource(e, preUndoManager);
+		}
+
+		private void RestoreRunAttributes(NMRichTextBox rtb, TextPointer runStart, TextPointer runEnd, NMTextAttributes attributes)
+		{
+			var selStart = rtb.Selection.Start;
+			var selEnd = rtb.Selection.End;
+			rtb.Selection.Select(runStart, runEnd);
+			NMTextAttributes.SetNMAttributes(rtb.Selection, attributes);
+			rtb.Selection.Select(selStart, selEnd);
 		}
 
 		void FontSizeHandler(object sender, ExecutedRoutedEventArgs e)
@@ -1148,7 +1161,12 @@ namespace MineTro.Gui.Controls
 				int length = selectedText.TrimEnd(' ').Length;
 				if (length > 0)
 				{
-					end = rtb.Selection.Start.GetPositionAtOffset(length);
+					for (int i = length; i < selectedText.Length; i++)
+					{
+						var prev = end.GetNextInsertionPosition(LogicalDirection.Backward);
+						if (prev == null) break;
+						end = prev;
+					}
 				}
 
 				//Create the hyperlink, set the URL, then set the cursor to previous selection end			
