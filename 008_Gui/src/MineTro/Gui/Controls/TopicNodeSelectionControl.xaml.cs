@@ -100,7 +100,10 @@ namespace MineTro.Gui.Controls
                     item = parentTopicNode.Map;
                 }
                 var node = treeView.ContainerFromItem(item, true);
-                node.PrepareItemsHost();
+                if (node != null)
+                {
+                    node.PrepareItemsHost();
+                }
             }
             object item1;
             // The same level-0 rule applies to the selected topic itself.
