@@ -138,11 +138,12 @@ namespace MineTro.GUI.Dialogs
         {
             try
             {
-                WebClient client = new WebClient();
+                bool uploaded = false;
 
                 // make a temporary copy of the log
                 Logger.Shared.Flush();
 
+                using (WebClient client = new WebClient())
                 using (TemporaryDirectory tempDir = new TemporaryDirectory())
                 {
                     string dirPath = tempDir.Path;
@@ -164,36 +165,47 @@ namespace MineTro.GUI.Dialogs
 
                     UploadFileCompletedEventHandler handler = null;
 
-                    // post the report
-                    using (ProgressForm progress = new ProgressForm())
+                    try
                     {
-                        progress.StatusText = MsgStr.SendindReportToMineTro;
-
-                        client.UploadFileAsync(new Uri(DefectReportUrl), zipFilePath);
-
-                        client.UploadFileCompleted += handler = delegate(object sender, UploadFileCompletedEventArgs e)
+                        // post the report
+                        using (ProgressForm progress = new ProgressForm())
                         {
-                            if (progress.InvokeRequired)
-                            {
-                                progress.Invoke(new VoidTarget(delegate
-                                    {
-                                        progress.Close();
-                                    }));
-                            }
-                            else
-                            {
-                                progress.Close();
-                            }
-                        };
+                            progress.StatusText = MsgStr.SendindReportToMineTro;
 
-                        progress.ShowDialog(delegate
-                        {
-                            client.CancelAsync();
-                        });
+                            client.UploadFileAsync(new Uri(DefectReportUrl), zipFilePath);
+
+                            client.UploadFileCompleted += handler = delegate(object sender, UploadFileCompletedEventArgs e)
+                            {
+                                uploaded = e.Error == null && !e.Cancelled;
+                                if (e.Error != null)
+                                    Logger.Shared.Log(LogSeverity.Error, e.Error);
+
+                                if (progress.InvokeRequired)
+                                {
+                                    progress.Invoke(new VoidTarget(delegate
+                                        {
+                                            progress.Close();
+                                        }));
+                                }
+                                else
+                                {
+                                    progress.Close();
+                                }
+                            };
+
+                            progress.ShowDialog(delegate
+                            {
+                                client.CancelAsync();
+                            });
+                        }
+                    }
+                    finally
+                    {
+                        System.IO.File.Delete(zipFilePath);
                     }
                 }
 
-                return true;
+                return uploaded;
             }
             catch (Exception ex)
             {
@@ -228,8 +240,6 @@ namespace MineTro.GUI.Dialogs
             {
                 progress.StatusText = MsgStr.SendindReportToMineTro;
 
-                post.PostAsync();
-
                 post.PostCompleted += handler = delegate(object sender, EventArgs e)
                 {
                     if (progress.InvokeRequired)
@@ -244,6 +254,8 @@ namespace MineTro.GUI.Dialogs
                         progress.Close();
                     }
                 };
+
+                post.PostAsync();
 
                 progress.ShowDialog(delegate
                 {
@@ -318,7 +330,7 @@ namespace MineTro.GUI.Dialogs
                         }
                     }
 
-                    HttpWebResponse resp = req.GetResponse() as HttpWebResponse;
+                    using (HttpWebResponse resp = req.GetResponse() as HttpWebResponse)
                     using (MemoryStream ms = new MemoryStream())
                     {
                         StreamHelper.Copy(resp.GetResponseStream(), ms, _cancelOperation);
