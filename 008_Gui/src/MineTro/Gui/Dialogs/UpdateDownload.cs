@@ -241,7 +241,10 @@ namespace MineTro.GUI.Dialogs
 				
 				response = updater.DownloadRequest().GetResponse();
 				progressDownload.Minimum = 0;
-				progressDownload.Maximum = (int) response.ContentLength;
+				if (response.ContentLength > 0)
+					progressDownload.Maximum = (int) response.ContentLength;
+				else
+					progressDownload.Style = ProgressBarStyle.Marquee;
 				progressDownload.Value = 0;
 				downloading = true;
 				
@@ -291,7 +294,7 @@ namespace MineTro.GUI.Dialogs
 						// invoke oppdatering
 						if (!IsDisposed)
 						{
-							MethodInvoker mi = delegate { progressDownload.Value = total; };
+							MethodInvoker mi = delegate { progressDownload.Value = Math.Min(total, progressDownload.Maximum); };
 							BeginInvoke(mi);
 						}
 					}
@@ -314,12 +317,17 @@ namespace MineTro.GUI.Dialogs
 			
 			if (downloading && !IsDisposed)
 			{
-				BeginInvoke((MethodInvoker) delegate
+				try
 				{
-					butOpenFolder.Enabled = true;
-					butInstall.Enabled = true;
-					butCancel.Enabled = false;
-				});
+					BeginInvoke((MethodInvoker) delegate
+					{
+						butOpenFolder.Enabled = true;
+						butInstall.Enabled = true;
+						butCancel.Enabled = false;
+					});
+				}
+				catch (InvalidOperationException)
+				{ }
 			}
 			
 			downloading = false;
