@@ -120,11 +120,13 @@ namespace MineTro.GUI
                     colMatrix.Matrix22 = ((float)c.B / (float)255);
                 }
 
-                ImageAttributes attrs = new ImageAttributes();
+                using (ImageAttributes attrs = new ImageAttributes())
+                {
                 attrs.SetColorMatrix(colMatrix);
 
                 g.DrawImage(col, new Rectangle(new Point(1, 1), col.Size),
                     0, 0, col.Width, col.Height, GraphicsUnit.Pixel, attrs);
+                }
                 g.DrawImage(over, new Rectangle(new Point(1, 1), over.Size),
                     0, 0, over.Width, over.Height, GraphicsUnit.Pixel);
                 return res;
