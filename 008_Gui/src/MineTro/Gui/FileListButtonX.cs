@@ -161,7 +161,7 @@ namespace MineTro.GUI
                 }
                 this.Text = string.Format(MsgStr.XFiles, FileNames.Length);
             }
-            else
+            else if (_text != null)
             {
                 this.Text = _text;
             }
