@@ -37,6 +37,7 @@ namespace MineTro.Gui
 
 			isInStart = true;
 
+			Utils.Win32.GlobalHook.HookManager.KeyUp -= HookManagerKeyUp;
 			Utils.Win32.GlobalHook.HookManager.KeyUp += HookManagerKeyUp;
 			CopyStatusChanged.RaiseEvent(typeof(FormatPainter), EventArgs.Empty);
 		}
