@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using DevComponents.WpfRibbon;
 using MineTro.Extensibility;
@@ -11,6 +12,8 @@ namespace MineTro.Gui
 {
     public class GuiCommand : IGuiCommand, INMCommandSource
     {
+        private static readonly ConditionalWeakTable<NMButtonDropDown, Action> Unsubscribers = new ConditionalWeakTable<NMButtonDropDown, Action>();
+
         public GuiCommand()
         {
             Children = new ObservableCollection<IGuiCommand>();
@@ -60,12 +63,31 @@ namespace MineTro.Gui
             NMCommandHelper.SetNMCommandParameter(dropdown, guiCommand.NMCommandParameter);
 
             AddToggleMenuItems(dropdown, guiCommand);
-            guiCommand.ChildrenChanged += (sender,args)=>AddToggleMenuItems(dropdown, guiCommand);
+            EventHandler handler = (sender,args)=>AddToggleMenuItems(dropdown, guiCommand);
+            guiCommand.ChildrenChanged += handler;
+            Unsubscribers.Add(dropdown, () => guiCommand.ChildrenChanged -= handler);
             return dropdown;
+        }
+
+        private static void ReleaseChildDropdowns(NMButtonDropDown dropdown)
+        {
+            foreach (var item in dropdown.Items)
+            {
+                var childDropdown = item as NMButtonDropDown;
+                Action unsubscribe;
+                if (childDropdown == null || !Unsubscribers.TryGetValue(childDropdown, out unsubscribe))
+                {
+                    continue;
+                }
+                unsubscribe();
+                Unsubscribers.Remove(childDropdown);
+                ReleaseChildDropdowns(childDropdown);
+            }
         }
 
         private static void AddToggleMenuItems(NMButtonDropDown dropdown, IGuiCommand guiCommand)
         {
+            ReleaseChildDropdowns(dropdown);
             dropdown.Items.Clear();
 
             string lastGroup = null;
