@@ -33,7 +33,7 @@ namespace MineTro.Gui
                                                                       };
                                                                       
 
-        private static readonly string ImageFileFilter = LocalizeStringExtension.Localize("{{Image Files Localizable}}") + "|*.bmp;*.png" 
+        private static readonly string ImageFileFilter = LocalizeStringExtension.Localize("{{Image Files Localizable}}") + "|*.bmp;*.png|" 
             + LocalizeStringExtension.Localize("{{ Image Files Localizable}}")
             + "|*.stf";
 
