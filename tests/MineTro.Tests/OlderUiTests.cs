@@ -96,10 +96,18 @@ namespace MineTro.Tests
         public void ImageExportWritesAPngFile()
         {
             string file = Path.Combine(_folder, "plan.png");
-            new PngExport().Write(NewMap(), file);
+            var export = new PngExport();
+            export.Write(NewMap(), file);
 
             using (Image image = Image.FromFile(file))
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Png, image.RawFormat);
+
+            // the same exporter draws the next map afresh
+            NMMap other = NewMap();
+            other.Root.CreateChild(other.Document.GraphicClassIdentifier, "Costs", PointF.Empty);
+            string otherFile = Path.Combine(_folder, "other.png");
+            export.Write(other, otherFile);
+            Assert.NotEqual(File.ReadAllBytes(file), File.ReadAllBytes(otherFile));
         }
 
         [Fact]

@@ -46,6 +46,7 @@ namespace MineTro.GUI.ImportExports
             switch ( type )
             {
                 case ImageExportType.Jpeg:
+                    if ( bmp != null ) bmp.Dispose();
                     bmp = Map2Image.ToBitmap(map);
                     using ( var dlg = new JpgExportDialog() )
                     {
@@ -54,6 +55,8 @@ namespace MineTro.GUI.ImportExports
                             quality = dlg.Quality;
                             return DialogResult.OK;
                         }
+                        bmp.Dispose();
+                        bmp = null;
                         return DialogResult.Cancel;
                     }
             }
@@ -63,14 +66,22 @@ namespace MineTro.GUI.ImportExports
         protected override void SaveFile( NMMap map, string filename )
         {
             if( bmp == null ) bmp = Map2Image.ToBitmap( map );
-            switch ( type )
+            try
             {
-                case ImageExportType.Jpeg:
-                    ImageUtil.SaveJpeg( filename, bmp, quality );
-                    break;
-                default:
-                    bmp.Save( filename, ImageFormat.Png );
-                    break;
+                switch ( type )
+                {
+                    case ImageExportType.Jpeg:
+                        ImageUtil.SaveJpeg( filename, bmp, quality );
+                        break;
+                    default:
+                        bmp.Save( filename, ImageFormat.Png );
+                        break;
+                }
+            }
+            finally
+            {
+                bmp.Dispose();
+                bmp = null;
             }
         }
 
