@@ -48,7 +48,7 @@ namespace MineTro.GUI.ImportExports
             _loaded = null;
             _finished = null;
 
-            Dispose(false);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
