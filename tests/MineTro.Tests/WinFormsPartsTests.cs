@@ -282,14 +282,28 @@ namespace MineTro.Tests
             first.MapName = "One";
             second.MapName = "Two";
             third.MapName = "Three";
+            string target = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".pdf");
             using (var dialog = new PdfExportDialog(doc))
+            using (var answer = new Timer { Interval = 50 })
             {
+                // Export asks for the target file: the user names it in Mono's save dialog and saves
+                answer.Tick += delegate
+                {
+                    Form save = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                    if (save == null)
+                        return;
+                    answer.Stop();
+                    All(save).OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = target;
+                    ((Button)save.AcceptButton).PerformClick();
+                };
                 dialog.Show();
                 All(dialog).OfType<CheckBox>().Single(c => c.Text == "Two").Checked = false;
+                answer.Start();
                 All(dialog).OfType<Button>().Single(b => b.Name == "buttonExport").PerformClick();
 
                 Assert.Equal(DialogResult.OK, dialog.DialogResult);
                 Assert.Equal(new[] { first, third }, dialog.MapsToExport);
+                Assert.Equal(target, dialog.TargetFilePath);
             }
         }
     }

@@ -109,6 +109,10 @@ namespace MineTro.GUI.ImportExports
 
         private void buttonExport_Click(object sender, EventArgs e)
         {
+            if (saveFileDialog.ShowDialog(this) != System.Windows.Forms.DialogResult.OK)
+            {
+                return;
+            }
             TargetFilePath = saveFileDialog.FileName;
             // fetch all selected maps
             List<NMMap> maps2Export = new List<NMMap>();
