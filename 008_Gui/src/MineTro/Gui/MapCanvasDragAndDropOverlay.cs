@@ -18,7 +18,7 @@ namespace MineTro.Gui
         private const double AllowedHotSpottedDistance = 120;
         private Window _window;
         public static readonly DependencyProperty MapVisualProperty = DependencyProperty.Register("MapVisual", typeof(MapVisual), typeof(MapCanvasDragAndDropOverlay), new UIPropertyMetadata(null));
-        public static readonly DependencyProperty IsDragActiveProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(MapCanvasDragAndDropOverlay), new UIPropertyMetadata(false));
+        public static readonly DependencyProperty IsDragActiveProperty = DependencyProperty.Register("IsDragActive", typeof(bool), typeof(MapCanvasDragAndDropOverlay), new UIPropertyMetadata(false));
 
         public MapCanvasDragAndDropOverlay()
         {
