@@ -85,6 +85,8 @@ namespace MineTro.Gui
 				e.IsSelected = false;
 			}
 
+		  try
+		  {
 		  var visual = new MapVisual(map, false, true)
 			{
 				EnableUserInteraction = false,
@@ -140,6 +142,9 @@ namespace MineTro.Gui
 			var encoder = new PngBitmapEncoder();
 			encoder.Frames.Add(BitmapFrame.Create(bitmap));
 			encoder.Save(target);
+		  }
+		  finally
+		  {
             foreach(var t in oldSelection)
             {
                 t.IsSelected = true;
@@ -148,16 +153,20 @@ namespace MineTro.Gui
             {
                 t.IsSelected = true;
             }
+		  }
         }
 
         static public void AddToRenderQueue(Map map, Stream target, Action completedCallBack, bool renderBackground = true, double maxDimension = Double.NaN, double dpi = Double.NaN, double mapContentMargin = Double.NaN)
         {
+            lock (renderQueue)
+            {
             if (m_RenderThread == null)
             {
                 // start the render thread if it has not been started already
                 m_RenderThread = new Thread(RenderThreadWorker) {IsBackground = true, Name = "ExportRenderThread"};
                 m_RenderThread.SetApartmentState(ApartmentState.STA);
                 m_RenderThread.Start();
+            }
             }
             lock (renderQueue)
             {
