@@ -28,6 +28,7 @@ namespace MineTro.GUI
             {
                 _document = value;
                 _graphicSelection = null;
+                _selectedBranches = null;
             }
             get { return _document; }
         }
@@ -51,7 +52,7 @@ namespace MineTro.GUI
 
         public NMGraphic[] SelectedGraphics
         {
-            get { return _graphicSelection.SelectedItems(); }
+            get { return GraphicSelection.SelectedItems(); }
         }
 
         /// <summary>
