@@ -102,6 +102,8 @@ namespace MineTro.GUI {
                     uiCache.Reset();
                 _cachedOpacity = -1;
                 _cachedBgImgData = null;
+                if (_cachedBgImage != null)
+                    _cachedBgImage.Dispose();
                 _cachedBgImage = null;
             }
         }
@@ -158,6 +160,8 @@ namespace MineTro.GUI {
                 _cachedImageSize = sz;
                 if (sz.Width <= 0) sz.Width = 1;
                 if (sz.Height <= 0) sz.Height = 1;
+                if (_cachedBgImage != null)
+                    _cachedBgImage.Dispose();
                 using (Image backgroundImage = ImageUtil.GetImage(o)) {
                     using (Image translucent = Utils.Drawing.Image.GetTranslucent(backgroundImage, _cachedOpacity)) {
                         _cachedBgImage = new Bitmap(translucent, sz);
@@ -464,6 +468,7 @@ namespace MineTro.GUI {
                            new RectangleF(0, 0, img.Width, img.Height),
                            GraphicsUnit.Pixel,
                            imageAttributes);
+                        imageAttributes.Dispose();
                     }
                 }
                 if(branch.ShowCheckBox() && !Document.DerivedHideAllCheckboxes()) {
@@ -937,8 +942,13 @@ namespace MineTro.GUI {
                 } else {
                     e.Graphics.DrawImage(im, rgn);
                 }
+                if (selfClip != null)
+                    selfClip.Dispose();
+                if (im != null && (img.FlippedHorizontally() || img.FlippedVertically()))
+                    im.Dispose();
             } finally {
                 e.Graphics.Clip = savedClip;
+                savedClip.Dispose();
             }
             if (arg.IsSelected) {
                 DrawHandles(e, img);
