@@ -78,8 +78,9 @@ namespace MineTro.GUI {
 				while (i < doc.TextStyle.Count-1) {
 					AttributedRange.AttributedItem attr3 = doc.TextStyle[i + 1];
 					TextStyle hoge2 = new TextStyle(attr3.Attributes);
-					using (FontFamily f2 = hoge2.ActualFamily) {
-						if (hoge.ActualFamily.Name != f2.Name)
+					using (FontFamily f2 = hoge2.ActualFamily)
+					using (FontFamily f1 = hoge.ActualFamily) {
+						if (f1.Name != f2.Name)
 							break;
 					}
 					i++;
