@@ -536,7 +536,7 @@ namespace MineTro.GUI {
                 }
             }
             foreach (NMGraphic gr in attached) {
-                if (gr.InternalOrdering() <= 0) {
+                if (gr.InternalOrdering() < 0) {
                     DrawGraphicArg arg = new DrawGraphicArg(selection.ContainsKey(gr), NMMapUtilities.ShouldGraphicDrawSelectionShadow(gr) && DrawSelectionShadow(), selection.ContainsKey(gr) ? gr.InheritedShadow() : null);
                     DrawNMGraphics(e, arg, gr, clip);
                 }

@@ -166,6 +166,9 @@ namespace MineTro.GUI{
                 _cachedBgImg = img;
                 _cachedImageSize = size;
 
+                if (_cachedBgImage != null)
+                    _cachedBgImage.Dispose();
+
                 if (img == null)
                 {
                     _cachedBgImage = img;
@@ -512,6 +515,7 @@ namespace MineTro.GUI{
                                             new PointF(bounds.Right, bounds.Top),
                                             new PointF(bounds.Left, bounds.Bottom)};
                         e.Graphics.DrawImage(img, dest, new RectangleF(0, 0, img.Width, img.Height), GraphicsUnit.Pixel, imgAttr);
+                        imgAttr.Dispose();
                     }
                 }
 
@@ -577,7 +581,7 @@ namespace MineTro.GUI{
 
             foreach (NMGraphic gr in attachedGraphics)
             {
-                if (gr.InternalOrdering <= 0)
+                if (gr.InternalOrdering < 0)
                 {
                     DrawGraphicArg arg = new DrawGraphicArg(SelectedGraphics.Contains(gr),
                         ShouldGraphicDrawSelectionShadow(gr) && DrawSelectionShadow(),
@@ -663,6 +667,7 @@ namespace MineTro.GUI{
             SizeF diff = Geometry.Deplacement(Geometry.Middle(textBounds), Geometry.Middle(bounds));
             textBounds.Offset(new PointF(diff.Width, diff.Height));
             g.DrawString(priorityString, font, DrawCache.GetBrush(fg), textBounds);
+            font.Dispose();
         }
 
         protected void DrawHandle(PaintEventArgs e, PointF p)
@@ -1388,6 +1393,8 @@ namespace MineTro.GUI{
                         }
                     }
                 }
+                if (boundsRegion != null)
+                    boundsRegion.Dispose();
             }
             finally
             {
