@@ -48,6 +48,7 @@ namespace MineTro.GUI
                 SizeF imageSize = ImageUtil.GetPointSize(image);
                 float imageWidth = imageSize.Width;
                 float imageHeight = imageSize.Height;
+                image.Dispose();
 
                 byte[] imageData = File.ReadAllBytes(ofd.FileName);
 
@@ -206,7 +207,7 @@ namespace MineTro.GUI
                 return;
             }
 
-            if (this.SelectedGraphics.Length == 0)
+            if (this.SelectedGraphics.Length != 1)
             {
                 return;
             }

@@ -519,7 +519,7 @@ namespace MineTro.GUI {
 
     public void Cut() {
       if(Map == null) return;
-      if(MapUI.SelectedGraphics.Length == 0) return;
+      if(MapUI.SelectedGraphics.Length != 1) return;
       using(Map.UndoManager.BeginGroup(MsgStr.Cut)) {
         Copy();
         DeleteSelection();
