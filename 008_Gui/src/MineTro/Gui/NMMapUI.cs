@@ -44,6 +44,10 @@ namespace MineTro.GUI
 			
 			_map.RemoveHandler(NMMapBranch.BranchTypeChangedEvent,
 			                   new EventHandler<GenericRoutedOldNewValueEventArgs<NMGraphic>>(Branch_TypeChanged));
+			
+			if (_editingTextArea != null) {
+				_editingTextArea.BoundsChanged -= _editingTextArea_BoundsChanged;
+			}
 		}
 		
 		public UndoManager UndoManager
