@@ -795,7 +795,7 @@ namespace MineTro.GUI
 
 		private void CopyAsRtf(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = Document != null && Document.Maps.Count > 1;
+			e.CanExecute = Document != null && Document.Maps.Count > 0;
 		}
 
 		private void CopyAsRtf(object sender, ExecutedRoutedEventArgs e)
