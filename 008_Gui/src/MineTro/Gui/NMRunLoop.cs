@@ -38,6 +38,8 @@ namespace MineTro.GUI
 			if (msgFilter != null)
 				return;
 			Application.AddMessageFilter (msgFilter = new MyMessageFilter ());
+			Application.Idle -= HIdle;
+			Application.Idle += HIdle;
 			NMRuntime.CurrentMapChanged += NMRuntime_CurrentMapChanged;
 			
 			StartLoop ();
