@@ -186,7 +186,7 @@ namespace MineTro.Gui
             {
                 var plusZShapes = topic.TopLevelParent.AllShapes.Where(t => t.View.ZIndex < MapVisual.ZIndexShapeBackStart).ToList();
 
-                plusZShapes.Sort((x, y) => x.View.ZIndex - y.View.ZIndex);
+                plusZShapes.Sort((x, y) => y.View.ZIndex - x.View.ZIndex);
 
                 int zIndex = MapVisual.ZIndexShapeBackMid;
 
