@@ -204,7 +204,7 @@ namespace MineTro.Gui {
 
         private void LayoutAngleCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
-            var value = (double) CommandTool.GetParameter(e);
+            var value = CommandTool.GetParameter(e) as double?;
             e.CanExecute = SelectedTopicNodes.Any(HasChildNodesCheck);
             if (!e.CanExecute)
                 return;
@@ -221,7 +221,7 @@ namespace MineTro.Gui {
 
         private void RepelDistanceCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
-            var value = (double) CommandTool.GetParameter(e);
+            var value = CommandTool.GetParameter(e) as double?;
             e.CanExecute = !SelectedTopicNodes.IsEmpty();
             if (!e.CanExecute)
                 return;
@@ -238,7 +238,7 @@ namespace MineTro.Gui {
 
         private void ChildrenOffsetCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
-            var value = (double) CommandTool.GetParameter(e);
+            var value = CommandTool.GetParameter(e) as double?;
             e.CanExecute = !SelectedTopicNodes.IsEmpty();
             if (!e.CanExecute)
                 return;
