@@ -155,6 +155,8 @@ namespace MineTro.GUI
                 Animations.Remove(dragAnimation);
                 dragAnimation = value;
                 Animations.Add(dragAnimation);
+                if (value == null)
+                    lastDragTarget = null;
             }
         }
 
@@ -586,6 +588,7 @@ namespace MineTro.GUI
                             Size size = DropImageSize(img);
                             rect.Inflate(size.Width / 2, size.Height / 2);
                             UpdateDragAnimation(singleGraphic, rect);
+                            img.Dispose();
                         }
                     }
 
