@@ -705,7 +705,7 @@ namespace MineTro.GUI
             base.OnMouseClick (e);
 
             PointF clientMouse = ToClient(e.Location);
-            NMGraphic mouseClickGraphic = Map.GraphicUnderPoint(clientMouse, MapUI.SelectedGraphics, true);
+            NMGraphic mouseClickGraphic = Map == null ? null : Map.GraphicUnderPoint(clientMouse, MapUI.SelectedGraphics, true);
 
             if (mouseDownAction == MouseDownAction.Nothing) {
                 if (e.Button == MouseButtons.Right && Mode != ViewMode.Drag) {
@@ -813,7 +813,7 @@ namespace MineTro.GUI
         }
 
         protected override void OnMouseDoubleClick(MouseEventArgs e) {
-            base.OnMouseClick (e);
+            base.OnMouseDoubleClick (e);
 
             if (mouseDownAction == MouseDownAction.Nothing)
                 return;
