@@ -220,7 +220,7 @@ namespace MineTro.GUI
                 SetMovingCursor(currentPoint);
             }
 
-            var graphic = Map.GraphicUnderPoint(currentPoint);
+            var graphic = Map != null ? Map.GraphicUnderPoint(currentPoint) : null;
             if (!Capture && graphic != null &&
                 graphic.Branch != null && !graphic.Branch.IsRoot &&
                 !graphic.Branch.ChildrenHidden && graphic.Branch.Children.Count > 0)
@@ -391,7 +391,7 @@ namespace MineTro.GUI
                     case MouseDownAction.AddChild:
                         {
                             NMGraphic hitTestGraphic = Map.GraphicUnderPoint(point, this.MapUI.SelectedGraphics, true);
-                            if (hitTestGraphic != null)
+                            if (hitTestGraphic != null && hitTestGraphic.Branch != null)
                             {
                                 StopEditing();
                                 NMMapBranch newBranch = hitTestGraphic.Branch.AddChildOfType(Map.Document.GraphicClassIdentifier);
@@ -404,7 +404,7 @@ namespace MineTro.GUI
                     case MouseDownAction.AddSibling:
                         {
                             NMGraphic hitTestGraphic = Map.GraphicUnderPoint(point, this.MapUI.SelectedGraphics, true);
-                            if (hitTestGraphic != null)
+                            if (hitTestGraphic != null && hitTestGraphic.Branch != null)
                             {
                                 StopEditing();
                                 NMMapBranch newBranch = hitTestGraphic.Branch.CreateSibling(this.Map.Document.GraphicClassIdentifier);
