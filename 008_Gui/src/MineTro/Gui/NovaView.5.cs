@@ -376,7 +376,7 @@ namespace MineTro.GUI {
         if ((r.Width == 0 || r.Height == 0) || (!rr.IntersectsWith(cr))) {
           return new Point(cr.X + cr.Width / 2, cr.Y + cr.Height / 2);
         }
-        rr.IntersectsWith(cr);
+        rr.Intersect(cr);
         return new Point(rr.X, rr.Bottom);
       }
     }
