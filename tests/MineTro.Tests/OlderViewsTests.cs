@@ -58,6 +58,9 @@ namespace MineTro.Tests
             NMMap map = OlderUiTests.NewMap();
             using (var view = new NovaView { Size = new Size(600, 400) })
             {
+                // a view paints before it has a map, too
+                using (var blank = new Bitmap(view.Width, view.Height))
+                    view.DrawToBitmap(blank, new Rectangle(Point.Empty, blank.Size));
                 view.Map = map;
                 using (var shown = new Bitmap(view.Width, view.Height))
                 {

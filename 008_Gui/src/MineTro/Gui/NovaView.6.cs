@@ -561,6 +561,7 @@ namespace MineTro.GUI {
         protected override void OnPaintBackground(PaintEventArgs e) {
             base.OnPaintBackground(e);
             SizeF size = ToClient(this.DisplayRectangle).Size;
+            if (Map != null)
             Map.MinimumCanvasSize = new SizeF(MapZoom * size.Width + 20,
                                               MapZoom * size.Height + 20);
             if (!PageView) {
@@ -569,6 +570,7 @@ namespace MineTro.GUI {
             Matrix matrix = e.Graphics.Transform;
             matrix.Multiply(ClientTransform());
             e.Graphics.Transform = matrix;
+            matrix.Dispose();
             e.Graphics.PageUnit = PageUnit;
             Rectangle r = e.ClipRectangle;
             r.Inflate(1, 1);
@@ -617,6 +619,7 @@ namespace MineTro.GUI {
                 }
             }
             e.Graphics.Transform = m;
+            m.Dispose();
         }
 
         public virtual void Draw(PaintEventArgs e) {
