@@ -48,6 +48,7 @@ namespace MineTro.GUI
                 finally
                 {
                     e.Graphics.Transform = originalTransform;
+                    originalTransform.Dispose();
                 }
             }
         }
