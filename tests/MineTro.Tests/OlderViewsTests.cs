@@ -198,6 +198,17 @@ namespace MineTro.Tests
                 outline.MoveRight();
                 Assert.Equal(new[] { order[0] }, Texts(budget));
                 Assert.Equal(new[] { order[1] }, Texts(budget.Children[0]));
+
+                // two rows dropped before their first sibling stand there in their order
+                NMMapBranch team = map.Root.Children.Single(b => b.EnclosedTextArea.Text.String == "Team");
+                foreach (string name in new[] { "Ann", "Bob", "Cy" })
+                    team.CreateChild(map.Document.GraphicClassIdentifier, name, PointF.Empty);
+                outline.RefreshNodes();
+                string[] staff = Texts(team);
+                typeof(PowerGui.Tree.TreeView).GetProperty("DropTarget").SetValue(outline, new PowerGui.Tree.DropState(PowerGui.Tree.DragLocation.Before, Row(outline, staff[0])));
+                var dragged = new DataObject("OutlineNodes", new List<OutlineNode> { Row(outline, staff[1]), Row(outline, staff[2]) });
+                Raise(outline, "OnDragDrop", new DragEventArgs(dragged, 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
+                Assert.Equal(new[] { staff[1], staff[2], staff[0] }, Texts(team));
             }
         }
 

@@ -315,7 +315,7 @@ namespace MineTro.GUI
                         int sibPosition = 
                             parent.ChildNodes.IndexOf(dropTarget.Target);
                         list[i].Parent = parent;
-                        list[i].SiblingIndex = (sibPosition + i + sibOffset);
+                        list[i].SiblingIndex = (sibPosition + sibOffset * (i + 1));
                     }
 
                     break;
@@ -667,8 +667,8 @@ namespace MineTro.GUI
             List<TreeNode> list =
                 new List<TreeNode>(Selection.SelectedNodes);
 
-            // Remove the root node is is in the selection if it's direct above this map's root
-            list.Remove(Nodes[0]);
+            // Remove the root nodes that are in the selection
+            list.RemoveAll(n => n.ParentNode == null);
 
             if (list.Count == 0) return;
 
