@@ -169,6 +169,7 @@ namespace MineTro.Gui
 			ov.IsExpanded = true;
 			_outlineTreeView.ItemsSource = new ObservableCollection<TopicNode>( new[] { newRoot } );
 			_itemsCollectionView = CollectionViewSource.GetDefaultView( _outlineTreeView.Items ) as System.ComponentModel.IEditableCollectionView;
+			_outlineTreeView.UpdateLayout();
 			firstTreeViewItem = _outlineTreeView.ItemContainerGenerator.ContainerFromIndex( 0 ) as TreeViewItemMultiSelect;
 			if( firstTreeViewItem != null )
 			{
@@ -852,8 +853,14 @@ namespace MineTro.Gui
 			var ratio = item.Template.FindName( "RatioDecorator", item ) as UIElement;
 			if( ratio != null )
 			{
-				ratio.IsVisibleChanged += delegate { UpdateColumnWidthHack(); };
+				ratio.IsVisibleChanged -= ratio_IsVisibleChanged;
+				ratio.IsVisibleChanged += ratio_IsVisibleChanged;
 			}
+		}
+
+		private void ratio_IsVisibleChanged( object sender, DependencyPropertyChangedEventArgs e )
+		{
+			UpdateColumnWidthHack();
 		}
 
 		private void firstTreeViewItem_Expanded( object sender, RoutedEventArgs e )
