@@ -48,7 +48,7 @@ namespace MineTro.Gui.Panels
             if( formatCollection == null )
                 return;
 
-            using (var undoGroup = UndoManager.BeginGroup( _applicationContext.Selection.SelectedTopicNodes.First( ) as TopicNode ) )
+            using (var undoGroup = UndoManager.BeginGroup( _applicationContext.Selection.SelectedTopicNodes.Where( t => !t.IsBoundary && !t.IsShape ).First( ) as TopicNode ) )
             {
                 var format = formatCollection.CreateFormatObject(  );
                 format.Style = SequenceProvider.Instance.DefaultSequence.Name;
