@@ -61,6 +61,7 @@ namespace MineTro.Gui
             foreach (var key in sm_counters.Keys)
             {
                 sb.AppendFormat("{0}\t\t{1}", key, sm_counters[key]);
+                sb.AppendLine();
             }
             sb.AppendLine("--------------------------------------------------------");
             foreach (var v in sm_watches.Values.OrderBy(_ => _.m_name))
