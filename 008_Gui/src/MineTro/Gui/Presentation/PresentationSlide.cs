@@ -291,13 +291,16 @@ namespace MineTro.Gui.Presentation
 
 		private void RebuildContextMenu()
 		{
-			if (ContextMenu != null)
+			if (ContextMenu != null && ContextMenu.Tag == _dataSlide)
 				return;
 
 			if (IsAddNewSlide())
+			{
+				ContextMenu = null;
 				return;
+			}
 
-			ContextMenu = new ContextMenu();
+			ContextMenu = new ContextMenu { Tag = _dataSlide };
 
 			if (!IsIntroSlide())
 			{
