@@ -95,6 +95,7 @@ namespace MineTro.Gui.Presentation
                     this.presentationSlidesState[e.Value].Snapshot.IsCancelled = true;
                 }
 
+                e.Value.SlideSnapshotChanged -= new EventHandler(slide_SlideSnapshotChanged);
                 this.presentationSlidesState.Remove(e.Value);
             }
         }
@@ -132,7 +133,7 @@ namespace MineTro.Gui.Presentation
                 if (!this.presentationSlidesState.ContainsKey(slide))
                     return;
 
-                lock (this.presentationSlidesState[slide])
+                lock (this.presentationSlidesState)
                 {
                     // Make sure the current slide is still registered
                     if (!this.presentationSlidesState.ContainsKey(slide))
@@ -309,7 +310,18 @@ namespace MineTro.Gui.Presentation
                         state.Image = null;
                     }
                 }
+                foreach (MineTro.Data.PresentationSlide slide in this.presentationSlidesState.Keys)
+                    slide.SlideSnapshotChanged -= new EventHandler(slide_SlideSnapshotChanged);
                 this.presentationSlidesState.Clear();
+            }
+            if (this.Document != null)
+            {
+                this.Document.PresentationSlides.ItemRemoved -= new EventHandler<GenericEventArgs<MineTro.Data.PresentationSlide>>(PresentationSlides_ItemRemoved);
+                lock (PresentationSlideImagesManager.internalDocumentsString)
+                {
+                    PresentationSlideImagesManager.internalDocumentsString.Remove(this.Document);
+                    PresentationSlideImagesManager.internalDocuments.Remove(this.Document);
+                }
             }
             this.Document = null;
         }
