@@ -80,7 +80,7 @@ namespace MineTro.Gui.Presentation
             InitializeScrollViewer();
             CreateLayoutGrid();
             this.Background = new SolidColorBrush(Color.FromScRgb(0.6518f, 0, 0, 0));
-            GoToSlide(DocumentView.Document.View.CurrentPresentationSlide == null ? 0 : Document.PresentationSlides.IndexOf(DocumentView.Document.View.CurrentPresentationSlide));
+            GoToSlide(DocumentView.Document.View.CurrentPresentationSlide == null ? 0 : allSlides.FindIndex(b => b.Tag == DocumentView.Document.View.CurrentPresentationSlide));
             Focusable = true;
             Focus();
             FocusVisualStyle = null;
@@ -112,6 +112,7 @@ namespace MineTro.Gui.Presentation
         /// <param name="key">Key pressed</param>
         public void NotifyKeyPressed(Key key)
         {
+            lastMousePosition = Mouse.GetPosition(this);
             switch (key)
             {
                 case Key.Right:
