@@ -155,6 +155,10 @@ namespace MineTro.Gui.Presentation
                     bounds.Width = newWith;
                 }
             }
+            else
+            {
+                bounds = new Rect(0, 0, 0, 0);
+            }
             var increment = MapView.GetZoomSettings(this.PresentationSlide.ZoomSetting).Item1;
             bounds.Inflate(increment, increment * this.size.Height / this.size.Width);
 
