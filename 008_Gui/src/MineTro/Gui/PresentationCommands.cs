@@ -66,6 +66,7 @@ namespace MineTro.Gui
             StartPresentationFromCurrentSlide = new RoutedCommand();
             StartWalkthrough = new RoutedCommand();
             ExitPresentation = new RoutedCommand();                        
+            ShowPresentationPanel = new RoutedCommand();
             CreatePresentationSlide = new RoutedCommand();
             SelectPresentationSlide = new RoutedCommand();
             ToggleEditingPresentationSlide = new RoutedCommand();
