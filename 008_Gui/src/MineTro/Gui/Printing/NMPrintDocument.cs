@@ -248,8 +248,8 @@ namespace MineTro.GUI.Printing
             {
                 e.Graphics.DrawRectangle(p, rect.X, rect.Y, rect.Width, rect.Height);
             }
+            using (Region reg = new Region(page))
             {
-                Region reg = new Region(page);
                 reg.Exclude(rect);
                 e.Graphics.Clip = reg;
 
