@@ -124,6 +124,10 @@ namespace MineTro.Gui.Printing
             {
                 Logger.Shared.Log(LogSeverity.Error, "Error in getting printers:", ex);
             }
+            finally
+            {
+                ps.Dispose();
+            }
             if (!Context.Instance.PlatinumFeaturesEnabled)
                 this.slidesPrintTabItem.Visibility = Visibility.Collapsed;
             else if (document.PresentationSlides.Count <= 1)
@@ -343,14 +347,18 @@ namespace MineTro.Gui.Printing
                                                _printHelper.PrintQueue = ps.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections })
                                                    .First(printer => printer.FullName == targetName);
                                                _printHelper.PrintQueue.UserPrintTicket = ticket;
+                                               TemporaryFile xpsFile = null;
+                                               var isPreviewing = false;
                                                try
                                                {
-                                                   this._temporaryXpsFile = new TemporaryFile();
-                                                   using (var xpsDocument = new XpsDocument(this._temporaryXpsFile.Path, FileAccess.Write))
+                                                   xpsFile = new TemporaryFile();
+                                                   this._temporaryXpsFile = xpsFile;
+                                                   using (var xpsDocument = new XpsDocument(xpsFile.Path, FileAccess.Write))
                                                        _printHelper.Print(XpsDocument.CreateXpsDocumentWriter(xpsDocument));
                                                    if (_printHelper.IsCanceled)
                                                        return;
                                                    UpdateProgress(1, 1);
+                                                   isPreviewing = true;
                                                    Dispatcher.BeginInvoke(new Action(LoadPreview));
                                                }
                                                catch (PrintingCanceledException)
@@ -363,6 +371,8 @@ namespace MineTro.Gui.Printing
                                                }
                                                finally
                                                {
+                                                   if (!isPreviewing && xpsFile != null)
+                                                       xpsFile.Dispose();
                                                    ShowOrHideProgressBar(false);
                                                }
                                            }
@@ -463,6 +473,7 @@ namespace MineTro.Gui.Printing
                 var queue = server.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }).First(q => q.FullName == queueName);
                 queue.UserPrintTicket = printTicket;
                 PrintPreview preview = new PrintPreview();
+                var xpsFile = this._temporaryXpsFile;
                 preview.Document = new XpsDocument(this._temporaryXpsFile.Path, FileAccess.Read);
                 preview.Owner = this;
                 preview.Viewer.PrintCommand += delegate
@@ -480,8 +491,9 @@ namespace MineTro.Gui.Printing
                                       preview.Document.Close();
                                       preview.Document = null;
                                   }
-                                  this._temporaryXpsFile.Dispose();
-                                  this._temporaryXpsFile = null;
+                                  xpsFile.Dispose();
+                                  if (this._temporaryXpsFile == xpsFile)
+                                      this._temporaryXpsFile = null;
                               };
                 preview.Show();
             }
@@ -596,6 +608,7 @@ namespace MineTro.Gui.Printing
                                                _printHelper.PrintQueue = ps.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections })
                                                    .First(printer => printer.FullName == targetName);
                                                _printHelper.PrintQueue.UserPrintTicket = ticket;
+                                               var printFailed = false;
                                                this._temporaryXpsFile = new TemporaryFile();
                                                try
                                                {
@@ -628,12 +641,14 @@ namespace MineTro.Gui.Printing
                                                catch (Exception ex)
                                                {
                                                    Logger.Shared.Log(LogSeverity.Error, "Unable to print to printer:", targetName, ex);
+                                                   printFailed = true;
+                                                   Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(this, LocalizeStringExtension.Localize("Unable to print: {0}").FormatWith(ex.Message))));
                                                }
                                                finally
                                                {
                                                    this._temporaryXpsFile.Dispose();
                                                    this._temporaryXpsFile = null;
-                                                   ShowOrHideProgressBar(!_printHelper.IsCanceled);
+                                                   ShowOrHideProgressBar(!_printHelper.IsCanceled && !printFailed);
                                                }
                                            }
                                        });
@@ -659,6 +674,7 @@ namespace MineTro.Gui.Printing
         {
             if (this._undoGroup != null)
                 this._undoGroup.Dispose();
+            base.OnClosed(e);
         }
 
         private void OnPrintBackgroundClick(object sender, RoutedEventArgs e)
