@@ -162,7 +162,15 @@ namespace MineTro.GUI.Printing
 			PageSettings pageSettings = settings.DefaultPageSettings;
 			
 			pageSettings.PrinterResolution = PrinterResolution;
-			pageSettings.PaperSource.RawKind = PrinterRawPaperSource;
+			int rawPaperSource = PrinterRawPaperSource;
+			foreach (PaperSource source in settings.PaperSources)
+			{
+				if (source.RawKind == rawPaperSource)
+				{
+					pageSettings.PaperSource = source;
+					break;
+				}
+			}
 			
 			bool hasCustomSize=false;
 			bool hasMatched=false;
