@@ -25,7 +25,7 @@ static class PrinterProperties
 
     public static void Show(Window owner, PrintQueue queue)
     {
-        var converter = new PrintTicketConverter(queue.FullName, queue.ClientPrintSchemaVersion);
+        using var converter = new PrintTicketConverter(queue.FullName, queue.ClientPrintSchemaVersion);
 
         IntPtr handle = new System.Windows.Interop.WindowInteropHelper(owner).Handle;
         PrintTicket result = queue.UserPrintTicket;
