@@ -108,6 +108,7 @@ namespace MineTro.GUI.Printing
                     Value = underlyingValue * 72 / 100;
                     break;
                 case PrintingUnit.PrinterPoints:
+                    Value = underlyingValue;
                     break;
             }
         }
