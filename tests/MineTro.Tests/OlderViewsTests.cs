@@ -278,6 +278,8 @@ namespace MineTro.Tests
                 ListView rows = list.Controls.OfType<ListView>().Single();
                 Assert.Equal(new[] { "Anna 1", "Ben 0" }, rows.Items.Cast<ListViewItem>().Select(r => r.Text.Trim() + " " + r.SubItems[1].Text));
                 Assert.Equal("Ben", list.SelectedItem.Name);
+                list.LoadDataFromDocument(OlderUiTests.NewMap().Document);
+                Assert.Null(list.SelectedItem);
             }
         }
     }

@@ -69,6 +69,8 @@ namespace MineTro.GUI
 
             if (_data.Count > 0)
                 this.SelectedItem = _data[_data.Count - 1];
+            else
+                this.SelectedItem = null;
         }
 
         void item_NameChanged(object sender, EventArgs e)
