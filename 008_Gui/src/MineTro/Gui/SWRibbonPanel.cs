@@ -312,7 +312,9 @@ namespace MineTro.GUI {
                 // Firing only on a real change keeps repeated assignments of the same value
                 // silent.
                 if (PrintEnabled != value) {
+                    checkPrint.CheckedChanged -= checkPrint_CheckedChanged;
                     checkPrint.Checked = value;
+                    checkPrint.CheckedChanged += checkPrint_CheckedChanged;
                     if (PrintEnabledChanged != null) {
                         PrintEnabledChanged(this, new GenericEventArgs<bool>(value));
                     }
