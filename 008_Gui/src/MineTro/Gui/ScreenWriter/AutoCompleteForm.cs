@@ -251,7 +251,7 @@ namespace MineTro.GUI.ScreenWriter {
                 return;
             case Keys.End:
                 // Other keys are ignored.
-                SelectedIndex = items.Count - 1;
+                SelectedIndex = listBox1.Items.Count - 1;
                 return;
             }
         }
