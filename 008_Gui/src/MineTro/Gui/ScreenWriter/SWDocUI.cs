@@ -842,7 +842,8 @@ namespace MineTro.GUI.ScreenWriter
                     LineInfo last = lines[lines.Count - 1];
                     RefreshFromLine(null, 0, last.YOffset + last.Height);
 				}
-				RefreshFromLine(null, 0, oldMaxLine);
+				if (lines != null)
+					RefreshFromLine(null, 0, oldMaxLine);
 			}
 		}
 
@@ -1365,7 +1366,11 @@ namespace MineTro.GUI.ScreenWriter
 
 		public void Dispose()
 		{
-
+			if (font != null)
+			{
+				font.Dispose();
+				font = null;
+			}
 		}
 	}
 }
