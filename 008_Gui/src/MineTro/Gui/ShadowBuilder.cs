@@ -33,7 +33,7 @@ namespace MineTro.GUI
                 if (canvas != null)
                     canvas.Dispose();
 
-               canvas = new Bitmap(1, 1);
+               canvas = new Bitmap(Math.Max(width, 1), Math.Max(height, 1));
                 return Graphics.FromImage(((Image)canvas));
            
         }
@@ -120,9 +120,9 @@ namespace MineTro.GUI
                               fsum += horzMatrix[i];
                           }
 
-                          sumr /= fsum;
-                          sumg /= fsum;
-                          sumb /= fsum;
+                          sumr = suma > 0 ? sumr * 255.0 / suma : 0;
+                          sumg = suma > 0 ? sumg * 255.0 / suma : 0;
+                          sumb = suma > 0 ? sumb * 255.0 / suma : 0;
                           suma /= fsum;  
 
                           byte bsumr = (byte)Math.Round(sumr);
@@ -187,9 +187,9 @@ namespace MineTro.GUI
                               fsum += vertMatrix[i];
                           }
 
-                          sumr /= fsum;
-                          sumg /= fsum;
-                          sumb /= fsum;
+                          sumr = suma > 0 ? sumr * 255.0 / suma : 0;
+                          sumg = suma > 0 ? sumg * 255.0 / suma : 0;
+                          sumb = suma > 0 ? sumb * 255.0 / suma : 0;
                           suma /= fsum;   
 
                           byte bsumr = (byte)Math.Round(sumr);
