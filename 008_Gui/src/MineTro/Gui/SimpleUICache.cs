@@ -85,7 +85,18 @@ namespace MineTro.GUI
 		
 		public void Reset ()
 		{
+			if (images != null)
+			{
+				foreach (Bitmap im in images.Values)
+					if (im != dummyImage)
+						im.Dispose ();
+			}
 			images = null;
+			if (textCells != null)
+			{
+				foreach (TextDocumentCell cell in textCells.Values)
+					cell.Dispose ();
+			}
 			textCells = null;
 			fontCache.Dispose ();
 		}
