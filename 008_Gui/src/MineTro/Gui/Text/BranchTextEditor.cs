@@ -375,8 +375,10 @@ namespace MineTro.GUI.Text
 			Matrix textPadM = new Matrix(1, 0, 0, 1, TextPaddingInPageUnit, 0);
 			
 			Matrix m = base.ClientTransform();
-			m.Multiply(padM, System.Drawing.Drawing2D.MatrixOrder.Prepend);
-			m.Multiply(textPadM, System.Drawing.Drawing2D.MatrixOrder.Append);
+			m.Multiply(padM, System.Drawing.Drawing2D.MatrixOrder.Append);
+			m.Multiply(textPadM, System.Drawing.Drawing2D.MatrixOrder.Prepend);
+			padM.Dispose();
+			textPadM.Dispose();
 			
 			return m;
 		}
