@@ -69,7 +69,7 @@ namespace MineTro.GUI.Text {
             Document doc=new Document(str);
     		
     		uint index = 0;
-    		do {
+    		while (index < str.Length) {
                 NSRange effectiveRange=new NSRange();
                 NSDictionary dict = attr.AttributesAtIndexEffectiveRange(index, ref effectiveRange);
     
@@ -106,7 +106,7 @@ namespace MineTro.GUI.Text {
     
                     NSNumber num = (NSNumber)dict.ObjectForKey(NSBaselineOffsetAttributeName);
                     if (num != null) {
-    					ts.BaseLineOffset = (float)num.IntValue();
+    					ts.BaseLineOffset = num.FloatValue();
     				}
     
                     num =  (NSNumber)dict.ObjectForKey(NSKernAttributeName);
@@ -161,7 +161,7 @@ namespace MineTro.GUI.Text {
     			}
     
                 index += effectiveRange.length;
-    		} while (index < str.Length);
+    		}
     		doc.ClearUndos();
     		return doc;
     	}
@@ -270,7 +270,7 @@ namespace MineTro.GUI.Text {
                 switch (ls.BidiLevel) {
                 case BidiLevel.Ltr: para.SetBaseWritingDirection(NSWritingDirection.LeftToRight); break;
                 case BidiLevel.Rtl: para.SetBaseWritingDirection(NSWritingDirection.RightToLeft); break;
-                default: para.SetBaseWritingDirection(NSWritingDirection.LeftToRight); break;
+                default: para.SetBaseWritingDirection(NSWritingDirection.Natural); break;
                 }
     
     			attr.AddAttributeValueRange(NSParagraphStyleAttributeName, para, range);
