@@ -51,6 +51,7 @@ namespace MineTro.Gui
             if (Theme == null)
                 return;
 
+            var theme = Theme;
             MemoryStream ms = new MemoryStream();
             var doc = new Document();
 
@@ -69,10 +70,13 @@ namespace MineTro.Gui
                 Dispatcher.BeginInvoke(
                     (Action)(() =>
                     {
-                        Image = frame;
-
                         if (CacheImage)
-                            themeToRenderImageCache[Theme] = frame;
+                            themeToRenderImageCache[theme] = frame;
+
+                        if (!Equals(theme, Theme))
+                            return;
+
+                        Image = frame;
 
                         IsImageReady = true;
                     }), DispatcherPriority.Normal, null);
@@ -139,6 +143,7 @@ namespace MineTro.Gui
             {
                 Image = themeToRenderImageCache[Theme];
                 IsImageReady = true;
+                InvalidateVisual();
             }
             else
             {
