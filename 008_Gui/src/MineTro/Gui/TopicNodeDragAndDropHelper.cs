@@ -205,7 +205,7 @@ namespace MineTro.Gui
               tb.Inlines.AddRange(inlines);
 
               panel.Children.Add(tb);
-              visualTextBlocks[rootNode] = tb;
+              visualTextBlocks[childNode] = tb;
             }
           }
         }
@@ -233,6 +233,15 @@ namespace MineTro.Gui
     {      
       previewNodes.Clear();      
 
+      if (TargetNode != null && effect != DragDropEffects.None &&
+          SourceType == SourceDataType.Nodes && TopicNodeCollection != null)
+      {
+        foreach (TopicNode rootNode in TopicNodeCollection.TopLevelTopicNodes)
+        {
+          previewNodes.Add(rootNode);
+        }
+      }
+
       foreach (var pair in visualTextBlocks)
       {
         pair.Value.Visibility = Visibility.Collapsed;        
@@ -240,10 +249,13 @@ namespace MineTro.Gui
 
       foreach (var rootNode in PreviewNodes)
       {        
-        if (visualTextBlocks.ContainsKey(rootNode))
+        foreach (TopicNode node in rootNode.AllTopicNodesIncludingSelf)
         {
-          visualTextBlocks[rootNode].Visibility = Visibility.Visible;          
-        }        
+          if (visualTextBlocks.ContainsKey(node))
+          {
+            visualTextBlocks[node].Visibility = Visibility.Visible;
+          }
+        }
       }
     }
 
