@@ -16,6 +16,7 @@ namespace MineTro.GUI.Tutor
 		{
 			if( disposing )
 			{
+				ControlUserSettings.Shared.ColorSettingsChanged -= new EventHandler(Instance_ColorSettingsChanged);
 				if (components != null) 
 				{
 					components.Dispose();
