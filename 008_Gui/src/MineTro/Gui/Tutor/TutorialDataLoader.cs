@@ -137,7 +137,10 @@ namespace MineTro.GUI.Tutor
                     }
                 }
 
-                tutorial.Add(data);
+                if (!string.IsNullOrEmpty(data.ID) || !string.IsNullOrEmpty(data.Title) || !string.IsNullOrEmpty(data.Description) || !string.IsNullOrEmpty(data.DocumentUri) || data.Image != null)
+                {
+                    tutorial.Add(data);
+                }
             }
 
             return tutorial.ToArray();
@@ -194,7 +197,7 @@ namespace MineTro.GUI.Tutor
         {
             if (IsElementValid(reader))
             {
-                using (MemoryStream stream = new MemoryStream())
+                MemoryStream stream = new MemoryStream();
                 {
 					const int bufferSize = 256;
                     byte[] buffer = new byte[bufferSize];
