@@ -149,14 +149,16 @@ namespace MineTro.GUI.Tutor
 		{
 			if (WindowSettings.Shared.ShowTutorialMessageBox)
 			{
-				TutorialMessageBox messageBox = new TutorialMessageBox();
-				if (messageBox.ShowDialog() != DialogResult.Cancel)
+				using (TutorialMessageBox messageBox = new TutorialMessageBox())
 				{
-					// Reached only for Yes or No, so the checkbox is saved even when the user
-					// declines. For example, No with the box ticked turns the query off and
-					// returns false.
-					WindowSettings.Shared.ShowTutorialMessageBox = !messageBox.checkBoxDontAskAgain.Checked;
-					return messageBox.DialogResult == DialogResult.Yes;
+					if (messageBox.ShowDialog() != DialogResult.Cancel)
+					{
+						// Reached only for Yes or No, so the checkbox is saved even when the user
+						// declines. For example, No with the box ticked turns the query off and
+						// returns false.
+						WindowSettings.Shared.ShowTutorialMessageBox = !messageBox.checkBoxDontAskAgain.Checked;
+						return messageBox.DialogResult == DialogResult.Yes;
+					}
 				}
 			}
 			return false;
