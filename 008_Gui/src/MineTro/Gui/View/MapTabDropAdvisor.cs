@@ -86,7 +86,10 @@ namespace MineTro.Gui.View
         void OnDropCompleted(object sender, EventArgs e)
         {
             DragDropManager.DropCompleted -= this.OnDropCompleted;
-            this.DocViewer.Document.UndoManager.EndGroup();
+            if (this.DocViewer.Document != null)
+            {
+                this.DocViewer.Document.UndoManager.EndGroup();
+            }
         }
 
         public bool ApplyMouseOffset
