@@ -36,8 +36,15 @@ namespace MineTro.Gui.View.NodeParts
             Loaded += RichTextViewEditBox_Loaded;
             DataObject.AddPastingHandler(this, RichTextViewEditBox_Paste);
 
-            commandBinding.RichTextBoxTarget = this;
+            if (commandBinding.RichTextBoxTarget == null)
+                commandBinding.RichTextBoxTarget = this;
             RequestBringIntoView += RichTextViewEditBox_RequestBringIntoView;
+        }
+
+        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            base.OnGotKeyboardFocus(e);
+            commandBinding.RichTextBoxTarget = this;
         }
 
         private bool isRequestingBringIntoView;
@@ -213,7 +220,8 @@ namespace MineTro.Gui.View.NodeParts
         public void Dispose()
         {
             DataObject.RemovePastingHandler(this, RichTextViewEditBox_Paste);
-            commandBinding.RichTextBoxTarget = null;
+            if (ReferenceEquals(commandBinding.RichTextBoxTarget, this))
+                commandBinding.RichTextBoxTarget = null;
         }
 
         internal void InsertParagraphAtCaret()
