@@ -108,6 +108,7 @@ namespace MineTro.Gui.View.ShapeElement.Resizer
 			set
 			{
 				_isFadingEnabled = value;
+				this.IsVisibleChanged -= OnIsVisibleChanged;
 				if (_isFadingEnabled)
 					this.IsVisibleChanged += OnIsVisibleChanged;
 				else
@@ -246,19 +247,19 @@ namespace MineTro.Gui.View.ShapeElement.Resizer
 						break;
 					case Location.NorthEast:
 						height = Math.Max(Target.DesiredSize.Height - o.VerticalChange, dragger.DesiredSize.Height);
-						width = (IgnoreAspectRatio == false) ? ratio * actual.Height : Math.Max(Target.DesiredSize.Width + o.HorizontalChange , dragger.DesiredSize.Width);
+						width = (IgnoreAspectRatio == false) ? ratio * height : Math.Max(Target.DesiredSize.Width + o.HorizontalChange , dragger.DesiredSize.Width);
 						break;
 					case Location.NorthWest:
 						height = Math.Max(Target.DesiredSize.Height - o.VerticalChange, dragger.DesiredSize.Height);
-						width = (IgnoreAspectRatio == false) ? ratio * actual.Height : Math.Max(Target.DesiredSize.Width - o.HorizontalChange, dragger.DesiredSize.Width);
+						width = (IgnoreAspectRatio == false) ? ratio * height : Math.Max(Target.DesiredSize.Width - o.HorizontalChange, dragger.DesiredSize.Width);
 						break;
 					case Location.SouthEast:
 						height = Math.Max(o.VerticalChange + Target.DesiredSize.Height, dragger.DesiredSize.Height);
-						width = (IgnoreAspectRatio == false) ? ratio * actual.Height : Math.Max(Target.DesiredSize.Width + o.HorizontalChange, dragger.DesiredSize.Width);
+						width = (IgnoreAspectRatio == false) ? ratio * height : Math.Max(Target.DesiredSize.Width + o.HorizontalChange, dragger.DesiredSize.Width);
 						break;
 					case Location.SouthWest:
 						height = Math.Max(o.VerticalChange + Target.DesiredSize.Height, dragger.DesiredSize.Height);
-						width = (IgnoreAspectRatio == false) ? ratio * actual.Height : Math.Max(Target.DesiredSize.Width - o.HorizontalChange, dragger.DesiredSize.Width);
+						width = (IgnoreAspectRatio == false) ? ratio * height : Math.Max(Target.DesiredSize.Width - o.HorizontalChange, dragger.DesiredSize.Width);
 						break;
 					default:
 						break;
@@ -357,10 +358,9 @@ namespace MineTro.Gui.View.ShapeElement.Resizer
 
 		private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
+			this.UnBindMouseMovementMonitor();
 			if (Visibility == Visibility.Visible)
 				this.BindMouseMovementMonitor();
-			else
-				this.UnBindMouseMovementMonitor();
 		}
 	}
 }
