@@ -80,7 +80,7 @@ namespace MineTro.GUI {
                 return result.ToArray();
             }
             set {
-                if (ImageDirectories != value) {
+                if (string.Join(";", ImageDirectories) != string.Join(";", value)) {
                     this["ImageDirectories"].Value = string.Join(";", value);
                     if (ImageDirectoriesChanged != null) {
                         ImageDirectoriesChanged(this, EventArgs.Empty);
