@@ -297,22 +297,21 @@ namespace MineTro.GUI
 
 		protected virtual void OnMapChanged(NMMap oldValue, NMMap newValue)
 		{
+			_cachedMap = null;
 			RoutedPropertyChangedEventArgs<NMMap> args = new RoutedPropertyChangedEventArgs<NMMap>(oldValue, newValue);
 			args.RoutedEvent = MapChangedEvent;
 			RaiseEvent(args);
-
-			_cachedMap = null;
 			if (view.MapUI != null)
 			{
 				view.MapUI.GraphicsSelection.SelectionChanged -= new EventHandler<MineTro.Utils.GenericEventArgs<ICollection<NMGraphic>>>(GraphicsSelection_SelectionChanged);
-				view.GraphicDoubleClicked -= GraphicDoubleClicked;
+				view.GraphicDoubleClicked -= view_GraphicDoubleClicked;
 			}
 			view.Map = newValue;
 			if (view.MapUI != null)
 			{
 				RefreshBindings();
 				view.MapUI.GraphicsSelection.SelectionChanged += new EventHandler<MineTro.Utils.GenericEventArgs<ICollection<NMGraphic>>>(GraphicsSelection_SelectionChanged);
-				view.GraphicDoubleClicked += GraphicDoubleClicked;
+				view.GraphicDoubleClicked += view_GraphicDoubleClicked;
 			}
 		}
 		#endregion
@@ -434,6 +433,15 @@ namespace MineTro.GUI
 
 		public event EventHandler<GenericEventArgs<NMGraphic>> GraphicDoubleClicked;
 
+		private void view_GraphicDoubleClicked(object sender, GenericEventArgs<NMGraphic> e)
+		{
+			EventHandler<GenericEventArgs<NMGraphic>> handler = GraphicDoubleClicked;
+			if (handler != null)
+			{
+				handler(sender, e);
+			}
+		}
+
 		#region Presentation Mode
 		private void command_MoveToStart_exec(object sender, ExecutedRoutedEventArgs e)
 		{
@@ -462,7 +470,7 @@ namespace MineTro.GUI
 
 		private void command_ShowOverview_can(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = this.View != null;
+			e.CanExecute = this.View != null && this.Map != null;
 		}
 
 		private void command_MoveNext_exec(object sender, ExecutedRoutedEventArgs e)
