@@ -65,14 +65,14 @@ namespace MineTro.Common
 		{
 			XPathNavigator		navigator		= new XPathDocument(reader).CreateNavigator();
 
-			XPathNavigator		appNode			= navigator.SelectSingleNode("//applicationInformation");
+			XPathNavigator		appNode			= navigator.SelectSingleNode("//AppInfo");
 			if (appNode != null)
 			{
 				_application = new ApplicationInformation();
 				_application.ReadXml(appNode.ReadSubtree());
 			}
 
-			XPathNavigator		platformNode	= navigator.SelectSingleNode("//platformInformation");
+			XPathNavigator		platformNode	= navigator.SelectSingleNode("//PlatformInfo");
 			if (platformNode != null)
 			{
 				_platform = new PlatformInformation();
