@@ -70,13 +70,7 @@ class AppSettings : DefaultConfigurationBase
     }
     static byte[] ProtectBytes(byte[] data, byte[] entropy)
     {
-        byte[] encrypted = null;
-        try
-        {
-            encrypted = ProtectedData.Protect(data, entropy, DataProtectionScope.CurrentUser);
-        }
-        catch (CryptographicException) { throw; }
-        return encrypted;
+        return ProtectedData.Protect(data, entropy, DataProtectionScope.CurrentUser);
     }
     public bool RememberMe
     {

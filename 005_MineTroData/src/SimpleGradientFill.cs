@@ -159,11 +159,6 @@ namespace MineTro.Data
         public static double CorrectAngle(double angle)
         {
             angle = angle % 360;
-            if (angle >= 360)
-            {
-                angle = angle - 360;
-                return CorrectAngle(angle);
-            }
             if (angle < 0)
             {
                 angle = angle + 360;

@@ -183,11 +183,7 @@ namespace MineTro.EmbeddedFiles
 						var newEmFile = new Attachment { ResourceID = resID };
 						resAttachments.Add(newEmFile);
 					}
-					catch (IOException ex)
-					{
-						MessageBox.Show(ex.Message);
-					}
-					catch (UnauthorizedAccessException ex)
+					catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
 					{
 						MessageBox.Show(ex.Message);
 					}

@@ -160,16 +160,13 @@ namespace MineTro.Gui
         {
             lock (renderQueue)
             {
-            if (m_RenderThread == null)
-            {
-                // start the render thread if it has not been started already
-                m_RenderThread = new Thread(RenderThreadWorker) {IsBackground = true, Name = "ExportRenderThread"};
-                m_RenderThread.SetApartmentState(ApartmentState.STA);
-                m_RenderThread.Start();
-            }
-            }
-            lock (renderQueue)
-            {
+                if (m_RenderThread == null)
+                {
+                    // start the render thread if it has not been started already
+                    m_RenderThread = new Thread(RenderThreadWorker) {IsBackground = true, Name = "ExportRenderThread"};
+                    m_RenderThread.SetApartmentState(ApartmentState.STA);
+                    m_RenderThread.Start();
+                }
                 renderQueue.Enqueue(() =>
                                         {
                                             RenderMapToPng(map, target, renderBackground, maxDimension, dpi, mapContentMargin);

@@ -28,10 +28,7 @@ namespace MineTro.Gui.Controls
         public FontComboBox()
         {
             InitializeComponent();
-            if (FontListProvider.Instance.IsInitialized)
-                LoadFonts();
-            else
-                FontListProvider.Instance.Initialized += new EventHandler(LoadFontsFromProvider);
+            LoadFontsWhenInitialized();
             Loaded += FontComboBox_Loaded;
             Unloaded += FontComboBox_Unloaded;
         }
@@ -43,16 +40,15 @@ namespace MineTro.Gui.Controls
             if (!isUnloaded)
                 return;
             isUnloaded = false;
-            FontListProvider.Instance.Initialized -= LoadFontsFromProvider;
-            if (!FontListProvider.Instance.IsInitialized)
-            {
-                FontListProvider.Instance.Initialized += LoadFontsFromProvider;
-                return;
-            }
-            FontListProvider.Instance.NMFonts.CollectionChanged -= NewFonts_CollectionChanged;
-            if (CurrentFontSetProvider != null)
-                CurrentFontSetProvider.FontSetChanged -= CurrentFontSetProvider_FontSetChanged;
-            LoadFonts();
+            LoadFontsWhenInitialized();
+        }
+
+        void LoadFontsWhenInitialized()
+        {
+            if (FontListProvider.Instance.IsInitialized)
+                LoadFonts();
+            else
+                FontListProvider.Instance.Initialized += new EventHandler(LoadFontsFromProvider);
         }
 
         void FontComboBox_Unloaded(object sender, RoutedEventArgs e)
