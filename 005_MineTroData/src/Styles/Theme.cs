@@ -432,19 +432,17 @@ namespace MineTro.Data.Styles
 					Style branchStyle = GetBranchStyle(b.Level);
 					if (branchStyle != null)
 					{
- 
-					branchStyle.ApplyStyle(new object[] { b }, 
-					                       map.Theme != null ? map.Theme.GetBranchStyle(b.Level, false) : null);
+						branchStyle.ApplyStyle(new object[] { b }, 
+						                       map.Theme != null ? map.Theme.GetBranchStyle(b.Level, false) : null);
 
-					branchStyle.ApplyStyle(new object[] { b.MainGraphic }, 
-					                       map.Theme != null ? map.Theme.GetBranchStyle(b.Level, false) : null);
-					
+						branchStyle.ApplyStyle(new object[] { b.MainGraphic }, 
+						                       map.Theme != null ? map.Theme.GetBranchStyle(b.Level, false) : null);
 					}
 
 					Style graphicStyle = GetGraphicStyle(b.Level);
 					if (graphicStyle != null)
-					graphicStyle.ApplyStyle(b.AllGraphics(GraphicEnumFlags.IncludeHidden | GraphicEnumFlags.AttachedGraphics),
-					                        map.Theme != null ? map.Theme.GetGraphicStyle(b.Level) : null);
+						graphicStyle.ApplyStyle(b.AllGraphics(GraphicEnumFlags.IncludeHidden | GraphicEnumFlags.AttachedGraphics),
+						                        map.Theme != null ? map.Theme.GetGraphicStyle(b.Level) : null);
 				}
 				
 				//

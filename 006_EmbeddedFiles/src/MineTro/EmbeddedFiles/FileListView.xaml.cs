@@ -339,33 +339,28 @@ namespace MineTro.EmbeddedFiles
                             System.Windows.Threading.DispatcherPriority.Send);
                         try
                         {
-                        if (fileInfo.Length > 0)
-                        {
-                            using (var destStrm = File.Create(destPath))
-                            using (var destStrmProgress = new WriteProgressStream(destStrm, fileInfo.Length))
-                            using (var srcStrm = File.OpenRead(srcPath))
+                            if (fileInfo.Length > 0)
                             {
-                                ProgressChangedEventHandler pe = (o, a) =>
+                                using (var destStrm = File.Create(destPath))
+                                using (var destStrmProgress = new WriteProgressStream(destStrm, fileInfo.Length))
+                                using (var srcStrm = File.OpenRead(srcPath))
                                 {
-                                    progressWnd.Dispatcher.BeginInvoke(new Action(() =>
-                                        { progressWnd.ProgressBar.Value = a.ProgressPercentage; }),
-                                            System.Windows.Threading.DispatcherPriority.Send);
-                                };
-                                destStrmProgress.ProgressChanged += pe;
-                                StreamHelper.Copy(srcStrm, destStrmProgress, () => cancel);
+                                    ProgressChangedEventHandler pe = (o, a) =>
+                                    {
+                                        progressWnd.Dispatcher.BeginInvoke(new Action(() =>
+                                            { progressWnd.ProgressBar.Value = a.ProgressPercentage; }),
+                                                System.Windows.Threading.DispatcherPriority.Send);
+                                    };
+                                    destStrmProgress.ProgressChanged += pe;
+                                    StreamHelper.Copy(srcStrm, destStrmProgress, () => cancel);
+                                }
+                            }
+                            else
+                            {
+                                File.Copy(srcPath, destPath, true);
                             }
                         }
-                        else
-                        {
-                            File.Copy(srcPath, destPath, true);
-                        }
-                        }
-                        catch (IOException ex)
-                        {
-                            MessageBox.Show(ex.Message, LocalizeStringExtension.Localize("ExportAttachments"),
-                                MessageBoxButton.OK, MessageBoxImage.Error);
-                        }
-                        catch (UnauthorizedAccessException ex)
+                        catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                         {
                             MessageBox.Show(ex.Message, LocalizeStringExtension.Localize("ExportAttachments"),
                                 MessageBoxButton.OK, MessageBoxImage.Error);
@@ -406,22 +401,22 @@ namespace MineTro.EmbeddedFiles
 
         private void OnAttachmentAliasEdit_IsVisibleChanged(object s, DependencyPropertyChangedEventArgs args)
         {
-                var sender1 = s as TextBox;
-                if (sender1 != null)
+            var sender1 = s as TextBox;
+            if (sender1 != null)
+            {
+                if ((bool)args.NewValue)
                 {
-                    if ((bool)args.NewValue)
-                    {
-                        sender1.SelectAll();
-                        ActionUIElement.Popup.Focus();
-                        sender1.Focus();
-                        sender1.PreviewMouseLeftButtonDown -= OnAttachmentAliasEdit_DeactivateParent;
-                        sender1.PreviewMouseLeftButtonDown += OnAttachmentAliasEdit_DeactivateParent;
-                    }
-                    else
-                    {
-                        sender1.PreviewMouseLeftButtonDown -= OnAttachmentAliasEdit_DeactivateParent;
-                    }
+                    sender1.SelectAll();
+                    ActionUIElement.Popup.Focus();
+                    sender1.Focus();
+                    sender1.PreviewMouseLeftButtonDown -= OnAttachmentAliasEdit_DeactivateParent;
+                    sender1.PreviewMouseLeftButtonDown += OnAttachmentAliasEdit_DeactivateParent;
                 }
+                else
+                {
+                    sender1.PreviewMouseLeftButtonDown -= OnAttachmentAliasEdit_DeactivateParent;
+                }
+            }
         }
 
         void OnAttachmentAliasEdit_DeactivateParent(object sender, MouseButtonEventArgs e)

@@ -198,18 +198,16 @@ namespace MineTro.GUI.Tutor
             if (IsElementValid(reader))
             {
                 MemoryStream stream = new MemoryStream();
+                const int bufferSize = 256;
+                byte[] buffer = new byte[bufferSize];
+                int bytesRead = 0;
+                while ((bytesRead = reader.ReadElementContentAsBase64(buffer, 0, buffer.Length)) > 0)
                 {
-					const int bufferSize = 256;
-                    byte[] buffer = new byte[bufferSize];
-                    int bytesRead = 0;
-                    while ((bytesRead = reader.ReadElementContentAsBase64(buffer, 0, buffer.Length)) > 0)
-                    {
-                        stream.Write(buffer, 0, bytesRead);
-                    }
-                    stream.Position = 0;
-
-                    data.Image = Image.FromStream(stream);
+                    stream.Write(buffer, 0, bytesRead);
                 }
+                stream.Position = 0;
+
+                data.Image = Image.FromStream(stream);
             }
         }
     }
