@@ -141,6 +141,10 @@ namespace MineTro.GUI
         public void TryDownload()
         {
             string fileLocalPath = ".";
+            if (updates.Count == 0 || ((updates[0].DownloadUrl) == null))
+            {
+                return;
+            }
 
             string fileName = Path.Combine(fileLocalPath, updates[0].FileName);
             TryDownloadTo(fileName);

@@ -236,7 +236,7 @@ namespace MineTro.GUI.Dialogs
 			updater = xu;
 			try
 			{
-				if (File.Exists(OutputFileName))
+				if (updater.DownloadUrl == null || File.Exists(OutputFileName))
 					return;
 				
 				response = updater.DownloadRequest().GetResponse();
