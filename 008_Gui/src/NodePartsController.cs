@@ -70,18 +70,19 @@ internal class NodePartsController : IDisposable
 
     private void HandleTopicShapeLostFocus(object sender, RoutedEventArgs e)
     {
+        ClearSelection();
         if (topicResizer != null)
         {
             topicResizer.Visibility = Visibility.Hidden;
         }
-        ClearSelection();
     }
 
     private void HandleTopicShapeGotFocus(object sender, RoutedEventArgs e)
     {
         var textView = e.OriginalSource as NMRichTextView;
-        if (textView != null && focusedElement != null)
+        if (textView != null && focusedElement != null && focusedElement != this.textView)
         {
+            ClearSelection();
             AddResizableElement();
         }
 
