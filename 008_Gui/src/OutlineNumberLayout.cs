@@ -155,7 +155,7 @@ class OutlineNumberLayout : FrameworkElement
 
             // двигаем букву относительно точки p, наложенной на базовую линию единиц строки/шрифта
 
-            var originalCenter = 2- info.OriginalRectangle.Height * FlexibleLabelModel.TextRotateCenterInPercent;
+            var originalCenter = info.OriginalRectangle.Height * FlexibleLabelModel.TextRotateCenterInPercent;
             // The angle goes back to radians for the helper, which shifts the origin at right
             // angles to the tangent.
             MoveOriginPointToCenterForRotate(t, r.Angle/180*Math.PI, originalCenter);
