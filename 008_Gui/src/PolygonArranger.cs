@@ -221,7 +221,7 @@ internal partial class PolygonArranger
         ArrangeItem[] before = allParents.Take(index).ToArray();
         ArrangeItem[] after = allParents.Skip(index + 1).ToArray();
         List<ArrangeItem> shapesOrder = new List<ArrangeItem>();
-        MoveParentsToBestSpot(new ArrangeItem[] { bestParent }, null, allShapes, false, false, ArrangeMode.Ascending);
+        MoveParentsToBestSpot(new ArrangeItem[] { bestParent }, null, padded, false, false, ArrangeMode.Ascending);
         bestParent.Anchor = null;
         shapesOrder.Add(bestParent);
         if (OperationContext.IsCancelled)
