@@ -237,7 +237,7 @@ class TopicNodeDragAdvisor : MineTro.Wpf.DragAndDrop.IDragSourceAdvisor, MineTro
             insertAfterTarget = true;
 
             var parentNode = dropTarget.Parent as TopicNode;
-            if (!dropTarget.OutlineView.IsChildVisible && dropTarget.OutlineView.IsLastChild && parentNode.Parent is TopicNode)
+            if (!dropTarget.OutlineView.IsChildVisible && dropTarget.OutlineView.IsLastChild && parentNode?.Parent is TopicNode)
             {
                 dropTarget = parentNode.Parent as TopicNode;
                 _previewIndex = dropTarget.SubTopics.IndexOf(parentNode) + 1;
@@ -301,7 +301,7 @@ class TopicNodeDragAdvisor : MineTro.Wpf.DragAndDrop.IDragSourceAdvisor, MineTro
 
         if (_dragHelper.PreviewNodes.Count > 0)
         {
-            _previewIndex = targetNode.SubTopics.Count;
+            _previewIndex = index > 0 ? index : targetNode.SubTopics.Count;
             _expandTimer.Start();
         }
 
