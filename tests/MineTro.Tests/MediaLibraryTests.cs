@@ -77,7 +77,7 @@ namespace MineTro.Tests
             Check(vm);
             Assert.True(Assert.Single(vm.Libraries).IsUpdate);
             Assert.Equal(1, updates);
-            Assert.Equal("ShapesUpdate", vm.Libraries[0].DisplayName);
+            Assert.Equal("Shapes Update", vm.Libraries[0].DisplayName);
         }
 
         [Fact]

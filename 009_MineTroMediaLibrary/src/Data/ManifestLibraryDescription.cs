@@ -61,13 +61,13 @@ namespace MineTro.MediaLibrary.Data
     {
       get
       {
-        // Name is localized first. For updates the localized word is appended using the {0}{1}
-        // pattern, which puts no separator between the two.
+        // Name is localized first. For updates the localized word is appended using the {0} {1}
+        // pattern, which puts a space between the two.
         string str = this.Name.Localize();
         if (!this.IsUpdate)
           return str;
         else
-          return "{0}{1}".FormatWith((object) str, (object) "Update".Localize("Part of add-ons dialog. Followed by the version of the library update."));
+          return "{0} {1}".FormatWith((object) str, (object) "Update".Localize("Part of add-ons dialog. Followed by the version of the library update."));
       }
     }
 
