@@ -343,12 +343,17 @@ namespace MineTro.MediaLibrary
 
                         string file = new FileInfo(manifestFile).FullName.Replace(".manifest", ".xml");
                         
+                        if (!File.Exists(file))
+                        {
+                            continue;
+                        }
+
                         using (Stream reader = File.OpenRead(file))
                         {
                             TagsCollection tagCollection = (TagsCollection) ser.Deserialize(reader);
                             foreach (TagsElement tag in tagCollection)
                             {
-                                tags.Add(tag.Guid, tag.Tags);
+                                tags[tag.Guid] = tag.Tags;
                             }
                         }
                     }
