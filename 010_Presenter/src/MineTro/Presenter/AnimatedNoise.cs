@@ -33,6 +33,7 @@ namespace MineTro.Presenter
         private Color colorDark = Colors.Black;
         private Color colorLight = Colors.White;
         private AutoResetEvent workEvent = new AutoResetEvent(false);
+        private volatile bool isTerminated;
 
         #endregion // fields
 
@@ -101,7 +102,7 @@ namespace MineTro.Presenter
 
         private void PixelGeneratorProc()
         {
-            while (workEvent.WaitOne())
+            while (workEvent.WaitOne() && !this.isTerminated)
             {
                 var buffer = ComputePixels();
                 lock (this) 
@@ -179,6 +180,9 @@ namespace MineTro.Presenter
         public void Terminate()
         {
             Stop();
+
+            this.isTerminated = true;
+            this.workEvent.Set();
         }
 
         #endregion // public methods
