@@ -75,6 +75,7 @@ namespace MineTro.Presenter
         }
         public void Terminate()
         {
+            dispatchTimer.Stop();
             this.AlphaTo(0, 1).Complete += (o, e) => ExtensionMethods.RaiseEvent(Stopped, this, EventArgs.Empty);
         }
 
