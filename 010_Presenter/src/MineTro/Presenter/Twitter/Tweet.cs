@@ -97,9 +97,9 @@ namespace MineTro.Presenter.Twitter
             if (ImageSource != null) return;
             try
             {
-                var client = new WebClient();
-
-                byte[] imageBytes = client.DownloadData(new Uri(ImageUrl));
+                byte[] imageBytes;
+                using (var client = new WebClient())
+                    imageBytes = client.DownloadData(new Uri(ImageUrl));
 
                 using (var ms = new MemoryStream(imageBytes))
                 {
