@@ -55,9 +55,9 @@ namespace MineTro.Presenter
                 #region set gradient stop color
 
                 this.firstGradientStop.Color = (Color)defaultColor;
-                this.firstColorAnimator = new ColorAnimator(defaultColor.ToColor(), false, this.OnFirstColorChanged, mpMaxS, mpMaxV, this.IsHueValid);
+                this.firstColorAnimator = new ColorAnimator(defaultColor.ToColor(), false, this.OnFirstColorChanged, mpMaxS, mpMaxV, h => this.IsHueValid(h, this.secondColorAnimator));
                 this.secondGradientStop.Color = (Color)defaultColor;
-                this.secondColorAnimator = new ColorAnimator(defaultColor.ToColor(), false, this.OnSecondColorChanged, mpMaxS, mpMaxV, this.IsHueValid);
+                this.secondColorAnimator = new ColorAnimator(defaultColor.ToColor(), false, this.OnSecondColorChanged, mpMaxS, mpMaxV, h => this.IsHueValid(h, this.firstColorAnimator));
 
                 #endregion
 
@@ -80,7 +80,7 @@ namespace MineTro.Presenter
 
         #region private methods
 
-        private bool IsHueValid(double newHue)
+        private bool IsHueValid(double newHue, ColorAnimator other)
         {
             var isDiffFromNecessaryColor = this.IsAllowedHue(newHue);
 
@@ -90,7 +90,7 @@ namespace MineTro.Presenter
             if (this.AlowSimilarColors)
                 return true;
 
-            return !this.AreSimilarHues(firstColorAnimator.CurrentHue, secondColorAnimator.CurrentHue);
+            return !this.AreSimilarHues(newHue, other.CurrentHue);
         }
 
         private bool AreSimilarHues(double a, double b)
