@@ -53,6 +53,7 @@ class ParticleFlowCanvas : XCanvas, ILayerAnimation
 		_EnergyBalls.Add(_LightBall);
 
 		CompositionTarget.Rendering += this.CompositionTarget_Rendering;
+		Unloaded += (s, e) => CompositionTarget.Rendering -= this.CompositionTarget_Rendering;
 	}
 
 	void CompositionTarget_Rendering(object sender, EventArgs e)
@@ -116,6 +117,8 @@ class ParticleFlowCanvas : XCanvas, ILayerAnimation
 
 	private void EnergyBallLayer_Loaded(object sender, RoutedEventArgs e)
 	{
+		CompositionTarget.Rendering -= this.CompositionTarget_Rendering;
+		CompositionTarget.Rendering += this.CompositionTarget_Rendering;
 		if (_Started)
 			return;
 		_Started = true;
@@ -424,8 +427,7 @@ class ParticleFlowCanvas : XCanvas, ILayerAnimation
 
 	private void eb_Complete(EaseObject eo, double overflow)
 	{
-		if (!IsTerminating)
-			Strike();
+		Strike();
 	}
 
 	void eoBall_Complete(EaseObject arg1, double arg2)
