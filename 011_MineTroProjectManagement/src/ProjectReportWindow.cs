@@ -135,7 +135,7 @@ namespace MineTro.ProjectManagement
             {
                 if (this.cbbOverdueFilterMode.SelectedIndex == 0)
                 {
-                    funcs.Add((t) => (t.TaskData.EndTime != DateTime.MinValue || DateTime.Now <= t.TaskData.EndTime) && t.TaskData.PercentComplete < 100);
+                    funcs.Add((t) => (t.TaskData.EndTime == DateTime.MinValue || DateTime.Now <= t.TaskData.EndTime) && t.TaskData.PercentComplete < 100);
                 }
                 else
                 {
@@ -289,7 +289,7 @@ namespace MineTro.ProjectManagement
                             file.Write(";");
                         }
 
-                        file.Write(this.GetData(task, i));
+                        file.Write(QuoteCsv(this.GetData(task, i)));
                     }
 
                     file.WriteLine();
@@ -321,6 +321,21 @@ namespace MineTro.ProjectManagement
             }
 
             return string.Empty;
+        }
+
+        private static string QuoteCsv(string value)
+        {
+            if (value == null)
+            {
+                return string.Empty;
+            }
+
+            if (value.IndexOfAny(new[] { ';', '"', '\r', '\n' }) < 0)
+            {
+                return value;
+            }
+
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         #endregion
