@@ -82,6 +82,8 @@ namespace MineTro.ProjectManagement
         private void ProjectResourceListItemRemoved(object sender, GenericEventArgs<ProjectResource> e)
         {
             var removedResource = this.First(p => p.RelatedResource == e.Value);
+            removedResource.OnValueChanged -= CheckValueChanged;
+            removedResource.RelatedResource.PropertyChanged -= OnChannelPropertyChanged;
             Remove(removedResource);
         }
 
@@ -231,6 +233,8 @@ namespace MineTro.ProjectManagement
                             else
                             {
                                 var taskResoueceIDArray = new List<string>(taksData.AssignedResources);
+                                if (taskResoueceIDArray.IndexOf(item.RelatedResource.ResourceID) >= 0)
+                                    continue;
                                 taskResoueceIDArray.Add(item.RelatedResource.ResourceID);
                                 taksData.AssignedResources = taskResoueceIDArray.ToArray();
                             }
