@@ -181,7 +181,7 @@ namespace MineTro.ProjectManagement
 
             var proxyItem = textBlock.DataContext as ResourceSelectionProxyItem;
 
-            proxyItem.IsChecked = !proxyItem.IsChecked;
+            proxyItem.IsChecked = !(proxyItem.IsChecked ?? false);
         }
 
         private void RemoveResourceClick(object sender, RoutedEventArgs e)
