@@ -190,8 +190,17 @@ namespace MineTro.ProjectManagement
                     break;
                 }
             }
-            Duration = DurationEditor.GetDurationStringValue(currentDuration, currentDurationUnit);
-            SameDuration = result;
+            bool wasUpdating = isDataUpdating;
+            isDataUpdating = true;
+            try
+            {
+                Duration = DurationEditor.GetDurationStringValue(currentDuration, currentDurationUnit);
+                SameDuration = result;
+            }
+            finally
+            {
+                isDataUpdating = wasUpdating;
+            }
         }
         private void UpdateHasMultipleValued()
         {
@@ -261,8 +270,17 @@ namespace MineTro.ProjectManagement
                 firstTime = false;
             }
 
-            SetValue(property, firstValue);
-            this.GetType().GetProperty("Same" + property.Name).SetValue(this, allSame, null);
+            bool wasUpdating = isDataUpdating;
+            isDataUpdating = true;
+            try
+            {
+                SetValue(property, firstValue);
+                this.GetType().GetProperty("Same" + property.Name).SetValue(this, allSame, null);
+            }
+            finally
+            {
+                isDataUpdating = wasUpdating;
+            }
         }
         void OnDataPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -332,7 +350,7 @@ namespace MineTro.ProjectManagement
                 {
                     foreach (TaskData taskData in DataManager)
                     {
-                        if (taskData.EndTime == DateTime.MinValue) return;
+                        if (taskData.EndTime == DateTime.MinValue) continue;
 
                         TimeSpan timeSpan = DurationEditor.GetTimeSpanOfDuration(taskData.Duration, taskData.DurationUnit);
                         taskData.StartTime = taskData.EndTime.Add(-timeSpan);
@@ -351,7 +369,7 @@ namespace MineTro.ProjectManagement
                 {
                     foreach (TaskData taskData in DataManager)
                     {
-                        if (taskData.StartTime == DateTime.MinValue) return;
+                        if (taskData.StartTime == DateTime.MinValue) continue;
 
                         TimeSpan timeSpan = DurationEditor.GetTimeSpanOfDuration(taskData.Duration, taskData.DurationUnit);
                         taskData.EndTime = taskData.StartTime.Add(timeSpan);
