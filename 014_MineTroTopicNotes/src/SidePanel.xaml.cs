@@ -3,8 +3,8 @@
  * hits in topic notes there. Selection changes and loading both funnel into ChangeSelection, which
  * moves the Topic PropertyChanged and map ThemeChanged handlers from the old topic node to the new
  * one around the swap of the box's TopicNode. While the panel is hidden, only those handlers move.
- * Becoming visible restores the placeholder and enabled state. Navigation selects the topic first
- * and defers the text selection to the dispatcher.
+ * Becoming visible restores the placeholder, enabled state, spell check and styling. Navigation
+ * selects the topic first and defers the text selection to the dispatcher.
  */
 using System;
 using System.Collections.Generic;
@@ -111,6 +111,9 @@ namespace MineTro.TopicNotes
                 
             }
             textbox.IsEnabled = textbox.TopicNode != null;
+            SpellCheck.SetIsEnabled(textbox, Settings.Shared.EnableSpellCheck);
+
+            UpdatePanelColours();
 
         }
         private void ChangeSelection()
