@@ -32,7 +32,7 @@ public static class EnumExtensions
             MustBeEnum<T>(true);
             long lValue = Convert.ToInt64(value);
             long lFlag = Convert.ToInt64(flag);
-            return (lValue & lFlag) != 0;
+            return lFlag != 0 && (lValue & lFlag) == lFlag;
             }
 
         /// <summary>
