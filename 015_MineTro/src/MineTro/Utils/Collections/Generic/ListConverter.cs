@@ -71,9 +71,10 @@ namespace MineTro.Utils.Collections.Generic
         /// </summary>
         void OnCollectionChanged(object s, NotifyCollectionChangedEventArgs e)
         {
-            if (collectionChanged != null)
+            NotifyCollectionChangedEventHandler handler = collectionChanged;
+            if (handler != null)
             {
-                collectionChanged(this, e);
+                handler(this, e);
             }
         }
         
@@ -96,9 +97,11 @@ namespace MineTro.Utils.Collections.Generic
         
         int IList<T>.IndexOf(T item)
         {
-            // An item that is not an S becomes null here, so the search looks for a null entry
-            // instead of throwing.
+            // An item that is not an S cannot be in the list, so -1 is returned instead of
+            // throwing.
             S   s = item as S;
+            if (s == null && item != null)
+                return -1;
             return this.IndexOf(s);
         }
         
