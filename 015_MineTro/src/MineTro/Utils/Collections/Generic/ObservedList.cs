@@ -111,7 +111,7 @@ namespace MineTro.Utils.Collections.Generic
       List<T> temp = new List<T>(collection);
       if (HandleOnListChangingEvents(ChangeAction.Add, temp))
       {
-        base.AddRange(collection);
+        base.AddRange(temp);
         FireOnListChangedEvent(ChangeAction.Add);
       }
     }
@@ -150,7 +150,7 @@ namespace MineTro.Utils.Collections.Generic
 
     public new int RemoveAll(Predicate<T> predicate)
     {
-      if (HandleOnListChangingEvents(ChangeAction.Remove, this.Find(predicate)))
+      if (HandleOnListChangingEvents(ChangeAction.Remove, this.FindAll(predicate)))
       {
         int result = base.RemoveAll(predicate);
         FireOnListChangedEvent(ChangeAction.Remove);
