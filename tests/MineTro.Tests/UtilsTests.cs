@@ -218,6 +218,7 @@ namespace MineTro.Tests
             Assert.Equal(7, set[4]);
             Assert.Equal(3, set.FloorIndex(6));
             Assert.Equal(1, set.FloorIndex(3));
+            Assert.Equal(4, set.CeilingIndex(5));
         }
 
         [Fact]

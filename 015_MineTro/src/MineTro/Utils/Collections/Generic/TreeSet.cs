@@ -116,8 +116,8 @@ namespace MineTro.Utils.Collections.Generic
 			while (node.NextNode != null && comparer(item, node.NextNode.Value) == 0)
 				node = node.NextNode;
 			// On an exact match, the loop above walks forward over equal neighbours, and the index
-			// of the last equal node is returned.
-			return tree.IndexOfNode(node);
+			// just past the last equal node is returned.
+			return tree.IndexOfNode(node) + 1;
 		}
 		/// <summary>
 		/// Gets the index of the element in this sorted list, which is
