@@ -168,8 +168,8 @@ namespace MineTro.Utils.Drawing
                 Color c = Color.FromKnownColor(kc);
                 string name = ColorTranslator.ToHtml(c);
                 // Skips entries whose HTML text is empty or starts with a character that
-                // upper-casing changes, such as a lowercase letter.
-                if (string.IsNullOrEmpty(name) || name[0] != name.ToUpper()[0])
+                // upper-casing changes, such as a lowercase letter, and entries that are not opaque.
+                if (string.IsNullOrEmpty(name) || name[0] != name.ToUpper()[0] || c.A != 255)
                 {
                     continue;
                 }
