@@ -122,7 +122,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
 
         if (!excludeBottomRight)
         {
-          gp.AddLine(size.Width, radius, size.Width, size.Height - radius);
+          gp.AddLine(size.Width, diameter / 2, size.Width, size.Height - diameter / 2);
           gp.AddArc(size.Width - diameter, size.Height - diameter, 
             diameter - 1, diameter - 1, 0, 90);
         }
@@ -131,7 +131,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
         //..Bottom Left
         if (!excludeBottomLeft)
         {
-          gp.AddLine(size.Width - radius, size.Height, radius, size.Height);
+          gp.AddLine(size.Width - diameter / 2, size.Height, diameter / 2, size.Height);
           gp.AddArc(0, size.Height - diameter, diameter - 1, diameter - 1, 90, 90);
         }
         else gp.AddLine(0, size.Height, 0, size.Height);
@@ -156,7 +156,9 @@ namespace MineTro.Utils.Drawing.Drawing2D
         gp.CloseAllFigures();
         #endregion
       };
-      return new Region(gp); //REGION RESULT
+      Region result = new Region(gp); //REGION RESULT
+      gp.Dispose();
+      return result;
     }
   }
 }
