@@ -5,6 +5,7 @@ using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using MineTro.Utils.Configuration;
 using MineTro.Utils.Drawing;
+using MineTro.Utils.Drawing.Drawing2D;
 using MineTro.Utils.IO.Compression;
 using MineTro.Utils.LicenseKey;
 using Xunit;
@@ -227,6 +228,26 @@ namespace MineTro.Tests
             var error = Assert.Throws<ArgumentOutOfRangeException>(() => ColorspaceConvertor.HsvaToColor(400, 50, 50));
             Assert.Equal("hue", error.ParamName);
             Assert.Contains("The hue value must be in the range 0 - 360", error.Message);
+        }
+
+        [Fact]
+        public void CrawlerAndItsCloneStopAtTheEndOfThePath()
+        {
+            // Two subpaths of the same point count: the crawler walks off the first onto the second.
+            using (var path = new System.Drawing.Drawing2D.GraphicsPath())
+            {
+                path.AddRectangle(new System.Drawing.RectangleF(0, 0, 10, 10));
+                path.AddRectangle(new System.Drawing.RectangleF(20, 0, 10, 10));
+                using (var crawler = new PathCrawler(path))
+                {
+                    Assert.True(crawler.MoveNext(0));
+                    Assert.True(crawler.MoveNext(100));
+                    Assert.Equal(new System.Drawing.PointF(20, 0), crawler.CurrentPoint);
+                    using (var clone = crawler.Clone())
+                        Assert.False(clone.MoveNext(100));
+                    Assert.False(crawler.MoveNext(100));
+                }
+            }
         }
     }
 }

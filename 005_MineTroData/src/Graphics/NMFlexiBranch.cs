@@ -725,6 +725,7 @@ namespace MineTro.Data.Graphics
 			GraphicsPath gp = GetCachedPath();
 			PathCrawler crawler = new PathCrawler(gp);
 			float width = crawler.Width;
+			crawler.Dispose();
 			width -= Branch.TotalWidthToAllowForOtherEnclosedGraphics();
 			width -= Branch.TotalWidthForSuffixImages();
 			return width;

@@ -57,9 +57,10 @@ namespace MineTro.Utils.Drawing.Drawing2D
         private GraphicsPathIterator mIterator;
         /// <summary>
         /// Holds the value NextSubpath last returned; MoveNext stops loading subpaths once it is 0,
-        /// and Clone replays a fresh iterator until it matches.
+        /// and Clone replays a fresh iterator to the same subpath.
         /// </summary>
         private int mSubpath;
+        private int mSubpathsRead;
 
         private PointF[] mPolyline;
         /// <summary>
@@ -82,6 +83,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
             mIterator = new GraphicsPathIterator(path);
             bool closed;
             mSubpath = mIterator.NextSubpath(mPath2, out closed);
+            mSubpathsRead = 1;
             mStart = -1;
             mPath2.Flatten();
             mPolyline = mPath2.PathPoints;
@@ -105,7 +107,8 @@ namespace MineTro.Utils.Drawing.Drawing2D
             result.mPath2 = new GraphicsPath();
             result.mIterator = new GraphicsPathIterator(mPath);
             bool closed;
-            while ((result.mSubpath = result.mIterator.NextSubpath(result.mPath2, out closed)) != mSubpath) { }
+            for (int i = 0; i < mSubpathsRead; ++i)
+                result.mSubpath = result.mIterator.NextSubpath(result.mPath2, out closed);
 
             return result;
         }
@@ -200,6 +203,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
             flattened.Flatten();
             points = flattened.PathPoints;
             types = flattened.PathTypes;
+            flattened.Dispose();
             // With no points or a zero offset, the shifted points are the flattened points
             // themselves, the same array.
             if (points.Length == 0 || offset == 0)
@@ -289,6 +293,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
             double length = 0;
             path2.Flatten();
             PointF[] ps = path2.PathPoints;
+            path2.Dispose();
             for (int i = 0; i < ps.Length - 1; i++)
             {
                 SizeF s = new SizeF(ps[i + 1].X - ps[i].X, ps[i + 1].Y - ps[i].Y);
@@ -342,6 +347,8 @@ namespace MineTro.Utils.Drawing.Drawing2D
             {
                 bool closed;
                 mSubpath = mIterator.NextSubpath(mPath2, out closed);
+                ++mSubpathsRead;
+                if (mSubpath == 0) break;
                 // Resetting to -1 makes the following DoMoveNext place the crawler at vertex 0 of
                 // the new polyline.
                 mStart = -1;
