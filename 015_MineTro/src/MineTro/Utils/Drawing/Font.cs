@@ -107,6 +107,8 @@ namespace MineTro.Utils.Drawing
 			System.Drawing.Font font = new System.Drawing.Font(fontFamily.Name, 12, fontStyle);
 			LOGFONT logfont = new LOGFONT();
 			font.ToLogFont(logfont);
+			font.Dispose();
+			fontFamily.Dispose();
 			return logfont;
 		}
 		/// <summary>
@@ -120,6 +122,7 @@ namespace MineTro.Utils.Drawing
 			foreach (System.Drawing.Font font in fonts)
 			{
 				ret.Add(new System.Windows.Media.FontFamily(font.Name));
+				font.Dispose();
 			}
 			return ret.ToArray();
 		}
