@@ -20,7 +20,9 @@ namespace MineTro.Utils
       ProcessStartInfo commandInfo = new ProcessStartInfo();
       commandInfo.UseShellExecute = true;
       commandInfo.FileName = commandText;
-      Process.Start(commandInfo);
+      using (Process.Start(commandInfo))
+      {
+      }
     }
 
     private static string CreateMailCommandText(string target, string subject, string body)
@@ -39,7 +41,7 @@ namespace MineTro.Utils
 
       if (body != null && body.Length > 0)
       {
-        stringBuilder.AppendFormat("&body={0}", MailEncode(body));
+        stringBuilder.AppendFormat("{0}body={1}", (subject != null && subject.Length > 0) ? "&" : "?", MailEncode(body));
       }
       
       return stringBuilder.ToString();
