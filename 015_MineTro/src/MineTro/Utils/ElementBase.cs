@@ -156,6 +156,10 @@ namespace MineTro.Utils
 
 			lock (this)
 			{
+				if (_eventHandlers == null)
+				{
+					return;
+				}
 				List<Delegate> handlers;
 				_eventHandlers.TryGetValue(eventKey, out handlers);
 				if (handlers == null)
@@ -214,22 +218,27 @@ namespace MineTro.Utils
 
 		private void InvokeHandlers(NMEventKey c, NMEventArg d)
 		{
-			if (_eventHandlers == null)
+			Delegate[] snapshot;
+			lock (this)
 			{
-				return;
-			}
+				if (_eventHandlers == null)
+				{
+					return;
+				}
 
-			List<Delegate> handlers;
-			bool handlersFound = _eventHandlers.TryGetValue(c, out handlers);
-			if(handlers == null)
-			{
-				return;
+				List<Delegate> handlers;
+				bool handlersFound = _eventHandlers.TryGetValue(c, out handlers);
+				if(handlers == null)
+				{
+					return;
+				}
+				snapshot = handlers.ToArray();
 			}
 
 			d.Source = this;
 
 			// Invoke all the handlers now
-			foreach (Delegate h in handlers)
+			foreach (Delegate h in snapshot)
 			{
 				h.DynamicInvoke(new object[] { d.Source, d });
 			}
