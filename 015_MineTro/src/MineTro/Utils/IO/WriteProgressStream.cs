@@ -41,7 +41,7 @@ namespace MineTro.Utils.IO
                 if (percent > _lastPercent)
                 {
                     _lastPercent = percent;
-                    _handler(this, new ProgressChangedEventArgs(_lastPercent, null));
+                    handler(this, new ProgressChangedEventArgs(_lastPercent, null));
                 }
             }
         }
