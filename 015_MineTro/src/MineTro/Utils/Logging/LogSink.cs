@@ -103,7 +103,8 @@ namespace MineTro.Utils.Logging
 
 		public override void Flush()
 		{
-			lock(_sw) _sw.Flush();
+			if(_sw != null)
+				lock(_sw) _sw.Flush();
 		}
 
 		protected override void Dispose(bool disposing)
