@@ -101,7 +101,7 @@ namespace MineTro.Utils {
 
             foreach( var tempObjType in objTypeParents )
             {
-                var fields = tempObjType.GetFields( BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public );
+                var fields = tempObjType.GetFields( BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly );
 
                 foreach( var field in fields )
                 {
@@ -121,7 +121,7 @@ namespace MineTro.Utils {
 
                     // is the field an IList? If so, deep clone it manually
                     var iList = field.FieldType.GetInterface( "System.Collections.IList", true );
-                    if( deepClone && iList != null && !( originalValue is Array ) ) // don't clone arrays so we ignore them
+                    if( deepClone && iList != null && originalValue != null && !( originalValue is Array ) ) // don't clone arrays so we ignore them
                     {
                         var sourceList = originalValue as IList;
                         var list = field.GetValue( clone ) as IList;
@@ -157,7 +157,7 @@ namespace MineTro.Utils {
 
             foreach( var tempObjType in objTypeParents )
             {
-                var properties = tempObjType.GetProperties( BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public );
+                var properties = tempObjType.GetProperties( BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly );
 
                 foreach( var prop in properties )
                 {
@@ -181,7 +181,7 @@ namespace MineTro.Utils {
 
                     // is the field an IList? If so, deep clone it manually
                     var iList = prop.PropertyType.GetInterface( "System.Collections.IList", true );
-                    if( iList != null && deepClone != false )
+                    if( iList != null && deepClone != false && originalValue != null && !( originalValue is Array ) ) // don't clone arrays so we ignore them
                     {
                         var sourceList = originalValue as IList;
                         var list = prop.GetValue( clone, null ) as IList;
