@@ -33,8 +33,11 @@ namespace MineTro.Utils.Security.Cryptography
 		{
 			if (data != null && data.CanRead)
 			{
-				System.Security.Cryptography.MD5 sha = System.Security.Cryptography.MD5.Create();
-				byte[] hashData = sha.ComputeHash(data);
+				byte[] hashData;
+				using (System.Security.Cryptography.MD5 sha = System.Security.Cryptography.MD5.Create())
+				{
+					hashData = sha.ComputeHash(data);
+				}
 				if (hashData != null && hashData.Length > 0)
 				{
 					StringBuilder returnValue = new StringBuilder();
