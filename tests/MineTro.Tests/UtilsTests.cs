@@ -223,6 +223,12 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void MailLinkKeepsItsBodyAndEscapesItsText()
+        {
+            Assert.Equal("mailto:ann@example.com?body=Hello%2C%20world", Shell.CreateMailtoText("ann@example.com", "", "Hello, world"));
+        }
+
+        [Fact]
         public void HsvValueOutOfItsRangeIsRejectedWithTheValueNamed()
         {
             var error = Assert.Throws<ArgumentOutOfRangeException>(() => ColorspaceConvertor.HsvaToColor(400, 50, 50));

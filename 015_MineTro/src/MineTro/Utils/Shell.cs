@@ -14,7 +14,7 @@ namespace MineTro.Utils {
 			}
 			catch (Win32Exception ex) {
 				// Unable to open target
-				if (ex.ErrorCode != -2147467259)
+				if (ex.NativeErrorCode != -2147467259)
 					MessageBox.Show(ex.Message);
 			}
 			catch (Exception ex) {
@@ -41,10 +41,10 @@ namespace MineTro.Utils {
 				si.WindowStyle = ProcessWindowStyle.Hidden;
 			}
 
-			var p = Process.Start(si);
-
-			if (waitForCompletion) {
-				p.WaitForExit();
+			using (var p = Process.Start(si)) {
+				if (waitForCompletion) {
+					p.WaitForExit();
+				}
 			}
 		}
 
@@ -55,7 +55,8 @@ namespace MineTro.Utils {
 			ProcessStartInfo si = new ProcessStartInfo();
 			si.UseShellExecute = true;
 			si.FileName = mailto;
-			Process.Start(si);
+			using (Process.Start(si)) {
+			}
 		}
 
 		#region <mailto> Url Protocol Handling
@@ -68,7 +69,7 @@ namespace MineTro.Utils {
 			if (!string.IsNullOrEmpty(subject))
 				mailto.AppendFormat("?subject={0}", EscapeForEmail(subject));
 			if (!string.IsNullOrEmpty(body))
-				mailto.AppendFormat("&body={0}", EscapeForEmail(body));
+				mailto.AppendFormat("{0}body={1}", string.IsNullOrEmpty(subject) ? "?" : "&", EscapeForEmail(body));
 			return mailto.ToString();
 		}
 
@@ -117,7 +118,7 @@ namespace MineTro.Utils {
 
 			c = c.Replace(@"%", temp);
 			c = HttpUtility.UrlEncode(c);
-			return c.Replace("%", "%20").Replace(temp, "%");
+			return c.Replace("+", "%20").Replace(temp, "%");
 		}
 	}
 }
