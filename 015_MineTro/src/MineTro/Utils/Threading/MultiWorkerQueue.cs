@@ -131,13 +131,9 @@ namespace MineTro.Utils.Threading
         public void Cancel(WorkItemInfo itemInfo)
         {
             // Try to just remove it from the queue
-            if (!queue.Contains(itemInfo))
-                return;
-
             lock (queue)
             {
-                // Checked again under the lock because a pass may have dequeued the item since the
-                // first check.
+                // Checked under the lock because a pass may be dequeuing items meanwhile.
                 if (!queue.Contains(itemInfo))
                     return;
 
