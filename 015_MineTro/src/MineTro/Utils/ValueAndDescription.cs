@@ -42,6 +42,11 @@ namespace MineTro.Utils
         /// <returns><c>true</c> if the are equal; otherwise, <c>false</c>.</returns>
         public override bool Equals(object obj)
         {
+            if (!(obj is ValueAndDescription))
+            {
+                return false;
+            }
+
             if (string.IsNullOrEmpty(this.Value))
             {
                 if (string.IsNullOrEmpty(((ValueAndDescription)obj).Value))
