@@ -386,8 +386,9 @@ namespace MineTro.Utils.Win32
                         magnifyGraphics.DrawImage(this.bitmapScreen, rect, rectangleF, GraphicsUnit.Pixel);
                     }
 
-                    // The small bitmap is drawn at its own size, clipped to the 64-by-64 target.
-                    graphics.DrawImageUnscaledAndClipped(magnifyBitmap, new Rectangle(0, 0, this.Width, this.Height));
+                    // The small bitmap is stretched over the whole 64-by-64 target.
+                    graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+                    graphics.DrawImage(magnifyBitmap, new Rectangle(0, 0, this.Width, this.Height));
                 }
             }
         }
@@ -509,7 +510,10 @@ namespace MineTro.Utils.Win32
         /// </summary>
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
+            Bitmap previousCapture = this.bitmapScreenAfterCapture;
             this.bitmapScreenAfterCapture = Screen.CaptureScreen(CaptureType.VirtualScreen);
+            if (previousCapture != null)
+                previousCapture.Dispose();
         }
 
         /// <summary>
