@@ -90,6 +90,11 @@ namespace MineTro.Utils
             if (mouseUp == null && mouseClick == null && mouseDown == null && mouseMove == null)
                 return;
 
+            // The same event arguments travel the whole route, so only the first element reports them.
+            if (ReferenceEquals(e, lastEventArgs))
+                return;
+            lastEventArgs = e;
+
             MouseEventExtArgs args = null;
             MouseButtonEventArgs wpfMouseEventArgs;
             Point pos;
@@ -120,7 +125,7 @@ namespace MineTro.Utils
                         mouseDown.Invoke(null, args);
             }
 
-            if (e is MouseEventArgs)
+            else if (e is MouseEventArgs)
             {
                 MouseEventArgs wpfMoveEventArgs = e as MouseEventArgs;
                 pos = GetMousePosition(wpfMoveEventArgs);
@@ -135,6 +140,8 @@ namespace MineTro.Utils
         }
 
         static bool registered = false;
+
+        private static RoutedEventArgs lastEventArgs;
 
         /// <summary>
         /// Hooks the events at the UIElement class level, so the handler runs for elements on each
