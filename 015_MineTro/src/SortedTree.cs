@@ -227,6 +227,14 @@ internal class SortedTree<T> : IList<T>
             return newNode;
         }
 
+        TernaryTreeNode<T> existing = FindEqualNode(item);
+        if (existing != null)
+        {   // item already exists, replace it and return
+            replaced = true;
+            existing.Value = item;
+            return existing;
+        }
+
         int comparison = Find(true, new Comparison<T, T>(mTree.Compare), item, out node);
         if (comparison == 0)
         {   // item already exists, replace it and return
@@ -261,6 +269,8 @@ internal class SortedTree<T> : IList<T>
         if (FindNode(item, out node) == 0 && node != null)
         {
             // several nodes may compare equal; look for the one holding an equal value
+            while (node.PreviousNode != null && Root.Compare(node.PreviousNode.Value, item) == 0)
+                node = node.PreviousNode;
             while (!object.Equals(item, node.Value))
             {
                 node = node.NextNode;
@@ -334,6 +344,22 @@ internal class SortedTree<T> : IList<T>
     public virtual int Find<K>(Comparison<K, T> cmp, K key, out TernaryTreeNode<T> node)
     {
         return Find(false, cmp, key, out node);
+    }
+
+    private TernaryTreeNode<T> FindEqualNode(T item)
+    {
+        TernaryTreeNode<T> node;
+        if (FindNode(item, out node) != 0 || node == null)
+            return null;
+        while (node.PreviousNode != null && Root.Compare(node.PreviousNode.Value, item) == 0)
+            node = node.PreviousNode;
+        while (node != null && Root.Compare(node.Value, item) == 0)
+        {
+            if (object.Equals(item, node.Value))
+                return node;
+            node = node.NextNode;
+        }
+        return null;
     }
 
     private int Find<K>(bool key, Comparison<K, T> cmp, K item, out TernaryTreeNode<T> node)

@@ -220,6 +220,12 @@ namespace MineTro.Tests
             Assert.Equal(3, set.FloorIndex(6));
             Assert.Equal(1, set.FloorIndex(3));
             Assert.Equal(4, set.CeilingIndex(5));
+
+            // Values of the same ten compare equal; rebalancing moves them around.
+            var tens = new OrderedSet<int>((a, b) => (a / 10).CompareTo(b / 10), 10, 11, 12, 13, 14, 15);
+            tens.Add(10);
+            Assert.True(tens.Remove(10));
+            Assert.Equal(new[] { 11, 12, 13, 14, 15 }, tens.ToArray());
         }
 
         [Fact]
