@@ -316,8 +316,15 @@ internal sealed class Inflater
 
         internal void ReadBytes(byte[] buffer, int offset, int count)
         {
-            int read = stream.Read(buffer, offset, count);
-            bitPosition += read << 3;
+            int read;
+            while (count > 0 && (read = stream.Read(buffer, offset, count)) > 0)
+            {
+                bitPosition += read << 3;
+                offset += read;
+                count -= read;
+            }
+            if (count > 0)
+                throw new EndOfStreamException();
         }
     }
 

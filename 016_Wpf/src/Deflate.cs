@@ -445,8 +445,17 @@ internal sealed class Deflate
 		/// </summary>
 		internal void ReadBytes(byte[] buffer, int offset, int count)
 		{
-			int num = stream.Read(buffer, offset, count);
-			BitPosition += num << 3;
+			int num;
+			while (count > 0 && (num = stream.Read(buffer, offset, count)) > 0)
+			{
+				BitPosition += num << 3;
+				offset += num;
+				count -= num;
+			}
+			if (count > 0)
+			{
+				throw new EndOfStreamException();
+			}
 		}
 	}
 
