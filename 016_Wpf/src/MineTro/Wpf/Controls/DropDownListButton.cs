@@ -69,7 +69,7 @@ namespace MineTro.Wpf.Controls {
             timerDropDown.IsEnabled = true;
         }
         protected override void OnMouseEnter(MouseEventArgs e) {
-            base.OnMouseLeave(e);
+            base.OnMouseEnter(e);
             timerDropDown.IsEnabled = false;
         }
 
