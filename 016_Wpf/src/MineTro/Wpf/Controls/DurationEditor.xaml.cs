@@ -79,7 +79,7 @@ namespace MineTro.Wpf.Controls
         public static TimeSpan GetTimeSpanOfDuration(double value, string unit)
         {
             double factor = FACTORS[UNITS.IndexOf(unit)];
-            return new TimeSpan(0, 0, (int)(value * factor));
+            return TimeSpan.FromSeconds(value * factor);
         }
 
         private static void ParseDuration(string s, out double v, out string unit)
@@ -101,12 +101,26 @@ namespace MineTro.Wpf.Controls
             {
                 return;
             }
-            unit = results[1].Trim();
         }
+
+        private bool _isUpdatingDuration;
 
         public DurationEditor()
         {
             InitializeComponent();
+        }
+
+        private void SetDurationFromEditor(string value)
+        {
+            _isUpdatingDuration = true;
+            try
+            {
+                Duration = value;
+            }
+            finally
+            {
+                _isUpdatingDuration = false;
+            }
         }
 
         private void cbUnit_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -116,6 +130,10 @@ namespace MineTro.Wpf.Controls
 
         private void OnDurationChanged()
         {
+            if (_isUpdatingDuration)
+            {
+                return;
+            }
             string s = Duration;
             double d;
             string unit;
@@ -169,16 +187,16 @@ namespace MineTro.Wpf.Controls
             double d;
             if (!double.TryParse(tbValue.Text, out d))
             {
-                Duration = DEFAULT_DURATION;
+                SetDurationFromEditor(DEFAULT_DURATION);
                 return;
             }
             if (cbUnit.SelectedItem != null)
             {
-                Duration = GetDurationStringValue(d, ((DurationUnitItem)cbUnit.SelectedItem).Key);
+                SetDurationFromEditor(GetDurationStringValue(d, ((DurationUnitItem)cbUnit.SelectedItem).Key));
             }
             else
             {
-                Duration = String.Empty;
+                SetDurationFromEditor(String.Empty);
             }
         }
 
