@@ -125,7 +125,7 @@ namespace MineTro.Wpf.Controls
             {
                 if( Alpha < 0 )
                     return 0;
-                else if( Alpha > 255 )
+                else if( Alpha > 1 )
                     return 255;
                 // Math.Round uses banker's rounding here, so a half-way product such as 127.5
                 // rounds to the even 128 and 0.5 rounds to 0.
@@ -169,7 +169,7 @@ namespace MineTro.Wpf.Controls
             {
                 if( Saturation < 0 )
                     return 0;
-                else if( Saturation > 100 )
+                else if( Saturation > 1 )
                     return 100;
                 // Example: Saturation 0.125 gives 12.5, which banker's rounding turns into 12.
                 return (byte)Math.Round( 100f * Saturation );
@@ -195,7 +195,7 @@ namespace MineTro.Wpf.Controls
             {
                 if( Value < 0 )
                     return 0;
-                else if( Value > 100 )
+                else if( Value > 1 )
                     return 100;
                 // Same scaling as SaturationPercent: Value 0.5 reads back as 50.
                 return (byte)Math.Round( 100f * Value );
