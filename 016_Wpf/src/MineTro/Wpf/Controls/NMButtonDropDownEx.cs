@@ -53,7 +53,7 @@ namespace MineTro.Wpf.Controls
 
             ButtonDropDown itmParent = ItemsControl.ItemsControlFromItemContainer(this) as ButtonDropDown;
             if (itmParent != null) // don't have to be bound to parent at all
-                SetCanExecute(itmParent.IsPopupOpen);
+                SetCanExecute(itmParent.IsPopupOpen && isenabled);
             else if (IsPopupOpen)
                 SetCanExecute(isenabled);
             else
