@@ -90,10 +90,11 @@ namespace MineTro.Wpf.Controls {
             p = p.Clamp(0, 15);
             double v = System.Math.Round( newValue, p );
             // Setting `Value` re-enters this method with the rounded value, which rounds to itself
-            // and stops the recursion. That nested call raises the change first, and this call
-            // then raises it with the unrounded newValue.
+            // and stops the recursion. That nested call raises the change, and this call then
+            // returns without raising it again.
             if( v != newValue ) {
                 Value = v;
+                return;
             }
             base.OnValueChanged( oldValue, newValue );
         }
@@ -104,10 +105,11 @@ namespace MineTro.Wpf.Controls {
         public override void OnApplyTemplate() {
             base.OnApplyTemplate();
             // Detaches before attaching so that reapplying the template does not attach the
-            // handler twice. The thumb is only looked up while still null, so the first thumb
-            // found is kept.
+            // handler twice. The old thumb is then dropped, so the thumb of the new template is
+            // looked up.
             if( thumb != null ) {
                 thumb.MouseEnter -= new MouseEventHandler( HandleThumbMouseEnter );
+                thumb = null;
             }
             if( thumb == null ) {
                 Track track = this.Template.FindName( "PART_Track", this ) as Track;
