@@ -223,14 +223,14 @@ namespace MineTro.Wpf.Controls
 	        {
 	            text = "+" + text;
 	        }
-	        if (text.Length == 0)
+	        if (text.Length == 0 || text == "-")
 	        {
 	            return true;
 	        }
 	        decimal? num = this.ToNumber(text);
 	        if (num.HasValue)
 	        {
-	            return num.Value >= 0;
+	            return true;
 	        }
 	        return false;
 	    }
@@ -377,7 +377,7 @@ namespace MineTro.Wpf.Controls
 	        if (value.HasValue)
 	        {
 	            decimal num = value.Value;
-	            String format = string.Format("{{0:{0}}}", (Precision > 0 ? new String('#', Precision) : ""));
+	            String format = string.Format("{{0:{0}}}", (Precision > 0 ? "0." + new String('#', Precision) : ""));
 	            return string.Format(format, num);
 	        }
 	        return "";
@@ -685,7 +685,7 @@ namespace MineTro.Wpf.Controls
 			CommandTool.CanExecute(this, parameter);
 			if (parameter.ReturnValue == null)
 				return;
-			if (!(parameter.ReturnValue is Color))
+			if (!(parameter.ReturnValue is IConvertible))
 				return;
             try
             {
