@@ -54,7 +54,7 @@ namespace MineTro.Wpf.Controls {
                 var hic = InternalChildren[i] as HeaderedItemsControl;
                 if(hic != null && i > 0) {
                     var bhic = InternalChildren[i - 1] as HeaderedItemsControl;
-                    if(hic.Header == null || hic.Header == bhic.Header) {
+                    if(hic.Header == null || (bhic != null && hic.Header == bhic.Header)) {
                         // Remove this child
                         var pos = generator.GeneratorPositionFromIndex(i);
                         if(pos.Offset == 0) { // Do not remove element which has generated new contentpresenter
@@ -171,7 +171,7 @@ namespace MineTro.Wpf.Controls {
                             int count = InternalChildren.Count; 
                             int items = container.Items.Count;
 
-                            for(int i = start; i < InternalChildren.Count; i++) {
+                            for(int i = InternalChildren.Count - 1; i >= start; i--) {
                                 var pos = generator.GeneratorPositionFromIndex(i);
                                 if(pos.Index != -1) {
                                     generator.Remove(pos, 1);
@@ -187,7 +187,7 @@ namespace MineTro.Wpf.Controls {
 
                     foreach(var v in children) {
                         var hic = v as HeaderedItemsControl;
-                        bool found = false;
+                        bool found = hic == null || !hic.HasHeader;
                         if(hic != null && hic.HasHeader) {
                             foreach(var i in container.Items) {
                                 if(i == hic.Header) {
