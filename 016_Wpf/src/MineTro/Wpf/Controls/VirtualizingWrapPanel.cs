@@ -413,7 +413,7 @@ namespace MineTro.Wpf.Controls
 			for (int childIndex = 0; childIndex < InternalChildren.Count; ++childIndex)
 			{
 				UIElement child = InternalChildren[childIndex];
-				if (xPlacement + ElementWidth > finalSize.Width)
+				if (xPlacement > 0.0 && xPlacement + ElementWidth > finalSize.Width)
 				{
 					xPlacement = 0.0;
 					yExpand += ElementHeight;
