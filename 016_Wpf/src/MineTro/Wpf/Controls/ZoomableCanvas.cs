@@ -116,7 +116,7 @@ namespace MineTro.Wpf.Controls
             base.OnRenderSizeChanged(sizeInfo);
 
             // Center the viewport around the center if KeepViewportStable is set
-            if (KeepViewportStable)
+            if (KeepViewportStable && this.scrollViewer != null)
             {
                 var oldSize = sizeInfo.PreviousSize;
                 var newSize = sizeInfo.NewSize;
@@ -226,8 +226,8 @@ namespace MineTro.Wpf.Controls
             var childCenter = GetLocation(child, new Size(ActualWidth, ActualHeight));
             childCenter += new Vector(fe.ActualWidth / 2, fe.ActualHeight / 2);
             var viewport = Viewport;
-            var width = viewport.Width - 1;
-            var height = viewport.Height - 1;
+            var width = viewport.Width / this.ZoomFactor - 1;
+            var height = viewport.Height / this.ZoomFactor - 1;
 
             var rect = new Rect(childCenter.X - width / 2, childCenter.Y - height / 2, width, height);
 
@@ -449,6 +449,9 @@ namespace MineTro.Wpf.Controls
 
         public void CenterViewport(Point center)
         {
+            if (this.scrollViewer == null)
+                return;
+
             this.scrollViewer.UpdateLayout();
             var viewport = Viewport;
             var x = center.X - viewport.Width/2;
