@@ -212,7 +212,10 @@ namespace MineTro.Wpf.FlexibleLine
             Point p = points[points.Length - 1];
             points = ShortenLine(points);
             List<Point> list = new List<Point>(ShortenClosePoints(points));
-            list.Add(p);
+            if (list.Count == 0 || list[list.Count - 1] != p)
+            {
+                list.Add(p);
+            }
             return list.ToArray();
         }
 
@@ -455,7 +458,7 @@ namespace MineTro.Wpf.FlexibleLine
                 {
                     num6 = num8;
                     num4 = num7 - num3;
-                    num5 = num7;
+                    num5 = Math.Min(num7 + num3, pathFigureLength);
                 }
                 if (num8 <= 1)
                 {
@@ -532,7 +535,7 @@ namespace MineTro.Wpf.FlexibleLine
                                             out Point resultPoint, out Point tangent)
         {
             double resultDistance = double.MaxValue;
-            int result = -1;
+            int result = 0;
             resultPoint = point;
             tangent = point;
 
@@ -545,7 +548,7 @@ namespace MineTro.Wpf.FlexibleLine
                 var geometry = new PathGeometry(new[] { path });
                 double length = GetPathFigureLength(path);
                 if (length == 0)
-                    return 0;
+                    continue;
                 double k = isFromStart ? 0 : length;
                 for (; k <= length && k >= 0; k += isFromStart ? 3 : -3)
                 {
@@ -742,7 +745,7 @@ namespace MineTro.Wpf.FlexibleLine
                 vector.Normalize();
                 vector *= spaceAboveTheLine+offset;
 
-                var newLineVectorPart2 = vector + newLineVectorPart1;
+                var newLineVectorPart2 = vector + points[i];
 
                 bool newLineCollidesWithOldLine = false;
                 for (int j = usedLineSegments.Count - 1; j >= 0; j--)
