@@ -14,7 +14,7 @@ namespace MineTro.Wpf {
 
             if(parameter is string) {
                 foreach(string res in (parameter as string).Split(';')) {
-                    var converter = Application.Current.FindResource(res);
+                    var converter = Application.Current.TryFindResource(res);
                     if(converter is IValueConverter) {
                         converters.Add(converter as IValueConverter);
                     } else {
