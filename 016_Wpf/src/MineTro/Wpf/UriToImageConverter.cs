@@ -14,7 +14,10 @@ namespace MineTro.Wpf
             var projectSettings = value as string;
             
             if(projectSettings != null)
-                value = new Uri(value as string);
+            {
+                Uri uri;
+                value = Uri.TryCreate(projectSettings, UriKind.Absolute, out uri) ? uri : null;
+            }
 
             if (value is Uri)
                 return new BitmapImage(value as Uri);
