@@ -141,7 +141,7 @@ namespace MineTro.GUI
         public void TryDownload()
         {
             string fileLocalPath = ".";
-            if (updates.Count == 0 || ((updates[0].DownloadUrl) == null))
+            if (DownloadUrl == null)
             {
                 return;
             }
