@@ -236,12 +236,6 @@ internal class SortedTree<T> : IList<T>
         }
 
         int comparison = Find(true, new Comparison<T, T>(mTree.Compare), item, out node);
-        if (comparison == 0)
-        {   // item already exists, replace it and return
-            replaced = true;
-            node.Value = item;
-            return node;     // node was already in the tree.
-        }
 
         // add a new node
         newNode = Root.CreateNode(item);
@@ -265,22 +259,11 @@ internal class SortedTree<T> : IList<T>
     /// <returns>true if item was in the tree and was successfully removed, otherwise it returns false.</returns>
     public bool Remove(T item)
     {
-        TernaryTreeNode<T> node;
-        if (FindNode(item, out node) == 0 && node != null)
-        {
-            // several nodes may compare equal; look for the one holding an equal value
-            while (node.PreviousNode != null && Root.Compare(node.PreviousNode.Value, item) == 0)
-                node = node.PreviousNode;
-            while (!object.Equals(item, node.Value))
-            {
-                node = node.NextNode;
-                if (node == null || Root.Compare(node.Value, item) != 0)
-                    return false;
-            }
-            RemoveNode(node);
-            return true;
-        }
-        return false;
+        TernaryTreeNode<T> node = FindEqualNode(item);
+        if (node == null)
+            return false;
+        RemoveNode(node);
+        return true;
     }
 
     /// <summary>
@@ -348,6 +331,7 @@ internal class SortedTree<T> : IList<T>
 
     private TernaryTreeNode<T> FindEqualNode(T item)
     {
+        // several nodes may compare equal; look for the one holding an equal value
         TernaryTreeNode<T> node;
         if (FindNode(item, out node) != 0 || node == null)
             return null;
