@@ -140,20 +140,20 @@ namespace MineTro.MediaLibrary
             worker.DoWork += OnWorkerDoWork;
             worker.RunWorkerAsync(new LibraryLoadResult
             {
-                Tags3 = _tagsNew,
-                Libraries2 = _librariesNew
+                Tags = _tagsNew,
+                Libraries = _librariesNew
             });
         }
 
         private static void OnWorkerDoWork(object sender, DoWorkEventArgs e)
         {
-            Dictionary<string, Collection<string>> tags = ((LibraryLoadResult)e.Argument).Tags3;
-            ObservableCollection<MineTro.MediaLibrary.Data.MediaLibrary> libraries = ((LibraryLoadResult)e.Argument).Libraries2;
+            Dictionary<string, Collection<string>> tags = ((LibraryLoadResult)e.Argument).Tags;
+            ObservableCollection<MineTro.MediaLibrary.Data.MediaLibrary> libraries = ((LibraryLoadResult)e.Argument).Libraries;
             LoadLibraries(ref tags, ref libraries);
             e.Result = new LibraryLoadResult
             {
-                Tags3 = tags,
-                Libraries2 = libraries
+                Tags = tags,
+                Libraries = libraries
             };
         }
 
@@ -166,12 +166,12 @@ namespace MineTro.MediaLibrary
                     lock (Tags)
                     {
                         Libraries.Clear();
-                        foreach (MineTro.MediaLibrary.Data.MediaLibrary library in ((LibraryLoadResult)e.Result).Libraries2)
+                        foreach (MineTro.MediaLibrary.Data.MediaLibrary library in ((LibraryLoadResult)e.Result).Libraries)
                         {
                             Libraries.Add(library);
                         }
                         Tags.Clear();
-                        foreach (KeyValuePair<string, Collection<string>> values in ((LibraryLoadResult)e.Result).Tags3)
+                        foreach (KeyValuePair<string, Collection<string>> values in ((LibraryLoadResult)e.Result).Tags)
                         {
                             Tags.Add(values.Key, values.Value);
                         }
@@ -406,9 +406,9 @@ namespace MineTro.MediaLibrary
 
         private class LibraryLoadResult
         {
-            public Dictionary<string, Collection<string>> Tags3 { get; set; }
+            public Dictionary<string, Collection<string>> Tags { get; set; }
 
-            public ObservableCollection<MineTro.MediaLibrary.Data.MediaLibrary> Libraries2 { get; set; }
+            public ObservableCollection<MineTro.MediaLibrary.Data.MediaLibrary> Libraries { get; set; }
         }
     }
 }
