@@ -88,7 +88,7 @@ namespace MineTro.MediaLibrary
 					Elements = filteredItems,
 					Filter = filterVM,
 					Unfiltered = UnfilteredElements,
-					Tags2 = Tags
+					Tags = Tags
 				};
 			Thread.MemoryBarrier();
 			threadActivation.Set();
@@ -221,7 +221,7 @@ namespace MineTro.MediaLibrary
 						ref outputItems,
 						ref activeFilters,
 						activeRequest.Unfiltered,
-						activeRequest.Tags2);
+						activeRequest.Tags);
 
 					if (!shouldCancelActiveSearch)
 					{
@@ -348,7 +348,7 @@ namespace MineTro.MediaLibrary
 
 			public ThreadSafeObservableCollection<Element> Unfiltered { get; set; }
 
-			public Dictionary<string, Collection<string>> Tags2 { get; set; }
+			public Dictionary<string, Collection<string>> Tags { get; set; }
 		}
 	}
 }
