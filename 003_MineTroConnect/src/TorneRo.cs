@@ -628,10 +628,11 @@ namespace MineTro.Connect
         }
 
         /// <summary>
-        /// Clears two internal flags of the URI.
+        /// Clears two internal flags of the URI (path and query not canonical), so that its path
+        /// and query are sent as they stand, without being unescaped.
         /// </summary>
         /// <param name="uri">URI to change.</param>
-        private void RemoveOnTimeout(Uri uri)
+        private void ForceCanonicalPathAndQuery(Uri uri)
         {
             // Make sure the URI has been parsed.
             string pathAndQuery = uri.PathAndQuery;
@@ -651,7 +652,7 @@ namespace MineTro.Connect
         private string UploadDocument(string tempDocId, string filePath)
         {
             Uri target = new Uri(tempDocId);
-            RemoveOnTimeout(target);
+            ForceCanonicalPathAndQuery(target);
 
             return MineTro.Common.NetworkHelper.PerformNetworkAccessWithProxyAuthentication(delegate(NetworkCredential credentialCallback)
             {
