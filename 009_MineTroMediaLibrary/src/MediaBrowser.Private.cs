@@ -86,7 +86,7 @@ namespace MineTro.MediaLibrary
                 return;
 
             //Extract the Element
-            MineTro.MediaLibrary.Data.Element element = (_sourceElement as MediaElementPresenter).MediaElement;
+            MineTro.MediaLibrary.Data.Element element = presenter.MediaElement;
             if (element == null)
                 return;
 

@@ -119,9 +119,9 @@ namespace MineTro.MediaLibrary
     /// </summary>
     static SidePanelViewModel()
     {
-      SidePanelViewModel.IsMediaLibraryVisibleProperty = DependencyProperty.Register("IsMediaLibraryVisible", typeof (bool), typeof (SidePanelViewModel), (PropertyMetadata) new UIPropertyMetadata((object) false));
-      SidePanelViewModel.IsUpdateInstallVisibleProperty = DependencyProperty.Register("IsUpdateInstallVisible", typeof (bool), typeof (SidePanelViewModel), (PropertyMetadata) new UIPropertyMetadata((object) true));
-      SidePanelViewModel.SelectedTabIndexProperty = DependencyProperty.Register("SelectedTabIndex", typeof (int), typeof (SidePanelViewModel), (PropertyMetadata) new UIPropertyMetadata((object) 0));
+      SidePanelViewModel.IsMediaLibraryVisibleProperty = DependencyProperty.Register("IsMediaLibraryVisible", typeof (bool), typeof (SidePanelViewModel), new UIPropertyMetadata((object) false));
+      SidePanelViewModel.IsUpdateInstallVisibleProperty = DependencyProperty.Register("IsUpdateInstallVisible", typeof (bool), typeof (SidePanelViewModel), new UIPropertyMetadata((object) true));
+      SidePanelViewModel.SelectedTabIndexProperty = DependencyProperty.Register("SelectedTabIndex", typeof (int), typeof (SidePanelViewModel), new UIPropertyMetadata((object) 0));
     }
   }
 }

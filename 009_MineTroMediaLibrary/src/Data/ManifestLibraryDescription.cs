@@ -67,7 +67,7 @@ namespace MineTro.MediaLibrary.Data
         if (!this.IsUpdate)
           return str;
         else
-          return "{0} {1}".FormatWith((object) str, (object) "Update".Localize("Part of add-ons dialog. Followed by the version of the library update."));
+          return "{0} {1}".FormatWith(str, "Update".Localize("Part of add-ons dialog. Followed by the version of the library update."));
       }
     }
 
