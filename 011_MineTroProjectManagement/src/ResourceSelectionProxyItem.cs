@@ -61,7 +61,7 @@ namespace MineTro.ProjectManagement
             _RelatedResource = relatedResource;
             ResourceName = _RelatedResource.ResourceName;
 
-            ((AttachedPropertyHost)_RelatedResource).PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(RelatedResource_PropertyChanged);
+            _RelatedResource.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(RelatedResource_PropertyChanged);
         }
 
         void RelatedResource_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -147,11 +147,11 @@ namespace MineTro.ProjectManagement
         {
             if (DataManager != null)
             {
-                DataManager.ForEach(process => ((AttachedPropertyHost)process).PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(OnDataPropertyChanged));
+                DataManager.ForEach(process => process.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(OnDataPropertyChanged));
             }
             UndoSource = applicationContext.Selection.SelectedTopicNodes.FirstOrDefault() as IUndoSource;
             DataManager = newDataManager;
-            DataManager.ForEach(process => ((AttachedPropertyHost)process).PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(OnDataPropertyChanged));
+            DataManager.ForEach(process => process.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(OnDataPropertyChanged));
             HasEditTarget = DataManager.Count() > 0;
             UpdateValue();
         }

@@ -46,7 +46,7 @@ namespace MineTro.ProjectManagement.OnTopicUI {
             ApplicationContext = applicationContext;
             DataContext = this;
 
-            var doc = (object)ApplicationContext.Document as Document;
+            var doc = ApplicationContext.Document as Document;
             foreach (var res in doc.ProjectResources) {
                 res.PropertyChanged += OnResourcePropChanged;
             }
@@ -79,7 +79,7 @@ namespace MineTro.ProjectManagement.OnTopicUI {
         }
 
         private void UpdateProjectResources() {
-            var doc = (object)ApplicationContext.Document as Document;
+            var doc = ApplicationContext.Document as Document;
             ProjectResources = doc.ProjectResources.ToArray();
         }
 
