@@ -137,7 +137,7 @@ namespace MineTro.EmbeddedFiles
 			{
 				IActionItem[] items = visual.GetActionItems(this).ToArray();
 				for (int i = 0; i < items.Length; i++)
-					((ITopicNodeVisualPart)items[i]).Remove();
+					items[i].Remove();
 			}
 		}
 
