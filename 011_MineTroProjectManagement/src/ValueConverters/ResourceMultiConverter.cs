@@ -24,8 +24,7 @@ namespace MineTro.ProjectManagement.ValueConverters
 			    || string.IsNullOrEmpty(values[1].ToString()))
 				return values[0];
 
-			var display = string.Format("{0} ({1})", values[0], values[1]);
-			return display;
+			return string.Format("{0} ({1})", values[0], values[1]);
 		}
 
 		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
