@@ -137,9 +137,8 @@ internal static class ExternalFileOpener
         {
             if (_rootPath == null)
             {
-                string userFilesPath = Path.Combine(MineTro.Utils.IO.Path.GetLocalAppPath(),
+                _rootPath = Path.Combine(MineTro.Utils.IO.Path.GetLocalAppPath(),
                                                 $@"Temp Files\{Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly().Location)}");
-                _rootPath = userFilesPath;
                 StartWatching();
             }
             return _rootPath;
