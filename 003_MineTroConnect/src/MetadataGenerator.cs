@@ -78,7 +78,7 @@ namespace MineTro.Connect {
             this.targetFolder = targetFolder;
             // Creating the folder up front gives the manifest a parent directory; an existing
             // folder is left as it is.
-            var d = Directory.CreateDirectory(this.targetFolder); //Create the target directory
+            Directory.CreateDirectory(this.targetFolder); //Create the target directory
             
             this.manifestFile = manifestFile;
             this.thumbnailHeight = thumbnailHeight;
