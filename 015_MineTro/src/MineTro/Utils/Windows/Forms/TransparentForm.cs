@@ -10,13 +10,13 @@ namespace MineTro.Utils.Windows.Forms
  {
   // Constants
   const int WS_EX_TRANSPARENT=0x20;
-  const int WS_EX_LAYERED=0x8; 
+  const int WS_EX_TOPMOST=0x8; 
   protected override CreateParams CreateParams
   {
    get{
     CreateParams CP=base.CreateParams;
     CP.Style=0;
-    CP.ExStyle=WS_EX_TRANSPARENT | WS_EX_LAYERED;
+    CP.ExStyle=WS_EX_TRANSPARENT | WS_EX_TOPMOST;
     return CP;
    }
   }
