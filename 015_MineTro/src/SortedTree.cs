@@ -153,12 +153,12 @@ internal class SortedTree<T> : IList<T>
     /// Adjust size counts from node all the way to the root.
     /// </summary>
     /// <param name="node">the node where size adjust starts</param>
-    /// <param name="adjYleby">the value to adjust the size by.</param>
-    protected void AddSizeToAncestors(TernaryTreeNode<T> node, int adjYleby)
+    /// <param name="adjustBy">the value to adjust the size by.</param>
+    protected void AddSizeToAncestors(TernaryTreeNode<T> node, int adjustBy)
     {
         while (node != null)
         {
-            node.Weight += adjYleby;
+            node.Weight += adjustBy;
             node = node.Middle;
         }
     }
