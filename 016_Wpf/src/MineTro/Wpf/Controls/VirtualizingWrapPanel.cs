@@ -220,7 +220,7 @@ namespace MineTro.Wpf.Controls
 				// + 2 = 6 rows, or 18 items at 3 per row.
 				double unclippedItems = ((int)remainder + 2) * ItemsPerPage;
 
-				int numberOfItemsToGenerate = (int)FirstItemIndex + (int)Math.Ceiling(unclippedItems);
+				int numberOfItemsToGenerate = FirstItemIndex + (int)Math.Ceiling(unclippedItems);
 
 				// Do not let the index fall out out bounds since indices are zero based,
 				// while the extents are 1-based.

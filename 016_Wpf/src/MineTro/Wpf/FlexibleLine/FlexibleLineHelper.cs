@@ -414,7 +414,7 @@ namespace MineTro.Wpf.FlexibleLine
                 {
                     Point point3;
                     Point point4;
-                    geometry.GetPointAtFractionLength((u) / (double)length, out point3, out point4);
+                    geometry.GetPointAtFractionLength((u) / length, out point3, out point4);
                     double num4 = Math.Abs((point - point3).Length);
                     if (num4 <= 1)
                     {
