@@ -166,9 +166,7 @@ namespace MineTro.Utils
         private static Point GetMousePosition(MouseEventArgs e)
         {
             var pos = e.GetPosition(Application.Current.MainWindow);
-            var posAbs = Application.Current.MainWindow.PointToScreen(pos);
-
-            return posAbs;
+            return Application.Current.MainWindow.PointToScreen(pos);
         }
 
     }

@@ -29,9 +29,7 @@ namespace MineTro.Wpf.Controls {
 
         protected override Size MeasureOverride(Size constraint) {
             Child.Measure(constraint);
-            Size newSize = new Size(Child.DesiredSize.Width*WidthRatio, Child.DesiredSize.Height*HeightRatio);
-
-            return newSize;
+            return new Size(Child.DesiredSize.Width*WidthRatio, Child.DesiredSize.Height*HeightRatio);
         }
 
         protected override Size ArrangeOverride(Size arrangeSize) {
