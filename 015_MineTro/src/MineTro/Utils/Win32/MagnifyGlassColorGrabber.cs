@@ -438,7 +438,7 @@ namespace MineTro.Utils.Win32
             // the message queue.
             this.Opacity = 0;
             User32.SetWindowLong(this.Handle, GWL_HWNDPARENT, (int)owner.Handle);
-            User32.ShowWindow(this.Handle, 4);
+            User32.ShowWindow(this.Handle, User32.SW_SHOWNOACTIVATE);
             // The helper thread only sleeps and posts back with BeginInvoke, because Opacity must
             // be set on the UI thread that owns the form.
             Thread worker = new Thread(this.TurnVisible);
