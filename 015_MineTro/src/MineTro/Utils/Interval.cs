@@ -117,10 +117,8 @@ namespace MineTro.Utils
 
             // Assigning NaN to Min is what flips IsNaN for the whole interval.
             if (double.IsNaN(value)) {
-                double d = value;
-                double d2 = d;
-                Max = d;
-                Min = d2;
+                Max = value;
+                Min = value;
             } else {
                 // At most one bound moves per value: for [2, 5], Add(1) gives [1, 5], Add(7) gives
                 // [2, 7], and Add(3) changes nothing.
@@ -161,9 +159,7 @@ namespace MineTro.Utils
         {
             // Copies this interval and widens the copy by the other's bounds. A NaN on either side
             // makes the result NaN, through the copy or through Add.
-            double d = Min;
-            double d2 = Max;
-            Interval result = new Interval(d, d2);
+            Interval result = new Interval(Min, Max);
             result.Add(other.Min);
             result.Add(other.Max);
             return result;
