@@ -172,23 +172,23 @@ namespace MineTro.Utils
         /// <returns>Intersection of intervals.</returns>
         public Interval Intersection (Interval other)
         {
-            // Keeps the larger Min and the smaller Max: [0, 5] with [3, 8] gives num 3 and num2 5,
+            // Keeps the larger Min and the smaller Max: [0, 5] with [3, 8] gives min 3 and max 5,
             // so [3, 5].
             if (!IsNaN && !other.IsNaN) {
-                double num = other.Min;
-                double num2 = other.Max;
+                double min = other.Min;
+                double max = other.Max;
                 if (Min > other.Min) {
-                    num = Min;
+                    min = Min;
                 }
                 if (Max < other.Max) {
-                    num2 = Max;
+                    max = Max;
                 }
-                // Disjoint ranges cross over: [0, 1] with [2, 3] gives num 2 and num2 1, so NaN is
+                // Disjoint ranges cross over: [0, 1] with [2, 3] gives min 2 and max 1, so NaN is
                 // returned. Touching ends give a single-point interval.
-                if (num > num2) {
+                if (min > max) {
                     return Interval.NaN;
                 }
-                return new Interval(num, num2);
+                return new Interval(min, max);
             }
             return Interval.NaN;
         }
