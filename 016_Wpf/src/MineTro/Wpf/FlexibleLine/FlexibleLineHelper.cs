@@ -250,7 +250,7 @@ namespace MineTro.Wpf.FlexibleLine
             int i = 0;
             int j = 1;
             int index = -1;
-            double num2 = 0.0;
+            double farthestLength = 0.0;
             while (j < points.Length)
             {
                 double lengthBetween = GetLengthBetween(points[i], points[j]);
@@ -262,7 +262,7 @@ namespace MineTro.Wpf.FlexibleLine
                         i = index;
                         j = index + 1;
                         index = -1;
-                        num2 = 0.0;
+                        farthestLength = 0.0;
                         continue;
                     }
                     list.Add(points[j]);
@@ -270,10 +270,10 @@ namespace MineTro.Wpf.FlexibleLine
                     j++;
                     continue;
                 }
-                if (lengthBetween >= num2)
+                if (lengthBetween >= farthestLength)
                 {
                     index = j;
-                    num2 = lengthBetween;
+                    farthestLength = lengthBetween;
                 }
                 j++;
             }
@@ -353,36 +353,36 @@ namespace MineTro.Wpf.FlexibleLine
             if (pathFigure == null)
                 return 0;
 
-            PathFigure pathFigure2;
+            PathFigure flattenedFigure;
             if (IsFlattenedPathFigure(pathFigure))
             {
-                pathFigure2 = pathFigure;
+                flattenedFigure = pathFigure;
             }
             else
             {
-                pathFigure2 = pathFigure.GetFlattenedPathFigure();
+                flattenedFigure = pathFigure.GetFlattenedPathFigure();
             }
-            double num = 0.0;
-            Point point = pathFigure2.StartPoint;
-            foreach (var current in pathFigure2.Segments)
+            double length = 0.0;
+            Point point = flattenedFigure.StartPoint;
+            foreach (var current in flattenedFigure.Segments)
             {
                 if (current is LineSegment)
                 {
-                    Point point2 = (current as LineSegment).Point;
-                    num += (point2 - point).Length;
-                    point = point2;
+                    Point nextPoint = (current as LineSegment).Point;
+                    length += (nextPoint - point).Length;
+                    point = nextPoint;
                 }
                 else if (current is PolyLineSegment)
                 {
                     var points = (current as PolyLineSegment).Points;
                     foreach (var current2 in points)
                     {
-                        num += (current2 - point).Length;
+                        length += (current2 - point).Length;
                         point = current2;
                     }
                 }
             }
-            return num;
+            return length;
         }
         private static bool IsFlattenedPathFigure(PathFigure a)
         {
@@ -400,7 +400,7 @@ namespace MineTro.Wpf.FlexibleLine
 
         public static int FindClosestSegmentIndex(Point startPoint, IList<BezierSegment> lineSegments, ref Point point)
         {
-            double num = double.MaxValue;
+            double resultDistance = double.MaxValue;
             int result = -1;
             Point resultPoint = point;
             for (int i = 0; i < lineSegments.Count; i++)
@@ -412,20 +412,20 @@ namespace MineTro.Wpf.FlexibleLine
                 var length = GetPathFigureLength(path);
                 for (int u = 0; u <= length; u += 3)
                 {
-                    Point point3;
-                    Point point4;
-                    geometry.GetPointAtFractionLength((u) / length, out point3, out point4);
-                    double num4 = Math.Abs((point - point3).Length);
-                    if (num4 <= 1)
+                    Point pointOnPath;
+                    Point tangent;
+                    geometry.GetPointAtFractionLength((u) / length, out pointOnPath, out tangent);
+                    double distance = Math.Abs((point - pointOnPath).Length);
+                    if (distance <= 1)
                     {
-                        point = point3;
+                        point = pointOnPath;
                         return i;
                     }
-                    if (num4 < num)
+                    if (distance < resultDistance)
                     {
                         result = i;
-                        resultPoint = point3;
-                        num = num4;
+                        resultPoint = pointOnPath;
+                        resultDistance = distance;
                     }
                 }
                 startPoint = lineSegment1.Point3;
@@ -437,61 +437,61 @@ namespace MineTro.Wpf.FlexibleLine
         public static Point FindClosestPointInLine(Point point, PathGeometry geometry, out double passedPecentage)
         {
             double pathFigureLength = GetPathFigureLength(geometry.Figures[0]);
-            double num3 = 10.0;
-            double num7 = num3;
-            double num4 = 0.0;
-            double num5 = pathFigureLength;
-            double num6 = double.MaxValue;
+            double step = 10.0;
+            double position = step;
+            double rangeStart = 0.0;
+            double rangeEnd = pathFigureLength;
+            double resultDistance = double.MaxValue;
             passedPecentage = 0.0;
-            while (num7 <= pathFigureLength)
+            while (position <= pathFigureLength)
             {
-                passedPecentage = num7 / pathFigureLength;
-                Point point2;
-                Point point3;
-                geometry.GetPointAtFractionLength(num7 / pathFigureLength, out point2, out point3);
-                double num8 = Math.Abs((point - point2).Length);
-                if (num8 < 1)
+                passedPecentage = position / pathFigureLength;
+                Point pointOnPath;
+                Point tangent;
+                geometry.GetPointAtFractionLength(position / pathFigureLength, out pointOnPath, out tangent);
+                double distance = Math.Abs((point - pointOnPath).Length);
+                if (distance < 1)
                 {
-                    return point2;
+                    return pointOnPath;
                 }
-                if (num8 < num6)
+                if (distance < resultDistance)
                 {
-                    num6 = num8;
-                    num4 = num7 - num3;
-                    num5 = Math.Min(num7 + num3, pathFigureLength);
+                    resultDistance = distance;
+                    rangeStart = position - step;
+                    rangeEnd = Math.Min(position + step, pathFigureLength);
                 }
-                if (num8 <= 1)
+                if (distance <= 1)
                 {
-                    return point2;
+                    return pointOnPath;
                 }
-                if (num7 == pathFigureLength)
+                if (position == pathFigureLength)
                 {
                     break;
                 }
-                num7 = Math.Min(num3 + num7, pathFigureLength);
+                position = Math.Min(step + position, pathFigureLength);
             }
-            num6 = double.MaxValue;
-            double num9 = num4;
-            Point point4 = point;
-            while (num9 <= num5)
+            resultDistance = double.MaxValue;
+            double finePosition = rangeStart;
+            Point resultPoint = point;
+            while (finePosition <= rangeEnd)
             {
-                passedPecentage = num9 / pathFigureLength;
-                Point point2;
-                Point point3;
-                geometry.GetPointAtFractionLength(passedPecentage, out point2, out point3);
-                double num8 = Math.Abs((point - point2).Length);
-                if (num8 < 1)
+                passedPecentage = finePosition / pathFigureLength;
+                Point pointOnPath;
+                Point tangent;
+                geometry.GetPointAtFractionLength(passedPecentage, out pointOnPath, out tangent);
+                double distance = Math.Abs((point - pointOnPath).Length);
+                if (distance < 1)
                 {
-                    return point2;
+                    return pointOnPath;
                 }
-                if (num6 > num8)
+                if (resultDistance > distance)
                 {
-                    num6 = num8;
-                    point4 = point2;
+                    resultDistance = distance;
+                    resultPoint = pointOnPath;
                 }
-                num9 += 1.0;
+                finePosition += 1.0;
             }
-            return point4;
+            return resultPoint;
         }
 
 
@@ -500,10 +500,10 @@ namespace MineTro.Wpf.FlexibleLine
         {
             Point point;
             Point tangent;
-            int num = FindClosestSegmentIndex(lineSegments, startPoint, pointToBeInsert, isFromStart, out point, out tangent);
+            int index = FindClosestSegmentIndex(lineSegments, startPoint, pointToBeInsert, isFromStart, out point, out tangent);
 
-            Point previousPoint = num > 0 ? lineSegments[num - 1].Point3 : startPoint;
-            BezierSegment previousSegment = num == 0 ? null : lineSegments[num - 1];
+            Point previousPoint = index > 0 ? lineSegments[index - 1].Point3 : startPoint;
+            BezierSegment previousSegment = index == 0 ? null : lineSegments[index - 1];
 
             BezierSegment bezierSegment = new BezierSegment();
             bezierSegment.Point3 = point;
@@ -516,8 +516,8 @@ namespace MineTro.Wpf.FlexibleLine
             else
                 bezierSegment.Point1 = GetPointInExtendLine(previousSegment.Point2, previousSegment.Point3, (previousSegment.Point3 - point).Length / 3);
 
-            lineSegments.Insert(num, bezierSegment);
-            return num;
+            lineSegments.Insert(index, bezierSegment);
+            return index;
         }
 
         private static Point PolarToCartesian(Point middle, double angle, double radius)
