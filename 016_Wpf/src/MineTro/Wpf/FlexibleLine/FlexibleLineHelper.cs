@@ -226,8 +226,7 @@ namespace MineTro.Wpf.FlexibleLine
                 return points;
             }
             List<Point> list = new List<Point>();
-            Point item = points[0];
-            list.Add(item);
+            list.Add(points[0]);
             int i = 1;
             while (i < points.Length - 1)
             {
@@ -245,8 +244,7 @@ namespace MineTro.Wpf.FlexibleLine
         private static Point[] ShortenLine(Point[] points)
         {
             List<Point> list = new List<Point>();
-            Point item = points[0];
-            list.Add(item);
+            list.Add(points[0]);
             int i = 0;
             int j = 1;
             int index = -1;
@@ -406,8 +404,7 @@ namespace MineTro.Wpf.FlexibleLine
             for (int i = 0; i < lineSegments.Count; i++)
             {
                 var lineSegment1 = lineSegments[i];
-                Point start = startPoint;
-                var path = new PathFigure(start, new[] { (PathSegment)lineSegment1 }, false);
+                var path = new PathFigure(startPoint, new[] { (PathSegment)lineSegment1 }, false);
                 var geometry = new PathGeometry(new[] { path });
                 var length = GetPathFigureLength(path);
                 for (int u = 0; u <= length; u += 3)
@@ -579,10 +576,9 @@ namespace MineTro.Wpf.FlexibleLine
 
         public static Polygon[] GetPolygonBoxesForFigure(PathFigure figure, double height)
         {
-            var points1 = new List<Point>();
-            points1.Add(figure.StartPoint);
+            var points = new List<Point>();
+            points.Add(figure.StartPoint);
 
-            var points = points1;
             points.AddRange(GetPointsOfFlattenedFigure(figure));
 
             for (int i = 1; i < points.Count - 1; i++)
