@@ -34,8 +34,7 @@ namespace MineTro.Utils
         {
             // Only the direction of this vector matters, because its perpendicular is normalized
             // before use.
-            var s = startPoint - endPoint;
-            Vector oVector = s;
+            Vector oVector = startPoint - endPoint;
 
             // Coincident points give no direction, and normalizing a zero vector would produce NaN
             // corners, so an empty array is returned instead.
