@@ -144,11 +144,11 @@ namespace MineTro.Wpf
         #region Preview Execution Methods
         /// <summary>
         /// Static state shared by every element: _isPreviewing holds from the first timer tick
-        /// until a cancel tick, way holds the pending timer if there is one, and the rest describe
+        /// until a cancel tick, _timer holds the pending timer if there is one, and the rest describe
         /// the one element being previewed and the undo group around its changes.
         /// </summary>
         private static bool _isPreviewing = false;
-        private static DispatcherTimer way = null;
+        private static DispatcherTimer _timer = null;
         private static DependencyObject _currentlyPreviewed = null;
         private static SimpleCommandSource _currentCmdSource = null;
 
@@ -274,7 +274,7 @@ namespace MineTro.Wpf
             {
                 EndPreview(cobj);
             };
-            way = dt;
+            _timer = dt;
 
             // Ticks after MillisDelay; EndPreview stops it, so it fires only once.
             dt.IsEnabled = true;
@@ -298,10 +298,10 @@ namespace MineTro.Wpf
 
         private static void StopTimer()
         {
-            if (way != null)
-                way.IsEnabled = false;
+            if (_timer != null)
+                _timer.IsEnabled = false;
 
-            way = null;
+            _timer = null;
         }
 
         private static void SetMouseOver(DependencyObject obj)
