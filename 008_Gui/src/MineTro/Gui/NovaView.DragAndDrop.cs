@@ -33,10 +33,10 @@ namespace MineTro.GUI
                     _rapidFire = value;
                     if (editingView != null)
                         editingView.RapidFire = value;
-                    if (gj != null)
+                    if (rapidFireChanged != null)
                     {
                         GenericEventArgs<bool> ev = new GenericEventArgs<bool>(value);
-                        gj(this, ev);
+                        rapidFireChanged(this, ev);
                     }
                 }
             }
@@ -44,8 +44,8 @@ namespace MineTro.GUI
 
         public event EventHandler<GenericEventArgs<bool>> RapidFireChanged
         {
-            add { gj += value; }
-            remove { gj -= value; }
+            add { rapidFireChanged += value; }
+            remove { rapidFireChanged -= value; }
         }
 
         protected override void OnScrolled()

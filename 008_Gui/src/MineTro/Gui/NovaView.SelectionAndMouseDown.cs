@@ -452,20 +452,20 @@ namespace MineTro.GUI
 
         void OnSelectionChange(IEnumerable<NMGraphic> graphics) {
             Invalidate(graphics);
-            if (gk != null)
-                gk(this, EventArgs.Empty);
+            if (selectionChanged != null)
+                selectionChanged(this, EventArgs.Empty);
         }
         void OnSelectionChanged() {
             Invalidate(GetSelectedGraphics());
-            if (gk != null)
-                gk(this, EventArgs.Empty);
+            if (selectionChanged != null)
+                selectionChanged(this, EventArgs.Empty);
         }
         public event EventHandler SelectionChanged {
             add {
-                gk += value;
+                selectionChanged += value;
             }
             remove {
-                gk -= value;
+                selectionChanged -= value;
             }
         }
         #endregion
@@ -766,16 +766,16 @@ namespace MineTro.GUI
             // select the branch
             MapUI.GraphicsSelection.SelectExclusive(branch.MainGraphic);
 
-            if (gl != null)
-                gl(this, new GenericEventArgs<NMMapBranch>(branch));
+            if (branchNotesClicked != null)
+                branchNotesClicked(this, new GenericEventArgs<NMMapBranch>(branch));
         }
 
         public event EventHandler<GenericEventArgs<NMMapBranch>> BranchNotesClicked {
             add {
-                gl += value;
+                branchNotesClicked += value;
             }
             remove {
-                gl -= value;
+                branchNotesClicked -= value;
             }
         }
 
@@ -783,16 +783,16 @@ namespace MineTro.GUI
             // select the branch
             MapUI.GraphicsSelection.SelectExclusive(branch.MainGraphic);
 
-            if (gm != null)
-                gm(this, new GenericEventArgs<NMMapBranch>(branch));
+            if (screenwritingTextIndicatorClicked != null)
+                screenwritingTextIndicatorClicked(this, new GenericEventArgs<NMMapBranch>(branch));
         }
 
         public event EventHandler<GenericEventArgs<NMMapBranch>> ScreenwritingtextIndicatorClicked {
             add {
-                gm += value;
+                screenwritingTextIndicatorClicked += value;
             }
             remove {
-                gm -= value;
+                screenwritingTextIndicatorClicked -= value;
             }
         }
 
@@ -840,16 +840,16 @@ namespace MineTro.GUI
 
         public event EventHandler<GenericEventArgs<NMGraphic>> GraphicDoubleClicked {
             add {
-                gn += value;
+                graphicDoubleClicked += value;
             }
             remove {
-                gn -= value;
+                graphicDoubleClicked -= value;
             }
         }
 
         protected virtual void OnGraphicDoubleClicked(NMGraphic graphic) {
-            if (gn != null) {
-                gn(this, new GenericEventArgs<NMGraphic>(graphic));
+            if (graphicDoubleClicked != null) {
+                graphicDoubleClicked(this, new GenericEventArgs<NMGraphic>(graphic));
             }
         }
 

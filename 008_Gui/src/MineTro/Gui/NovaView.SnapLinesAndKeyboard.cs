@@ -383,16 +383,16 @@ namespace MineTro.GUI {
 
     public event EventHandler<NovaViewContextMenuEventArgs> ContexMenuEvent {
       [MethodImpl(MethodImplOptions.Synchronized)] add {
-        go += value;
+        contextMenuEvent += value;
       }
       [MethodImpl(MethodImplOptions.Synchronized)] remove {
-        go -= value;
+        contextMenuEvent -= value;
       }
     }
 
     protected virtual void OnContextMenuEvent(NovaViewContextMenuEventArgs cmea) {
-      if (go != null) {
-        go(this, cmea);
+      if (contextMenuEvent != null) {
+        contextMenuEvent(this, cmea);
       }
     }
 

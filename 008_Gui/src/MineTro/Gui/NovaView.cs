@@ -810,7 +810,7 @@ namespace MineTro.GUI
 
         private bool _rapidFire;
 
-        private EventHandler<GenericEventArgs<bool>> gj;
+        private EventHandler<GenericEventArgs<bool>> rapidFireChanged;
 
         private AnimationCollection animations;
         private Animation dragAnimation;
@@ -831,7 +831,7 @@ namespace MineTro.GUI
 
         NMGraphic mouseDownGraphic;
 
-        private EventHandler gk;
+        private EventHandler selectionChanged;
 
         private MouseDownAction _mouseDownAction;
         private UndoManagerGroup _mouseDownUndoGroup;
@@ -857,14 +857,14 @@ namespace MineTro.GUI
 
         private NMMapBranch.ClickCallbacks _rightEndGraphicClickCallbackObject;
 
-        private EventHandler<GenericEventArgs<NMMapBranch>> gl;
-        private EventHandler<GenericEventArgs<NMMapBranch>> gm;
-        private EventHandler<GenericEventArgs<NMGraphic>> gn;
+        private EventHandler<GenericEventArgs<NMMapBranch>> branchNotesClicked;
+        private EventHandler<GenericEventArgs<NMMapBranch>> screenwritingTextIndicatorClicked;
+        private EventHandler<GenericEventArgs<NMGraphic>> graphicDoubleClicked;
 
         private BranchHideSymbolAnimation _branchHideSymbolAnimation;
         private GraftingAnimation graftAnimation;
 
-        private EventHandler<NovaViewContextMenuEventArgs> go;
+        private EventHandler<NovaViewContextMenuEventArgs> contextMenuEvent;
 
         #endregion //auto scroll
 
