@@ -30,16 +30,16 @@ namespace MineTro.GUI
 
 				_isPreviewing = value;
 
-				if (ik != null)
-					ik(this, EventArgs.Empty);
+				if (isPreviewingChanged != null)
+					isPreviewingChanged(this, EventArgs.Empty);
 			}
 		}
 
-		EventHandler ik;
+		EventHandler isPreviewingChanged;
 		public event EventHandler IsPreviewingChanged
 		{
-			add { ik += value; }
-			remove { ik -= value; }
+			add { isPreviewingChanged += value; }
+			remove { isPreviewingChanged -= value; }
 		}
 		
 		private void cmd_PreviewMode(object sender, ExecutedRoutedEventArgs e)

@@ -403,11 +403,11 @@ namespace MineTro.GUI
 
         #region CommandBinding handler: ZoomAmount
 
-        EventHandler il;
+        EventHandler zoomToFitEvent;
         public event EventHandler ZoomToFitEvent
         {
-            add { il += value; }
-            remove { il -= value; }
+            add { zoomToFitEvent += value; }
+            remove { zoomToFitEvent -= value; }
         }
 
         private void command_Zoom_exec(object sender, ExecutedRoutedEventArgs e)
@@ -417,8 +417,8 @@ namespace MineTro.GUI
             {
                 Map.ZoomAmount = NumericConverter.ConvertTo<float>(param);
             }
-            else if (il != null)
-                il(this, EventArgs.Empty);
+            else if (zoomToFitEvent != null)
+                zoomToFitEvent(this, EventArgs.Empty);
         }
 
         private void command_Zoom_can(object sender, CanExecuteRoutedEventArgs e)
@@ -436,11 +436,11 @@ namespace MineTro.GUI
 
         #endregion
 
-        EventHandler im;
+        EventHandler scaleToFitEvent;
         public event EventHandler ScaleToFitEvent
         {
-            add { im += value; }
-            remove { im -= value; }
+            add { scaleToFitEvent += value; }
+            remove { scaleToFitEvent -= value; }
         }
 
         public void command_Scale(object sender, ExecutedRoutedEventArgs e)
@@ -450,8 +450,8 @@ namespace MineTro.GUI
             {
                 Map.ScaleAmount = NumericConverter.ConvertTo<float>(param);
             }
-            else if (im != null)
-                im(this, EventArgs.Empty);
+            else if (scaleToFitEvent != null)
+                scaleToFitEvent(this, EventArgs.Empty);
         }
 
         public void command_Scale(object sender, CanExecuteRoutedEventArgs e)
