@@ -842,7 +842,7 @@ namespace MineTro.GUI{
             }
             else
             {
-                this.DefaultDrawing(e, arg, (NMGraphic)gr);
+                this.DefaultDrawing(e, arg, gr);
             }
         }
 

@@ -542,8 +542,8 @@ namespace MineTro.GUI
         {
             Size currentSize = GetVisibleSizeDeviceIndependent();
 
-            float zoomValue = ((float)currentSize.Width) / ((float)size.Width);
-            float altZoom = ((float)currentSize.Height) / ((float)size.Height);
+            float zoomValue = ((float)currentSize.Width) / size.Width;
+            float altZoom = ((float)currentSize.Height) / size.Height;
 
             float newScale = (Math.Min(zoomValue, altZoom)) / this.MapScale;
 

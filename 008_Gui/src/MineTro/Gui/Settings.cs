@@ -287,7 +287,7 @@ namespace MineTro.Gui
         /// <value>The export slides size.</value>
         public int ExportSlidesSizeType
         {
-            get { return GetValue<int>("ExportSlidesSizeType", (int)0); }
+            get { return GetValue<int>("ExportSlidesSizeType", 0); }
             set
             {
                 SetValue("ExportSlidesSizeType", value);
@@ -415,7 +415,7 @@ namespace MineTro.Gui
         /// <value>The index of the slides per page.</value>
         public int SlidesPerPageIndex
         {
-            get { return GetValue<int>("SlidesPerPageIndex", (int)0); }
+            get { return GetValue<int>("SlidesPerPageIndex", 0); }
             set
             {
                 SetValue("SlidesPerPageIndex", value);

@@ -34,7 +34,7 @@ namespace MineTro.GUI
                     canvas.Dispose();
 
                canvas = new Bitmap(Math.Max(width, 1), Math.Max(height, 1));
-                return Graphics.FromImage(((Image)canvas));
+                return Graphics.FromImage(canvas);
            
         }
 
