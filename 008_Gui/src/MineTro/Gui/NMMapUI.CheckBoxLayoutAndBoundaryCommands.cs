@@ -251,9 +251,8 @@ namespace MineTro.GUI
         /// </summary>
         private NMMapBranch[] GetAllSelectedBranchesValidForOutlineNumberingOperations()
         {
-            NMMapBranch[] validBranches = Array.FindAll(SelectedBranches,
+            return Array.FindAll(SelectedBranches,
                                                         br => br.Children.Count > 0 && !br.ChildrenHidden);
-            return validBranches;
         }
 
         private void command_ToggleOutlineNumbering_can(object sender, CanExecuteRoutedEventArgs e)

@@ -107,10 +107,9 @@ namespace MineTro.GUI
                 System.Drawing.PointF currentNodeMiddle = Geometry.Middle(currentNodeLayoutBounds);
                 System.Drawing.PointF spaceMiddle = new System.Drawing.PointF(currentNodeMiddle.X,
                     currentNodeLayoutBounds.Top - height - spaceBetweenAbove);
-                System.Drawing.RectangleF rectangle = new System.Drawing.RectangleF(
+                return new System.Drawing.RectangleF(
                     new System.Drawing.PointF(spaceMiddle.X - width / 2, spaceMiddle.Y),
                     new System.Drawing.SizeF(width, height));
-                return rectangle;
             }
         }
 

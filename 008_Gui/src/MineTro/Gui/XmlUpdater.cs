@@ -190,8 +190,7 @@ namespace MineTro.GUI
             {
                 return null;
             }
-            WebRequest request = HttpWebRequest.Create(updates[0].DownloadUrl);
-            return request;
+            return HttpWebRequest.Create(updates[0].DownloadUrl);
         }
 
         #region Nested Types
