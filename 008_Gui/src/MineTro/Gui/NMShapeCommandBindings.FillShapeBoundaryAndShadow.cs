@@ -164,7 +164,7 @@ namespace MineTro.Gui
         /// </summary>
         private void ApplyGradientFillToNodes(object e, ExecutedRoutedEventArgs o)
         {
-            var nodes = this.SelectedTopicNodes.Where(HasFillModeTwoOrOne);
+            var nodes = this.SelectedTopicNodes.Where(HasGradientOrPatternFill);
             AdvancedGradientFill fill = CommandTool.GetParameter(o) as AdvancedGradientFill;
             if (fill == null || nodes.IsEmpty())
             {
@@ -211,7 +211,7 @@ namespace MineTro.Gui
         /// </summary>
         private void CanQueryNodeGradientFill(object sender, CanExecuteRoutedEventArgs e)
         {
-            var nodes = this.SelectedTopicNodes.Where(HasFillModeTwoOrOneAlt);
+            var nodes = this.SelectedTopicNodes.Where(HasGradientOrPatternFillAlt);
 
             e.CanExecute = !nodes.IsEmpty();
             if (!e.CanExecute)

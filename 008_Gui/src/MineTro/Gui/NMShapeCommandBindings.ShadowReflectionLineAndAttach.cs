@@ -121,7 +121,7 @@ namespace MineTro.Gui
 		/// <returns>The matching selected topics.</returns>
 		private IEnumerable<TopicNode> GetVisibleNodes()
 		{
-			return this.SelectedTopicNodes.Where( IsNotBoundaryNorShapeTwo );
+			return this.SelectedTopicNodes.Where( IsNotBoundaryNorRectangle );
 		}
 
 		/// <summary>

@@ -238,12 +238,12 @@ namespace MineTro.Gui
       return !node.IsBoundary && node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Cloud;
     }
 
-    private static bool IsBoundaryTypeSix(MineTro.Data.TopicNode node)
+    private static bool IsPathBoundary(MineTro.Data.TopicNode node)
     {
       return node.IsBoundary && node.View.TopicNodeStyle.ShapeStyle.BoundaryShapeStyle.BoundaryType == BoundaryType.Path;
     }
 
-    private static bool IsBoundaryTypeSixAlt(MineTro.Data.TopicNode node)
+    private static bool IsPathBoundaryAlt(MineTro.Data.TopicNode node)
     {
       return node.IsBoundary && node.View.TopicNodeStyle.ShapeStyle.BoundaryShapeStyle.BoundaryType == BoundaryType.Path;
     }
@@ -258,12 +258,12 @@ namespace MineTro.Gui
       return node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Rectangle;
     }
 
-    private static bool IsShapeTypeTwo(MineTro.Data.TopicNode node)
+    private static bool IsRectangleShape(MineTro.Data.TopicNode node)
     {
       return node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Rectangle;
     }
 
-    private static bool IsShapeTypeTwoAlt(MineTro.Data.TopicNode node)
+    private static bool IsRectangleShapeAlt(MineTro.Data.TopicNode node)
     {
       return node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Rectangle;
     }
@@ -273,7 +273,7 @@ namespace MineTro.Gui
       return !node.IsLinkLine;
     }
 
-    private static bool HasFillModeTwoOrOne(MineTro.Data.TopicNode node)
+    private static bool HasGradientOrPatternFill(MineTro.Data.TopicNode node)
     {
       if (node.IsLinkLine)
       {
@@ -285,7 +285,7 @@ namespace MineTro.Gui
       });
     }
 
-    private static bool HasFillModeTwoOrOneAlt(MineTro.Data.TopicNode node)
+    private static bool HasGradientOrPatternFillAlt(MineTro.Data.TopicNode node)
     {
       if (node.IsLinkLine)
       {
@@ -351,7 +351,7 @@ namespace MineTro.Gui
       return !node.IsBoundary;
     }
 
-    private static bool IsNotBoundaryNorShapeTwo(MineTro.Data.TopicNode node)
+    private static bool IsNotBoundaryNorRectangle(MineTro.Data.TopicNode node)
     {
       return !node.IsBoundary && !(node.View.TopicNodeStyle.ShapeStyle.ShapeType == ShapeType.Rectangle);
     }
@@ -406,12 +406,12 @@ namespace MineTro.Gui
       return node.CanAddShape;
     }
 
-    private void ApplyFirstNodeAction(MineTro.Data.TopicNode node)
+    private void BringTopicShapeToFront(MineTro.Data.TopicNode node)
     {
       BringShapeToFront(node);
     }
 
-    private void ApplySecondNodeAction(MineTro.Data.TopicNode node)
+    private void SendTopicShapeToBack(MineTro.Data.TopicNode node)
     {
       SendShapeToBack(node);
     }
@@ -431,27 +431,27 @@ namespace MineTro.Gui
       return node.View.ZIndex < MapVisual.ZIndexShapeBackEnd;
     }
 
-    private static bool UsesColoringModeTwo(MineTro.Data.TopicNode node)
+    private static bool UsesMixedColoringMode(MineTro.Data.TopicNode node)
     {
       return node.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.IsEqualToAny<ColoringMode>(ColoringMode.Mixed);
     }
 
-    private static bool UsesColoringModeTwoAlt(MineTro.Data.TopicNode node)
+    private static bool UsesMixedColoringModeAlt(MineTro.Data.TopicNode node)
     {
       return node.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.IsEqualToAny<ColoringMode>(ColoringMode.Mixed);
     }
 
-    private static bool UsesColoringModeTwoThird(MineTro.Data.TopicNode node)
+    private static bool UsesMixedColoringModeThird(MineTro.Data.TopicNode node)
     {
       return node.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.IsEqualToAny<ColoringMode>(ColoringMode.Mixed);
     }
 
-    private static bool UsesColoringModeTwoFourth(MineTro.Data.TopicNode node)
+    private static bool UsesMixedColoringModeFourth(MineTro.Data.TopicNode node)
     {
       return node.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.IsEqualToAny<ColoringMode>(ColoringMode.Mixed);
     }
 
-    private static bool UsesColoringModeTwoFifth(MineTro.Data.TopicNode node)
+    private static bool UsesMixedColoringModeFifth(MineTro.Data.TopicNode node)
     {
       return node.View.TopicNodeStyle.ColoringModeStyle.ColoringMode.IsEqualToAny<ColoringMode>(ColoringMode.Mixed);
     }

@@ -289,7 +289,7 @@ namespace MineTro.Gui {
 
         private void SetBoundaryCloudSeedIndex(
             object sender, ExecutedRoutedEventArgs e) {
-            IEnumerable<TopicNode> boundaryTopics = SelectedTopicNodes.Where(IsBoundaryTypeSix);
+            IEnumerable<TopicNode> boundaryTopics = SelectedTopicNodes.Where(IsPathBoundary);
             var value = (int) (double) CommandTool.GetParameter(e);
             using (UndoManagerGroup mgrGroup =
                 UndoManager.BeginGroup(boundaryTopics.First())) {
@@ -300,7 +300,7 @@ namespace MineTro.Gui {
 
         private void BoundaryCloudSeedIndexCanExecute(
             object sender, CanExecuteRoutedEventArgs e) {
-            IEnumerable<TopicNode> boundaryTopics = SelectedTopicNodes.Where(IsBoundaryTypeSixAlt);
+            IEnumerable<TopicNode> boundaryTopics = SelectedTopicNodes.Where(IsPathBoundaryAlt);
             e.CanExecute = !boundaryTopics.IsEmpty();
             if (!e.CanExecute)
                 return;
@@ -331,7 +331,7 @@ namespace MineTro.Gui {
         }
 
         private void ResetFlexibleLine(object sender, ExecutedRoutedEventArgs e) {
-            IEnumerable<TopicNode> topics = SelectedTopicNodes.Where(IsShapeTypeTwo);
+            IEnumerable<TopicNode> topics = SelectedTopicNodes.Where(IsRectangleShape);
             using (UndoManagerGroup mgrGroup =
                 UndoManager.BeginGroup(topics.First())) {
                 foreach (TopicNode topic in topics) {
@@ -344,7 +344,7 @@ namespace MineTro.Gui {
         }
 
         private void FlexibleLineCanExecute(object sender, CanExecuteRoutedEventArgs e) {
-            IEnumerable<TopicNode> topics = SelectedTopicNodes.Where(IsShapeTypeTwoAlt);
+            IEnumerable<TopicNode> topics = SelectedTopicNodes.Where(IsRectangleShapeAlt);
             e.CanExecute = !topics.IsEmpty();
             if (!e.CanExecute)
                 return;
