@@ -156,23 +156,23 @@ namespace MineTro.GUI
                 return;
             }
             bool parameter = false;
-            object obj2 = CommandTool.GetParameter(e);
-            if (obj2 is bool)
+            object commandParameter = CommandTool.GetParameter(e);
+            if (commandParameter is bool)
             {
-                parameter = (bool)obj2;
+                parameter = (bool)commandParameter;
             }
             else
             {
-                if (!(obj2 is bool?))
+                if (!(commandParameter is bool?))
                 {
                     return;
                 }
-                bool? nullable = obj2 as bool?;
+                bool? nullable = commandParameter as bool?;
                 if (!nullable.HasValue)
                 {
                     return;
                 }
-                parameter = ((bool?)obj2).Value;
+                parameter = ((bool?)commandParameter).Value;
             }
             using (MineTro.Utils.UndoManagerGroup undoGroup = MineTro.Utils.UndoManager.BeginGroup(this.Map))
             {
@@ -425,9 +425,9 @@ namespace MineTro.GUI
         {
             get
             {
-                foreach (object obj2 in this.LogicalSelectedGraphics)
+                foreach (object graphic in this.LogicalSelectedGraphics)
                 {
-                    yield return obj2;
+                    yield return graphic;
                 }
                 yield return this.Map;
             }

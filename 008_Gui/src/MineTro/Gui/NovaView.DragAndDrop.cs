@@ -834,12 +834,12 @@ namespace MineTro.GUI
                         tmpNewSelection[item] = item;
                     return tmpNewSelection.Keys;
                 case SelectionMode.Xor:
-                    foreach (NMGraphic item0 in resultSelection.Keys)
+                    foreach (NMGraphic item in resultSelection.Keys)
                     {
-                        if (tmpNewSelection.ContainsKey(item0))
-                            tmpNewSelection.Remove(item0);
+                        if (tmpNewSelection.ContainsKey(item))
+                            tmpNewSelection.Remove(item);
                         else
-                            tmpNewSelection[item0] = item0;
+                            tmpNewSelection[item] = item;
                     }
                     return tmpNewSelection.Keys;
                 default:
