@@ -136,13 +136,13 @@ namespace MineTro.GUI
             if (e.CanExecute)
             {
                 bool value;
-                bool flag = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<bool>(selectedBranches, delegate (MineTro.Data.NMMapBranch br)
+                bool allSame = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<bool>(selectedBranches, delegate (MineTro.Data.NMMapBranch br)
                 {
                     return br.TextMaxWidthSet;
                 }, out value);
                 CommandTool.SetUndoSource(e, this.Map);
-                CommandTool.SetValue(e, flag ? new bool?(value) : null);
-                if (flag)
+                CommandTool.SetValue(e, allSame ? new bool?(value) : null);
+                if (allSame)
                 {
                     CommandTool.SetIsChecked(e, value);
                 }
@@ -189,15 +189,15 @@ namespace MineTro.GUI
             {
                 return;
             }
-            float num;
+            float maxWidth;
             bool value;
-            bool flag = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<float>(this.SelectedBranches, (MineTro.Data.NMMapBranch br) => br.TextMaxWidthSet, out value, (MineTro.Data.NMMapBranch br) => br.TextMaxWidthSet ? br.TextMaxWidth : -1f, (float c1, float c2) => Math.Abs((float)(c1 - c2)) < 0.2 ? 0 : 1, out num);
+            bool allSame = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<float>(this.SelectedBranches, (MineTro.Data.NMMapBranch br) => br.TextMaxWidthSet, out value, (MineTro.Data.NMMapBranch br) => br.TextMaxWidthSet ? br.TextMaxWidth : -1f, (float c1, float c2) => Math.Abs((float)(c1 - c2)) < 0.2 ? 0 : 1, out maxWidth);
             e.CanExecute = value;
             if (e.CanExecute)
             {
                 CommandTool.SetUndoSource(e, this.Map);
                 CommandTool.SetMinMax(e, 20d, 300d);
-                CommandTool.SetValue(e, flag ? num : 300f);
+                CommandTool.SetValue(e, allSame ? maxWidth : 300f);
             }
         }
 
@@ -256,20 +256,20 @@ namespace MineTro.GUI
 
         private bool CanTweakText()
         {
-            bool flag = false;
+            bool canTweak = false;
             if (!this.IsEditing)
             {
                 if (this.HasGraphicSelection)
                 {
                     MineTro.Data.NMGraphic item = Array.Find<MineTro.Data.NMGraphic>(this.AllSelectedTextArea, (MineTro.Data.NMGraphic gr) => gr.IsBranchMainGraphic || gr.HasText);
-                    flag = item != null;
+                    canTweak = item != null;
                 }
                 else
                 {
-                    flag = false;
+                    canTweak = false;
                 }
             }
-            return flag;
+            return canTweak;
         }
 
         private void CanSetTextColor(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
@@ -320,9 +320,9 @@ namespace MineTro.GUI
 
         private bool CanTweakTextColor(System.Converter<MineTro.Data.NMGraphic, System.Drawing.Color> getValue, out System.Windows.Media.Color color)
         {
-            bool flag = this.CanTweakText();
+            bool canTweak = this.CanTweakText();
             color = System.Windows.Media.Colors.Black;
-            if (flag)
+            if (canTweak)
             {
                 MineTro.Data.NMGraphic[] graphicArray = Array.FindAll<MineTro.Data.NMGraphic>(this.AllSelectedTextArea, gr => gr is MineTro.Data.Graphics.NMTextArea);
                 System.Drawing.Color color2;
@@ -331,7 +331,7 @@ namespace MineTro.GUI
                     color = MineTro.Utils.Drawing.ColorHelper.ToColor(color2);
                 }
             }
-            return flag;
+            return canTweak;
         }
 
         private void CanEditOutline(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
@@ -512,22 +512,22 @@ namespace MineTro.GUI
                 return;
             }
             object parameter = CommandTool.GetParameter(e);
-            float num = float.NaN;
+            float width = float.NaN;
             if (parameter is double)
             {
-                num = (float)((double)parameter);
+                width = (float)((double)parameter);
             }
             if (parameter is string)
             {
-                num = NumericConverter.ConvertTo<float>(parameter);
+                width = NumericConverter.ConvertTo<float>(parameter);
             }
-            if (!float.IsNaN(num))
+            if (!float.IsNaN(width))
             {
                 using (MineTro.Utils.UndoManagerGroup undoGroup = MineTro.Utils.UndoManager.BeginGroup(this.Map))
                 {
                     foreach (MineTro.Data.NMGraphic graphic in this.GetStrokeCommandTargets())
                     {
-                        graphic.StrokeWidth = num;
+                        graphic.StrokeWidth = width;
                     }
                 }
             }
@@ -544,8 +544,8 @@ namespace MineTro.GUI
             if (e.CanExecute)
             {
                 float value;
-                bool flag = CollectionHelper<MineTro.Data.NMGraphic>.AreAllSameValue<float>(list, gr => gr.StrokeWidth, out value);
-                if (!flag)
+                bool allSame = CollectionHelper<MineTro.Data.NMGraphic>.AreAllSameValue<float>(list, gr => gr.StrokeWidth, out value);
+                if (!allSame)
                 {
                     value = 1f;
                 }
@@ -617,12 +617,12 @@ namespace MineTro.GUI
             if (e.CanExecute)
             {
                 MineTro.Data.Graphics.LineStyle checkedVal;
-                bool flag = CollectionHelper<MineTro.Data.NMGraphic>.AreAllSameValue<MineTro.Data.Graphics.LineStyle>(list, gr => gr.StrokeStyle, out checkedVal);
-                if (!flag)
+                bool allSame = CollectionHelper<MineTro.Data.NMGraphic>.AreAllSameValue<MineTro.Data.Graphics.LineStyle>(list, gr => gr.StrokeStyle, out checkedVal);
+                if (!allSame)
                 {
                     checkedVal = MineTro.Data.Graphics.LineStyle.Solid;
                 }
-                CommandTool.SetIsChecked(e, ((flag && (checkedVal == straight)) && (parameter != null)));
+                CommandTool.SetIsChecked(e, ((allSame && (checkedVal == straight)) && (parameter != null)));
                 CommandTool.SetValue(e, checkedVal);
                 CommandTool.SetUndoSource(e, this.Map);
             }
@@ -685,12 +685,12 @@ namespace MineTro.GUI
             if (e.CanExecute)
             {
                 MineTro.Data.Graphics.LineStyle checkedVal;
-                bool flag = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<MineTro.Data.Graphics.LineStyle>(list, br => br.ConnectionGraphic.StrokeStyle, out checkedVal);
-                if (!flag)
+                bool allSame = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<MineTro.Data.Graphics.LineStyle>(list, br => br.ConnectionGraphic.StrokeStyle, out checkedVal);
+                if (!allSame)
                 {
                     checkedVal = MineTro.Data.Graphics.LineStyle.Solid;
                 }
-                CommandTool.SetIsChecked(e, ((flag && (checkedVal == straight)) && (parameter != null)));
+                CommandTool.SetIsChecked(e, ((allSame && (checkedVal == straight)) && (parameter != null)));
                 CommandTool.SetValue(e, checkedVal);
                 CommandTool.SetUndoSource(e, this.Map);
             }

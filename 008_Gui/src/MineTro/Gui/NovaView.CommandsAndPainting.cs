@@ -784,17 +784,17 @@ namespace MineTro.GUI {
             {
                 return branch;
             }
-            NMMapBranch nMMapBranch = branch;
-            while (nMMapBranch.Parent != null)
+            NMMapBranch candidate = branch;
+            while (candidate.Parent != null)
             {
-                int num = nMMapBranch.Parent.Children.IndexOf(nMMapBranch) + 1;
-                if (num < nMMapBranch.Parent.Children.Count)
+                int nextSiblingIndex = candidate.Parent.Children.IndexOf(candidate) + 1;
+                if (nextSiblingIndex < candidate.Parent.Children.Count)
                 {
-                    return nMMapBranch.Parent.Children[num];
+                    return candidate.Parent.Children[nextSiblingIndex];
                 }
-                nMMapBranch = nMMapBranch.Parent;
+                candidate = candidate.Parent;
             }
-            return nMMapBranch;
+            return candidate;
         }
         public void FocusCurrentPresentationNode()
         {
