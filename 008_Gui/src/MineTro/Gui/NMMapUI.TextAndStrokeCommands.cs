@@ -191,7 +191,7 @@ namespace MineTro.GUI
             }
             float maxWidth;
             bool value;
-            bool allSame = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<float>(this.SelectedBranches, (MineTro.Data.NMMapBranch br) => br.TextMaxWidthSet, out value, (MineTro.Data.NMMapBranch br) => br.TextMaxWidthSet ? br.TextMaxWidth : -1f, (float c1, float c2) => Math.Abs((float)(c1 - c2)) < 0.2 ? 0 : 1, out maxWidth);
+            bool allSame = CollectionHelper<MineTro.Data.NMMapBranch>.AreAllSameValue<float>(this.SelectedBranches, (MineTro.Data.NMMapBranch br) => br.TextMaxWidthSet, out value, (MineTro.Data.NMMapBranch br) => br.TextMaxWidthSet ? br.TextMaxWidth : -1f, (float c1, float c2) => Math.Abs(c1 - c2) < 0.2 ? 0 : 1, out maxWidth);
             e.CanExecute = value;
             if (e.CanExecute)
             {
