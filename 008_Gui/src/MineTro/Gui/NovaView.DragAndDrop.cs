@@ -33,10 +33,10 @@ namespace MineTro.GUI
                     _rapidFire = value;
                     if (editingView != null)
                         editingView.RapidFire = value;
-                    if (gj != null)
+                    if (rapidFireChanged != null)
                     {
                         GenericEventArgs<bool> ev = new GenericEventArgs<bool>(value);
-                        gj(this, ev);
+                        rapidFireChanged(this, ev);
                     }
                 }
             }
@@ -44,8 +44,8 @@ namespace MineTro.GUI
 
         public event EventHandler<GenericEventArgs<bool>> RapidFireChanged
         {
-            add { gj += value; }
-            remove { gj -= value; }
+            add { rapidFireChanged += value; }
+            remove { rapidFireChanged -= value; }
         }
 
         protected override void OnScrolled()
@@ -834,12 +834,12 @@ namespace MineTro.GUI
                         tmpNewSelection[item] = item;
                     return tmpNewSelection.Keys;
                 case SelectionMode.Xor:
-                    foreach (NMGraphic item0 in resultSelection.Keys)
+                    foreach (NMGraphic item in resultSelection.Keys)
                     {
-                        if (tmpNewSelection.ContainsKey(item0))
-                            tmpNewSelection.Remove(item0);
+                        if (tmpNewSelection.ContainsKey(item))
+                            tmpNewSelection.Remove(item);
                         else
-                            tmpNewSelection[item0] = item0;
+                            tmpNewSelection[item] = item;
                     }
                     return tmpNewSelection.Keys;
                 default:
