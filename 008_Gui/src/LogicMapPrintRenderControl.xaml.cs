@@ -254,7 +254,7 @@ class TopicCanvas : Canvas, IAutomaticColorResolver
                     TextRun cei = grp as TextRun;
                     if (cei != null)
                     {
-                        ((GenericTextRunProperties)cei.TextRunProperties).SetFontRenderingEmSize(14);
+                        cei.TextRunProperties.SetFontRenderingEmSize(14);
                     }
                 }
             }

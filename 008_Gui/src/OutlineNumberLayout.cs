@@ -142,8 +142,8 @@ class OutlineNumberLayout : FrameworkElement
             var tab = visual.Transform as TransformGroup;
             // These casts need each transform to be a group with a rotate at index 1 and a
             // translate at index 2, and any other shape throws.
-            RotateTransform r = (RotateTransform)((TransformGroup)tab).Children[1];
-            TranslateTransform t = (TranslateTransform)((TransformGroup)tab).Children[2];
+            RotateTransform r = (RotateTransform)tab.Children[1];
+            TranslateTransform t = (TranslateTransform)tab.Children[2];
 
             // The tangent (0, 1) gives 90 degrees, so each letter turns with the curve.
             r.Angle = Math.Atan2(tang.Y, tang.X) * 180 / Math.PI;
