@@ -138,8 +138,7 @@ class FlexibleLineNodeDecorator : TopicNodePart
 
 	protected override Panel CreateAdornmentPanel()
 	{
-		var adornmentPanel = new Canvas();
-		return adornmentPanel;
+		return new Canvas();
 	}
 
 	protected override FrameworkElement CreateTextPart(INodePart iNodePart)

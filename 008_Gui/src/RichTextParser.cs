@@ -337,7 +337,7 @@ internal class RichTextParser
         // Each attribute that is absent takes the paragraph default's value: the size attribute
         // falls back to FontRenderingEmSize and the background to the default background brush.
         // Culture is the current UI culture.
-        var txt = new GenericTextRunProperties(
+        return new GenericTextRunProperties(
           CreateTypeFace(defaultTextRunProperties, element,
              colorSet as IFontSetProvider),
              GetAttributeValue<double>(element, ResourceStrings.GetDecodedString(28464),
@@ -351,7 +351,6 @@ internal class RichTextParser
              automaticColorResolver),
              BaselineAlignment.Baseline,
              System.Threading.Thread.CurrentThread.CurrentUICulture);
-        return txt;
     }
 
     /// <summary>

@@ -884,8 +884,7 @@ internal class TopicLayoutNode : ArrangeItem
     internal Vector GetAxisVector(Point point)
     {
         int connectionPoint = FindIndexOfConnectionPoint(point);
-        Vector vector = GetConnectionPointLocation(connectionPoint).ToVector();
-        return vector;
+        return GetConnectionPointLocation(connectionPoint).ToVector();
     }
 
     internal Vector GetChildrenAxisVector()

@@ -400,10 +400,9 @@ abstract partial class TopicNodePart
 
     protected virtual Panel CreateAdornmentPanel()
     {
-        Panel stackPanel = new StackPanel {
+        return new StackPanel {
             Orientation = Orientation.Horizontal
         };
-        return stackPanel;
     }
 
     /// <summary>
@@ -453,7 +452,7 @@ abstract partial class TopicNodePart
     /// </returns>
     private FrameworkElement CreateSeparateLine(INodePart iNodePart)
     {
-        Border b = new Border {
+        return new Border {
             Child = new Rectangle {
                 Fill = Brushes.Gray,
                 Width = 1,
@@ -463,7 +462,6 @@ abstract partial class TopicNodePart
                         1, 0, 1, 0)
             }
         };
-        return b;
     }
 
     /// <summary>

@@ -252,8 +252,7 @@ internal class TopicNodeRenderer : Decorator, IDisposable
         var brush = _usedTopicNodeViewModel.AverageBackgroundColorExcludingSelf;
         Func<Color, double> getIntensity = c => HspColor.FromRGB(c.ScR, c.ScG, c.ScB).P;
         var intensity = getIntensity(brush);
-        var result = pens.OrderBy(b => Math.Abs(getIntensity(b.Color) - intensity)).Last();
-        return result;
+        return pens.OrderBy(b => Math.Abs(getIntensity(b.Color) - intensity)).Last();
     }
 
     protected virtual void DrawGlow(DrawingContext dc, System.Windows.Media.Geometry geometry)

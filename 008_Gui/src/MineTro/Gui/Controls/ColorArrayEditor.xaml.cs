@@ -333,8 +333,7 @@ namespace MineTro.Gui.Controls
         /// </summary>
         private NMColor GetColor()
         {
-            NMColor color = colorExample.Tag as NMColor;
-            return color;
+            return colorExample.Tag as NMColor;
         }
 
         #endregion Events

@@ -354,8 +354,7 @@ namespace MineTro.Gui.Controls
             {
                 gsc.Add(new System.Windows.Media.GradientStop(colorStop.Color.GetColor(ColorSet), colorStop.Location));
             }
-            LinearGradientBrush gradientBrush = new LinearGradientBrush(gsc, 0);
-            return gradientBrush;
+            return new LinearGradientBrush(gsc, 0);
         }
 
         [DoNotObfuscate]

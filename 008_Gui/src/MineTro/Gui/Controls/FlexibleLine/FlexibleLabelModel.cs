@@ -586,8 +586,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
 			var fontfamily = new Typeface(FontFamily, FontStyle, FontWeight,FontStretches.Normal);
 
 
-			GenericTextRunProperties result = new GenericTextRunProperties(fontfamily, FontSize, 0, null, ShapeModel.AutomaticTextBrush, null, BaselineAlignment.Baseline, System.Threading.Thread.CurrentThread.CurrentCulture);
-			return result;
+			return new GenericTextRunProperties(fontfamily, FontSize, 0, null, ShapeModel.AutomaticTextBrush, null, BaselineAlignment.Baseline, System.Threading.Thread.CurrentThread.CurrentCulture);
 		}
 
 		public void Dispose()

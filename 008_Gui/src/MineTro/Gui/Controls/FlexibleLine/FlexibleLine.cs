@@ -710,8 +710,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
 
             #endregion
 
-            var result = new DragPointController(vertexEllipse, callback);
-            return result;
+            return new DragPointController(vertexEllipse, callback);
         }
 
         private void OnVertexControllerBeginDrag(object sender, EventArgs e)
@@ -1072,8 +1071,7 @@ namespace MineTro.Gui.Controls.FlexibleLine
                 return CurrentGeometry.Figures.First();
             }
 
-            var pathFigure = new PathFigure(startPoint, lineSegments, false);
-            return pathFigure;
+            return new PathFigure(startPoint, lineSegments, false);
         }
 
         #region 数据支持
