@@ -94,22 +94,22 @@ namespace MineTro.Gui.Controls
             Point point = e -
                           new Vector(offsetEditorCanvas.ActualWidth/2,
                                      offsetEditorCanvas.ActualHeight/2);
-            Point point2 = new Point((point.X/actualWidth)*25, (point.Y/actualWidth)*25);
-            if (point2.X > 25)
+            Point point2 = new Point((point.X/actualWidth)*MaxOffset, (point.Y/actualWidth)*MaxOffset);
+            if (point2.X > MaxOffset)
             {
-                point2.X = 25;
+                point2.X = MaxOffset;
             }
-            if (point2.X < -25)
+            if (point2.X < -MaxOffset)
             {
-                point2.X = -25;
+                point2.X = -MaxOffset;
             }
-            if (point2.Y > 25)
+            if (point2.Y > MaxOffset)
             {
-                point2.Y = 25;
+                point2.Y = MaxOffset;
             }
-            if (point2.Y < -25)
+            if (point2.Y < -MaxOffset)
             {
-                point2.Y = -25;
+                point2.Y = -MaxOffset;
             }
             SetOffset(point2);
         }
@@ -117,8 +117,8 @@ namespace MineTro.Gui.Controls
         private void SetOffset(Point e)
         {
             double actualWidth = offsetEditorCanvas.ActualWidth/2 - shadowMark.ActualWidth/2;
-            XCanvas.SetXFromCenter(shadowMark, (e.X*actualWidth)/25);
-            XCanvas.SetYFromCenter(shadowMark, (e.Y*actualWidth)/25);
+            XCanvas.SetXFromCenter(shadowMark, (e.X*actualWidth)/MaxOffset);
+            XCanvas.SetYFromCenter(shadowMark, (e.Y*actualWidth)/MaxOffset);
             xOffsetTextBox.Value = (decimal) Math.Round(e.X, 2);
             yOffsetTextBox.Value = (decimal) Math.Round(e.Y, 2);
             offset = e;
