@@ -1,8 +1,8 @@
 /*
  * The store of the files that documents embed (images, attachments). Each resource is copied into
  * one folder under its id, is known by its id and by the SHA1 hash of its content, and keeps the
- * path of its stored copy (Label) and of its fallback copy (Note), which the resource packager
- * reads when it writes a package.
+ * path of its stored copy (FilePath) and of its fallback copy (FallbackFilePath), which the
+ * resource packager reads when it writes a package.
  */
 using System;
 using System.Collections.Generic;
@@ -65,7 +65,7 @@ public static class ResourceManager
     public static string GetResourcePath(string id)
     {
         Resource resource = GetResourceWithId(id);
-        return resource != null ? resource.Label : null;
+        return resource != null ? resource.FilePath : null;
     }
 
     /// <summary>
@@ -80,10 +80,10 @@ public static class ResourceManager
             resource = Store(input, Path.GetFileName(file));
         }
 
-        if (!string.IsNullOrEmpty(fallbackFile) && resource.Note == null)
+        if (!string.IsNullOrEmpty(fallbackFile) && resource.FallbackFilePath == null)
         {
-            resource.Note = Path.Combine(Folder, resource.Id + ".fallback" + Path.GetExtension(fallbackFile));
-            File.Copy(fallbackFile, resource.Note, true);
+            resource.FallbackFilePath = Path.Combine(Folder, resource.Id + ".fallback" + Path.GetExtension(fallbackFile));
+            File.Copy(fallbackFile, resource.FallbackFilePath, true);
         }
 
         return resource;
@@ -137,7 +137,7 @@ public static class ResourceManager
         }
 
         resource.Sha1Hash = hash;
-        resource.Label = path;
+        resource.FilePath = path;
         RegisterResource(resource);
     }
 
@@ -149,7 +149,7 @@ public static class ResourceManager
             MineTro.Utils.IO.StreamHelper.Copy(stream, output);
         }
 
-        resource.Note = path;
+        resource.FallbackFilePath = path;
     }
 
     private static Resource Store(Stream input, string originalFilename)
@@ -169,8 +169,8 @@ public static class ResourceManager
         }
 
         var resource = new Resource(hash, originalFilename);
-        resource.Label = Path.Combine(Folder, resource.Id + Path.GetExtension(originalFilename));
-        File.Move(temporary, resource.Label);
+        resource.FilePath = Path.Combine(Folder, resource.Id + Path.GetExtension(originalFilename));
+        File.Move(temporary, resource.FilePath);
         RegisterResource(resource);
         return resource;
     }

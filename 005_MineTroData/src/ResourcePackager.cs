@@ -83,8 +83,8 @@ internal static class ResourcePackager
 				Resource resourceWithHash = ResourceManager.GetResourceWithHash(resource.Sha1Hash);
 				if (resourceWithHash != null)
 				{
-					resource.Label = resourceWithHash.Label;
-					resource.Note = resourceWithHash.Note;
+					resource.FilePath = resourceWithHash.FilePath;
+					resource.FallbackFilePath = resourceWithHash.FallbackFilePath;
 					ResourceManager.RegisterResource(resource);
 					continue;
 				}
@@ -168,7 +168,7 @@ internal static class ResourcePackager
 			zipStream.PutNextEntry(new ZipEntry(entryName));
 			try
 			{
-				using (FileStream fileStream = File.OpenRead(resource.Label))
+				using (FileStream fileStream = File.OpenRead(resource.FilePath))
 				{
 					resource.Sha1Hash = StreamHelper.CopyAndComputeSha1Hash(fileStream, zipStream);
 				}
@@ -177,12 +177,12 @@ internal static class ResourcePackager
 			{
 				zipStream.CloseEntry();
 			}
-			if (string.IsNullOrEmpty(resource.Note))
+			if (string.IsNullOrEmpty(resource.FallbackFilePath))
 			{
 				continue;
 			}
 			text = resource.FallbackUrl;
-			string fileName = Path.GetFileName(resource.Note);
+			string fileName = Path.GetFileName(resource.FallbackFilePath);
 			fileName = SafeEntryName(fileName, Guid.NewGuid().ToString());
 			if (text == null)
 			{
@@ -203,7 +203,7 @@ internal static class ResourcePackager
 			zipStream.PutNextEntry(new ZipEntry(text));
 			try
 			{
-				using (FileStream fileStream2 = File.OpenRead(resource.Note))
+				using (FileStream fileStream2 = File.OpenRead(resource.FallbackFilePath))
 				{
 					StreamHelper.Copy(fileStream2, zipStream);
 				}

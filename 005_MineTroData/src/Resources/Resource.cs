@@ -34,9 +34,9 @@ namespace MineTro.Data.Resources
         /// </summary>
         private string _fallbackUrl;
 
-        private string _label;
+        private string _filePath;
 
-        private string _note;
+        private string _fallbackFilePath;
 
         /// <summary>
         /// Child elements that are carried over unchanged when the resource is read and written.
@@ -172,16 +172,16 @@ namespace MineTro.Data.Resources
             }
         }
 
-        internal string Label
+        internal string FilePath
         {
-            get { return _label; }
-            set { _label = value; }
+            get { return _filePath; }
+            set { _filePath = value; }
         }
 
-        internal string Note
+        internal string FallbackFilePath
         {
-            get { return _note; }
-            set { _note = value; }
+            get { return _fallbackFilePath; }
+            set { _fallbackFilePath = value; }
         }
 
         /// <summary>
@@ -191,8 +191,8 @@ namespace MineTro.Data.Resources
         {
             Resource r = new Resource();
             r.FromXElement(ToXElement());
-            r.Note = Note;
-            r.Label = Label;
+            r.FallbackFilePath = FallbackFilePath;
+            r.FilePath = FilePath;
             return r;
         }
     }
