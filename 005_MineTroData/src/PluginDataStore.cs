@@ -9,9 +9,9 @@ using MineTro.Utils;
 
 internal class PluginDataStore : IUndoSource, IXmlSerializable
 {
-    private IPlugin ns;
-    private MineTro.Data.BaseObject nt;
-    private XmlBackedDictionary nu;
+    private IPlugin _owningPlugin;
+    private MineTro.Data.BaseObject _owner;
+    private XmlBackedDictionary _xmlObject;
 
     public PluginDataStore()
     {
@@ -35,8 +35,8 @@ internal class PluginDataStore : IUndoSource, IXmlSerializable
 
     internal BaseObject Owner
     {
-        get { return nt; }
-        set { nt = value; }
+        get { return _owner; }
+        set { _owner = value; }
     }
 
     public Guid PluginGuid
@@ -55,7 +55,7 @@ internal class PluginDataStore : IUndoSource, IXmlSerializable
     {
         get
         {
-            if (ns == null)
+            if (_owningPlugin == null)
             {
                 if (Owner != null)
                 {
@@ -65,21 +65,21 @@ internal class PluginDataStore : IUndoSource, IXmlSerializable
                         {
                             if (plugin.PluginId == PluginGuid)
                             {
-                                ns = plugin;
+                                _owningPlugin = plugin;
                                 break;
                             }
                         }
                     }
                 }
             }
-            return ns;
+            return _owningPlugin;
         }
     }
 
     private XmlBackedDictionary XmlObject
     {
-        get { return nu; }
-        set { nu = value; }
+        get { return _xmlObject; }
+        set { _xmlObject = value; }
     }
 
 
