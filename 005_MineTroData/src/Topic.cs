@@ -29,7 +29,7 @@ namespace MineTro.Data
 		/// <summary>
 		/// The AttachedProperty which contains the Topic's id.
 		/// </summary>
-		private static readonly AttachedProperty id = AttachedProperty.RegisterProperty(PayloadLoader.LookupString(7275), PayloadLoader.LookupString(7284), typeof(string));
+		private static readonly AttachedProperty IdProperty = AttachedProperty.RegisterProperty(PayloadLoader.LookupString(7275), PayloadLoader.LookupString(7284), typeof(string));
 
 		/// <summary>
 		/// Gets the AttachedProperty which contains the Topic's rich text.
@@ -83,8 +83,8 @@ namespace MineTro.Data
 		/// </summary>
 		public string Id
 		{
-			get { return GetValue<string>(id); }
-			internal set { this.SetValue(id, value); }
+			get { return GetValue<string>(IdProperty); }
+			internal set { this.SetValue(IdProperty, value); }
 		}
 
 		/// <summary>
@@ -488,13 +488,13 @@ namespace MineTro.Data
 
 						if (!checkValueCallback(ref workingValue))
 						{
-							System.Windows.Application.Current.Dispatcher.BeginInvoke(new ThreadStart(inccvcallbackpropchange));
+							System.Windows.Application.Current.Dispatcher.BeginInvoke(new ThreadStart(OnCheckValueRefused));
 							return;
 						}
 						this.RealCheckedState = workingValue;
 
 						if (workingValue != value)
-							System.Windows.Application.Current.Dispatcher.BeginInvoke(new ThreadStart(dccvcallbackpropchange));
+							System.Windows.Application.Current.Dispatcher.BeginInvoke(new ThreadStart(OnCheckValueChanged));
 					}
 					else if(workingValue != RealCheckedState)
 						this.RealCheckedState = workingValue;
@@ -930,11 +930,11 @@ namespace MineTro.Data
 			}
 		}
 
-		bool iTc = false;
+		bool isTextChanging = false;
 		public bool IsTextChanging
 		{
-			get { return iTc; }
-			private set { iTc = value; }
+			get { return isTextChanging; }
+			private set { isTextChanging = value; }
 		}
 		public void Redo()
 		{
@@ -950,12 +950,12 @@ namespace MineTro.Data
 			IsTextChanging = false;
 		}
 
-		private void dccvcallbackpropchange()
+		private void OnCheckValueChanged()
 		{
 			OnPropertyChanged(PayloadLoader.LookupString(8071));
 		}
 
-		private void inccvcallbackpropchange()
+		private void OnCheckValueRefused()
 		{
 			OnPropertyChanged(PayloadLoader.LookupString(8071));
 		}
