@@ -143,7 +143,7 @@ namespace MineTro.Data
                             style = FontStyle.Bold;
                         if (ff.Italic)
                             style |= FontStyle.Italic;
-                        object o = (object)new Font(ff.Name, ff.Size, style);
+                        object o = new Font(ff.Name, ff.Size, style);
                         return (T)o;
                     }
                 }

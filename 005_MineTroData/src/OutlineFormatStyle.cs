@@ -16,7 +16,7 @@ namespace MineTro.Data
         {
             get
             {
-				return (string)GetValue<string>(StyleProperty);
+				return GetValue<string>(StyleProperty);
             }
 
             set
@@ -36,7 +36,7 @@ namespace MineTro.Data
         {
             get
             {
-				return (string)GetValue<string>(SeparatorProperty);
+				return GetValue<string>(SeparatorProperty);
             }
 
             set
@@ -57,7 +57,7 @@ namespace MineTro.Data
         {
             get
             {
-				return (string)GetValue<string>(PrefixProperty);
+				return GetValue<string>(PrefixProperty);
             }
 
             set
@@ -77,7 +77,7 @@ namespace MineTro.Data
         {
             get
             {
-				return (string)GetValue<string>(SuffixProperty);
+				return GetValue<string>(SuffixProperty);
             }
 
             set

@@ -42,7 +42,7 @@ internal static class ResourcePackager
 		{
 			if (xmlWriter != null)
 			{
-				((IDisposable)xmlWriter).Dispose();
+				xmlWriter.Dispose();
 			}
 		}
 	}

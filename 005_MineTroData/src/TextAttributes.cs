@@ -526,7 +526,7 @@ namespace MineTro.Data
                     //We can not have a backreference in these. This wont stick if we serialize to 
                     //XML. We cant use the UndoColleciton as its not contained to a list type (other than ObservableCollection)
                     //and we need SortedObservableCollection.
-                    _LinkLineControlPoints = new NMList<FlexibleLineControlPoint>((IUndoSource)this);
+                    _LinkLineControlPoints = new NMList<FlexibleLineControlPoint>(this);
                     if (_ControlPoints != null)
                     {
                         using (var r = UndoManager.DisableRegistrations(this))

@@ -864,7 +864,7 @@ namespace MineTro.Data
                         }
                         else
                         {
-                            ((AttachedBaseObject)storedTopicShapeLayout).UndoParent = this;
+                            storedTopicShapeLayout.UndoParent = this;
                             this.topicShapeLayout = storedTopicShapeLayout;
                         }
                     }

@@ -81,7 +81,7 @@ namespace MineTro.Data.Utils {
 					style.Italic = true;
 				}
 			}
-			style.EmSize = (float)size;
+			style.EmSize = size;
 			return style.GetFont();
 		}
 

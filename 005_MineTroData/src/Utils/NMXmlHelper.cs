@@ -453,10 +453,10 @@ namespace MineTro.Data.Utils
                 writer.WriteStartElement(name);
 
             writer.WriteStartElement("NSColor");
-            WriteFloat(writer, "redComponent", (float)(color.R / 255.0f));
-            WriteFloat(writer, "greenComponent", (float)(color.G / 255.0f));
-            WriteFloat(writer, "blueComponent", (float)(color.B / 255.0f));
-            WriteFloat(writer, "alphaComponent", (float)(color.A / 255.0f));
+            WriteFloat(writer, "redComponent", color.R / 255.0f);
+            WriteFloat(writer, "greenComponent", color.G / 255.0f);
+            WriteFloat(writer, "blueComponent", color.B / 255.0f);
+            WriteFloat(writer, "alphaComponent", color.A / 255.0f);
             writer.WriteEndElement();
 
             if (name != null)
@@ -794,7 +794,7 @@ namespace MineTro.Data.Utils
                     }
                     if (reader.Name == "NSNumber")
                     {
-                        return NumericConverter.ConvertTo<float>((object)reader.ReadElementContentAsString());
+                        return NumericConverter.ConvertTo<float>(reader.ReadElementContentAsString());
                     }
                     if (reader.Name == "NSColor")
                     {
