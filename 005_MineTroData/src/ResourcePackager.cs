@@ -22,10 +22,9 @@ internal static class ResourcePackager
 	{
 		XElement xElement = new XElement(PayloadLoader.LookupString(490));
 		XElement xElement2 = new XElement(PayloadLoader.LookupString(509));
-		Resource[] array = resources;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < resources.Length; i++)
 		{
-			Resource resource = array[i];
+			Resource resource = resources[i];
 			xElement2.Add(resource.ToXElement());
 		}
 		xElement.Add(xElement2);
@@ -72,11 +71,10 @@ internal static class ResourcePackager
 
 	internal static void FetchResources(ZipArchiveReader archive, Resource[] resources)
 	{
-		Resource[] array = resources;
 		string text = string.Empty;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < resources.Length; i++)
 		{
-			Resource resource = array[i];
+			Resource resource = resources[i];
 			text = ArchivePrefix + resource.Url;
 			if (!string.IsNullOrEmpty(resource.Sha1Hash))
 			{
@@ -127,11 +125,10 @@ internal static class ResourcePackager
 	internal static void WriteResourceArchive(ZipOutputStream zipStream, Resource[] resources)
 	{
 		List<string> list = new List<string>();
-		Resource[] array = resources;
 		string text = string.Empty;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < resources.Length; i++)
 		{
-			Resource resource = array[i];
+			Resource resource = resources[i];
 			if (resource == null)
 			{
 				continue;

@@ -22,9 +22,7 @@ namespace MineTro.Data {
         /// <param name="node">The node whose styles need to find its closest corresponding styles in the theme.</param>
         /// <returns>Closest corresponding style for the node.</returns>
         public static TopicNodeStyle CreateThemeStyle(TopicNode node) {
-            TopicNodeStyle style = node.View.TopicNodeStyle.CreateThemeStyle() as TopicNodeStyle;
-
-            return style;
+            return node.View.TopicNodeStyle.CreateThemeStyle() as TopicNodeStyle;
         }
 
         /// <summary>

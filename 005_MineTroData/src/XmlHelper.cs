@@ -343,8 +343,7 @@ namespace MineTro.Data
 			StringBuilder builder = new StringBuilder();
 			using( var writer = XmlWriter.Create( builder ) )
 				value.WriteXml( writer );
-			XElement ret = XElement.Parse( builder.ToString() );
-			return ret;
+			return XElement.Parse( builder.ToString() );
 		}
 
 		/// <summary>

@@ -177,14 +177,12 @@ public static class ThemeStyleProvider
 
 	private static void LoadDirectoriesAsync(string[] dirs)
 	{
-		string[] sdirs = dirs;
 		System.Windows.Threading.Dispatcher dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 		Thread t = new Thread((ThreadStart)delegate
 		{
 			List<Style> list = new List<Style>();
 			List<Theme> tls = new List<Theme>();
-			string[] array = sdirs;
-			foreach (string text in array)
+			foreach (string text in dirs)
 			{
 				list.AddRange(Style.LoadFromDirectory(text));
 				tls.AddRange(Theme.LoadFromDirectory(text));

@@ -28,8 +28,7 @@ namespace MineTro.Data.Utils {
 			dir = Path.Combine(assemblydir, dir);
 			dir = Path.GetFullPath(dir);
 			if(Directory.Exists(dir)) {
-				var array = Directory.GetFiles(dir, "*.ttf");
-				foreach(string file in array) {
+				foreach(string file in Directory.GetFiles(dir, "*.ttf")) {
 					fontResource.AddFontFile(file);
 				}
 			}

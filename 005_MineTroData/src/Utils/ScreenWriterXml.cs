@@ -33,9 +33,7 @@ namespace MineTro.Data.Utils
 			xmlWriter.Flush();
 			mem.Position = 0;
 			StreamReader sr = new StreamReader(mem);
-			string ret = sr.ReadToEnd();
-
-			return ret;
+			return sr.ReadToEnd();
 		}
 
 		public static PowerGui.Text.Document FromXmlString(string xml)
