@@ -71,11 +71,11 @@ internal static class ResourcePackager
 
 	internal static void FetchResources(ZipArchiveReader archive, Resource[] resources)
 	{
-		string text = string.Empty;
+		string entryName = string.Empty;
 		for (int i = 0; i < resources.Length; i++)
 		{
 			Resource resource = resources[i];
-			text = ArchivePrefix + resource.Url;
+			entryName = ArchivePrefix + resource.Url;
 			if (!string.IsNullOrEmpty(resource.Sha1Hash))
 			{
 				Resource resourceWithHash = ResourceManager.GetResourceWithHash(resource.Sha1Hash);
@@ -87,13 +87,13 @@ internal static class ResourcePackager
 					continue;
 				}
 			}
-			Stream stream = archive.OpenEntry(text);
+			Stream stream = archive.OpenEntry(entryName);
 			if (stream == null)
 			{
-				stream = archive.OpenEntry(HttpUtility.UrlDecode(text));
+				stream = archive.OpenEntry(HttpUtility.UrlDecode(entryName));
 				if (stream == null)
 				{
-					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { text }) });
+					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { entryName }) });
 				}
 			}
 			if (stream != null)
@@ -107,12 +107,12 @@ internal static class ResourcePackager
 			{
 				continue;
 			}
-			text = ArchivePrefix + resource.FallbackUrl;
-			using (Stream stream2 = archive.OpenEntry(text))
+			entryName = ArchivePrefix + resource.FallbackUrl;
+			using (Stream stream2 = archive.OpenEntry(entryName))
 			{
 				if (stream2 == null)
 				{
-					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { text }) });
+					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { entryName }) });
 				}
 				else
 				{
@@ -125,7 +125,7 @@ internal static class ResourcePackager
 	internal static void WriteResourceArchive(ZipOutputStream zipStream, Resource[] resources)
 	{
 		List<string> list = new List<string>();
-		string text = string.Empty;
+		string fallbackEntryName = string.Empty;
 		for (int i = 0; i < resources.Length; i++)
 		{
 			Resource resource = resources[i];
@@ -153,13 +153,13 @@ internal static class ResourcePackager
 			}
 			if (entryName == null || list.Any((string name) => string.Equals(name, entryName, StringComparison.OrdinalIgnoreCase)))
 			{
-				string text2 = Guid.NewGuid().ToString();
+				string url = Guid.NewGuid().ToString();
 				if (!string.IsNullOrEmpty(originalFilename))
 				{
-					text2 = text2 + PayloadLoader.LookupString(3885) + originalFilename;
+					url = url + PayloadLoader.LookupString(3885) + originalFilename;
 				}
-				entryName = ArchivePrefix + text2;
-				resource.Url = text2;
+				entryName = ArchivePrefix + url;
+				resource.Url = url;
 			}
 			list.Add(entryName);
 			zipStream.PutNextEntry(new ZipEntry(entryName));
@@ -178,26 +178,26 @@ internal static class ResourcePackager
 			{
 				continue;
 			}
-			text = resource.FallbackUrl;
+			fallbackEntryName = resource.FallbackUrl;
 			string fileName = Path.GetFileName(resource.FallbackFilePath);
 			fileName = SafeEntryName(fileName, Guid.NewGuid().ToString());
-			if (text == null)
+			if (fallbackEntryName == null)
 			{
-				text = ArchivePrefix + fileName;
+				fallbackEntryName = ArchivePrefix + fileName;
 				resource.FallbackUrl = fileName;
 			}
 			else
 			{
-				text = ArchivePrefix + text;
+				fallbackEntryName = ArchivePrefix + fallbackEntryName;
 			}
-			if (list.Contains(text))
+			if (list.Contains(fallbackEntryName))
 			{
-				string text3 = string.Concat(Guid.NewGuid(), PayloadLoader.LookupString(3885), fileName);
-				text = ArchivePrefix + text3;
-				resource.FallbackUrl = text3;
+				string fallbackUrl = string.Concat(Guid.NewGuid(), PayloadLoader.LookupString(3885), fileName);
+				fallbackEntryName = ArchivePrefix + fallbackUrl;
+				resource.FallbackUrl = fallbackUrl;
 			}
-			list.Add(text);
-			zipStream.PutNextEntry(new ZipEntry(text));
+			list.Add(fallbackEntryName);
+			zipStream.PutNextEntry(new ZipEntry(fallbackEntryName));
 			try
 			{
 				using (FileStream fileStream2 = File.OpenRead(resource.FallbackFilePath))
