@@ -63,12 +63,10 @@ namespace MineTro.Data
         }
 
         private T0 GetDefaultThemeValue<T0>(AttachedProperty a) {
-            T0 t0;
             if (a.PropertyMetadata.DefaultValueSet)
                 return (T0)a.PropertyMetadata.DefaultValue;
             else
-                t0 = default(T0);
-            return t0;
+                return default(T0);
         }
 
         protected virtual void SetDefaultOrLocalValue<T>(AttachedProperty property, T value) {
