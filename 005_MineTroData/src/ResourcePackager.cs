@@ -22,10 +22,9 @@ internal static class ResourcePackager
 	{
 		XElement xElement = new XElement(PayloadLoader.LookupString(490));
 		XElement xElement2 = new XElement(PayloadLoader.LookupString(509));
-		Resource[] array = resources;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < resources.Length; i++)
 		{
-			Resource resource = array[i];
+			Resource resource = resources[i];
 			xElement2.Add(resource.ToXElement());
 		}
 		xElement.Add(xElement2);
@@ -42,7 +41,7 @@ internal static class ResourcePackager
 		{
 			if (xmlWriter != null)
 			{
-				((IDisposable)xmlWriter).Dispose();
+				xmlWriter.Dispose();
 			}
 		}
 	}
@@ -72,30 +71,29 @@ internal static class ResourcePackager
 
 	internal static void FetchResources(ZipArchiveReader archive, Resource[] resources)
 	{
-		Resource[] array = resources;
-		string text = string.Empty;
-		for (int i = 0; i < array.Length; i++)
+		string entryName = string.Empty;
+		for (int i = 0; i < resources.Length; i++)
 		{
-			Resource resource = array[i];
-			text = ArchivePrefix + resource.Url;
+			Resource resource = resources[i];
+			entryName = ArchivePrefix + resource.Url;
 			if (!string.IsNullOrEmpty(resource.Sha1Hash))
 			{
 				Resource resourceWithHash = ResourceManager.GetResourceWithHash(resource.Sha1Hash);
 				if (resourceWithHash != null)
 				{
-					resource.Label = resourceWithHash.Label;
-					resource.Note = resourceWithHash.Note;
+					resource.FilePath = resourceWithHash.FilePath;
+					resource.FallbackFilePath = resourceWithHash.FallbackFilePath;
 					ResourceManager.RegisterResource(resource);
 					continue;
 				}
 			}
-			Stream stream = archive.OpenEntry(text);
+			Stream stream = archive.OpenEntry(entryName);
 			if (stream == null)
 			{
-				stream = archive.OpenEntry(HttpUtility.UrlDecode(text));
+				stream = archive.OpenEntry(HttpUtility.UrlDecode(entryName));
 				if (stream == null)
 				{
-					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { text }) });
+					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { entryName }) });
 				}
 			}
 			if (stream != null)
@@ -109,12 +107,12 @@ internal static class ResourcePackager
 			{
 				continue;
 			}
-			text = ArchivePrefix + resource.FallbackUrl;
-			using (Stream stream2 = archive.OpenEntry(text))
+			entryName = ArchivePrefix + resource.FallbackUrl;
+			using (Stream stream2 = archive.OpenEntry(entryName))
 			{
 				if (stream2 == null)
 				{
-					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { text }) });
+					Logger.Shared.Log(LogSeverity.Error, new object[] { PayloadLoader.LookupString(7).FormatWith(new object[] { entryName }) });
 				}
 				else
 				{
@@ -127,11 +125,10 @@ internal static class ResourcePackager
 	internal static void WriteResourceArchive(ZipOutputStream zipStream, Resource[] resources)
 	{
 		List<string> list = new List<string>();
-		Resource[] array = resources;
-		string text = string.Empty;
-		for (int i = 0; i < array.Length; i++)
+		string fallbackEntryName = string.Empty;
+		for (int i = 0; i < resources.Length; i++)
 		{
-			Resource resource = array[i];
+			Resource resource = resources[i];
 			if (resource == null)
 			{
 				continue;
@@ -156,19 +153,19 @@ internal static class ResourcePackager
 			}
 			if (entryName == null || list.Any((string name) => string.Equals(name, entryName, StringComparison.OrdinalIgnoreCase)))
 			{
-				string text2 = Guid.NewGuid().ToString();
+				string url = Guid.NewGuid().ToString();
 				if (!string.IsNullOrEmpty(originalFilename))
 				{
-					text2 = text2 + PayloadLoader.LookupString(3885) + originalFilename;
+					url = url + PayloadLoader.LookupString(3885) + originalFilename;
 				}
-				entryName = ArchivePrefix + text2;
-				resource.Url = text2;
+				entryName = ArchivePrefix + url;
+				resource.Url = url;
 			}
 			list.Add(entryName);
 			zipStream.PutNextEntry(new ZipEntry(entryName));
 			try
 			{
-				using (FileStream fileStream = File.OpenRead(resource.Label))
+				using (FileStream fileStream = File.OpenRead(resource.FilePath))
 				{
 					resource.Sha1Hash = StreamHelper.CopyAndComputeSha1Hash(fileStream, zipStream);
 				}
@@ -177,33 +174,33 @@ internal static class ResourcePackager
 			{
 				zipStream.CloseEntry();
 			}
-			if (string.IsNullOrEmpty(resource.Note))
+			if (string.IsNullOrEmpty(resource.FallbackFilePath))
 			{
 				continue;
 			}
-			text = resource.FallbackUrl;
-			string fileName = Path.GetFileName(resource.Note);
+			fallbackEntryName = resource.FallbackUrl;
+			string fileName = Path.GetFileName(resource.FallbackFilePath);
 			fileName = SafeEntryName(fileName, Guid.NewGuid().ToString());
-			if (text == null)
+			if (fallbackEntryName == null)
 			{
-				text = ArchivePrefix + fileName;
+				fallbackEntryName = ArchivePrefix + fileName;
 				resource.FallbackUrl = fileName;
 			}
 			else
 			{
-				text = ArchivePrefix + text;
+				fallbackEntryName = ArchivePrefix + fallbackEntryName;
 			}
-			if (list.Contains(text))
+			if (list.Contains(fallbackEntryName))
 			{
-				string text3 = string.Concat(Guid.NewGuid(), PayloadLoader.LookupString(3885), fileName);
-				text = ArchivePrefix + text3;
-				resource.FallbackUrl = text3;
+				string fallbackUrl = string.Concat(Guid.NewGuid(), PayloadLoader.LookupString(3885), fileName);
+				fallbackEntryName = ArchivePrefix + fallbackUrl;
+				resource.FallbackUrl = fallbackUrl;
 			}
-			list.Add(text);
-			zipStream.PutNextEntry(new ZipEntry(text));
+			list.Add(fallbackEntryName);
+			zipStream.PutNextEntry(new ZipEntry(fallbackEntryName));
 			try
 			{
-				using (FileStream fileStream2 = File.OpenRead(resource.Note))
+				using (FileStream fileStream2 = File.OpenRead(resource.FallbackFilePath))
 				{
 					StreamHelper.Copy(fileStream2, zipStream);
 				}
