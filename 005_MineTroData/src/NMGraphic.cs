@@ -2128,7 +2128,7 @@ namespace MineTro.Data
 		{
 			if (Branch == null)
 				return false;
-			if (this is TorneRoionGraphic)
+			if (this is ConnectionGraphic)
 				return false;
 			if (this == Branch.EnclosedImage)
 				return false;

@@ -256,10 +256,10 @@ namespace MineTro.Data
 
         #region ConnectionGraphic
         /// <summary>
-        /// Gets or sets the <see cref="TorneRoionGraphic"/> that determines the way the children connect to this node.
+        /// Gets or sets the <see cref="ConnectionGraphic"/> that determines the way the children connect to this node.
         /// </summary>
-        /// <value>The <see cref="TorneRoionGraphic"/>.</value>
-        public virtual TorneRoionGraphic ConnectionGraphic
+        /// <value>The <see cref="ConnectionGraphic"/>.</value>
+        public virtual ConnectionGraphic ConnectionGraphic
         {
             get
             {
@@ -279,7 +279,7 @@ namespace MineTro.Data
                 using (UndoManager.BeginGroup(this, String.Format(MsgStr.ChangeX, "ConnectionGraphic")))
                 {
                     IsDirty = true;
-                    TorneRoionGraphic oldValue = _connectionGraphic;
+                    ConnectionGraphic oldValue = _connectionGraphic;
                     UndoManager.Add(this, delegate { ConnectionGraphic = oldValue; });
                     // if we already have a conn graphic, remove it
                     if (_connectionGraphic != null)
@@ -295,18 +295,18 @@ namespace MineTro.Data
                         _connectionGraphic.UpdateBounds();
                     }
 
-                    OnConnectionGraphicChanged(new GenericEventArgs<TorneRoionGraphic>(value));
+                    OnConnectionGraphicChanged(new GenericEventArgs<ConnectionGraphic>(value));
                 }
             }
         }
 
-        protected virtual void OnConnectionGraphicChanged(GenericEventArgs<TorneRoionGraphic> e)
+        protected virtual void OnConnectionGraphicChanged(GenericEventArgs<ConnectionGraphic> e)
         {
             if (this.ConnectionGraphicChanged != null)
                 this.ConnectionGraphicChanged(this, e);
         }
 
-        public event EventHandler<GenericEventArgs<TorneRoionGraphic>> ConnectionGraphicChanged;
+        public event EventHandler<GenericEventArgs<ConnectionGraphic>> ConnectionGraphicChanged;
         #endregion
 
 

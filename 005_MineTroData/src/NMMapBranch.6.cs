@@ -377,9 +377,9 @@ namespace MineTro.Data {
                 tmp = nav.SelectSingleNode("NMMapBranch/connectionGraphic/NMGraphic");
                 if(tmp != null) {
                     NMGraphic g = NMGraphic.InitFromXml(tmp.ReadSubtree());
-                    if(g != null && g is Data.Graphics.TorneRoionGraphic) {
+                    if(g != null && g is Data.Graphics.ConnectionGraphic) {
                         g.Branch = this;
-                        ConnectionGraphic = g as Data.Graphics.TorneRoionGraphic;
+                        ConnectionGraphic = g as Data.Graphics.ConnectionGraphic;
                     }
                 }
 

@@ -55,7 +55,7 @@ namespace MineTro.Data
         private ConnectionSide _chidrenConnectSide;
         private UndoAbleList<NMEnclosedGraphic> _enclosedGraphics;
         private int _branchNumber;
-        private TorneRoionGraphic _connectionGraphic;
+        private ConnectionGraphic _connectionGraphic;
         private CommonDataObjectCollection<NMAttachedText> _branchNotes;
         private bool _textMaxWidthSet;
         private float _textMaxWidth;

@@ -9,7 +9,7 @@ using MineTro.Utils;
 namespace MineTro.Data.Graphics
 {
     [Serializable]
-    public class NMChildConnection : TorneRoionGraphic
+    public class NMChildConnection : ConnectionGraphic
     {
         #region Members
 

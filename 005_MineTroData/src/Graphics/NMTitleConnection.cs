@@ -9,7 +9,7 @@ using MineTro.Utils;
 namespace MineTro.Data.Graphics;
 
 [Serializable]
-public class NMTitleConnection : TorneRoionGraphic
+public class NMTitleConnection : ConnectionGraphic
 {
 	[Serializable]
 	private class AutoDragInfo

@@ -398,7 +398,7 @@ namespace MineTro.GUI {
                     DrawNMGraphics(e, arg, gr, clip);
                 }
             }
-            TorneRoionGraphic cg = branch.ConnectionGraphic();
+            ConnectionGraphic cg = branch.ConnectionGraphic();
             if (cg != null) {
                 bool shdFlag = NMMapUtilities.ShouldGraphicDrawSelectionShadow(cg) && DrawSelectionShadow();
                 NSShadow choosenShdw = cg.InheritedShadow();

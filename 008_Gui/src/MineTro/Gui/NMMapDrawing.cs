@@ -420,7 +420,7 @@ namespace MineTro.GUI{
                 }
             }
 
-            TorneRoionGraphic cg = branch.ConnectionGraphic;
+            ConnectionGraphic cg = branch.ConnectionGraphic;
             if (cg != null)
             {
                 bool drawShadow = ShouldGraphicDrawSelectionShadow(cg) && this.DrawSelectionShadow();

@@ -856,7 +856,7 @@ namespace MineTro.GUI
         NMGraphic GraphicToLinkToFrom(NMGraphic gr) {
             if (gr == null)
                 return null;
-            if (gr is TorneRoionGraphic || gr is NMLinkLine)
+            if (gr is ConnectionGraphic || gr is NMLinkLine)
                 return null;
 
             if (gr.Branch.AttachedGraphics.Contains(gr))

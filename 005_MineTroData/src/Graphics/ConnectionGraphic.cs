@@ -8,14 +8,14 @@ using System.Drawing.Drawing2D;
 
 namespace MineTro.Data.Graphics {
     [Serializable]
-    public abstract class TorneRoionGraphic : NMGraphic {
-        public static readonly NMEventKey SideToChildChangedEvent = ElementBase.RegisterEvent("SideToChildChangedEvent", typeof(TorneRoionGraphic), typeof(EventHandler<GenericRoutedEventArgs<ConnectionSide>>));
-        public static readonly NMEventKey SideToParentChangedEvent = ElementBase.RegisterEvent("SideToParentChangedEvent", typeof(TorneRoionGraphic), typeof(EventHandler<GenericRoutedEventArgs<ConnectionSide>>));
-        public static readonly NMEventKey StyleChangedEvent = ElementBase.RegisterEvent("StyleChangedEvent", typeof(TorneRoionGraphic), typeof(EventHandler<GenericRoutedEventArgs<ConnectionStyle>>));
+    public abstract class ConnectionGraphic : NMGraphic {
+        public static readonly NMEventKey SideToChildChangedEvent = ElementBase.RegisterEvent("SideToChildChangedEvent", typeof(ConnectionGraphic), typeof(EventHandler<GenericRoutedEventArgs<ConnectionSide>>));
+        public static readonly NMEventKey SideToParentChangedEvent = ElementBase.RegisterEvent("SideToParentChangedEvent", typeof(ConnectionGraphic), typeof(EventHandler<GenericRoutedEventArgs<ConnectionSide>>));
+        public static readonly NMEventKey StyleChangedEvent = ElementBase.RegisterEvent("StyleChangedEvent", typeof(ConnectionGraphic), typeof(EventHandler<GenericRoutedEventArgs<ConnectionStyle>>));
 
-        public TorneRoionGraphic( ) {
+        public ConnectionGraphic( ) {
         }
-        public TorneRoionGraphic(RectangleF bounds)
+        public ConnectionGraphic(RectangleF bounds)
             : base(bounds) {
 
         }
