@@ -5,7 +5,7 @@
  * topic list in step, register undo actions and raise events. Changing the theme id drops the
  * cached theme, colour set and font set and clears every node's style cache. Copying writes every
  * topic, the project resources their tasks use and the map itself into one container. Pasting
- * rebuilds the topics, reattaches them to nodes by the id kept in blw, then gives everything fresh
+ * rebuilds the topics, reattaches them to nodes by the id kept in TopicId, then gives everything fresh
  * ids before the map is added to a document.
  */
 using System;
@@ -165,11 +165,11 @@ namespace MineTro.Data
 				// Give the referenced topic a new id first
 				if (node.Topic != null)
 				{
-					// The same new id goes to the topic and to the node's blw; Paste matches nodes
-					// to topics through blw.
+					// The same new id goes to the topic and to the node's TopicId; Paste matches nodes
+					// to topics through TopicId.
 					string newTopicId = Guid.NewGuid().ToString();
 					node.Topic.Id = newTopicId;
-					node.blw = newTopicId;
+					node.TopicId = newTopicId;
 				}
 
 				// Save the nodes for reference 
@@ -980,7 +980,7 @@ namespace MineTro.Data
 		private static Map Paste(string xml)
 		{
 			// Builds the topics first, keyed by id, then the map from its XML. Each node in the
-			// root's tree then gets the topic whose id equals its blw; a blw that matches no
+			// root's tree then gets the topic whose id equals its TopicId; a TopicId that matches no
 			// copied topic throws KeyNotFoundException.
 			XElement PastedXml = XElement.Parse(xml);
 
@@ -1000,7 +1000,7 @@ namespace MineTro.Data
 			Map map = new Map(PastedXml.Element("MapContainer").Element("Map"));
 
 			foreach (TopicNode node in map.RootTopic.AllTopicNodesIncludingSelf)
-				node.Topic = allTopics[node.blw];
+				node.Topic = allTopics[node.TopicId];
 
 			if (map.RootTopic.Topic != null)
 			{

@@ -1,7 +1,7 @@
 /*
- * One node of a map's tree. Its own store keeps the node id, the id of its topic (blw), its type,
+ * One node of a map's tree. Its own store keeps the node id, the id of its topic (TopicId), its type,
  * its sub-topic nodes, its view and, for link lines, the line data. The topic itself lives in the
- * document's topic list and is found again through blw. Sub-topics are an undo-aware list: its
+ * document's topic list and is found again through TopicId. Sub-topics are an undo-aware list: its
  * handlers set parent links, keep the document's topic list in step and raise the hierarchy
  * events, so adding, moving and removing nodes is undone through the list.
  */
@@ -75,7 +75,7 @@ namespace MineTro.Data
         /// <summary>
         /// The id of the topic this node shows.
         /// </summary>
-        internal string blw
+        internal string TopicId
         {
             get { return GetValue<string>(TopicIdProperty); }
             set { SetValue(TopicIdProperty, value); }
@@ -87,9 +87,9 @@ namespace MineTro.Data
         {
             get
             {
-                if (_topic == null && blw != null && Document != null)
+                if (_topic == null && TopicId != null && Document != null)
                 {
-                    _topic = Document.GetTopic(blw);
+                    _topic = Document.GetTopic(TopicId);
                 }
 
                 return _topic;
@@ -108,7 +108,7 @@ namespace MineTro.Data
                 }
 
                 _topic = value;
-                blw = value != null ? value.Id : null;
+                TopicId = value != null ? value.Id : null;
                 if (value != null && Document != null && !Document.ContainsTopic(value))
                 {
                     Document.AddTopic(value);
@@ -790,7 +790,7 @@ namespace MineTro.Data
                 foreach (TopicNode node in TopLevelTopicNodes.SelectMany(n => n.AllTopicNodesIncludingSelf))
                 {
                     Topic topic;
-                    node._topic = node.blw != null && topics.TryGetValue(node.blw, out topic) ? topic : null;
+                    node._topic = node.TopicId != null && topics.TryGetValue(node.TopicId, out topic) ? topic : null;
                 }
             }
 
@@ -820,7 +820,7 @@ namespace MineTro.Data
                         if (n.Topic != null)
                         {
                             n.Topic.Id = Guid.NewGuid().ToString();
-                            n.blw = n.Topic.Id;
+                            n.TopicId = n.Topic.Id;
                         }
                     }
                 }
