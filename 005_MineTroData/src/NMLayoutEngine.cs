@@ -622,33 +622,33 @@ namespace MineTro.Data
 			}
 
 			NMMap map = movingGraphic.Branch.Map;
-			RectangleF olpb = movingGraphic.Branch.MainGraphic.Bounds;
+			RectangleF oldBounds = movingGraphic.Branch.MainGraphic.Bounds;
 
-			RectangleF newbounds = olpb;
+			RectangleF newbounds = oldBounds;
 			newbounds.Location = toLocation;
 
 			RectangleF pb = movingGraphic.Branch.Parent.BranchBounds;
 			RectangleF rb = map.Root.BranchBounds;
-			SizeF boogy = Geometry.Deplacement(Geometry.Middle(rb), Geometry.Middle(newbounds));
-			float buggy = Geometry.Length(boogy);
+			SizeF offsetFromRoot = Geometry.Deplacement(Geometry.Middle(rb), Geometry.Middle(newbounds));
+			float distanceFromRoot = Geometry.Length(offsetFromRoot);
 
 			if (movingGraphic.Branch.Parent == map.Root)
 			{
 				float space = map.FirstLevelSpacing;
 
-				if (buggy < space)
+				if (distanceFromRoot < space)
 				{
-					if (buggy <= .5f)
+					if (distanceFromRoot <= .5f)
 					{
-						newbounds = olpb;
+						newbounds = oldBounds;
 					}
 					else
 					{
-						boogy.Width = (boogy.Width * space) / buggy;
-						boogy.Height = (boogy.Height * space) / buggy;
+						offsetFromRoot.Width = (offsetFromRoot.Width * space) / distanceFromRoot;
+						offsetFromRoot.Height = (offsetFromRoot.Height * space) / distanceFromRoot;
 
 						PointF pt = Geometry.Middle(rb);
-						pt = pt + boogy;
+						pt = pt + offsetFromRoot;
 
 						newbounds.Location = new PointF(
 							pt.X - (newbounds.Size.Width / 2f),
@@ -678,7 +678,7 @@ namespace MineTro.Data
 				}
 			}
 
-			if (buggy < spacing)
+			if (distanceFromRoot < spacing)
 			{
 				return false;
 			}
@@ -687,7 +687,7 @@ namespace MineTro.Data
 			NMMapBranch[] above = movingGraphic.Branch.AllBranchesAboveMe();
 
 			PointF loc = newbounds.Location;
-			SizeF delta = new SizeF(loc.X - olpb.Location.X, newbounds.Location.Y - olpb.Location.Y);
+			SizeF delta = new SizeF(loc.X - oldBounds.Location.X, newbounds.Location.Y - oldBounds.Location.Y);
 
 			IEnumerable<PointF> points = TranslatePoints(movingGraphic.Branch.GetBoundaryPoints(), delta.Width, delta.Height);
 			float overlaptop = MaxOverlapAboveBelow(below, points, false);
@@ -1075,8 +1075,8 @@ namespace MineTro.Data
 			copy.Remove(newBranch);
 			copy.Sort(GetBranchPositionComparison(newBranch, BranchOrderingMode.ClockwiseFromVertical));
 
-			RectangleF rmember = newBranch.Map.Root.MainGraphic.Bounds;
-			PointF ro = Geometry.Middle(rmember);
+			RectangleF rootBounds = newBranch.Map.Root.MainGraphic.Bounds;
+			PointF ro = Geometry.Middle(rootBounds);
 			double here = 0;
 			double offa = 0;
 			double first = 0;
@@ -1085,29 +1085,29 @@ namespace MineTro.Data
 
 			foreach (NMMapBranch br in copy)
 			{
-				double spl = AngleFromRoot(br, ro);
+				double branchAngle = AngleFromRoot(br, ro);
 
 				switch (index)
 				{
 					case 0:
-						here = first = spl;
+						here = first = branchAngle;
 						start = here + Math.PI;
 						break;
 					case 1:
-						offa = spl - here;
+						offa = branchAngle - here;
 						if (offa > 0) { offa = offa - (2.0 * Math.PI); }
 						start = here + (offa / 2.0);
-						here = spl;
+						here = branchAngle;
 						break;
 					default:
-						double front = spl - here;
+						double front = branchAngle - here;
 						if (front > 0) { front = front - (2.0 * Math.PI); }
 						if (front < offa)
 						{
 							offa = front;
 							start = here + (offa / 2.0);
 						}
-						here = spl;
+						here = branchAngle;
 						break;
 				}
 
@@ -1339,43 +1339,43 @@ namespace MineTro.Data
 				 *  Explain the simple special case of two root children.
 				 */
 
-				PointF feel = Geometry.Middle(br1.Map.Root.MainGraphic.Bounds);
+				PointF centerOfRoot = Geometry.Middle(br1.Map.Root.MainGraphic.Bounds);
 
-				double inbred = AngleFromRoot(br1, feel);
-				double doit = AngleFromRoot(br2, feel);
+				double angle1 = AngleFromRoot(br1, centerOfRoot);
+				double angle2 = AngleFromRoot(br2, centerOfRoot);
 
 				switch (ordering)
 				{
 					case BranchOrderingMode.ClockwiseFromVertical:
-						inbred = inbred - (Math.PI / 2.0);
-						doit = doit - (Math.PI / 2.0);
-						if (inbred > 0) { inbred = inbred - (2.0 * Math.PI); }
-						if (doit > 0) { doit = doit - (2.0 * Math.PI); }
+						angle1 = angle1 - (Math.PI / 2.0);
+						angle2 = angle2 - (Math.PI / 2.0);
+						if (angle1 > 0) { angle1 = angle1 - (2.0 * Math.PI); }
+						if (angle2 > 0) { angle2 = angle2 - (2.0 * Math.PI); }
 						break;
 					case BranchOrderingMode.ClockwiseFromHorizontal:
-						if (inbred > 0) { inbred = inbred - (2.0 * Math.PI); }
-						if (doit > 0) { doit = doit - (2.0 * Math.PI); }
+						if (angle1 > 0) { angle1 = angle1 - (2.0 * Math.PI); }
+						if (angle2 > 0) { angle2 = angle2 - (2.0 * Math.PI); }
 						break;
 					case BranchOrderingMode.DownBothSidesRightFirst:
-						inbred = inbred - (Math.PI / 2.0);
-						doit = doit - (Math.PI / 2.0);
-						if (inbred > 0) { inbred = inbred - (2.0 * Math.PI); }
-						if (doit > 0) { doit = doit - (2.0 * Math.PI); }
-						if (inbred < -Math.PI) { inbred = -inbred; }
-						if (doit < -Math.PI) { doit = -doit; }
+						angle1 = angle1 - (Math.PI / 2.0);
+						angle2 = angle2 - (Math.PI / 2.0);
+						if (angle1 > 0) { angle1 = angle1 - (2.0 * Math.PI); }
+						if (angle2 > 0) { angle2 = angle2 - (2.0 * Math.PI); }
+						if (angle1 < -Math.PI) { angle1 = -angle1; }
+						if (angle2 < -Math.PI) { angle2 = -angle2; }
 						break;
 					case BranchOrderingMode.DownBothSidesLeftFirst:
-						inbred = inbred - (Math.PI / 2.0);
-						doit = doit - (Math.PI / 2.0);
-						if (inbred > 0) { inbred = inbred - (2.0 * Math.PI); }
-						if (doit > 0) { doit = doit - (2.0 * Math.PI); }
-						if (inbred < -Math.PI) { inbred = -inbred - (3.0 * Math.PI); }
-						if (doit < -Math.PI) { doit = -doit - (3.0 * Math.PI); }
+						angle1 = angle1 - (Math.PI / 2.0);
+						angle2 = angle2 - (Math.PI / 2.0);
+						if (angle1 > 0) { angle1 = angle1 - (2.0 * Math.PI); }
+						if (angle2 > 0) { angle2 = angle2 - (2.0 * Math.PI); }
+						if (angle1 < -Math.PI) { angle1 = -angle1 - (3.0 * Math.PI); }
+						if (angle2 < -Math.PI) { angle2 = -angle2 - (3.0 * Math.PI); }
 						break;
 				}
 
-				return inbred > doit ? -1 :
-					inbred == doit ? 0 :
+				return angle1 > angle2 ? -1 :
+					angle1 == angle2 ? 0 :
 					1;
 			}
 			else
@@ -1384,15 +1384,15 @@ namespace MineTro.Data
 
 				left = br1.FirstLevelAncestor.IsLeftOfRoot;
 
-				PointF mebrac = Geometry.Middle(br1.MainGraphic.Bounds);
-				PointF subrac = Geometry.Middle(br2.MainGraphic.Bounds);
+				PointF middle1 = Geometry.Middle(br1.MainGraphic.Bounds);
+				PointF middle2 = Geometry.Middle(br2.MainGraphic.Bounds);
 
-				if (mebrac.Y == subrac.Y)
+				if (middle1.Y == middle2.Y)
 				{
 					return 0;
 				}
 
-				up = mebrac.Y < subrac.Y;
+				up = middle1.Y < middle2.Y;
 				cmp = up ? -1 : 1;
 
 				if (left)

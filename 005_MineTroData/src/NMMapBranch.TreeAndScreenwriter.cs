@@ -349,21 +349,21 @@ namespace MineTro.Data
 
             if (((options & SW_INCL.BR_WO_SCRIPT) != 0) || (ScreenwriterText.Length > 0))
             {
-                PowerGui.Text.Document doctritem;
+                PowerGui.Text.Document textDocument;
                 
                 if ((options & SW_INCL.MM_TEXT) != 0)
                 {
-                    doctritem = new PowerGui.Text.Document();
+                    textDocument = new PowerGui.Text.Document();
 
                     if (Map.DisplayingOutlineNumbers && !String.IsNullOrEmpty(OutlineNumber))
                     {
-                        doctritem.Append(OutlineNumber);
-                        doctritem.Append(" ");
+                        textDocument.Append(OutlineNumber);
+                        textDocument.Append(" ");
                     }
-                    doctritem.Append(EnclosedTextArea.Text.Text);
-                    if (doctritem.Length > 0)
-                        doctritem.Append("\n");
-                    AddSWDoc(doc, ScreenWriterXml.SWStyle.General, doctritem);
+                    textDocument.Append(EnclosedTextArea.Text.Text);
+                    if (textDocument.Length > 0)
+                        textDocument.Append("\n");
+                    AddSWDoc(doc, ScreenWriterXml.SWStyle.General, textDocument);
                 }
 
                 if ((options & SW_INCL.ALL_SCRIPT) != 0 || PrintScreenWriterText)
@@ -382,11 +382,11 @@ namespace MineTro.Data
                         if (grt != null && grt.Text.Length != 0)
                         {
                             // Add rule before each
-                            doctritem = new PowerGui.Text.Document();
-                            doctritem.Append("+++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++\n");
-                            doctritem.Append(grt.Text.String);
-                            doctritem.Append("\n");
-                            AddSWDoc(doc, ScreenWriterXml.SWStyle.General, doctritem);
+                            textDocument = new PowerGui.Text.Document();
+                            textDocument.Append("+++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++\n");
+                            textDocument.Append(grt.Text.String);
+                            textDocument.Append("\n");
+                            AddSWDoc(doc, ScreenWriterXml.SWStyle.General, textDocument);
                         }
                     }
                 }
@@ -398,11 +398,11 @@ namespace MineTro.Data
                         if (nat.Text != null && nat.Text.Length > 0)
                         {
                             // Add rule before each
-                            doctritem = new PowerGui.Text.Document();
-                            doctritem.Append("+++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++\n");
-                            doctritem.Append(nat.Text.String);
-                            doctritem.Append("\n");
-                            AddSWDoc(doc, ScreenWriterXml.SWStyle.General, doctritem);
+                            textDocument = new PowerGui.Text.Document();
+                            textDocument.Append("+++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++\n");
+                            textDocument.Append(nat.Text.String);
+                            textDocument.Append("\n");
+                            AddSWDoc(doc, ScreenWriterXml.SWStyle.General, textDocument);
                         }
                     }
                 }
@@ -410,9 +410,9 @@ namespace MineTro.Data
                 if ((options & SW_INCL.MM_TEXT) != 0)
                 {
                     // Add rule at end
-                    doctritem = new PowerGui.Text.Document();
-                    doctritem.Append("-------------------------------------------------------------\n");
-                    AddSWDoc(doc, ScreenWriterXml.SWStyle.General, doctritem);
+                    textDocument = new PowerGui.Text.Document();
+                    textDocument.Append("-------------------------------------------------------------\n");
+                    AddSWDoc(doc, ScreenWriterXml.SWStyle.General, textDocument);
                 }
             }
 
@@ -820,20 +820,20 @@ namespace MineTro.Data
 
                 BranchExtraInfo info;
 
-                foreach (var tribranch in branch.AllBranches(false))
+                foreach (var copiedBranch in branch.AllBranches(false))
                 {
-                    tribranch.IsLoading = true;
+                    copiedBranch.IsLoading = true;
                     
 
-                        if (extrainfo.TryGetValue(tribranch.BranchNumber, out info))
+                        if (extrainfo.TryGetValue(copiedBranch.BranchNumber, out info))
                         {
                             if (info.EnclosedGraphicsWidth != null)
-                                tribranch.CachedEnclosedGraphicWidth = info.EnclosedGraphicsWidth.Value;
+                                copiedBranch.CachedEnclosedGraphicWidth = info.EnclosedGraphicsWidth.Value;
                             if (info.SuffixImagesWidth != null)
-                                tribranch.CachedSuffixImageWidth = info.SuffixImagesWidth.Value;
+                                copiedBranch.CachedSuffixImageWidth = info.SuffixImagesWidth.Value;
                         }
 
-                    tribranch.IsLoading = false;
+                    copiedBranch.IsLoading = false;
                 }
            
            
