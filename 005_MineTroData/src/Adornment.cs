@@ -53,7 +53,7 @@ namespace MineTro.Data
 		{
 			get
 			{
-				return (string)GetValue<string>(mResourceIdProperty);
+				return GetValue<string>(mResourceIdProperty);
 			}
 
 			set

@@ -223,7 +223,7 @@ namespace MineTro.Data
                 var clonedFormatArray = new List<OutlineFormatStyle>();
                 foreach (var format in FormatArray)
                 {
-                    var clonedFormat = style.CreateFormatObject() as OutlineFormatStyle;
+                    var clonedFormat = style.CreateFormatObject();
                     Debug.Assert(clonedFormat != null);
                     clonedFormat.CopyFrom(format);
                     clonedFormatArray.Add(clonedFormat);

@@ -38,7 +38,7 @@ namespace MineTro.Data
 		{
 			get
 			{
-				return (ChildrenConnectionStyle)GetThemeDefaultOrLocalValue<ChildrenConnectionStyle>(ChildrenConnectionStyleProperty);
+				return GetThemeDefaultOrLocalValue<ChildrenConnectionStyle>(ChildrenConnectionStyleProperty);
 			}
 			set
 			{

@@ -84,7 +84,7 @@ namespace MineTro.Data
 
 			NMMapBranch br = set.ToArray()[0];
 
-			using (UndoManager.BeginGroup((IUndoSource)br, MsgStr.Layouting))
+			using (UndoManager.BeginGroup(br, MsgStr.Layouting))
 			{
 				br.Map.BeginUpdatingMapCanvas();
 				try
@@ -123,7 +123,7 @@ namespace MineTro.Data
 
 			NMMapBranch branch = set.ToArray()[0];
 
-			using (UndoManager.BeginGroup((IUndoSource)branch, MsgStr.Layouting))
+			using (UndoManager.BeginGroup(branch, MsgStr.Layouting))
 			{
 				branch.Map.BeginUpdatingMapCanvas();
 				try
@@ -152,7 +152,7 @@ namespace MineTro.Data
 				return;
 			}
 
-			using (UndoManager.BeginGroup((IUndoSource)aBranch, MsgStr.Layouting))
+			using (UndoManager.BeginGroup(aBranch, MsgStr.Layouting))
 			{
 				aBranch.Map.BeginUpdatingMapCanvas();
 				try
@@ -469,7 +469,7 @@ namespace MineTro.Data
 
 			NMMapBranch br = set.ToArray()[0];
 
-			using (UndoManager.BeginGroup((IUndoSource)br, MsgStr.Layouting))
+			using (UndoManager.BeginGroup(br, MsgStr.Layouting))
 			{
 				br.Map.BeginUpdatingMapCanvas();
 				try
@@ -508,7 +508,7 @@ namespace MineTro.Data
 
 			NMMapBranch branch = set.ToArray()[0];
 
-			using (UndoManager.BeginGroup((IUndoSource)branch, MsgStr.Layouting))
+			using (UndoManager.BeginGroup(branch, MsgStr.Layouting))
 			{
 				branch.Map.BeginUpdatingMapCanvas();
 				try
@@ -532,7 +532,7 @@ namespace MineTro.Data
 				return;
 			}
 
-			using (UndoManager.BeginGroup((IUndoSource)branch, MsgStr.Layouting))
+			using (UndoManager.BeginGroup(branch, MsgStr.Layouting))
 			{
 				branch.Map.BeginUpdatingMapCanvas();
 				try
@@ -873,7 +873,7 @@ namespace MineTro.Data
 
 		public void PlaceNewBranch(NMMapBranch branch, NMMapBranch belowThis)
 		{
-			using (UndoManager.BeginGroup((IUndoSource)branch, MsgStr.Layouting))
+			using (UndoManager.BeginGroup(branch, MsgStr.Layouting))
 			{
 
 				branch.Map.BeginUpdatingMapCanvas();
@@ -891,7 +891,7 @@ namespace MineTro.Data
 
 		public void PlaceNewBranch(NMMapBranch branch, NMMapBranch neighbor, bool below)
 		{
-			using (UndoManager.BeginGroup((IUndoSource)branch, MsgStr.Layouting))
+			using (UndoManager.BeginGroup(branch, MsgStr.Layouting))
 			{
 				branch.Map.BeginUpdatingMapCanvas();
 

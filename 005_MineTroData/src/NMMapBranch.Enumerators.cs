@@ -105,10 +105,10 @@ namespace MineTro.Data
 				if (mainGraphics)
 				{
 					if (br.ConnectionGraphic != null)
-						list.Add((NMGraphic)br.ConnectionGraphic);
+						list.Add(br.ConnectionGraphic);
 					list.Add(br.MainGraphic);
 					if (br.EnclosedImage!=null)
-						list.Add((NMGraphic)br.EnclosedImage);
+						list.Add(br.EnclosedImage);
 				}
 				if (adornments)
 				{

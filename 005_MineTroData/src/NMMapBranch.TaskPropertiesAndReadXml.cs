@@ -547,7 +547,7 @@ namespace MineTro.Data {
                     string s = nv.Value;
 
                     if(OutlineFormatEnumHelper.Instance.IsDefined(s)) {
-                        ((NMList<OutlineFormat>)ChildrenOutlineNumberFormatOverride).Add(
+                        ChildrenOutlineNumberFormatOverride.Add(
                             OutlineFormatEnumHelper.Instance.FromString(s));
                     } else {
                         Logger.Shared.Log(LogSeverity.Warning,
@@ -616,7 +616,7 @@ namespace MineTro.Data {
                     if(x == 0) {
                         DurationUnits = ResourcesDurationUnit.Days;
                     } else {
-                        DurationUnits = (ResourcesDurationUnit)NMXmlHelper.EnumReader<ResourcesDurationUnit>.Read(x);
+                        DurationUnits = NMXmlHelper.EnumReader<ResourcesDurationUnit>.Read(x);
                     }
                 }
 

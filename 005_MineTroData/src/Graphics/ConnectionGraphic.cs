@@ -79,7 +79,7 @@ namespace MineTro.Data.Graphics {
                         while (p.ConnectionStyleForChildren == ChildrenConnectionStyle.Inherit && p.Parent != null) {
                             p = p.Parent;
                         }
-                        return p.ConnectionStyleForChildren != ChildrenConnectionStyle.Inherit ? (ChildrenConnectionStyle)p.ConnectionStyleForChildren : ChildrenConnectionStyle.Curve;
+                        return p.ConnectionStyleForChildren != ChildrenConnectionStyle.Inherit ? p.ConnectionStyleForChildren : ChildrenConnectionStyle.Curve;
                     }
                     else {
                         return ChildrenConnectionStyle.Curve;
