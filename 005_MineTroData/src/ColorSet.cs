@@ -360,8 +360,7 @@ namespace MineTro.Data
         public ColorSet Clone()
         {
             var element = XElement.Parse(ToXml());
-            var clone = new ColorSet(element);
-            return clone;
+            return new ColorSet(element);
         }
 
         /// <summary>

@@ -149,8 +149,7 @@ namespace MineTro.Data
         /// </summary>
         public NMFont Clone()
         {
-            var font = new NMFont(new XElement(XElement.Parse(ToXml())));
-            return font;
+            return new NMFont(new XElement(XElement.Parse(ToXml())));
         }
 
         private LOGFONT LogFont
