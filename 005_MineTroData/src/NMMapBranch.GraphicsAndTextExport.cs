@@ -208,17 +208,17 @@ namespace MineTro.Data {
 			}
 		}
 		
-		private EventHandler<GenericEventArgs<NMGraphic>> pn;
+		private EventHandler<GenericEventArgs<NMGraphic>> _mainGraphicChanged;
 		protected virtual void OnMainGraphicChanged(GenericEventArgs<NMGraphic> e) {
-			if (pn != null)
-				pn(this, e);
+			if (_mainGraphicChanged != null)
+				_mainGraphicChanged(this, e);
 		}
 		
 		public event EventHandler<GenericEventArgs<NMGraphic>> MainGraphicChanged {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { pn += value; }
+			add { _mainGraphicChanged += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { pn -= value; }
+			remove { _mainGraphicChanged -= value; }
 		}
 		#endregion
 		
@@ -261,17 +261,17 @@ namespace MineTro.Data {
 			}
 		}
 		
-		private EventHandler<GenericEventArgs<Data.Graphics.NMImage>> po;
+		private EventHandler<GenericEventArgs<Data.Graphics.NMImage>> _enclosedImageChanged;
 		protected virtual void OnEnclosedImageChanged(GenericEventArgs<Data.Graphics.NMImage> e) {
-			if (po != null)
-				po(this, e);
+			if (_enclosedImageChanged != null)
+				_enclosedImageChanged(this, e);
 		}
 		
 		public event EventHandler<GenericEventArgs<Data.Graphics.NMImage>> EnclosedImageChanged {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { po += value; }
+			add { _enclosedImageChanged += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { po -= value; }
+			remove { _enclosedImageChanged -= value; }
 		}
 		#endregion
 		

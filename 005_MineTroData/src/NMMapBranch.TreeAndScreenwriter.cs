@@ -521,8 +521,8 @@ namespace MineTro.Data
                 OnInvalidateArea(BranchBounds);
             }
 
-            if (pp != null)
-                pp(this, e);
+            if (_screenwriterTextChanged != null)
+                _screenwriterTextChanged(this, e);
         }
 
         public virtual bool PrintScreenWriterText
@@ -552,22 +552,22 @@ namespace MineTro.Data
 
         protected virtual void OnPrintScreenWriterTextChanged(MineTro.Utils.GenericEventArgs<bool> e)
         {
-            if (pq != null)
-                pq(this, e);
+            if (_printScreenWriterTextChanged != null)
+                _printScreenWriterTextChanged(this, e);
         }
 
-        private EventHandler<GenericEventArgs<NMRichText>> pp;
-        private EventHandler<GenericEventArgs<bool>> pq;
+        private EventHandler<GenericEventArgs<NMRichText>> _screenwriterTextChanged;
+        private EventHandler<GenericEventArgs<bool>> _printScreenWriterTextChanged;
         public event EventHandler<GenericEventArgs<NMRichText>> ScreenwriterTextChanged
         {
-            add { pp += value; }
-            remove { pp -= value; }
+            add { _screenwriterTextChanged += value; }
+            remove { _screenwriterTextChanged -= value; }
         }
 
         public event EventHandler<GenericEventArgs<bool>> PrintScreenWriterTextChanged
         {
-            add { pq += value; }
-            remove { pq -= value; }
+            add { _printScreenWriterTextChanged += value; }
+            remove { _printScreenWriterTextChanged -= value; }
         }
 
         public bool IsResourceAllocated(NMResource resource)
