@@ -377,9 +377,9 @@ namespace MineTro.Data {
                 tmp = nav.SelectSingleNode("NMMapBranch/connectionGraphic/NMGraphic");
                 if(tmp != null) {
                     NMGraphic g = NMGraphic.InitFromXml(tmp.ReadSubtree());
-                    if(g != null && g is Data.Graphics.TorneRoionGraphic) {
+                    if(g != null && g is Data.Graphics.ConnectionGraphic) {
                         g.Branch = this;
-                        ConnectionGraphic = g as Data.Graphics.TorneRoionGraphic;
+                        ConnectionGraphic = g as Data.Graphics.ConnectionGraphic;
                     }
                 }
 
@@ -547,7 +547,7 @@ namespace MineTro.Data {
                     string s = nv.Value;
 
                     if(OutlineFormatEnumHelper.Instance.IsDefined(s)) {
-                        ((NMList<OutlineFormat>)ChildrenOutlineNumberFormatOverride).Add(
+                        ChildrenOutlineNumberFormatOverride.Add(
                             OutlineFormatEnumHelper.Instance.FromString(s));
                     } else {
                         Logger.Shared.Log(LogSeverity.Warning,
@@ -616,7 +616,7 @@ namespace MineTro.Data {
                     if(x == 0) {
                         DurationUnits = ResourcesDurationUnit.Days;
                     } else {
-                        DurationUnits = (ResourcesDurationUnit)NMXmlHelper.EnumReader<ResourcesDurationUnit>.Read(x);
+                        DurationUnits = NMXmlHelper.EnumReader<ResourcesDurationUnit>.Read(x);
                     }
                 }
 
