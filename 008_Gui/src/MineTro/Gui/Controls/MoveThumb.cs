@@ -92,11 +92,11 @@ namespace MineTro.Gui.Controls
             if (!_dragging)
             {
                 _dragging = true;
-                Element.ddg();
+                Element.BeginMove();
                 HookManager.KeyUp += onEscapeKeyDown;
                 _start = Element.TopicNode.View.Location;
             }
-            Element.ddh(new Vector(eventArgs.HorizontalChange, eventArgs.VerticalChange));
+            Element.MoveBy(new Vector(eventArgs.HorizontalChange, eventArgs.VerticalChange));
         }
 
         #endregion
@@ -133,11 +133,11 @@ namespace MineTro.Gui.Controls
                 HookManager.KeyUp -= onEscapeKeyDown;
                 if (eventArgs.Canceled)
                 {
-                    Element.ddk();
+                    Element.CancelMove();
                 }
                 else
                 {
-                    Element.ddj();
+                    Element.CommitMove();
                 }
             }
             IsDefault = !Element.TopicNode.View.LayoutState.HasBeenMoved &&
@@ -173,7 +173,7 @@ namespace MineTro.Gui.Controls
             if (_dragging)
             {
                 _dragging = false;
-                Element.ddk();
+                Element.CancelMove();
             }
             HookManager.KeyUp -= onEscapeKeyDown;
             _element = null;

@@ -111,7 +111,7 @@ namespace MineTro.Gui.View
         /// <summary>
         /// Starts moving the topic by hand, as one undo step.
         /// </summary>
-        internal void ddg()
+        internal void BeginMove()
         {
             _moveGroup = UndoManager.BeginGroup(TopicNode);
             _offsetBeforeMove = TopicNode.View.LayoutState.Offset;
@@ -120,7 +120,7 @@ namespace MineTro.Gui.View
         /// <summary>
         /// Moves the topic by the given distance.
         /// </summary>
-        internal void ddh(Vector change)
+        internal void MoveBy(Vector change)
         {
             TopicNode.View.LayoutState.Offset += change;
         }
@@ -128,7 +128,7 @@ namespace MineTro.Gui.View
         /// <summary>
         /// Ends the move and keeps it.
         /// </summary>
-        internal void ddj()
+        internal void CommitMove()
         {
             TopicNode.View.LayoutState.HasBeenMoved = true;
             EndMove();
@@ -137,7 +137,7 @@ namespace MineTro.Gui.View
         /// <summary>
         /// Ends the move and puts the topic back.
         /// </summary>
-        internal void ddk()
+        internal void CancelMove()
         {
             TopicNode.View.LayoutState.Offset = _offsetBeforeMove;
             EndMove();
