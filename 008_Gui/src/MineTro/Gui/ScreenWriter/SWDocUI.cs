@@ -596,14 +596,14 @@ namespace MineTro.GUI.ScreenWriter
 
 		#region Low Level Document UI
 
-		private EventHandler<DocumentUIEventArgs> bw;
+		private EventHandler<DocumentUIEventArgs> documentChanged;
         public event EventHandler<DocumentUIEventArgs> DocumentChanged
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { bw += value; }
+            add { documentChanged += value; }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { bw -= value; }
+            remove { documentChanged -= value; }
         }
 
 		public SizeF DocumentPreferredSize
@@ -880,7 +880,7 @@ namespace MineTro.GUI.ScreenWriter
 
 		private void RefreshFromLine(DocumentEventArgs e, int line, int oldMaxLine)
 		{
-			if (bw == null)
+			if (documentChanged == null)
 			    return;
 			
             Point topLeft = GridToPixels(new Point(0, lines[line].YOffset));
@@ -890,12 +890,12 @@ namespace MineTro.GUI.ScreenWriter
 
             Rectangle page  = GetPageRectangle(GetPage(maxYOffset));
 			Rectangle inval = new Rectangle(0,topLeft.Y, page.Width, page.Bottom - topLeft.Y);
-		    bw(this, new DocumentUIEventArgs(e, inval));
+		    documentChanged(this, new DocumentUIEventArgs(e, inval));
 		}
 
 		private void RefreshLine(DocumentEventArgs e, int line)
 		{
-			if (bw == null)
+			if (documentChanged == null)
 			    return;
 			
             Point topLeft = GridToPixels(new Point(0, lines[line].YOffset));
@@ -905,7 +905,7 @@ namespace MineTro.GUI.ScreenWriter
 
 		    RectangleF inval = new RectangleF(0F, topLeft.Y, size.Width, bottomRight.Y - topLeft.Y + textSize.Height);
             inval.Inflate(5, 5);
-		    bw(this, new DocumentUIEventArgs(e, inval));
+		    documentChanged(this, new DocumentUIEventArgs(e, inval));
 		}
 
 		private void UpdateYOffsets(int indexStart)
