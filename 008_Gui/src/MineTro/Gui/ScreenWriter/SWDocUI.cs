@@ -251,11 +251,11 @@ namespace MineTro.GUI.ScreenWriter
 
 			// ScreenWriter 61 char/line 59 line/page
 
-			loc.X = xg * 61 / 5.50F;
+			loc.X = xg * COLUMN / 5.50F;
 			if (loc.X < 0) loc.X = 0;
 			if (loc.X > 60) loc.X = 60;
 
-			loc.Y = yg * 59 / 8.5F;
+			loc.Y = yg * ROW / 8.5F;
 			if (loc.Y < 0) loc.Y = 0;
 			if (loc.Y > 59) loc.Y = 59;
 			loc.Y += yPage * ROW;
@@ -288,8 +288,8 @@ namespace MineTro.GUI.ScreenWriter
 
 			PointF p = new PointF(1.50F, yPage * 11 + 1.25F);	// left margin and the top of the current page
 
-			p.X += xRow * 5.50F / 61;
-			p.Y += yRow * 8.50F / 59;
+			p.X += xRow * 5.50F / COLUMN;
+			p.Y += yRow * 8.50F / ROW;
 
 			return p;
 		} 
@@ -485,7 +485,7 @@ namespace MineTro.GUI.ScreenWriter
 									if (pages > 1 && DocumentMap.IsSceneContNoSwitch)
 										text = string.Format("{0} ({1})", continued, pages);
 
-									PointF p = new PointF(1.5F, 1.25F + 11 * pageIndex - 17.0F / 59);
+									PointF p = new PointF(1.5F, 1.25F + 11 * pageIndex - 17.0F / ROW);
 									e.Graphics.DrawString(text, GetFont(), Brushes.Black, p);      
 								}
 							}
@@ -503,7 +503,7 @@ namespace MineTro.GUI.ScreenWriter
 
 							if (DocumentMap.IsSwSceneBOPage && currentScenePage > -1 && pageIndex < GetLastPage() && lines[lineEnd2].SWStyle != SWStyle.Scene)
 							{
-								PointF p = new PointF(7.0F, 9.75F + 11 * pageIndex + 8.5F / 59);
+								PointF p = new PointF(7.0F, 9.75F + 11 * pageIndex + 8.5F / ROW);
 								p.X -= more.Length * 0.09016393F;
 								e.Graphics.DrawString(more, GetFont(), Brushes.Black, p);
 							}
@@ -1209,7 +1209,7 @@ namespace MineTro.GUI.ScreenWriter
 
 									if (ContText)
 									{
-										PointF loc = new PointF(3.3934426F, page * 11 + 1.25F - 8.5F / 59);
+										PointF loc = new PointF(3.3934426F, page * 11 + 1.25F - 8.5F / ROW);
 
 										string name = "";
 										int j = lineIndex;
