@@ -23,7 +23,7 @@ namespace MineTro.Gui.Presentation
         private void BtnStartClick(object sender, RoutedEventArgs e)
         {
             Close();
-            StartWalkthroughClicked.RaiseEvent((object) (this), EventArgs.Empty);
+            StartWalkthroughClicked.RaiseEvent(this, EventArgs.Empty);
         }
 
         public event EventHandler StartWalkthroughClicked;

@@ -36,7 +36,7 @@ namespace MineTro.Gui.Presentation
 		{
 			const string packUri = "http://MineTro.com/resources/{0}";
 			BitmapImage img = new BitmapImage();
-			((System.ComponentModel.ISupportInitialize)(img)).BeginInit();
+			img.BeginInit();
 			img.UriSource = new Uri(packUri.FormatWith(absoluteImagePath));
 			img.CacheOption = BitmapCacheOption.OnLoad;
 			img.EndInit();

@@ -43,7 +43,7 @@ namespace MineTro.GUI.Printing {
         void PrinterSelectionCombobox_SelectedIndexChanged(object sender, EventArgs e) {
             int index = this.SelectedIndex;
             if (index != -1) {
-                SelectedPrinterSettings = (System.Drawing.Printing.PrinterSettings)this.Items[(int)index];
+                SelectedPrinterSettings = (System.Drawing.Printing.PrinterSettings)this.Items[index];
             }
         }
 

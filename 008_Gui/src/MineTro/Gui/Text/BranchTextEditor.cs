@@ -241,7 +241,7 @@ namespace MineTro.GUI.Text
 		public override float LineWidth {
 			get {
 				Size pixelUnit = new Size(DisplayRectangle.Width - 2 * ContentPadding, 1);
-				SizeF pageUnit = ((PowerGui.Controls.ScrollView)this).ToClient(pixelUnit);
+				SizeF pageUnit = ToClient(pixelUnit);
 				return pageUnit.Width;
 			}
 			set {

@@ -71,7 +71,7 @@ namespace MineTro.Gui.View
 
         public DataObject GetDataObject(UIElement draggedElement)
         {
-            Map tabItem = DragDropManager.GetDragData(draggedElement as DependencyObject) as Map;
+            Map tabItem = DragDropManager.GetDragData(draggedElement) as Map;
             return new DataObject(MapTabDragAdvisor.MapDataFormat.Name, new object[] { tabItem, tabItem.Theme });
         }
 
@@ -81,7 +81,7 @@ namespace MineTro.Gui.View
 
         public bool IsDraggable(UIElement dragElement)
         {
-            Map tabItem = DragDropManager.GetDragData(dragElement as DependencyObject) as Map;
+            Map tabItem = DragDropManager.GetDragData(dragElement) as Map;
 
             return !(tabItem == null);
         }

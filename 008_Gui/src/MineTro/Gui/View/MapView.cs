@@ -994,8 +994,8 @@ namespace MineTro.Gui.View
                                     Content = command.CreateImage(),
                                     Width = 16d
                                 };
-            NMCommandHelper.SetNMCommand(menuItem, ((INMCommandSource)command).NMCommand);
-            NMCommandHelper.SetNMCommandParameter(menuItem, ((INMCommandSource)command).NMCommandParameter);
+            NMCommandHelper.SetNMCommand(menuItem, command.NMCommand);
+            NMCommandHelper.SetNMCommandParameter(menuItem, command.NMCommandParameter);
             AddChildGuiCommands(command, menuItem);
 
             command.ChildrenChanged += (sender, e) =>

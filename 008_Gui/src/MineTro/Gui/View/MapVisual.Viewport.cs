@@ -191,7 +191,7 @@ namespace MineTro.Gui.View
 
         public ITopicNodeVisual GetVisualOfTopicNode(TopicNode topicNode)
         {
-            return TryGetTopicNodeVisual(topicNode) as ITopicNodeVisual;
+            return TryGetTopicNodeVisual(topicNode);
         }
 
         /// <summary>
