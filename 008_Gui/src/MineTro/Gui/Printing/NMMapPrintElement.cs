@@ -57,8 +57,7 @@ namespace MineTro.GUI.Printing
 
         NMMapDrawing CreateDocumentUI()
         {
-            NMMapDrawing doc = new NMMapDrawing();
-            return doc;
+            return new NMMapDrawing();
         }
 
         void InitLayout(PrintPageEventArgs e)

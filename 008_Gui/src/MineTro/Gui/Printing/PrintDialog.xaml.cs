@@ -410,8 +410,7 @@ namespace MineTro.Gui.Printing
         {
             Document docCopy = doc;
             var selectedMaps = this.mapSelectionControl.VM.SelectedMaps.Select(map => docCopy.Maps.First(m=>m.Id==map.Id)).ToArray();
-            var printer = new MapPrintHelper(doc.PrintSettings, doc.SelectedMap, selectedMaps, alternatingBackgroundCheckbox.IsChecked.Value, includeTopicNodesCheckbox.IsChecked.Value, FlowDirection);
-            return printer;
+            return new MapPrintHelper(doc.PrintSettings, doc.SelectedMap, selectedMaps, alternatingBackgroundCheckbox.IsChecked.Value, includeTopicNodesCheckbox.IsChecked.Value, FlowDirection);
         }
 
         private MapPrinter CreateMapPrinter(Document doc)
@@ -565,8 +564,7 @@ namespace MineTro.Gui.Printing
                 byte[] cloneByteArray = cloneStream.ToArray();
                 using (var stream = new MemoryStream(cloneByteArray))
                 {
-                    var doc = Document.LoadDocument(stream);
-                    return doc;
+                    return Document.LoadDocument(stream);
                 }
             }
         }

@@ -247,8 +247,7 @@ namespace MineTro.Gui.View
             object[] dragData = e.GetData(MapTabDragAdvisor.MapDataFormat.Name)
                 as object[];
 
-            Map tabItem = dragData[0] as Map;
-            return tabItem;
+            return dragData[0] as Map;
         }
 
         public Adorner GetTargetAdorner(UIElement target, IDataObject obj)

@@ -48,8 +48,7 @@ namespace MineTro.Gui.LinkLines.Terminators
             side3.Segments.Add(new LineSegment(connectPoint, true));
 
             // create terminator geometry
-            var termGeom = new PathGeometry(new[] { side1, side3 });
-            return termGeom;
+            return new PathGeometry(new[] { side1, side3 });
         }
 
         #endregion //Public Methods and Operators

@@ -59,8 +59,7 @@ namespace MineTro.Gui.LinkLines.Terminators
             side4.Segments.Add(new LineSegment(new Point(termSize.Width / 2, termSize.Height + termOffset), true));
 
             // create terminator geometry
-            var termGeom = new PathGeometry(new[] { side1, side3, side4 });
-            return termGeom;
+            return new PathGeometry(new[] { side1, side3, side4 });
         }
 
         #endregion //Public Methods and Operators
