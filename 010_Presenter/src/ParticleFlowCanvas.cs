@@ -327,8 +327,7 @@ class ParticleFlowCanvas : XCanvas, ILayerAnimation
 
 	private Point RandomBranchStart(double speed,ref Point lastPoint)
 	{
-		Point returnPoint = new Point (RandomSign() * r.NextDouble() * speed + lastPoint.X, RandomSign() * r.NextDouble() * speed + lastPoint.Y);
-		return returnPoint;
+		return new Point (RandomSign() * r.NextDouble() * speed + lastPoint.X, RandomSign() * r.NextDouble() * speed + lastPoint.Y);
 	}
 
 	private double RandomSign()
