@@ -408,17 +408,14 @@ namespace MineTro.Gui.Printing
 
         private PrintHelperBase CreateOutlinePrinter(Document doc)
         {
-            Document docCopy = doc;
-            var selectedMaps = this.mapSelectionControl.VM.SelectedMaps.Select(map => docCopy.Maps.First(m=>m.Id==map.Id)).ToArray();
+            var selectedMaps = this.mapSelectionControl.VM.SelectedMaps.Select(map => doc.Maps.First(m=>m.Id==map.Id)).ToArray();
             return new MapPrintHelper(doc.PrintSettings, doc.SelectedMap, selectedMaps, alternatingBackgroundCheckbox.IsChecked.Value, includeTopicNodesCheckbox.IsChecked.Value, FlowDirection);
         }
 
         private MapPrinter CreateMapPrinter(Document doc)
         {
-            MapPrinter printer;
-            Document docCopy = doc;
-            var selectedMaps = this.mapSelectionControl.VM.SelectedMaps.Select(map => docCopy.Maps.First(m=>m.Id==map.Id)).ToArray();
-            printer = new MapPrinter(doc.PrintSettings, doc.Maps.First(), selectedMaps)
+            var selectedMaps = this.mapSelectionControl.VM.SelectedMaps.Select(map => doc.Maps.First(m=>m.Id==map.Id)).ToArray();
+            return new MapPrinter(doc.PrintSettings, doc.Maps.First(), selectedMaps)
             {
                 IsLandscape = Orientation == PageOrientation.Landscape,
                 PrintBackground = this.printBackground.IsChecked.Value,
@@ -426,7 +423,6 @@ namespace MineTro.Gui.Printing
                 PagesWide = MaxPagesWide,
                 PagesTall = MaxPagesHigh
             };
-            return printer;
         }
 
         private bool CheckIsValid()

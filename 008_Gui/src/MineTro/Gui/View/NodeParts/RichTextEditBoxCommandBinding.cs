@@ -1107,8 +1107,7 @@ namespace MineTro.Gui.View.NodeParts
 
                     foreach (var run in GetTextSelectionRuns(topicNode.EditTextBox))
                     {
-                        Run copy = run;
-                        NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(copy);
+                        NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(run);
                         var tmp = attributes.Clone();
                         UndoManager.Add(this.LocalUndoManager, () =>
                         {
@@ -1423,8 +1422,7 @@ namespace MineTro.Gui.View.NodeParts
                     face.EditTextBox.Selection.ApplyPropertyValue(TextElement.BackgroundProperty, brush);
                     foreach (var run in GetTextSelectionRuns(face.EditTextBox))
                     {
-                        Run copy = run;
-                        NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(copy);
+                        NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(run);
                         var tmp = attributes.Clone();
                         UndoManager.Add(this.LocalUndoManager, () =>
                         {
@@ -1772,8 +1770,7 @@ namespace MineTro.Gui.View.NodeParts
 
                             foreach (var run in GetTextSelectionRuns(item.EditTextBox))
                             {
-                                Run copy = run;
-                                NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(copy);
+                                NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(run);
                                 var tmp = attributes.Clone();
                                 UndoManager.Add(this.LocalUndoManager, () =>
                                 {
