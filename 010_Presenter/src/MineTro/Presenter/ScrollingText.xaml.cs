@@ -136,8 +136,7 @@ namespace MineTro.Presenter
         tickTime();
         var binding = new Binding(s == "%TIME%" ? "Time" : "Date");
         binding.Source = this;
-        Binding binding2 = binding;
-        run.SetBinding(Run.TextProperty, binding2);
+        run.SetBinding(Run.TextProperty, binding);
         
         showHide.Start(); // Update Time shown in scrolling text option
       }
