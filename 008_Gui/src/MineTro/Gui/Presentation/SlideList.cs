@@ -275,11 +275,8 @@ namespace MineTro.Gui.Presentation
             if (pr == null)
                 return;
 
-            var currentDropTarget = pr;
-
-            DragEventArgs e1 = e;
-            MineTro.Data.PresentationSlide p = currentDropTarget;
-            scrollIfNessesaryToIndex(e1, p);
+            MineTro.Data.PresentationSlide p = pr;
+            scrollIfNessesaryToIndex(e, p);
 
             if (p == SlideForCreateNewSlide && !isbefore)
                 return;
