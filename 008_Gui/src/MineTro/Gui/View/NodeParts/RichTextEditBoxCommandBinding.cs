@@ -1122,8 +1122,8 @@ namespace MineTro.Gui.View.NodeParts
 
         void SetStrikethroughColor_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            var ktv = this.selectedItems.Value.FirstOrDefault();
-            e.CanExecute = ktv == null ? false : ktv.IsAvailableForTextEditing;
+            var topicNode = this.selectedItems.Value.FirstOrDefault();
+            e.CanExecute = topicNode == null ? false : topicNode.IsAvailableForTextEditing;
             if (!e.CanExecute) return;
 
             CommandTool.SetUndoSource(e, this.LocalUndoManager);
@@ -1579,8 +1579,8 @@ namespace MineTro.Gui.View.NodeParts
                             linkWindow.DisplayName = text.Text;
                             linkWindow.Url = NMRichTextConverter.GetNMAttributes(hyperLink).Hyperlink;
 
-                            var bh = linkWindow.ShowDialog();
-                            if (bh.GetValueOrDefault() && bh.HasValue)
+                            var dialogResult = linkWindow.ShowDialog();
+                            if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
                             {
                                 NMTextAttributes attributes = new NMTextAttributes();
                                 attributes.Hyperlink = linkWindow.Url;
@@ -1604,8 +1604,8 @@ namespace MineTro.Gui.View.NodeParts
                         if (!face.EditTextBox.Selection.IsEmpty)
                         {
                             linkWindow.DisplayName = face.EditTextBox.Selection.Text;
-                            var bh = linkWindow.ShowDialog();
-                            if (bh.GetValueOrDefault() && bh.HasValue)
+                            var dialogResult = linkWindow.ShowDialog();
+                            if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
                             {
                                 // Creates the link
                                 NMTextAttributes attributes = new NMTextAttributes();
