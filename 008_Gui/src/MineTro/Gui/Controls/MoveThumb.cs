@@ -92,11 +92,11 @@ namespace MineTro.Gui.Controls
             if (!_dragging)
             {
                 _dragging = true;
-                Element.BeginMove();
+                Element.ddg();
                 HookManager.KeyUp += onEscapeKeyDown;
                 _start = Element.TopicNode.View.Location;
             }
-            Element.MoveBy(new Vector(eventArgs.HorizontalChange, eventArgs.VerticalChange));
+            Element.ddh(new Vector(eventArgs.HorizontalChange, eventArgs.VerticalChange));
         }
 
         #endregion
@@ -133,11 +133,11 @@ namespace MineTro.Gui.Controls
                 HookManager.KeyUp -= onEscapeKeyDown;
                 if (eventArgs.Canceled)
                 {
-                    Element.CancelMove();
+                    Element.ddk();
                 }
                 else
                 {
-                    Element.CommitMove();
+                    Element.ddj();
                 }
             }
             IsDefault = !Element.TopicNode.View.LayoutState.HasBeenMoved &&
@@ -173,7 +173,7 @@ namespace MineTro.Gui.Controls
             if (_dragging)
             {
                 _dragging = false;
-                Element.CancelMove();
+                Element.ddk();
             }
             HookManager.KeyUp -= onEscapeKeyDown;
             _element = null;

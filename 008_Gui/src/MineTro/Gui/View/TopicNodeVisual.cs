@@ -111,7 +111,7 @@ namespace MineTro.Gui.View
         /// <summary>
         /// Starts moving the topic by hand, as one undo step.
         /// </summary>
-        internal void BeginMove()
+        internal void ddg()
         {
             _moveGroup = UndoManager.BeginGroup(TopicNode);
             _offsetBeforeMove = TopicNode.View.LayoutState.Offset;
@@ -120,7 +120,7 @@ namespace MineTro.Gui.View
         /// <summary>
         /// Moves the topic by the given distance.
         /// </summary>
-        internal void MoveBy(Vector change)
+        internal void ddh(Vector change)
         {
             TopicNode.View.LayoutState.Offset += change;
         }
@@ -128,7 +128,7 @@ namespace MineTro.Gui.View
         /// <summary>
         /// Ends the move and keeps it.
         /// </summary>
-        internal void CommitMove()
+        internal void ddj()
         {
             TopicNode.View.LayoutState.HasBeenMoved = true;
             EndMove();
@@ -137,7 +137,7 @@ namespace MineTro.Gui.View
         /// <summary>
         /// Ends the move and puts the topic back.
         /// </summary>
-        internal void CancelMove()
+        internal void ddk()
         {
             TopicNode.View.LayoutState.Offset = _offsetBeforeMove;
             EndMove();
