@@ -408,18 +408,14 @@ namespace MineTro.Gui.Printing
 
         private PrintHelperBase CreateOutlinePrinter(Document doc)
         {
-            Document docCopy = doc;
-            var selectedMaps = this.mapSelectionControl.VM.SelectedMaps.Select(map => docCopy.Maps.First(m=>m.Id==map.Id)).ToArray();
-            var printer = new MapPrintHelper(doc.PrintSettings, doc.SelectedMap, selectedMaps, alternatingBackgroundCheckbox.IsChecked.Value, includeTopicNodesCheckbox.IsChecked.Value, FlowDirection);
-            return printer;
+            var selectedMaps = this.mapSelectionControl.VM.SelectedMaps.Select(map => doc.Maps.First(m=>m.Id==map.Id)).ToArray();
+            return new MapPrintHelper(doc.PrintSettings, doc.SelectedMap, selectedMaps, alternatingBackgroundCheckbox.IsChecked.Value, includeTopicNodesCheckbox.IsChecked.Value, FlowDirection);
         }
 
         private MapPrinter CreateMapPrinter(Document doc)
         {
-            MapPrinter printer;
-            Document docCopy = doc;
-            var selectedMaps = this.mapSelectionControl.VM.SelectedMaps.Select(map => docCopy.Maps.First(m=>m.Id==map.Id)).ToArray();
-            printer = new MapPrinter(doc.PrintSettings, doc.Maps.First(), selectedMaps)
+            var selectedMaps = this.mapSelectionControl.VM.SelectedMaps.Select(map => doc.Maps.First(m=>m.Id==map.Id)).ToArray();
+            return new MapPrinter(doc.PrintSettings, doc.Maps.First(), selectedMaps)
             {
                 IsLandscape = Orientation == PageOrientation.Landscape,
                 PrintBackground = this.printBackground.IsChecked.Value,
@@ -427,7 +423,6 @@ namespace MineTro.Gui.Printing
                 PagesWide = MaxPagesWide,
                 PagesTall = MaxPagesHigh
             };
-            return printer;
         }
 
         private bool CheckIsValid()
@@ -565,8 +560,7 @@ namespace MineTro.Gui.Printing
                 byte[] cloneByteArray = cloneStream.ToArray();
                 using (var stream = new MemoryStream(cloneByteArray))
                 {
-                    var doc = Document.LoadDocument(stream);
-                    return doc;
+                    return Document.LoadDocument(stream);
                 }
             }
         }

@@ -1107,8 +1107,7 @@ namespace MineTro.Gui.View.NodeParts
 
                     foreach (var run in GetTextSelectionRuns(topicNode.EditTextBox))
                     {
-                        Run copy = run;
-                        NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(copy);
+                        NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(run);
                         var tmp = attributes.Clone();
                         UndoManager.Add(this.LocalUndoManager, () =>
                         {
@@ -1123,8 +1122,8 @@ namespace MineTro.Gui.View.NodeParts
 
         void SetStrikethroughColor_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            var ktv = this.selectedItems.Value.FirstOrDefault();
-            e.CanExecute = ktv == null ? false : ktv.IsAvailableForTextEditing;
+            var topicNode = this.selectedItems.Value.FirstOrDefault();
+            e.CanExecute = topicNode == null ? false : topicNode.IsAvailableForTextEditing;
             if (!e.CanExecute) return;
 
             CommandTool.SetUndoSource(e, this.LocalUndoManager);
@@ -1423,8 +1422,7 @@ namespace MineTro.Gui.View.NodeParts
                     face.EditTextBox.Selection.ApplyPropertyValue(TextElement.BackgroundProperty, brush);
                     foreach (var run in GetTextSelectionRuns(face.EditTextBox))
                     {
-                        Run copy = run;
-                        NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(copy);
+                        NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(run);
                         var tmp = attributes.Clone();
                         UndoManager.Add(this.LocalUndoManager, () =>
                         {
@@ -1581,8 +1579,8 @@ namespace MineTro.Gui.View.NodeParts
                             linkWindow.DisplayName = text.Text;
                             linkWindow.Url = NMRichTextConverter.GetNMAttributes(hyperLink).Hyperlink;
 
-                            var bh = linkWindow.ShowDialog();
-                            if (bh.GetValueOrDefault() && bh.HasValue)
+                            var dialogResult = linkWindow.ShowDialog();
+                            if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
                             {
                                 NMTextAttributes attributes = new NMTextAttributes();
                                 attributes.Hyperlink = linkWindow.Url;
@@ -1606,8 +1604,8 @@ namespace MineTro.Gui.View.NodeParts
                         if (!face.EditTextBox.Selection.IsEmpty)
                         {
                             linkWindow.DisplayName = face.EditTextBox.Selection.Text;
-                            var bh = linkWindow.ShowDialog();
-                            if (bh.GetValueOrDefault() && bh.HasValue)
+                            var dialogResult = linkWindow.ShowDialog();
+                            if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
                             {
                                 // Creates the link
                                 NMTextAttributes attributes = new NMTextAttributes();
@@ -1772,8 +1770,7 @@ namespace MineTro.Gui.View.NodeParts
 
                             foreach (var run in GetTextSelectionRuns(item.EditTextBox))
                             {
-                                Run copy = run;
-                                NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(copy);
+                                NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(run);
                                 var tmp = attributes.Clone();
                                 UndoManager.Add(this.LocalUndoManager, () =>
                                 {
