@@ -257,16 +257,16 @@ namespace MineTro.MainApplication
         /// </summary>
         private void AssignConvertersToMenu()
         {
-            applicationMenu.Importers = importConverters.Where(se).ToArray();
-            applicationMenu.Exporters = exportConverters.Where(sg).ToArray();
+            applicationMenu.Importers = importConverters.Where(IsImporterAvailable).ToArray();
+            applicationMenu.Exporters = exportConverters.Where(IsExporterAvailable).ToArray();
         }
 
-        private bool se(IFileConverter converter)
+        private bool IsImporterAvailable(IFileConverter converter)
         {
             return converter.IsAvailable;
         }
 
-        private bool sg(IFileConverter converter)
+        private bool IsExporterAvailable(IFileConverter converter)
         {
             return converter.IsAvailable;
         }

@@ -281,7 +281,7 @@ namespace MineTro.MainApplication
 
         /// <summary>
         /// Collects extension patterns with an ExtensionListAppender. The list starts with two
-        /// fixed string-table entries, and each converter that passes the se filter then appends
+        /// fixed string-table entries, and each converter that passes the IsImporterAvailable filter then appends
         /// its own. The same string-table separator is used inside each entry and between entries.
         /// </summary>
         private string OpenFileFilter
@@ -290,7 +290,7 @@ namespace MineTro.MainApplication
             {
                 ExtensionListAppender appender = new ExtensionListAppender();
                 appender.Owner = this;
-                IFileConverter[] converters = importConverters.Where(se).ToArray();
+                IFileConverter[] converters = importConverters.Where(IsImporterAvailable).ToArray();
                 appender.Extensions = new List<string>();
                 appender.Extensions.Add(StringTable.LookupString(37292));
                 appender.Extensions.Add(StringTable.LookupString(37302));
@@ -321,7 +321,7 @@ namespace MineTro.MainApplication
 
         /// <summary>
         /// Builds the save filter the same way as OpenFileFilter, from the export converters that
-        /// pass sg. In viewer mode the two fixed extensions and the two leading entries are left
+        /// pass IsExporterAvailable. In viewer mode the two fixed extensions and the two leading entries are left
         /// out, so the combined entry covers only the converters' extensions. Unlike the open
         /// filter, no trailing entry is added.
         /// </summary>
@@ -331,7 +331,7 @@ namespace MineTro.MainApplication
             {
                 ExtensionListBuilder builder = new ExtensionListBuilder();
                 builder.Owner = this;
-                IFileConverter[] converters = exportConverters.Where(sg).ToArray();
+                IFileConverter[] converters = exportConverters.Where(IsExporterAvailable).ToArray();
                 builder.Extensions = new List<string>();
                 if (!Common.Context.Instance.IsViewer)
                 {
