@@ -320,7 +320,7 @@ namespace MineTro.MainApplication
 
         #region Side panels and start panel
 
-        private void si(object sender, ExecutedRoutedEventArgs e)
+        private void OnActivateSidePanelExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             var panel = e.Parameter as SidePanel;
             SelectSidePanelButton(panel);
@@ -328,7 +328,7 @@ namespace MineTro.MainApplication
             Dispatcher.BeginInvoke(new Action(activator.FocusContent), DispatcherPriority.Input);
         }
 
-        private void sj(object sender, CanExecuteRoutedEventArgs e)
+        private void OnActivateSidePanelCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = e.Parameter is SidePanel && sidePanels.Contains((SidePanel)e.Parameter);
         }

@@ -623,8 +623,8 @@ namespace MineTro.MainApplication
 
         private void BindCommands()
         {
-            // The ActivateSidePanel command runs si and asks sj whether it can execute.
-            CommandBindings.Add(new CommandBinding(GuiCommands.ActivateSidePanel, new ExecutedRoutedEventHandler(si), new CanExecuteRoutedEventHandler(sj)));
+            // The ActivateSidePanel command runs OnActivateSidePanelExecuted and asks OnActivateSidePanelCanExecute whether it can execute.
+            CommandBindings.Add(new CommandBinding(GuiCommands.ActivateSidePanel, new ExecutedRoutedEventHandler(OnActivateSidePanelExecuted), new CanExecuteRoutedEventHandler(OnActivateSidePanelCanExecute)));
         }
 
         /// <summary>
