@@ -336,7 +336,7 @@ namespace MineTro.MainApplication
         /// <summary>
         /// Once the panel's width has been animated, its content follows the panel's width again.
         /// </summary>
-        private void sk(EaseObject easeObject, double percent)
+        private void OnSidePanelWidthAnimationComplete(EaseObject easeObject, double percent)
         {
             SetSidePanelWidth(double.NaN);
         }

@@ -750,8 +750,8 @@ namespace MineTro.MainApplication
             }
 
             // Animates sidePanel.Width to the target with an exponential ease-out and no delay,
-            // then calls sk when the animation completes.
-            sidePanel.WidthTo(width, 1d, AnimationTransitions.ExpoEaseOut, 0d).OnComplete(new EaseObjectHandler(sk));
+            // then calls OnSidePanelWidthAnimationComplete when the animation completes.
+            sidePanel.WidthTo(width, 1d, AnimationTransitions.ExpoEaseOut, 0d).OnComplete(new EaseObjectHandler(OnSidePanelWidthAnimationComplete));
         }
     }
 }
