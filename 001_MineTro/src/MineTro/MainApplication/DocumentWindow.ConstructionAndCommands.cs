@@ -354,7 +354,7 @@ namespace MineTro.MainApplication
         /// <summary>
         /// Starts a new blank document in the window.
         /// </summary>
-        private void pm()
+        private void NewBlankDocument()
         {
             if (!CloseShownDocument())
                 return;

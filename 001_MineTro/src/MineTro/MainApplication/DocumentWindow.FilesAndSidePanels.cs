@@ -361,10 +361,10 @@ namespace MineTro.MainApplication
         private void OpenDocumentInfo(documentinfo template)
         {
             // The gallery's two special entries are handled before any path is resolved: the blank
-            // entry calls pm, and new-from-existing lets the user pick a single file.
+            // entry calls NewBlankDocument, and new-from-existing lets the user pick a single file.
             if (template.url == MapLoaderForTemplatesOfNewFile.SPECIAL_DOCUMENT_URL_NEW_BLANK)
             {
-                pm();
+                NewBlankDocument();
                 return;
             }
 
