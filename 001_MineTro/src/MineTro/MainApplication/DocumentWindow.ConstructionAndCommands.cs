@@ -369,7 +369,7 @@ namespace MineTro.MainApplication
 
         #region Theme editor
 
-        private bool km()
+        private bool CanCloseThemeEditor()
         {
             return IsThemeModified();
         }

@@ -120,8 +120,8 @@ namespace MineTro.MainApplication
         [DoNotObfuscate]
         private void ThemeEditorPanel_CloseClicked(object sender, EventArgs e)
         {
-            // When km() returns false the panel stays open.
-            if (!km())
+            // When CanCloseThemeEditor() returns false the panel stays open.
+            if (!CanCloseThemeEditor())
             {
                 return;
             }
