@@ -371,7 +371,7 @@ namespace MineTro.MainApplication
 
         private bool CanCloseThemeEditor()
         {
-            return IsThemeModified();
+            return ConfirmLeaveThemeEditor();
         }
 
         private void sc(Timeout timeout)

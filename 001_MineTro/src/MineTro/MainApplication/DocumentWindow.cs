@@ -4,7 +4,7 @@
  * save, close, activation and visual-initialisation events, register side panels, ribbon tabs and
  * per-area commands, and ask for a topic to be focused. The theme commands are bound once in
  * CommandCommand_CommandBindings. EnterThemeEditor loads a showcase map into a lazily created
- * MapView and swaps the editor in. IsThemeModified, SaveTheme and LeaveThemeEditor work on that
+ * MapView and swaps the editor in. ConfirmLeaveThemeEditor, SaveTheme and LeaveThemeEditor work on that
  * same mapView, so they assume the editor has been entered at least once. ImportThemes loads
  * files, stores the new ones through DataProvider and shows a single summary message.
  */
@@ -319,7 +319,7 @@ namespace MineTro.MainApplication
             // Each entry replaces the shown map with a new showcase map for the chosen theme.
             mapView.Map = map;
             themeEditorHost.Content = mapView;
-            // The callback clears the showcase map's undo history. After that, IsThemeModified
+            // The callback clears the showcase map's undo history. After that, ConfirmLeaveThemeEditor
             // only sees edits the user makes in the editor.
             this.themeEditorPresenter.Show(0.0, 1.0, () => mapView.Map.UndoManager.Clear());
             themeEditorPanelPresenter.Show(0.5, 1.0);
@@ -336,7 +336,7 @@ namespace MineTro.MainApplication
         /// Returns true when the map has nothing to undo or the user answers No. Returns false on
         /// Cancel, and also on Yes after SaveTheme has shown its dialog.
         /// </summary>
-        internal bool IsThemeModified()
+        internal bool ConfirmLeaveThemeEditor()
         {
             // CanUndo is the only signal of change, so edits that were undone back to the start
             // count as unmodified.
