@@ -374,7 +374,7 @@ namespace MineTro.MainApplication
             return ConfirmLeaveThemeEditor();
         }
 
-        private void sc(Timeout timeout)
+        private void OnThemeEditorCloseTimeout(Timeout timeout)
         {
             LeaveThemeEditor();
         }

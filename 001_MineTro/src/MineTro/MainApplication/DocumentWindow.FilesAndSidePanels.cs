@@ -127,9 +127,9 @@ namespace MineTro.MainApplication
             }
 
             themeEditorPanelPresenter.Hide(1d, (Action)null);
-            // Schedules sc to run 250 ms later through an Artefact Animation timeout, after the
+            // Schedules OnThemeEditorCloseTimeout to run 250 ms later through an Artefact Animation timeout, after the
             // hide has been started.
-            new Artefact.Animation.Timeout(250d, true).OnComplete(new TimeoutHandler(sc));
+            new Artefact.Animation.Timeout(250d, true).OnComplete(new TimeoutHandler(OnThemeEditorCloseTimeout));
         }
 
         /// <summary>
