@@ -78,7 +78,7 @@ namespace MineTro.MainApplication
 
             BindCommands();
             BindPresentationCommands();
-            CommandCommand_CommandBindings();
+            BindThemeCommands();
             CommandBindings.Add(new CommandBinding(ApplicationCommands.New, (sender, e) => new DocumentWindow().Show()));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecuteOpenFile, CanExecuteImport));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Save, ExecuteDefaultCommand, CanExecuteDocumentCommand));

@@ -3,7 +3,7 @@
  * with the document view. Plug-ins reach the window through its own interfaces: they subscribe to
  * save, close, activation and visual-initialisation events, register side panels, ribbon tabs and
  * per-area commands, and ask for a topic to be focused. The theme commands are bound once in
- * CommandCommand_CommandBindings. EnterThemeEditor loads a showcase map into a lazily created
+ * BindThemeCommands. EnterThemeEditor loads a showcase map into a lazily created
  * MapView and swaps the editor in. ConfirmLeaveThemeEditor, SaveTheme and LeaveThemeEditor work on that
  * same mapView, so they assume the editor has been entered at least once. ImportThemes loads
  * files, stores the new ones through DataProvider and shows a single summary message.
@@ -425,7 +425,7 @@ namespace MineTro.MainApplication
         /// Adds the window's theme command bindings and subscribes to the editor ribbon tab's
         /// events; running it twice would duplicate both.
         /// </summary>
-        private void CommandCommand_CommandBindings()
+        private void BindThemeCommands()
         {
             // A new theme starts from ThemeHelper.This and can only be created once initialized
             // is true.
