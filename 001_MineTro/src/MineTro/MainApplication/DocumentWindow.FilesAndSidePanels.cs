@@ -571,7 +571,7 @@ namespace MineTro.MainApplication
             job.ProgressWindow.CancelButton.Click += new RoutedEventHandler(job.OnCancelClicked);
             job.ProgressWindow.Show();
 
-            Thread thread = new Thread(new ThreadStart(job.Convert2));
+            Thread thread = new Thread(new ThreadStart(job.RunConversion));
             // A background thread does not keep the process alive once the foreground threads end.
             thread.IsBackground = true;
             thread.Name = StringTable.LookupString(37694);

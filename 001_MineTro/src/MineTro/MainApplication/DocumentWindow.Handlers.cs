@@ -413,7 +413,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 	}
 
 	/// <summary>
-	/// Shared by the worker running Convert2 and the UI thread running the cancel, progress and
+	/// Shared by the worker running RunConversion and the UI thread running the cancel, progress and
 	/// completion callbacks. HasFailed, set by a cancel or any error, stops CompleteConversion from
 	/// opening the result.
 	/// </summary>
@@ -435,7 +435,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 			ProgressWindow.CancelButton.IsEnabled = false;
 		}
 
-		public void Convert2() {
+		public void RunConversion() {
 			try {
 				try {
 					Converter.ProgressChanged += HandleConversionProgress;
