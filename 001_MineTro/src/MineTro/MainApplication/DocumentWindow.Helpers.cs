@@ -49,7 +49,7 @@ namespace MineTro.MainApplication
 			}
 		}
 
-		private sealed class ExtensionMatcher2
+		private sealed class FilterSuffixMatcher
 		{
 			public string Suffix;
 

@@ -180,7 +180,7 @@ namespace MineTro.MainApplication
         /// </summary>
         private int GetFilterIndex(string fileTypeFilter, string extension)
         {
-            var matcher = new ExtensionMatcher2 { Suffix = extension.TrimStart('.') };
+            var matcher = new FilterSuffixMatcher { Suffix = extension.TrimStart('.') };
             string[] fileExtFilters = fileTypeFilter.Split('|').Skip(2).ToArray();
             string filterExt = fileExtFilters.FirstOrDefault(matcher.MatchesSuffix);
             if (filterExt != null)
