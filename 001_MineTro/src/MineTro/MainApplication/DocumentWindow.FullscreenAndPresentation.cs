@@ -395,15 +395,15 @@ namespace MineTro.MainApplication {
 		#region Fullscreen Mouse Cursor
 
 		/// <summary>
-		/// Backed by isClosing, with autoSaveTimer created on first use at a 2.5-second interval.
+		/// Backed by isCursorAutoHide, with autoSaveTimer created on first use at a 2.5-second interval.
 		/// Enabling starts the timer, records the pointer position and subscribes to mouse moves;
 		/// disabling unsubscribes, stops the timer and shows the cursor. Setting the current value
 		/// returns early, so the handler is never subscribed twice.
 		/// </summary>
 		bool IsCursorAutoHide {
-			get { return isClosing; }
+			get { return isCursorAutoHide; }
 			set {
-				if (Object.Equals(isClosing, value)) { return; }
+				if (Object.Equals(isCursorAutoHide, value)) { return; }
 				if (autoSaveTimer == null) {
 					autoSaveTimer = new DispatcherTimer {
 						Interval = TimeSpan.FromSeconds(2.5)
@@ -421,7 +421,7 @@ namespace MineTro.MainApplication {
 					ShowCursor();
 				}
 
-				isClosing = value;
+				isCursorAutoHide = value;
 			}
 		}
 

@@ -67,7 +67,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private List<ISidePanel> sidePanels;
     private SidePanel activeSidePanel;
     private bool isChromeHidden;
-    private bool isClosing;
+    private bool isCursorAutoHide;
     private DispatcherTimer autoSaveTimer;
     private Point lastMousePosition;
     private SidePanel pendingSidePanel;
