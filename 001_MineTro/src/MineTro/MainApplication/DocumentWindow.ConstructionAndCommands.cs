@@ -497,8 +497,8 @@ namespace MineTro.MainApplication
 
         private void StopTimers()
         {
-            if (autoSaveTimer != null)
-                autoSaveTimer.Stop();
+            if (cursorIdleTimer != null)
+                cursorIdleTimer.Stop();
             if (documentAutoSaveTimer != null)
                 documentAutoSaveTimer.Stop();
             AllowDisplaySleep();

@@ -395,7 +395,7 @@ namespace MineTro.MainApplication {
 		#region Fullscreen Mouse Cursor
 
 		/// <summary>
-		/// Backed by isCursorAutoHide, with autoSaveTimer created on first use at a 2.5-second interval.
+		/// Backed by isCursorAutoHide, with cursorIdleTimer created on first use at a 2.5-second interval.
 		/// Enabling starts the timer, records the pointer position and subscribes to mouse moves;
 		/// disabling unsubscribes, stops the timer and shows the cursor. Setting the current value
 		/// returns early, so the handler is never subscribed twice.
@@ -404,20 +404,20 @@ namespace MineTro.MainApplication {
 			get { return isCursorAutoHide; }
 			set {
 				if (Object.Equals(isCursorAutoHide, value)) { return; }
-				if (autoSaveTimer == null) {
-					autoSaveTimer = new DispatcherTimer {
+				if (cursorIdleTimer == null) {
+					cursorIdleTimer = new DispatcherTimer {
 						Interval = TimeSpan.FromSeconds(2.5)
 					};
-					autoSaveTimer.Tick += OnCursorIdleTick;
+					cursorIdleTimer.Tick += OnCursorIdleTick;
 				}
 				if (value) {
-					autoSaveTimer.Start();
+					cursorIdleTimer.Start();
 					lastMousePosition = Mouse.GetPosition(this);
 					this.PreviewMouseMove += OnCursorAutoHideMouseMove;
 				}
 				else {
 					this.PreviewMouseMove -= OnCursorAutoHideMouseMove;
-					autoSaveTimer.Stop();
+					cursorIdleTimer.Stop();
 					ShowCursor();
 				}
 
@@ -464,8 +464,8 @@ namespace MineTro.MainApplication {
 		/// Stopping and then starting restarts the full 2.5-second interval.
 		/// </summary>
 		void ResetCursorIdleTimer() {
-			autoSaveTimer.Stop();
-			autoSaveTimer.Start();
+			cursorIdleTimer.Stop();
+			cursorIdleTimer.Start();
 		}
 
 		/// <summary>

@@ -68,7 +68,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private SidePanel activeSidePanel;
     private bool isChromeHidden;
     private bool isCursorAutoHide;
-    private DispatcherTimer autoSaveTimer;
+    private DispatcherTimer cursorIdleTimer;
     private Point lastMousePosition;
     private SidePanel pendingSidePanel;
     private bool isFullScreen;
