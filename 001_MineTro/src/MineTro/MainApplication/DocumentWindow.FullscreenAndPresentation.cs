@@ -482,7 +482,7 @@ namespace MineTro.MainApplication {
 
 		/// <summary>
 		/// Skipped while the application menu is open. The current side panel is kept in
-		/// pendingSidePanel, and isFullScreen records whether the presentation panel was shown, so
+		/// pendingSidePanel, and wasPresentationPanelShown records whether the presentation panel was shown, so
 		/// ExitPresentation can restore both. The selection is cleared so that no topic starts out
 		/// selected.
 		/// </summary>
@@ -492,7 +492,7 @@ namespace MineTro.MainApplication {
 			}
 			this.pendingSidePanel = CurrentSidePanel;
 			CloseSidePanel();
-			this.isFullScreen = Settings.Shared.ShowPresentationPanel;
+			this.wasPresentationPanelShown = Settings.Shared.ShowPresentationPanel;
 			HidePresentationPanel();
 			_startupPanelPresenter.Hide(1);
 			CloseToolWindow();
@@ -515,7 +515,7 @@ namespace MineTro.MainApplication {
 			if (CurrentSidePanel == null) {
 				CurrentSidePanel = this.pendingSidePanel;
 			}
-			if (this.isFullScreen) {
+			if (this.wasPresentationPanelShown) {
 				ShowPresentationPanel();
 			}
 			_documentView.StopOutro(true);

@@ -71,7 +71,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private DispatcherTimer cursorIdleTimer;
     private Point lastMousePosition;
     private SidePanel pendingSidePanel;
-    private bool isFullScreen;
+    private bool wasPresentationPanelShown;
     private MineTro.Gui.Presentation.SlideList slideList;
     private static int displayRequestCount;
     private static SessionState cachedSessionState;
