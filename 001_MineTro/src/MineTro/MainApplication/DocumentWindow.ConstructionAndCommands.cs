@@ -943,7 +943,7 @@ namespace MineTro.MainApplication
         /// </summary>
         private void OnExitDuringUpdateDownload()
         {
-            isCheckingForUpdates = true;
+            isExitRequested = true;
         }
 
         #endregion
