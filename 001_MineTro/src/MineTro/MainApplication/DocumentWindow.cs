@@ -69,13 +69,13 @@ namespace MineTro.MainApplication
         /// </summary>
         public event EventHandler ContextClosed
         {
-            add { applicationStarted += value; }
-            remove { applicationStarted -= value; }
+            add { contextClosedHandler += value; }
+            remove { contextClosedHandler -= value; }
         }
 
         private void OnContextClosed()
         {
-            applicationStarted.RaiseEvent(this, EventArgs.Empty);
+            contextClosedHandler.RaiseEvent(this, EventArgs.Empty);
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private bool isSidePanelRefreshing;
     private DocumentManager documentManager;
     private EventHandler<DocumentSavedEventArgs> documentSaved;
-    private EventHandler applicationStarted;
+    private EventHandler contextClosedHandler;
     private EventHandler commandsChanged;
     private EventHandler isContextActiveChangedHandler;
     private EventHandler selectedTopicNodesChangedHandler;
