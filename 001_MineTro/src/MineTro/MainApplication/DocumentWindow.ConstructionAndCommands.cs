@@ -137,7 +137,7 @@ namespace MineTro.MainApplication
             if (shownMapView != null)
                 shownMapView.SelectedNodesChanged += MapView_SelectedNodesChanged;
 
-            layoutChanged.RaiseEvent(this, EventArgs.Empty);
+            selectedMapsChangedHandler.RaiseEvent(this, EventArgs.Empty);
             selectedTopicNodesChangedHandler.RaiseEvent(this, EventArgs.Empty);
             OnShownMapColorSetChanged(this, EventArgs.Empty);
             OnShownMapFontSetChanged(this, EventArgs.Empty);

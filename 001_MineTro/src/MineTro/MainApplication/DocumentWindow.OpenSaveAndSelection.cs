@@ -806,13 +806,13 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
-        /// Subscribers are attached to layoutChanged, so they are raised whenever that delegate is
+        /// Subscribers are attached to selectedMapsChangedHandler, so they are raised whenever that delegate is
         /// raised.
         /// </summary>
         public event EventHandler SelectedMapsChanged
         {
-            add { layoutChanged += value; }
-            remove { layoutChanged -= value; }
+            add { selectedMapsChangedHandler += value; }
+            remove { selectedMapsChangedHandler -= value; }
         }
 
         /// <summary>

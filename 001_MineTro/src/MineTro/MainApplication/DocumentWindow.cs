@@ -329,7 +329,7 @@ namespace MineTro.MainApplication
             isMapModeActive = true;
             this.statusChanged.RaiseEvent(this, EventArgs.Empty);
             this.themeEditorUpdatedHandler.RaiseEvent(this, EventArgs.Empty);
-            this.layoutChanged.RaiseEvent(this, EventArgs.Empty);
+            this.selectedMapsChangedHandler.RaiseEvent(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -378,7 +378,7 @@ namespace MineTro.MainApplication
             isMapModeActive = false;
             this.statusChanged.RaiseEvent(this, EventArgs.Empty);
             this.themeEditorUpdatedHandler.RaiseEvent(this, EventArgs.Empty);
-            this.layoutChanged.RaiseEvent(this, EventArgs.Empty);
+            this.selectedMapsChangedHandler.RaiseEvent(this, EventArgs.Empty);
         }
 
         private void SaveTheme()

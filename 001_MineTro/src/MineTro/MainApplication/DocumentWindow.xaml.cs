@@ -91,7 +91,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private EventHandler selectedTopicNodesChangedHandler;
     private EventHandler<TopicNodeVisualEventArgs> initializeTopicNodeVisualHandler;
     private EventHandler statusChanged;
-    private EventHandler layoutChanged;
+    private EventHandler selectedMapsChangedHandler;
     private EventHandler themeEditorUpdatedHandler;
 
     #endregion
