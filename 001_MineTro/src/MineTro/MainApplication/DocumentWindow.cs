@@ -259,10 +259,10 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
-        /// Backed by isMapModeActive, which EnterThemeEditor sets to true and LeaveThemeEditor sets
+        /// Backed by isThemeEditorVisible, which EnterThemeEditor sets to true and LeaveThemeEditor sets
         /// to false.
         /// </summary>
-        internal bool IsThemeEditorVisible { get { return isMapModeActive; } }
+        internal bool IsThemeEditorVisible { get { return isThemeEditorVisible; } }
 
         internal Map CurrentMap
         {
@@ -326,7 +326,7 @@ namespace MineTro.MainApplication
 
             // The flag is set before the notifications so listeners reading IsThemeEditorVisible
             // already see the new state.
-            isMapModeActive = true;
+            isThemeEditorVisible = true;
             this.statusChanged.RaiseEvent(this, EventArgs.Empty);
             this.themeEditorUpdatedHandler.RaiseEvent(this, EventArgs.Empty);
             this.selectedMapsChangedHandler.RaiseEvent(this, EventArgs.Empty);
@@ -375,7 +375,7 @@ namespace MineTro.MainApplication
             this.themeEditorPresenter.Hide(1.0, () => this.themeEditorTab.Visibility = Visibility.Collapsed);
             themeEditorPanelPresenter.Hide(1.0);
             // Cleared before the notifications so listeners see the editor as hidden.
-            isMapModeActive = false;
+            isThemeEditorVisible = false;
             this.statusChanged.RaiseEvent(this, EventArgs.Empty);
             this.themeEditorUpdatedHandler.RaiseEvent(this, EventArgs.Empty);
             this.selectedMapsChangedHandler.RaiseEvent(this, EventArgs.Empty);

@@ -60,7 +60,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private Dictionary<UIArea, List<IGuiCommand>> commandsByArea;
     private List<IGuiCommand> guiCommands;
     private MapView mapView;
-    private bool isMapModeActive;
+    private bool isThemeEditorVisible;
     private Theme currentTheme;
     private List<IFileConverter> importConverters;
     private List<IFileConverter> exportConverters;
