@@ -71,7 +71,7 @@ namespace MineTro.MainApplication
         /// </summary>
         private void ChangeFontSize(int change)
         {
-            Map map = mapView.Map;
+            Map map = themeEditorMapView.Map;
             using (UndoManager.BeginGroup(map))
             {
                 // Nodes whose font size is 0 are left out by this filter and keep that value.
@@ -99,7 +99,7 @@ namespace MineTro.MainApplication
         /// </summary>
         private void ChangeLineWidth(double change)
         {
-            Map map = mapView.Map;
+            Map map = themeEditorMapView.Map;
             using (UndoManager.BeginGroup(map))
             {
                 foreach (TopicNode node in map.AllTopicNodes.Where(node => node.View.TopicNodeStyle.LineStyle.StrokeWidth != 0d).Union(map.LinkLines))

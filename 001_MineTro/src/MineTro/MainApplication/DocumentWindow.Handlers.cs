@@ -336,7 +336,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 		public DocumentWindow Owner;
 
 		public void ReplaceTheme(object sender, EventArgs e) {
-			Theme oldTheme = Owner.mapView.Map.Theme;
+			Theme oldTheme = Owner.themeEditorMapView.Map.Theme;
 			// Every map whose theme Id matches the old one (case-insensitively) switches to
 			// NewTheme inside one undo group, so a single undo reverts them all.
 			using (UndoManager.BeginGroup(Owner._documentView.Document)) {

@@ -177,9 +177,9 @@ namespace MineTro.MainApplication
 						this.state = -1;
 						// The theme editor's map wins; the selected map is used only when the
 						// editor is hidden or has no map view.
-						if (this.Owner.IsThemeEditorVisible && this.Owner.mapView != null)
+						if (this.Owner.IsThemeEditorVisible && this.Owner.themeEditorMapView != null)
 						{
-							this.currentMap = this.Owner.mapView.Map;
+							this.currentMap = this.Owner.themeEditorMapView.Map;
 							this.state = 1;
 							return true;
 						}

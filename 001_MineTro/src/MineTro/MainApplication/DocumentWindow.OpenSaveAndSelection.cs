@@ -824,9 +824,9 @@ namespace MineTro.MainApplication
         {
             get
             {
-                if (IsThemeEditorVisible && mapView != null)
+                if (IsThemeEditorVisible && themeEditorMapView != null)
                 {
-                    return mapView.SelectedNodes.Cast<ITopicNode>();
+                    return themeEditorMapView.SelectedNodes.Cast<ITopicNode>();
                 }
                 if (CurrentMapView == null)
                 {

@@ -5,7 +5,7 @@
  * per-area commands, and ask for a topic to be focused. The theme commands are bound once in
  * BindThemeCommands. EnterThemeEditor loads a showcase map into a lazily created
  * MapView and swaps the editor in. ConfirmLeaveThemeEditor, SaveTheme and LeaveThemeEditor work on that
- * same mapView, so they assume the editor has been entered at least once. ImportThemes loads
+ * same themeEditorMapView, so they assume the editor has been entered at least once. ImportThemes loads
  * files, stores the new ones through DataProvider and shows a single summary message.
  */
 using System;
@@ -266,9 +266,9 @@ namespace MineTro.MainApplication
 
         internal Map CurrentMap
         {
-            // Stays null until the theme editor has been opened once, because mapView is only
+            // Stays null until the theme editor has been opened once, because themeEditorMapView is only
             // created in EnterThemeEditor.
-            get { return mapView == null ? null : mapView.Map; }
+            get { return themeEditorMapView == null ? null : themeEditorMapView.Map; }
         }
 
         #endregion
@@ -308,20 +308,20 @@ namespace MineTro.MainApplication
 
             // The MapView is built and wired only once and then reused. Re-creating it on each
             // entry would attach the selection handler and command bindings again.
-            if (mapView == null)
+            if (themeEditorMapView == null)
             {
-                mapView = new MapView();
-                mapView.SelectedNodesChanged += this.MapView_SelectedNodesChanged;
-                NMShapeCommandBindings.AddCommandBindings(mapView, new MapSelectionService(mapView, true), true);
-                TopicNodeCommandBindings.AddCommandBindings(mapView, new MapSelectionService(mapView, false), false, true);
+                themeEditorMapView = new MapView();
+                themeEditorMapView.SelectedNodesChanged += this.MapView_SelectedNodesChanged;
+                NMShapeCommandBindings.AddCommandBindings(themeEditorMapView, new MapSelectionService(themeEditorMapView, true), true);
+                TopicNodeCommandBindings.AddCommandBindings(themeEditorMapView, new MapSelectionService(themeEditorMapView, false), false, true);
             }
 
             // Each entry replaces the shown map with a new showcase map for the chosen theme.
-            mapView.Map = map;
-            themeEditorHost.Content = mapView;
+            themeEditorMapView.Map = map;
+            themeEditorHost.Content = themeEditorMapView;
             // The callback clears the showcase map's undo history. After that, ConfirmLeaveThemeEditor
             // only sees edits the user makes in the editor.
-            this.themeEditorPresenter.Show(0.0, 1.0, () => mapView.Map.UndoManager.Clear());
+            this.themeEditorPresenter.Show(0.0, 1.0, () => themeEditorMapView.Map.UndoManager.Clear());
             themeEditorPanelPresenter.Show(0.5, 1.0);
 
             // The flag is set before the notifications so listeners reading IsThemeEditorVisible
@@ -340,7 +340,7 @@ namespace MineTro.MainApplication
         {
             // CanUndo is the only signal of change, so edits that were undone back to the start
             // count as unmodified.
-            if (mapView.Map.UndoManager.CanUndo)
+            if (themeEditorMapView.Map.UndoManager.CanUndo)
             {
                 var result = MessageBox.Show(
                     this,
@@ -385,7 +385,7 @@ namespace MineTro.MainApplication
         {
             // Builds a new Theme from the edited showcase map and names it after the text in the
             // editor's ribbon tab.
-            var theme = ThemeHelper.CreateSimpleTheme(mapView.Map);
+            var theme = ThemeHelper.CreateSimpleTheme(themeEditorMapView.Map);
             theme.Name = themeEditorRibbonTab.ThemeName;
 
             // Plain Save is turned off when the map's current theme is built in, leaving only Save
@@ -396,7 +396,7 @@ namespace MineTro.MainApplication
                         Theme = theme,
                         Owner = this,
                         WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                        IsSaveEnabled = !mapView.Map.Theme.IsBuiltIn,
+                        IsSaveEnabled = !themeEditorMapView.Map.Theme.IsBuiltIn,
                     };
 
             // Save registers the theme with DataProvider and then writes it, in that order.

@@ -59,7 +59,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private IList<NMCommandBinding> commandBindingList = new List<NMCommandBinding>();
     private Dictionary<UIArea, List<IGuiCommand>> commandsByArea;
     private List<IGuiCommand> guiCommands;
-    private MapView mapView;
+    private MapView themeEditorMapView;
     private bool isThemeEditorVisible;
     private Theme currentTheme;
     private List<IFileConverter> importConverters;
