@@ -776,12 +776,12 @@ namespace MineTro.MainApplication
         /// <summary>
         /// Bound to the move-to-top command: the slide goes to the start of the list.
         /// </summary>
-        private void MoveSlideDown(object sender, ExecutedRoutedEventArgs e)
+        private void MoveSlideToTop(object sender, ExecutedRoutedEventArgs e)
         {
             MoveSlide(e, true);
         }
 
-        private void CanMoveSlideDown(object sender, CanExecuteRoutedEventArgs e)
+        private void CanMoveSlideToTop(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = CanMoveSlide(e);
         }

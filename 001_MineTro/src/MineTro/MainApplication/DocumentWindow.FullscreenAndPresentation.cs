@@ -188,7 +188,7 @@ namespace MineTro.MainApplication {
 			CommandBindings.Add(new CommandBinding(PresentationCommands.ToggleSlidesPanelVisibility, OnToggleSlidesPanelExecuted, OnToggleSlidesPanelCanExecute));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.PresentNext, GoToNextSlide, CanGoToNextSlide));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.PresentPrevious, GoToPreviousSlide, CanGoToPreviousSlide));
-			CommandBindings.Add(new CommandBinding(PresentationCommands.MoveSlideToTop, MoveSlideDown, CanMoveSlideDown));
+			CommandBindings.Add(new CommandBinding(PresentationCommands.MoveSlideToTop, MoveSlideToTop, CanMoveSlideToTop));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.MoveSlideToBottom, MoveSlideToEnd, CanMoveSlideToEnd));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.PresentationSetting, OnPresentationSettingsExecuted, CanExecuteAlways));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.ToggleSlideMatrix, ToggleSlideMatrix, CanToggleSlideMatrix));
