@@ -310,8 +310,7 @@ namespace MineTro.MainApplication
         private void NavigateToSearchResult(SearchResultDescriptor descriptor)
         {
             var locator = new TopicLocator { Topic = (Topic)descriptor.SourceObject };
-            var document = (Document)Document;
-            Map map = document.Maps.First(locator.HasTopic);
+            Map map = ((Document)Document).Maps.First(locator.HasTopic);
             TopicNode node = map.RootTopic.AllTopicNodesIncludingSelf.First(locator.MatchesTopic);
             FocusOnTopic(node);
         }
@@ -324,8 +323,7 @@ namespace MineTro.MainApplication
         {
             var panel = e.Parameter as SidePanel;
             SelectSidePanelButton(panel);
-            var activator = new SidePanelActivator { Panel = panel };
-            Dispatcher.BeginInvoke(new Action(activator.FocusContent), DispatcherPriority.Input);
+            Dispatcher.BeginInvoke(new Action(new SidePanelActivator { Panel = panel }.FocusContent), DispatcherPriority.Input);
         }
 
         private void OnActivateSidePanelCanExecute(object sender, CanExecuteRoutedEventArgs e)

@@ -59,8 +59,7 @@ namespace MineTro.MainApplication
                 {
                     return;
                 }
-                string fileName = dialog.FileName;
-                theme.Save(fileName);
+                theme.Save(dialog.FileName);
             }
         }
 
@@ -264,10 +263,9 @@ namespace MineTro.MainApplication
             {
                 // The path is rebuilt on every read from the Personal folder and a name made of a
                 // string-table prefix and a localized part.
-                string directory = System.IO.Path.Combine(
+                return System.IO.Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.Personal),
                     StringTable.LookupString(37207) + LocalizeStringExtension.Localize(StringTable.LookupString(37213), StringTable.LookupString(37230)));
-                return directory;
             }
         }
 
@@ -377,8 +375,7 @@ namespace MineTro.MainApplication
 
                     if (openFileDialog.ShowDialog(this.ToWin32Window()) == System.Windows.Forms.DialogResult.OK)
                     {
-                        string fileName = openFileDialog.FileName;
-                        OpenFile(fileName, true);
+                        OpenFile(openFileDialog.FileName, true);
                     }
                 }
                 return;
@@ -590,8 +587,7 @@ namespace MineTro.MainApplication
                 return;
             }
 
-            bool querySave = TorneRoSaveWarning.QuerySave();
-            if (!querySave)
+            if (!TorneRoSaveWarning.QuerySave())
             {
                 return;
             }

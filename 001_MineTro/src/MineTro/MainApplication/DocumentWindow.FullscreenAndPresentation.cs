@@ -95,10 +95,8 @@ namespace MineTro.MainApplication {
 		/// selected one is activated first, so a closed panel shows content as it is dragged open.
 		/// </summary>
 		private void OnSidePanelSplitterDragStarted(object sender, DragStartedEventArgs e) {
-			var oldWidth = sidePanel.ActualWidth/windowGrid.ActualWidth;
-			windowGrid.ColumnDefinitions.Last().Width = new GridLength(oldWidth, GridUnitType.Star);
-			var currPanel = CurrentSidePanel;
-			if (currPanel == null && !String.IsNullOrEmpty(Settings.Shared.LastSelectedTab)) {
+			windowGrid.ColumnDefinitions.Last().Width = new GridLength(sidePanel.ActualWidth/windowGrid.ActualWidth, GridUnitType.Star);
+			if (CurrentSidePanel == null && !String.IsNullOrEmpty(Settings.Shared.LastSelectedTab)) {
 				ActivateLastSelectedPanel();
 			}
 			sidePanel.Width = Double.NaN;
@@ -336,14 +334,12 @@ namespace MineTro.MainApplication {
 		/// </summary>
 		private void OnPresentationMouseMove(object sender, MouseEventArgs e) {
 			if (lastMousePosition == e.GetPosition(this)) { return; }
-			var lb = e.LeftButton;
-			if ((lb == MouseButtonState.Pressed) || (e.RightButton == MouseButtonState.Pressed)) { return; }
+			if ((e.LeftButton == MouseButtonState.Pressed) || (e.RightButton == MouseButtonState.Pressed)) { return; }
 
 			if (ribbon.ApplicationMenu.IsPopupOpen) {
 				return;
 			}
-			var point = e.GetPosition(this);
-			var screenPoint = PointToScreen(point);
+			var screenPoint = PointToScreen(e.GetPosition(this));
 
 			var relPoint = statusBarShowOverlay.PointFromScreen(screenPoint);
 			if (new Rect(0, 0, statusBarShowOverlay.ActualWidth, statusBarShowOverlay.ActualHeight + 2).Contains(relPoint)) {
@@ -359,15 +355,13 @@ namespace MineTro.MainApplication {
 			relPoint = ribbonShowOverlay.PointFromScreen(screenPoint);
 			if (new Rect(0, -2, ribbonShowOverlay.ActualWidth, ribbonShowOverlay.ActualHeight + 2).Contains(relPoint)) {
 				if (_documentView.IsMouseOverMapArea) {
-					double time = 1;
-					ShowRibbon(time);
+					ShowRibbon(1);
 				}
 				return;
 			}
 			if (ribbonPresenter.IsVisible) {
 				if (relPoint.Y - ribbonShowOverlay.ActualHeight > 180) {
-					double time = 2;
-					HideRibbon(time);
+					HideRibbon(2);
 				}
 			}
 		}
@@ -381,8 +375,7 @@ namespace MineTro.MainApplication {
 
 			IsFullscreen = false;
 
-			const bool useNonAeroFlatWindowStyleTemp = false;
-			UseNonAeroFlatWindowStyle = useNonAeroFlatWindowStyleTemp;
+			UseNonAeroFlatWindowStyle = false;
 
 			ShowRibbon();
 			statusBarPresenter.Show(0, 1);
@@ -554,8 +547,7 @@ namespace MineTro.MainApplication {
 			base.OnKeyDown(e);
             switch(e.Key) {
             case Key.Escape:
-                bool switchedView = _documentView.IsSlideMatrixVisible();
-                if (switchedView) {
+                if (_documentView.IsSlideMatrixVisible()) {
                     _documentView.CloseSlideMatrix();
                     return;
                 }
@@ -591,8 +583,7 @@ namespace MineTro.MainApplication {
 		/// ShowSlide.
 		/// </summary>
 		private void OnSelectPresentationSlideExecuted(object sender, ExecutedRoutedEventArgs e) {
-			var slide = CommandTool.GetParameter(e) as PresentationSlide;
-			_documentView.PresentationNavigator.ShowSlide(slide);
+			_documentView.PresentationNavigator.ShowSlide(CommandTool.GetParameter(e) as PresentationSlide);
 		}
 		private void OnSelectPresentationSlideCanExecute(object sender, CanExecuteRoutedEventArgs e) {
 			e.CanExecute = true;

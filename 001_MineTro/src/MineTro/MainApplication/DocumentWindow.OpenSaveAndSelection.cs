@@ -71,8 +71,7 @@ namespace MineTro.MainApplication
             {
                 // Uses the converter's first extension as the hint for preselecting the dialog
                 // filter.
-                var key = (e.Parameter as IFileConverter).FileExtensions.First();
-                f = key;
+                f = (e.Parameter as IFileConverter).FileExtensions.First();
             }
 
             if (!string.IsNullOrEmpty(f) && File.Exists(f))
@@ -103,8 +102,7 @@ namespace MineTro.MainApplication
             {
                 return;
             }
-            string filePath = openFileDialog.FileName;
-            OpenFile(filePath, false);
+            OpenFile(openFileDialog.FileName, false);
         }
 
         /// <summary>
@@ -165,8 +163,7 @@ namespace MineTro.MainApplication
             string f = e.Parameter as string;
             if (e.Parameter is IFileConverter)
             {
-                var key = (e.Parameter as IFileConverter).FileExtensions.First();
-                f = key;
+                f = (e.Parameter as IFileConverter).FileExtensions.First();
             }
 
             SaveWithDialog(f);
@@ -203,9 +200,7 @@ namespace MineTro.MainApplication
         {
             // The "SaveAs" key uploads instead of saving locally and always returns false,
             // whatever the upload does.
-            var isUpload = file == "SaveAs";
-
-            if (isUpload)
+            if (file == "SaveAs")
             {
                 UploadToConnect();
                 return false;

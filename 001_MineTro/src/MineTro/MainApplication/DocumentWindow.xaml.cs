@@ -248,9 +248,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
         // A null ProgressPercent gives SetProgress(message, 0, false), and 40 gives
         // SetProgress(message, 40, true), so the third argument tells whether a real percentage is
         // known.
-        var totalProgress = checker.ProgressPercent ?? 0;
-
-        state.ProgressWindow.SetProgress(checker.StatusMessage, totalProgress, checker.ProgressPercent.HasValue);
+        state.ProgressWindow.SetProgress(checker.StatusMessage, checker.ProgressPercent ?? 0, checker.ProgressPercent.HasValue);
         checker.Progress += state.HandleProgressChanged;
 
         return state.ProgressWindow;
