@@ -225,14 +225,12 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
-        /// Returns true only if Document reads back as null after the assignment. The cast to
-        /// object makes this a reference comparison that ignores any overloaded == on the document
-        /// type.
+        /// Returns true only if Document reads back as null after the assignment.
         /// </summary>
         private bool CloseDocument()
         {
             DocumentManager.Document = null;
-            return (object)DocumentManager.Document == null;
+            return DocumentManager.Document == null;
         }
 
         /// <summary>
@@ -632,7 +630,7 @@ namespace MineTro.MainApplication
         {
             foreach (NMButtonDropDown button in sidePanelsButtons.Items)
             {
-                if (button.Tag == (object)panel)
+                if (button.Tag == panel)
                 {
                     button.IsChecked = true;
                     return;
@@ -683,7 +681,7 @@ namespace MineTro.MainApplication
             }
             // The panel closes only if this button's panel is the one on show. Unchecking another
             // panel's button leaves the current panel open.
-            if ((object)(button.Tag as SidePanel) == (object)CurrentSidePanel)
+            if ((button.Tag as SidePanel) == CurrentSidePanel)
             {
                 CloseSidePanel();
             }

@@ -49,7 +49,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 			CreateHeader = createHeader;
 			CreateImage = createImage;
 			NMCommand = command;
-			DropDownButton = CreateNMButtonDropdown((IGuiCommand)this);
+			DropDownButton = CreateNMButtonDropdown(this);
 
 			DropDownButton.ContentExpands = true;
 			DropDownButton.InlineExpand = false;

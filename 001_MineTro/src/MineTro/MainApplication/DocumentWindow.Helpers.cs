@@ -272,12 +272,12 @@ namespace MineTro.MainApplication
 
 			public bool MatchesTopic(TopicNode node)
 			{
-				return (object)node.Topic == (object)this.Topic;
+				return node.Topic == this.Topic;
 			}
 
 			public bool IsMatchingTopicNode(TopicNode node)
 			{
-				return (object)node.Topic == (object)this.Topic;
+				return node.Topic == this.Topic;
 			}
 		}
 

@@ -382,7 +382,7 @@ namespace MineTro.MainApplication.MapGallery
         {
             get
             {
-                return (object)GetValue(CommandParameterProperty);
+                return GetValue(CommandParameterProperty);
             }
             set
             {
