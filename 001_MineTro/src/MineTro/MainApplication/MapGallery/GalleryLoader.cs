@@ -55,8 +55,7 @@ namespace MineTro.MainApplication.MapGallery
                 var serializer =
                     new XmlSerializer(typeof (metadata));
                 
-                var result = (metadata)serializer.Deserialize(reader);
-                return result;
+                return (metadata)serializer.Deserialize(reader);
             }
         }
 
