@@ -941,7 +941,7 @@ namespace MineTro.MainApplication
         /// </summary>
         private void OnExitDuringUpdateDownload()
         {
-            isExitRequested = true;
+            isCheckingForUpdates = true;
         }
 
         #endregion

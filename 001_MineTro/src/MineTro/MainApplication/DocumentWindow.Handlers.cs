@@ -250,12 +250,12 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 		public bool IsCloseRequested;
 
 		public void HandleLoadCompleted(object sender, UpdateChecker.DownloadedEventArgs args) {
-			// The barrier makes sure IsCloseRequested and Owner.isExitRequested are read
+			// The barrier makes sure IsCloseRequested and Owner.isCheckingForUpdates are read
 			// fresh, since they may be written on another thread.
 			Thread.MemoryBarrier();
 			// When closing and no check is running, the installer is only scheduled for exit and
 			// no UI is shown.
-			if (IsCloseRequested && !Owner.isExitRequested) {
+			if (IsCloseRequested && !Owner.isCheckingForUpdates) {
 				DocumentWindow.ScheduleInstallOnExit(Loader, args.Path);
 				return;
 			}

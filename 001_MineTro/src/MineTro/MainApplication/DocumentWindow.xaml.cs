@@ -55,7 +55,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 
     public static readonly DependencyProperty IsPresentationModeProperty;
 
-    private volatile bool isExitRequested;
+    private volatile bool isCheckingForUpdates;
     private IList<NMCommandBinding> commandBindingList = new List<NMCommandBinding>();
     private Dictionary<UIArea, List<IGuiCommand>> commandsByArea;
     private List<IGuiCommand> guiCommands;
