@@ -3,9 +3,9 @@
  * with the document view. Plug-ins reach the window through its own interfaces: they subscribe to
  * save, close, activation and visual-initialisation events, register side panels, ribbon tabs and
  * per-area commands, and ask for a topic to be focused. The theme commands are bound once in
- * CommandCommand_CommandBindings. EnterThemeEditor loads a showcase map into a lazily created
- * MapView and swaps the editor in. IsThemeModified, SaveTheme and LeaveThemeEditor work on that
- * same mapView, so they assume the editor has been entered at least once. ImportThemes loads
+ * BindThemeCommands. EnterThemeEditor loads a showcase map into a lazily created
+ * MapView and swaps the editor in. ConfirmLeaveThemeEditor, SaveTheme and LeaveThemeEditor work on that
+ * same themeEditorMapView, so they assume the editor has been entered at least once. ImportThemes loads
  * files, stores the new ones through DataProvider and shows a single summary message.
  */
 using System;
@@ -69,13 +69,13 @@ namespace MineTro.MainApplication
         /// </summary>
         public event EventHandler ContextClosed
         {
-            add { applicationStarted += value; }
-            remove { applicationStarted -= value; }
+            add { contextClosedHandler += value; }
+            remove { contextClosedHandler -= value; }
         }
 
         private void OnContextClosed()
         {
-            applicationStarted.RaiseEvent(this, EventArgs.Empty);
+            contextClosedHandler.RaiseEvent(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -259,16 +259,16 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
-        /// Backed by isMapModeActive, which EnterThemeEditor sets to true and LeaveThemeEditor sets
+        /// Backed by isThemeEditorVisible, which EnterThemeEditor sets to true and LeaveThemeEditor sets
         /// to false.
         /// </summary>
-        internal bool IsThemeEditorVisible { get { return isMapModeActive; } }
+        internal bool IsThemeEditorVisible { get { return isThemeEditorVisible; } }
 
         internal Map CurrentMap
         {
-            // Stays null until the theme editor has been opened once, because mapView is only
+            // Stays null until the theme editor has been opened once, because themeEditorMapView is only
             // created in EnterThemeEditor.
-            get { return mapView == null ? null : mapView.Map; }
+            get { return themeEditorMapView == null ? null : themeEditorMapView.Map; }
         }
 
         #endregion
@@ -308,39 +308,39 @@ namespace MineTro.MainApplication
 
             // The MapView is built and wired only once and then reused. Re-creating it on each
             // entry would attach the selection handler and command bindings again.
-            if (mapView == null)
+            if (themeEditorMapView == null)
             {
-                mapView = new MapView();
-                mapView.SelectedNodesChanged += this.MapView_SelectedNodesChanged;
-                NMShapeCommandBindings.AddCommandBindings(mapView, new MapSelectionService(mapView, true), true);
-                TopicNodeCommandBindings.AddCommandBindings(mapView, new MapSelectionService(mapView, false), false, true);
+                themeEditorMapView = new MapView();
+                themeEditorMapView.SelectedNodesChanged += this.MapView_SelectedNodesChanged;
+                NMShapeCommandBindings.AddCommandBindings(themeEditorMapView, new MapSelectionService(themeEditorMapView, true), true);
+                TopicNodeCommandBindings.AddCommandBindings(themeEditorMapView, new MapSelectionService(themeEditorMapView, false), false, true);
             }
 
             // Each entry replaces the shown map with a new showcase map for the chosen theme.
-            mapView.Map = map;
-            themeEditorHost.Content = mapView;
-            // The callback clears the showcase map's undo history. After that, IsThemeModified
+            themeEditorMapView.Map = map;
+            themeEditorHost.Content = themeEditorMapView;
+            // The callback clears the showcase map's undo history. After that, ConfirmLeaveThemeEditor
             // only sees edits the user makes in the editor.
-            this.themeEditorPresenter.Show(0.0, 1.0, () => mapView.Map.UndoManager.Clear());
+            this.themeEditorPresenter.Show(0.0, 1.0, () => themeEditorMapView.Map.UndoManager.Clear());
             themeEditorPanelPresenter.Show(0.5, 1.0);
 
             // The flag is set before the notifications so listeners reading IsThemeEditorVisible
             // already see the new state.
-            isMapModeActive = true;
+            isThemeEditorVisible = true;
             this.statusChanged.RaiseEvent(this, EventArgs.Empty);
             this.themeEditorUpdatedHandler.RaiseEvent(this, EventArgs.Empty);
-            this.layoutChanged.RaiseEvent(this, EventArgs.Empty);
+            this.selectedMapsChangedHandler.RaiseEvent(this, EventArgs.Empty);
         }
 
         /// <summary>
         /// Returns true when the map has nothing to undo or the user answers No. Returns false on
         /// Cancel, and also on Yes after SaveTheme has shown its dialog.
         /// </summary>
-        internal bool IsThemeModified()
+        internal bool ConfirmLeaveThemeEditor()
         {
             // CanUndo is the only signal of change, so edits that were undone back to the start
             // count as unmodified.
-            if (mapView.Map.UndoManager.CanUndo)
+            if (themeEditorMapView.Map.UndoManager.CanUndo)
             {
                 var result = MessageBox.Show(
                     this,
@@ -375,17 +375,17 @@ namespace MineTro.MainApplication
             this.themeEditorPresenter.Hide(1.0, () => this.themeEditorTab.Visibility = Visibility.Collapsed);
             themeEditorPanelPresenter.Hide(1.0);
             // Cleared before the notifications so listeners see the editor as hidden.
-            isMapModeActive = false;
+            isThemeEditorVisible = false;
             this.statusChanged.RaiseEvent(this, EventArgs.Empty);
             this.themeEditorUpdatedHandler.RaiseEvent(this, EventArgs.Empty);
-            this.layoutChanged.RaiseEvent(this, EventArgs.Empty);
+            this.selectedMapsChangedHandler.RaiseEvent(this, EventArgs.Empty);
         }
 
         private void SaveTheme()
         {
             // Builds a new Theme from the edited showcase map and names it after the text in the
             // editor's ribbon tab.
-            var theme = ThemeHelper.CreateSimpleTheme(mapView.Map);
+            var theme = ThemeHelper.CreateSimpleTheme(themeEditorMapView.Map);
             theme.Name = themeEditorRibbonTab.ThemeName;
 
             // Plain Save is turned off when the map's current theme is built in, leaving only Save
@@ -396,7 +396,7 @@ namespace MineTro.MainApplication
                         Theme = theme,
                         Owner = this,
                         WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                        IsSaveEnabled = !mapView.Map.Theme.IsBuiltIn,
+                        IsSaveEnabled = !themeEditorMapView.Map.Theme.IsBuiltIn,
                     };
 
             // Save registers the theme with DataProvider and then writes it, in that order.
@@ -425,7 +425,7 @@ namespace MineTro.MainApplication
         /// Adds the window's theme command bindings and subscribes to the editor ribbon tab's
         /// events; running it twice would duplicate both.
         /// </summary>
-        private void CommandCommand_CommandBindings()
+        private void BindThemeCommands()
         {
             // A new theme starts from ThemeHelper.This and can only be created once initialized
             // is true.

@@ -59,19 +59,19 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private IList<NMCommandBinding> commandBindingList = new List<NMCommandBinding>();
     private Dictionary<UIArea, List<IGuiCommand>> commandsByArea;
     private List<IGuiCommand> guiCommands;
-    private MapView mapView;
-    private bool isMapModeActive;
+    private MapView themeEditorMapView;
+    private bool isThemeEditorVisible;
     private Theme currentTheme;
     private List<IFileConverter> importConverters;
     private List<IFileConverter> exportConverters;
     private List<ISidePanel> sidePanels;
     private SidePanel activeSidePanel;
     private bool isChromeHidden;
-    private bool isClosing;
-    private DispatcherTimer autoSaveTimer;
+    private bool isCursorAutoHide;
+    private DispatcherTimer cursorIdleTimer;
     private Point lastMousePosition;
     private SidePanel pendingSidePanel;
-    private bool isFullScreen;
+    private bool wasPresentationPanelShown;
     private MineTro.Gui.Presentation.SlideList slideList;
     private static int displayRequestCount;
     private static SessionState cachedSessionState;
@@ -85,13 +85,13 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
     private bool isSidePanelRefreshing;
     private DocumentManager documentManager;
     private EventHandler<DocumentSavedEventArgs> documentSaved;
-    private EventHandler applicationStarted;
+    private EventHandler contextClosedHandler;
     private EventHandler commandsChanged;
     private EventHandler isContextActiveChangedHandler;
     private EventHandler selectedTopicNodesChangedHandler;
     private EventHandler<TopicNodeVisualEventArgs> initializeTopicNodeVisualHandler;
     private EventHandler statusChanged;
-    private EventHandler layoutChanged;
+    private EventHandler selectedMapsChangedHandler;
     private EventHandler themeEditorUpdatedHandler;
 
     #endregion
@@ -248,9 +248,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
         // A null ProgressPercent gives SetProgress(message, 0, false), and 40 gives
         // SetProgress(message, 40, true), so the third argument tells whether a real percentage is
         // known.
-        var totalProgress = checker.ProgressPercent ?? 0;
-
-        state.ProgressWindow.SetProgress(checker.StatusMessage, totalProgress, checker.ProgressPercent.HasValue);
+        state.ProgressWindow.SetProgress(checker.StatusMessage, checker.ProgressPercent ?? 0, checker.ProgressPercent.HasValue);
         checker.Progress += state.HandleProgressChanged;
 
         return state.ProgressWindow;

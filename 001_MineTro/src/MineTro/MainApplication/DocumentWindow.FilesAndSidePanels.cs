@@ -59,8 +59,7 @@ namespace MineTro.MainApplication
                 {
                     return;
                 }
-                string fileName = dialog.FileName;
-                theme.Save(fileName);
+                theme.Save(dialog.FileName);
             }
         }
 
@@ -71,7 +70,7 @@ namespace MineTro.MainApplication
         /// </summary>
         private void ChangeFontSize(int change)
         {
-            Map map = mapView.Map;
+            Map map = themeEditorMapView.Map;
             using (UndoManager.BeginGroup(map))
             {
                 // Nodes whose font size is 0 are left out by this filter and keep that value.
@@ -99,7 +98,7 @@ namespace MineTro.MainApplication
         /// </summary>
         private void ChangeLineWidth(double change)
         {
-            Map map = mapView.Map;
+            Map map = themeEditorMapView.Map;
             using (UndoManager.BeginGroup(map))
             {
                 foreach (TopicNode node in map.AllTopicNodes.Where(node => node.View.TopicNodeStyle.LineStyle.StrokeWidth != 0d).Union(map.LinkLines))
@@ -120,16 +119,16 @@ namespace MineTro.MainApplication
         [DoNotObfuscate]
         private void ThemeEditorPanel_CloseClicked(object sender, EventArgs e)
         {
-            // When km() returns false the panel stays open.
-            if (!km())
+            // When CanCloseThemeEditor() returns false the panel stays open.
+            if (!CanCloseThemeEditor())
             {
                 return;
             }
 
             themeEditorPanelPresenter.Hide(1d, (Action)null);
-            // Schedules sc to run 250 ms later through an Artefact Animation timeout, after the
+            // Schedules OnThemeEditorCloseTimeout to run 250 ms later through an Artefact Animation timeout, after the
             // hide has been started.
-            new Artefact.Animation.Timeout(250d, true).OnComplete(new TimeoutHandler(sc));
+            new Artefact.Animation.Timeout(250d, true).OnComplete(new TimeoutHandler(OnThemeEditorCloseTimeout));
         }
 
         /// <summary>
@@ -226,14 +225,12 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
-        /// Returns true only if Document reads back as null after the assignment. The cast to
-        /// object makes this a reference comparison that ignores any overloaded == on the document
-        /// type.
+        /// Returns true only if Document reads back as null after the assignment.
         /// </summary>
         private bool CloseDocument()
         {
             DocumentManager.Document = null;
-            return (object)DocumentManager.Document == null;
+            return DocumentManager.Document == null;
         }
 
         /// <summary>
@@ -264,10 +261,9 @@ namespace MineTro.MainApplication
             {
                 // The path is rebuilt on every read from the Personal folder and a name made of a
                 // string-table prefix and a localized part.
-                string directory = System.IO.Path.Combine(
+                return System.IO.Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.Personal),
                     StringTable.LookupString(37207) + LocalizeStringExtension.Localize(StringTable.LookupString(37213), StringTable.LookupString(37230)));
-                return directory;
             }
         }
 
@@ -281,7 +277,7 @@ namespace MineTro.MainApplication
 
         /// <summary>
         /// Collects extension patterns with an ExtensionListAppender. The list starts with two
-        /// fixed string-table entries, and each converter that passes the se filter then appends
+        /// fixed string-table entries, and each converter that passes the IsImporterAvailable filter then appends
         /// its own. The same string-table separator is used inside each entry and between entries.
         /// </summary>
         private string OpenFileFilter
@@ -290,7 +286,7 @@ namespace MineTro.MainApplication
             {
                 ExtensionListAppender appender = new ExtensionListAppender();
                 appender.Owner = this;
-                IFileConverter[] converters = importConverters.Where(se).ToArray();
+                IFileConverter[] converters = importConverters.Where(IsImporterAvailable).ToArray();
                 appender.Extensions = new List<string>();
                 appender.Extensions.Add(StringTable.LookupString(37292));
                 appender.Extensions.Add(StringTable.LookupString(37302));
@@ -321,7 +317,7 @@ namespace MineTro.MainApplication
 
         /// <summary>
         /// Builds the save filter the same way as OpenFileFilter, from the export converters that
-        /// pass sg. In viewer mode the two fixed extensions and the two leading entries are left
+        /// pass IsExporterAvailable. In viewer mode the two fixed extensions and the two leading entries are left
         /// out, so the combined entry covers only the converters' extensions. Unlike the open
         /// filter, no trailing entry is added.
         /// </summary>
@@ -331,7 +327,7 @@ namespace MineTro.MainApplication
             {
                 ExtensionListBuilder builder = new ExtensionListBuilder();
                 builder.Owner = this;
-                IFileConverter[] converters = exportConverters.Where(sg).ToArray();
+                IFileConverter[] converters = exportConverters.Where(IsExporterAvailable).ToArray();
                 builder.Extensions = new List<string>();
                 if (!Common.Context.Instance.IsViewer)
                 {
@@ -361,10 +357,10 @@ namespace MineTro.MainApplication
         private void OpenDocumentInfo(documentinfo template)
         {
             // The gallery's two special entries are handled before any path is resolved: the blank
-            // entry calls pm, and new-from-existing lets the user pick a single file.
+            // entry calls NewBlankDocument, and new-from-existing lets the user pick a single file.
             if (template.url == MapLoaderForTemplatesOfNewFile.SPECIAL_DOCUMENT_URL_NEW_BLANK)
             {
-                pm();
+                NewBlankDocument();
                 return;
             }
 
@@ -377,8 +373,7 @@ namespace MineTro.MainApplication
 
                     if (openFileDialog.ShowDialog(this.ToWin32Window()) == System.Windows.Forms.DialogResult.OK)
                     {
-                        string fileName = openFileDialog.FileName;
-                        OpenFile(fileName, true);
+                        OpenFile(openFileDialog.FileName, true);
                     }
                 }
                 return;
@@ -571,7 +566,7 @@ namespace MineTro.MainApplication
             job.ProgressWindow.CancelButton.Click += new RoutedEventHandler(job.OnCancelClicked);
             job.ProgressWindow.Show();
 
-            Thread thread = new Thread(new ThreadStart(job.Convert2));
+            Thread thread = new Thread(new ThreadStart(job.RunConversion));
             // A background thread does not keep the process alive once the foreground threads end.
             thread.IsBackground = true;
             thread.Name = StringTable.LookupString(37694);
@@ -590,8 +585,7 @@ namespace MineTro.MainApplication
                 return;
             }
 
-            bool querySave = TorneRoSaveWarning.QuerySave();
-            if (!querySave)
+            if (!TorneRoSaveWarning.QuerySave())
             {
                 return;
             }
@@ -623,8 +617,8 @@ namespace MineTro.MainApplication
 
         private void BindCommands()
         {
-            // The ActivateSidePanel command runs si and asks sj whether it can execute.
-            CommandBindings.Add(new CommandBinding(GuiCommands.ActivateSidePanel, new ExecutedRoutedEventHandler(si), new CanExecuteRoutedEventHandler(sj)));
+            // The ActivateSidePanel command runs OnActivateSidePanelExecuted and asks OnActivateSidePanelCanExecute whether it can execute.
+            CommandBindings.Add(new CommandBinding(GuiCommands.ActivateSidePanel, new ExecutedRoutedEventHandler(OnActivateSidePanelExecuted), new CanExecuteRoutedEventHandler(OnActivateSidePanelCanExecute)));
         }
 
         /// <summary>
@@ -636,7 +630,7 @@ namespace MineTro.MainApplication
         {
             foreach (NMButtonDropDown button in sidePanelsButtons.Items)
             {
-                if (button.Tag == (object)panel)
+                if (button.Tag == panel)
                 {
                     button.IsChecked = true;
                     return;
@@ -687,7 +681,7 @@ namespace MineTro.MainApplication
             }
             // The panel closes only if this button's panel is the one on show. Unchecking another
             // panel's button leaves the current panel open.
-            if ((object)(button.Tag as SidePanel) == (object)CurrentSidePanel)
+            if ((button.Tag as SidePanel) == CurrentSidePanel)
             {
                 CloseSidePanel();
             }
@@ -750,8 +744,8 @@ namespace MineTro.MainApplication
             }
 
             // Animates sidePanel.Width to the target with an exponential ease-out and no delay,
-            // then calls sk when the animation completes.
-            sidePanel.WidthTo(width, 1d, AnimationTransitions.ExpoEaseOut, 0d).OnComplete(new EaseObjectHandler(sk));
+            // then calls OnSidePanelWidthAnimationComplete when the animation completes.
+            sidePanel.WidthTo(width, 1d, AnimationTransitions.ExpoEaseOut, 0d).OnComplete(new EaseObjectHandler(OnSidePanelWidthAnimationComplete));
         }
     }
 }

@@ -78,7 +78,7 @@ namespace MineTro.MainApplication
 
             BindCommands();
             BindPresentationCommands();
-            CommandCommand_CommandBindings();
+            BindThemeCommands();
             CommandBindings.Add(new CommandBinding(ApplicationCommands.New, (sender, e) => new DocumentWindow().Show()));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecuteOpenFile, CanExecuteImport));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Save, ExecuteDefaultCommand, CanExecuteDocumentCommand));
@@ -137,7 +137,7 @@ namespace MineTro.MainApplication
             if (shownMapView != null)
                 shownMapView.SelectedNodesChanged += MapView_SelectedNodesChanged;
 
-            layoutChanged.RaiseEvent(this, EventArgs.Empty);
+            selectedMapsChangedHandler.RaiseEvent(this, EventArgs.Empty);
             selectedTopicNodesChangedHandler.RaiseEvent(this, EventArgs.Empty);
             OnShownMapColorSetChanged(this, EventArgs.Empty);
             OnShownMapFontSetChanged(this, EventArgs.Empty);
@@ -257,16 +257,16 @@ namespace MineTro.MainApplication
         /// </summary>
         private void AssignConvertersToMenu()
         {
-            applicationMenu.Importers = importConverters.Where(se).ToArray();
-            applicationMenu.Exporters = exportConverters.Where(sg).ToArray();
+            applicationMenu.Importers = importConverters.Where(IsImporterAvailable).ToArray();
+            applicationMenu.Exporters = exportConverters.Where(IsExporterAvailable).ToArray();
         }
 
-        private bool se(IFileConverter converter)
+        private bool IsImporterAvailable(IFileConverter converter)
         {
             return converter.IsAvailable;
         }
 
-        private bool sg(IFileConverter converter)
+        private bool IsExporterAvailable(IFileConverter converter)
         {
             return converter.IsAvailable;
         }
@@ -310,8 +310,7 @@ namespace MineTro.MainApplication
         private void NavigateToSearchResult(SearchResultDescriptor descriptor)
         {
             var locator = new TopicLocator { Topic = (Topic)descriptor.SourceObject };
-            var document = (Document)Document;
-            Map map = document.Maps.First(locator.HasTopic);
+            Map map = ((Document)Document).Maps.First(locator.HasTopic);
             TopicNode node = map.RootTopic.AllTopicNodesIncludingSelf.First(locator.MatchesTopic);
             FocusOnTopic(node);
         }
@@ -320,15 +319,14 @@ namespace MineTro.MainApplication
 
         #region Side panels and start panel
 
-        private void si(object sender, ExecutedRoutedEventArgs e)
+        private void OnActivateSidePanelExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             var panel = e.Parameter as SidePanel;
             SelectSidePanelButton(panel);
-            var activator = new SidePanelActivator { Panel = panel };
-            Dispatcher.BeginInvoke(new Action(activator.FocusContent), DispatcherPriority.Input);
+            Dispatcher.BeginInvoke(new Action(new SidePanelActivator { Panel = panel }.FocusContent), DispatcherPriority.Input);
         }
 
-        private void sj(object sender, CanExecuteRoutedEventArgs e)
+        private void OnActivateSidePanelCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = e.Parameter is SidePanel && sidePanels.Contains((SidePanel)e.Parameter);
         }
@@ -336,7 +334,7 @@ namespace MineTro.MainApplication
         /// <summary>
         /// Once the panel's width has been animated, its content follows the panel's width again.
         /// </summary>
-        private void sk(EaseObject easeObject, double percent)
+        private void OnSidePanelWidthAnimationComplete(EaseObject easeObject, double percent)
         {
             SetSidePanelWidth(double.NaN);
         }
@@ -354,7 +352,7 @@ namespace MineTro.MainApplication
         /// <summary>
         /// Starts a new blank document in the window.
         /// </summary>
-        private void pm()
+        private void NewBlankDocument()
         {
             if (!CloseShownDocument())
                 return;
@@ -369,12 +367,12 @@ namespace MineTro.MainApplication
 
         #region Theme editor
 
-        private bool km()
+        private bool CanCloseThemeEditor()
         {
-            return IsThemeModified();
+            return ConfirmLeaveThemeEditor();
         }
 
-        private void sc(Timeout timeout)
+        private void OnThemeEditorCloseTimeout(Timeout timeout)
         {
             LeaveThemeEditor();
         }
@@ -497,8 +495,8 @@ namespace MineTro.MainApplication
 
         private void StopTimers()
         {
-            if (autoSaveTimer != null)
-                autoSaveTimer.Stop();
+            if (cursorIdleTimer != null)
+                cursorIdleTimer.Stop();
             if (documentAutoSaveTimer != null)
                 documentAutoSaveTimer.Stop();
             AllowDisplaySleep();
@@ -776,12 +774,12 @@ namespace MineTro.MainApplication
         /// <summary>
         /// Bound to the move-to-top command: the slide goes to the start of the list.
         /// </summary>
-        private void MoveSlideDown(object sender, ExecutedRoutedEventArgs e)
+        private void MoveSlideToTop(object sender, ExecutedRoutedEventArgs e)
         {
             MoveSlide(e, true);
         }
 
-        private void CanMoveSlideDown(object sender, CanExecuteRoutedEventArgs e)
+        private void CanMoveSlideToTop(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = CanMoveSlide(e);
         }

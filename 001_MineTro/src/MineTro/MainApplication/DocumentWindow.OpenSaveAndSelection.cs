@@ -71,8 +71,7 @@ namespace MineTro.MainApplication
             {
                 // Uses the converter's first extension as the hint for preselecting the dialog
                 // filter.
-                var key = (e.Parameter as IFileConverter).FileExtensions.First();
-                f = key;
+                f = (e.Parameter as IFileConverter).FileExtensions.First();
             }
 
             if (!string.IsNullOrEmpty(f) && File.Exists(f))
@@ -103,8 +102,7 @@ namespace MineTro.MainApplication
             {
                 return;
             }
-            string filePath = openFileDialog.FileName;
-            OpenFile(filePath, false);
+            OpenFile(openFileDialog.FileName, false);
         }
 
         /// <summary>
@@ -165,8 +163,7 @@ namespace MineTro.MainApplication
             string f = e.Parameter as string;
             if (e.Parameter is IFileConverter)
             {
-                var key = (e.Parameter as IFileConverter).FileExtensions.First();
-                f = key;
+                f = (e.Parameter as IFileConverter).FileExtensions.First();
             }
 
             SaveWithDialog(f);
@@ -180,7 +177,7 @@ namespace MineTro.MainApplication
         /// </summary>
         private int GetFilterIndex(string fileTypeFilter, string extension)
         {
-            var matcher = new ExtensionMatcher2 { Suffix = extension.TrimStart('.') };
+            var matcher = new FilterSuffixMatcher { Suffix = extension.TrimStart('.') };
             string[] fileExtFilters = fileTypeFilter.Split('|').Skip(2).ToArray();
             string filterExt = fileExtFilters.FirstOrDefault(matcher.MatchesSuffix);
             if (filterExt != null)
@@ -203,9 +200,7 @@ namespace MineTro.MainApplication
         {
             // The "SaveAs" key uploads instead of saving locally and always returns false,
             // whatever the upload does.
-            var isUpload = file == "SaveAs";
-
-            if (isUpload)
+            if (file == "SaveAs")
             {
                 UploadToConnect();
                 return false;
@@ -806,13 +801,13 @@ namespace MineTro.MainApplication
         }
 
         /// <summary>
-        /// Subscribers are attached to layoutChanged, so they are raised whenever that delegate is
+        /// Subscribers are attached to selectedMapsChangedHandler, so they are raised whenever that delegate is
         /// raised.
         /// </summary>
         public event EventHandler SelectedMapsChanged
         {
-            add { layoutChanged += value; }
-            remove { layoutChanged -= value; }
+            add { selectedMapsChangedHandler += value; }
+            remove { selectedMapsChangedHandler -= value; }
         }
 
         /// <summary>
@@ -824,9 +819,9 @@ namespace MineTro.MainApplication
         {
             get
             {
-                if (IsThemeEditorVisible && mapView != null)
+                if (IsThemeEditorVisible && themeEditorMapView != null)
                 {
-                    return mapView.SelectedNodes.Cast<ITopicNode>();
+                    return themeEditorMapView.SelectedNodes.Cast<ITopicNode>();
                 }
                 if (CurrentMapView == null)
                 {

@@ -49,7 +49,7 @@ namespace MineTro.MainApplication
 			}
 		}
 
-		private sealed class ExtensionMatcher2
+		private sealed class FilterSuffixMatcher
 		{
 			public string Suffix;
 
@@ -177,9 +177,9 @@ namespace MineTro.MainApplication
 						this.state = -1;
 						// The theme editor's map wins; the selected map is used only when the
 						// editor is hidden or has no map view.
-						if (this.Owner.IsThemeEditorVisible && this.Owner.mapView != null)
+						if (this.Owner.IsThemeEditorVisible && this.Owner.themeEditorMapView != null)
 						{
-							this.currentMap = this.Owner.mapView.Map;
+							this.currentMap = this.Owner.themeEditorMapView.Map;
 							this.state = 1;
 							return true;
 						}
@@ -272,12 +272,12 @@ namespace MineTro.MainApplication
 
 			public bool MatchesTopic(TopicNode node)
 			{
-				return (object)node.Topic == (object)this.Topic;
+				return node.Topic == this.Topic;
 			}
 
 			public bool IsMatchingTopicNode(TopicNode node)
 			{
-				return (object)node.Topic == (object)this.Topic;
+				return node.Topic == this.Topic;
 			}
 		}
 

@@ -49,7 +49,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 			CreateHeader = createHeader;
 			CreateImage = createImage;
 			NMCommand = command;
-			DropDownButton = CreateNMButtonDropdown((IGuiCommand)this);
+			DropDownButton = CreateNMButtonDropdown(this);
 
 			DropDownButton.ContentExpands = true;
 			DropDownButton.InlineExpand = false;
@@ -336,7 +336,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 		public DocumentWindow Owner;
 
 		public void ReplaceTheme(object sender, EventArgs e) {
-			Theme oldTheme = Owner.mapView.Map.Theme;
+			Theme oldTheme = Owner.themeEditorMapView.Map.Theme;
 			// Every map whose theme Id matches the old one (case-insensitively) switches to
 			// NewTheme inside one undo group, so a single undo reverts them all.
 			using (UndoManager.BeginGroup(Owner._documentView.Document)) {
@@ -413,7 +413,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 	}
 
 	/// <summary>
-	/// Shared by the worker running Convert2 and the UI thread running the cancel, progress and
+	/// Shared by the worker running RunConversion and the UI thread running the cancel, progress and
 	/// completion callbacks. HasFailed, set by a cancel or any error, stops CompleteConversion from
 	/// opening the result.
 	/// </summary>
@@ -435,7 +435,7 @@ public partial class DocumentWindow : RibbonWindow, IApplicationContext, ISelect
 			ProgressWindow.CancelButton.IsEnabled = false;
 		}
 
-		public void Convert2() {
+		public void RunConversion() {
 			try {
 				try {
 					Converter.ProgressChanged += HandleConversionProgress;

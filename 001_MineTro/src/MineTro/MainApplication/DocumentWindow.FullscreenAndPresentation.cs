@@ -95,10 +95,8 @@ namespace MineTro.MainApplication {
 		/// selected one is activated first, so a closed panel shows content as it is dragged open.
 		/// </summary>
 		private void OnSidePanelSplitterDragStarted(object sender, DragStartedEventArgs e) {
-			var oldWidth = sidePanel.ActualWidth/windowGrid.ActualWidth;
-			windowGrid.ColumnDefinitions.Last().Width = new GridLength(oldWidth, GridUnitType.Star);
-			var currPanel = CurrentSidePanel;
-			if (currPanel == null && !String.IsNullOrEmpty(Settings.Shared.LastSelectedTab)) {
+			windowGrid.ColumnDefinitions.Last().Width = new GridLength(sidePanel.ActualWidth/windowGrid.ActualWidth, GridUnitType.Star);
+			if (CurrentSidePanel == null && !String.IsNullOrEmpty(Settings.Shared.LastSelectedTab)) {
 				ActivateLastSelectedPanel();
 			}
 			sidePanel.Width = Double.NaN;
@@ -188,7 +186,7 @@ namespace MineTro.MainApplication {
 			CommandBindings.Add(new CommandBinding(PresentationCommands.ToggleSlidesPanelVisibility, OnToggleSlidesPanelExecuted, OnToggleSlidesPanelCanExecute));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.PresentNext, GoToNextSlide, CanGoToNextSlide));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.PresentPrevious, GoToPreviousSlide, CanGoToPreviousSlide));
-			CommandBindings.Add(new CommandBinding(PresentationCommands.MoveSlideToTop, MoveSlideDown, CanMoveSlideDown));
+			CommandBindings.Add(new CommandBinding(PresentationCommands.MoveSlideToTop, MoveSlideToTop, CanMoveSlideToTop));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.MoveSlideToBottom, MoveSlideToEnd, CanMoveSlideToEnd));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.PresentationSetting, OnPresentationSettingsExecuted, CanExecuteAlways));
 			CommandBindings.Add(new CommandBinding(PresentationCommands.ToggleSlideMatrix, ToggleSlideMatrix, CanToggleSlideMatrix));
@@ -336,14 +334,12 @@ namespace MineTro.MainApplication {
 		/// </summary>
 		private void OnPresentationMouseMove(object sender, MouseEventArgs e) {
 			if (lastMousePosition == e.GetPosition(this)) { return; }
-			var lb = e.LeftButton;
-			if ((lb == MouseButtonState.Pressed) || (e.RightButton == MouseButtonState.Pressed)) { return; }
+			if ((e.LeftButton == MouseButtonState.Pressed) || (e.RightButton == MouseButtonState.Pressed)) { return; }
 
 			if (ribbon.ApplicationMenu.IsPopupOpen) {
 				return;
 			}
-			var point = e.GetPosition(this);
-			var screenPoint = PointToScreen(point);
+			var screenPoint = PointToScreen(e.GetPosition(this));
 
 			var relPoint = statusBarShowOverlay.PointFromScreen(screenPoint);
 			if (new Rect(0, 0, statusBarShowOverlay.ActualWidth, statusBarShowOverlay.ActualHeight + 2).Contains(relPoint)) {
@@ -359,15 +355,13 @@ namespace MineTro.MainApplication {
 			relPoint = ribbonShowOverlay.PointFromScreen(screenPoint);
 			if (new Rect(0, -2, ribbonShowOverlay.ActualWidth, ribbonShowOverlay.ActualHeight + 2).Contains(relPoint)) {
 				if (_documentView.IsMouseOverMapArea) {
-					double time = 1;
-					ShowRibbon(time);
+					ShowRibbon(1);
 				}
 				return;
 			}
 			if (ribbonPresenter.IsVisible) {
 				if (relPoint.Y - ribbonShowOverlay.ActualHeight > 180) {
-					double time = 2;
-					HideRibbon(time);
+					HideRibbon(2);
 				}
 			}
 		}
@@ -381,8 +375,7 @@ namespace MineTro.MainApplication {
 
 			IsFullscreen = false;
 
-			const bool useNonAeroFlatWindowStyleTemp = false;
-			UseNonAeroFlatWindowStyle = useNonAeroFlatWindowStyleTemp;
+			UseNonAeroFlatWindowStyle = false;
 
 			ShowRibbon();
 			statusBarPresenter.Show(0, 1);
@@ -395,33 +388,33 @@ namespace MineTro.MainApplication {
 		#region Fullscreen Mouse Cursor
 
 		/// <summary>
-		/// Backed by isClosing, with autoSaveTimer created on first use at a 2.5-second interval.
+		/// Backed by isCursorAutoHide, with cursorIdleTimer created on first use at a 2.5-second interval.
 		/// Enabling starts the timer, records the pointer position and subscribes to mouse moves;
 		/// disabling unsubscribes, stops the timer and shows the cursor. Setting the current value
 		/// returns early, so the handler is never subscribed twice.
 		/// </summary>
 		bool IsCursorAutoHide {
-			get { return isClosing; }
+			get { return isCursorAutoHide; }
 			set {
-				if (Object.Equals(isClosing, value)) { return; }
-				if (autoSaveTimer == null) {
-					autoSaveTimer = new DispatcherTimer {
+				if (Object.Equals(isCursorAutoHide, value)) { return; }
+				if (cursorIdleTimer == null) {
+					cursorIdleTimer = new DispatcherTimer {
 						Interval = TimeSpan.FromSeconds(2.5)
 					};
-					autoSaveTimer.Tick += OnCursorIdleTick;
+					cursorIdleTimer.Tick += OnCursorIdleTick;
 				}
 				if (value) {
-					autoSaveTimer.Start();
+					cursorIdleTimer.Start();
 					lastMousePosition = Mouse.GetPosition(this);
 					this.PreviewMouseMove += OnCursorAutoHideMouseMove;
 				}
 				else {
 					this.PreviewMouseMove -= OnCursorAutoHideMouseMove;
-					autoSaveTimer.Stop();
+					cursorIdleTimer.Stop();
 					ShowCursor();
 				}
 
-				isClosing = value;
+				isCursorAutoHide = value;
 			}
 		}
 
@@ -464,8 +457,8 @@ namespace MineTro.MainApplication {
 		/// Stopping and then starting restarts the full 2.5-second interval.
 		/// </summary>
 		void ResetCursorIdleTimer() {
-			autoSaveTimer.Stop();
-			autoSaveTimer.Start();
+			cursorIdleTimer.Stop();
+			cursorIdleTimer.Start();
 		}
 
 		/// <summary>
@@ -482,7 +475,7 @@ namespace MineTro.MainApplication {
 
 		/// <summary>
 		/// Skipped while the application menu is open. The current side panel is kept in
-		/// pendingSidePanel, and isFullScreen records whether the presentation panel was shown, so
+		/// pendingSidePanel, and wasPresentationPanelShown records whether the presentation panel was shown, so
 		/// ExitPresentation can restore both. The selection is cleared so that no topic starts out
 		/// selected.
 		/// </summary>
@@ -492,7 +485,7 @@ namespace MineTro.MainApplication {
 			}
 			this.pendingSidePanel = CurrentSidePanel;
 			CloseSidePanel();
-			this.isFullScreen = Settings.Shared.ShowPresentationPanel;
+			this.wasPresentationPanelShown = Settings.Shared.ShowPresentationPanel;
 			HidePresentationPanel();
 			_startupPanelPresenter.Hide(1);
 			CloseToolWindow();
@@ -515,7 +508,7 @@ namespace MineTro.MainApplication {
 			if (CurrentSidePanel == null) {
 				CurrentSidePanel = this.pendingSidePanel;
 			}
-			if (this.isFullScreen) {
+			if (this.wasPresentationPanelShown) {
 				ShowPresentationPanel();
 			}
 			_documentView.StopOutro(true);
@@ -554,8 +547,7 @@ namespace MineTro.MainApplication {
 			base.OnKeyDown(e);
             switch(e.Key) {
             case Key.Escape:
-                bool switchedView = _documentView.IsSlideMatrixVisible();
-                if (switchedView) {
+                if (_documentView.IsSlideMatrixVisible()) {
                     _documentView.CloseSlideMatrix();
                     return;
                 }
@@ -591,8 +583,7 @@ namespace MineTro.MainApplication {
 		/// ShowSlide.
 		/// </summary>
 		private void OnSelectPresentationSlideExecuted(object sender, ExecutedRoutedEventArgs e) {
-			var slide = CommandTool.GetParameter(e) as PresentationSlide;
-			_documentView.PresentationNavigator.ShowSlide(slide);
+			_documentView.PresentationNavigator.ShowSlide(CommandTool.GetParameter(e) as PresentationSlide);
 		}
 		private void OnSelectPresentationSlideCanExecute(object sender, CanExecuteRoutedEventArgs e) {
 			e.CanExecute = true;
