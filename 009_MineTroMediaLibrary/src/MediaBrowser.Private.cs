@@ -172,7 +172,7 @@ namespace MineTro.MediaLibrary
             string dataFormat = MineTroImageFormat.Name;
             switch (mediaType)
             {
-                case MediaType.Image:
+                case MediaType.Adornment:
                     dataFormat = MineTroAdornmentFormat.Name;
                     break;
             }
