@@ -159,6 +159,11 @@ namespace MineTro.Find
         /// </summary>
         private bool inReplace;
 
+        /// <summary>
+        /// Set when the window closes; the worker then runs one clearing pass and ends.
+        /// </summary>
+        private volatile bool isClosed;
+
         #endregion
 
         #region Constructor
@@ -207,6 +212,18 @@ namespace MineTro.Find
                     Close();
                     break;
             }
+        }
+
+        /// <summary>
+        /// With no term the worker's next pass only empties the list, which unhooks every listed
+        /// filter, and the worker then ends instead of waiting for a signal that never comes.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            searchTerm = null;
+            isClosed = true;
+            SetNeedSearchRestart();
         }
         #endregion
 
@@ -471,6 +488,7 @@ namespace MineTro.Find
         {
             while (true)
             {
+                var closing = isClosed;
                 // ops tracks the dispatcher operations queued by this pass, so the finally block
                 // can wait for them or abort them.
                 var ops = new List<DispatcherOperation>();
@@ -552,8 +570,9 @@ namespace MineTro.Find
                 }
 
                 // The thread blocks until something signals a restart. Because the event is
-                // auto-reset, several signals set during one pass wake it only once.
-                if (!waitForSearchRestartSignal.WaitOne())
+                // auto-reset, several signals set during one pass wake it only once. After the
+                // clearing pass that follows the window's closing, it ends.
+                if (closing || !waitForSearchRestartSignal.WaitOne())
                 {
                     return;
                 }
