@@ -17,7 +17,7 @@ namespace MineTro.MainApplication.MapGallery
 {
     public class WebGalleryMapLoader : DispatcherObject, IGalleryMapLoader, IGalleryExtraInfomationProvider
     {
-        const String c_galleryversionurl = "http://downloads.gallery.example/app5/gallery/gallery_version.xml";
+        const String c_galleryversionurl = "https://downloads.gallery.example/app5/gallery/gallery_version.xml";
 
         /// <summary>
         /// Used for rendering thumbnails.
