@@ -335,7 +335,7 @@ namespace MineTro.GUI
 
         public static RoutedCommand NewMapFromBranch { get; private set; }
 
-        private static readonly ButtonDropDownCommand _deleteMap = new ButtonDropDownCommand(MsgStr.NewMap, "NewMap", "/images/deleteMap16.png", typeof(DevComponents.WpfRibbon.Ribbon));
+        private static readonly ButtonDropDownCommand _deleteMap = new ButtonDropDownCommand(MsgStr.Delete, "DeleteMap", "/images/deleteMap16.png", typeof(DevComponents.WpfRibbon.Ribbon));
         public static ButtonDropDownCommand DeleteMap
         {
             get { return _deleteMap; }
