@@ -590,7 +590,7 @@ namespace MineTro.Gui
         /// </summary>
         private void ExecuteSetShadowDraw(object sender, ExecutedRoutedEventArgs e)
         {
-            var parameter = false;
+            var parameter = (bool)CommandTool.GetParameter(e);
 
             // start a new undo / redo group
             using (var group = UndoManager.BeginGroup(this.SelectedTopicNodes.First()))

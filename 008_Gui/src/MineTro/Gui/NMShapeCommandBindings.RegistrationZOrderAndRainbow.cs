@@ -77,7 +77,7 @@ namespace MineTro.Gui
                 new CommandBinding(GuiCommands.SetChildrenOffset, SetChildrenOffset, RepelDistanceCanExecute),
                 new CommandBinding(GuiCommands.SetRepelDistance, SetRepelDistance, ChildrenOffsetCanExecute),
                 new CommandBinding(Commands.EditShapeEffects, ExecuteNoOp, CanExecuteHasNodes),
-                new CommandBinding(GuiCommands.SetShadowDraw, ExecuteSetShadowDraw, CanExecuteShadowEnabled),
+                new CommandBinding(GuiCommands.SetShadowDraw, ExecuteSetShadowDraw, CanExecuteShadowDraw),
                 new CommandBinding(GuiCommands.SetShadowRadius, ExecuteSetShadowRadius, CanExecuteShadowRadius),
                 new CommandBinding(GuiCommands.SetShadowColor, SetShadowColor, QueryShadowColor),
                 new CommandBinding(GuiCommands.SetShadowOffset, SetShadowOffset, QueryShadowOffset),
