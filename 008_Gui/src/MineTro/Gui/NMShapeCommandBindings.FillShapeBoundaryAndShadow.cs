@@ -269,7 +269,7 @@ namespace MineTro.Gui
             }
 
             CommandTool.SetUndoSource(e, this.SelectedTopicNodes.First().UndoManager);
-            CommandTool.SetValue(e, !this.SelectedTopicNodes.First().View.TopicNodeStyle.FillStyle.DrawsFill);
+            CommandTool.SetValue(e, this.SelectedTopicNodes.First().View.TopicNodeStyle.FillStyle.DrawsFill);
         }
         #endregion
 
