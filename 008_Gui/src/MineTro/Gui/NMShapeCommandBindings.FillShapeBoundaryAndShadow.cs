@@ -269,7 +269,7 @@ namespace MineTro.Gui
             }
 
             CommandTool.SetUndoSource(e, this.SelectedTopicNodes.First().UndoManager);
-            CommandTool.SetValue(e, !this.SelectedTopicNodes.First().View.TopicNodeStyle.FillStyle.DrawsFill);
+            CommandTool.SetValue(e, this.SelectedTopicNodes.First().View.TopicNodeStyle.FillStyle.DrawsFill);
         }
         #endregion
 
@@ -590,7 +590,7 @@ namespace MineTro.Gui
         /// </summary>
         private void ExecuteSetShadowDraw(object sender, ExecutedRoutedEventArgs e)
         {
-            var parameter = false;
+            var parameter = (bool)CommandTool.GetParameter(e);
 
             // start a new undo / redo group
             using (var group = UndoManager.BeginGroup(this.SelectedTopicNodes.First()))
