@@ -57,6 +57,8 @@ namespace MineTro.Tests
             NMMapBranch root;
             NMMapsDoc doc = NewDocument(out root);
             root.EnclosedTextArea.Text.Bold = true;
+            var indent = new PowerGui.Text.LineStyle { FirstLineIndent = 12 };
+            root.EnclosedTextArea.Text.Text.ApplyLineStyles(0, 4, indent.ToHastable(PowerGui.Text.LineStyleFlag.FirstLineIndent));
             doc.DisplayingBoundaries = false;
             doc.AdditionalData.SetValue("plugin.owner", "Anna");
             doc.Maps[0].BranchHideLevel = 1;
@@ -70,6 +72,7 @@ namespace MineTro.Tests
             NMMapBranch loadedRoot = loaded.Maps.Single().Root;
             Assert.Equal("Plan", TextOf(loadedRoot));
             Assert.True(loadedRoot.EnclosedTextArea.Text.Bold);
+            Assert.Equal(12, loadedRoot.EnclosedTextArea.Text.Text.LineStyle.GetAttribute(0, PowerGui.Text.LineStyleFlag.FirstLineIndent));
             Assert.Equal(root.Children.Select(TextOf), loadedRoot.Children.Select(TextOf));
             Assert.Equal("Q3", TextOf(Find(loaded.Maps[0], "Budget").Children.Single()));
             Assert.False(loaded.DisplayingBoundaries);

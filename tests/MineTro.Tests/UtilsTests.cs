@@ -199,6 +199,15 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void ConvertedListInsertsANullItemAsItAddsOne()
+        {
+            var source = new System.Collections.Generic.List<string> { "a" };
+            System.Collections.Generic.IList<object> list = new ListConverter<string, object>(source);
+            list.Insert(0, null);
+            Assert.Equal(new[] { null, "a" }, source);
+        }
+
+        [Fact]
         public void MalformedLicenceKeysAreRejected()
         {
             Assert.False(LicenceKey.IsLicenseKey(""));

@@ -112,10 +112,11 @@ namespace MineTro.Utils.Collections.Generic
         
         void IList<T>.Insert(int index, T item)
         {
-            // A null item is ignored and nothing is inserted, unlike Add and the indexer setter,
-            // which store a null entry.
-            if (item == null)
+            // A null item inserts a null entry, as Add and the indexer setter store one.
+            if (item == null) {
+                this.Insert(index, default(S));
                 return;
+            }
             
             S   s = item as S;
             if (s == null)
