@@ -238,6 +238,14 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void CacheRefusesACapacityBelowEight()
+        {
+            var cache = new CacheSet<int>(8);
+            Assert.Throws<ArgumentOutOfRangeException>(() => cache.MaxSize = 4);
+            Assert.Equal(8, cache.MaxSize);
+        }
+
+        [Fact]
         public void MailLinkKeepsItsBodyAndEscapesItsText()
         {
             Assert.Equal("mailto:ann@example.com?body=Hello%2C%20world", Shell.CreateMailtoText("ann@example.com", "", "Hello, world"));
