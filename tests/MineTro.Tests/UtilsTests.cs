@@ -260,6 +260,13 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void HsvColorIsConvertedInItsOwnScale()
+        {
+            var red = new HsvaColor(0, 255, 255, 255, HsvScalingMode.H255_S255_V255).ToColor();
+            Assert.Equal(System.Drawing.Color.Red.ToArgb(), red.ToArgb());
+        }
+
+        [Fact]
         public void CrawlerAndItsCloneStopAtTheEndOfThePath()
         {
             // Two subpaths of the same point count: the crawler walks off the first onto the second.
