@@ -199,6 +199,15 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void ConvertedListInsertsANullItemAsItAddsOne()
+        {
+            var source = new System.Collections.Generic.List<string> { "a" };
+            System.Collections.Generic.IList<object> list = new ListConverter<string, object>(source);
+            list.Insert(0, null);
+            Assert.Equal(new[] { null, "a" }, source);
+        }
+
+        [Fact]
         public void MalformedLicenceKeysAreRejected()
         {
             Assert.False(LicenceKey.IsLicenseKey(""));
@@ -229,6 +238,14 @@ namespace MineTro.Tests
         }
 
         [Fact]
+        public void CacheRefusesACapacityBelowEight()
+        {
+            var cache = new CacheSet<int>(8);
+            Assert.Throws<ArgumentOutOfRangeException>(() => cache.MaxSize = 4);
+            Assert.Equal(8, cache.MaxSize);
+        }
+
+        [Fact]
         public void MailLinkKeepsItsBodyAndEscapesItsText()
         {
             Assert.Equal("mailto:ann@example.com?body=Hello%2C%20world", Shell.CreateMailtoText("ann@example.com", "", "Hello, world"));
@@ -240,6 +257,13 @@ namespace MineTro.Tests
             var error = Assert.Throws<ArgumentOutOfRangeException>(() => ColorspaceConvertor.HsvaToColor(400, 50, 50));
             Assert.Equal("hue", error.ParamName);
             Assert.Contains("The hue value must be in the range 0 - 360", error.Message);
+        }
+
+        [Fact]
+        public void HsvColorIsConvertedInItsOwnScale()
+        {
+            var red = new HsvaColor(0, 255, 255, 255, HsvScalingMode.H255_S255_V255).ToColor();
+            Assert.Equal(System.Drawing.Color.Red.ToArgb(), red.ToArgb());
         }
 
         [Fact]
