@@ -126,7 +126,7 @@ namespace MineTro.Connect {
         /// <param name="files">The list of files to index, and generate thumbnails for</param>
         /// <param name="rootDirectory">The root directory of all the files. All the urls of the files will be relative to this directory</param>
         /// <param name="removeUselessImages">True to remove the images of documents that no longer exist</param>
-        /// <returns>The metadata version. The first indexing has a version of 1; if no new document was found, the old version is returned</returns>
+        /// <returns>The metadata version. The first indexing has a version of 1; if no document was added, changed or removed, the old version is returned</returns>
         public int GenerateMetadata(IEnumerable<string> files, string rootDirectory, bool removeUselessImages = true) {
             metadata metadata = new metadata();
 
@@ -155,12 +155,12 @@ namespace MineTro.Connect {
                     deleteImages(deletedDocItem);
                 }
 
-                //If no new document was indexed, keep the old version
-                if (!docs.Any(e => !oldMetadata.document.Any(d => d.url == e.url)) && oldMetadata.versionSpecified) {
+                //If no document was added, changed or removed, keep the old version
+                if (docs.Count == oldMetadata.document.Length && !docs.Any(e => !oldMetadata.document.Contains(e)) && oldMetadata.versionSpecified) {
                     // This is reached only when removeUselessImages is true and an old manifest
-                    // with documents exists. The test looks only at urls: if every current url was
-                    // already listed, the old version number is returned and the manifest file is
-                    // not rewritten.
+                    // with documents exists. buildDocumentInfo hands back the old entry itself for
+                    // an unchanged file: if every current entry is one and as many as before, the
+                    // old version number is returned and the manifest file is not rewritten.
                     return oldMetadata.version;
                 }
             }
