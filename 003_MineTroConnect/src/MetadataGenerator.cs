@@ -340,6 +340,10 @@ namespace MineTro.Connect {
         /// <param name="mapInfo">The map info instance to update</param>
         void ProcessMap(Map map, mapinfo mapInfo) {
 
+            // The hash folder that holds both images is made for every map, since deleteImages
+            // later deletes both paths in it; an existing folder is left as it is.
+            Directory.CreateDirectory(Path.GetDirectoryName(GetAbsolutePath(mapInfo.previewimage)));
+
             // A map without thumbnail data gets no image files and no thumbnail size, yet keeps
             // the image paths assigned in buildDocumentInfo.
             if (map.ThumbnailImageData == null) { //If the map has no thumbnail, return
