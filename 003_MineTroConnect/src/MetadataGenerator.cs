@@ -187,8 +187,8 @@ namespace MineTro.Connect {
         /// <returns>The <see cref="documentinfo"/> instance, reused from the old metadata if the file is unchanged</returns>
         private documentinfo buildDocumentInfo(string file, string rootDirectory) {
 
-            // The old entry is matched on the path relative to rootDirectory, the same form
-            // getUrlPath produces here.
+            // The old entry is matched on the url as it is stored below: the path relative to
+            // rootDirectory, run through the callback.
             var oldDocInfo = GetOldDocumentInfo(file, rootDirectory); //Get the metadata for the document in the previous version of the metadata
             // Every file is read in full and hashed even when it turns out to be unchanged,
             // because the hash is the only change test.
@@ -311,9 +311,9 @@ namespace MineTro.Connect {
             if (oldMetadata == null || oldMetadata.document == null) {
                 return null;
             }
-            // This is a plain string comparison of relative paths, so a path that differs only in
+            // This is a plain string comparison of stored urls, so a path that differs only in
             // letter case does not match and is indexed as new.
-            return oldMetadata.document.FirstOrDefault(e => e.url == getUrlPath(filePath, rootDirectory));
+            return oldMetadata.document.FirstOrDefault(e => e.url == generateRightUrlPath(getUrlPath(filePath, rootDirectory), false));
         }
 
         /// <summary>

@@ -103,5 +103,22 @@ namespace MineTro.Tests
             }
             File.Delete(file);
         }
+
+        // The template gallery indexes a folder's documents with GenerateMetadata; a run over
+        // unchanged files reuses their old entries and keeps the manifest's version. A map's
+        // thumbnail is drawn with WPF, which Mono lacks, so the document here holds no map.
+        [Fact]
+        public void ASecondIndexingOfUnchangedTemplatesWithAUrlCallbackKeepsTheManifestVersion()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), file = Path.Combine(root, "a.minetro");
+            Directory.CreateDirectory(root);
+            using (var stream = File.Create(file))
+                new MineTro.Data.Document().SaveDocument(stream);
+            Func<int> index = () => new MetadataGenerator(Path.Combine(root, "Metadata")) { GenerateFinalUrlCallback = (url, isImage) => "Templates/" + url }.GenerateMetadata(new[] { file }, root);
+
+            Assert.Equal(1, index());
+            Assert.Equal(1, index());
+            Directory.Delete(root, true);
+        }
     }
 }
