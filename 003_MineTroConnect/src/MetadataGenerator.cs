@@ -126,7 +126,7 @@ namespace MineTro.Connect {
         /// <param name="files">The list of files to index, and generate thumbnails for</param>
         /// <param name="rootDirectory">The root directory of all the files. All the urls of the files will be relative to this directory</param>
         /// <param name="removeUselessImages">True to remove the images of documents that no longer exist</param>
-        /// <returns>The metadata version. The first indexing has a version of 1; if no new document was found, the old version is returned</returns>
+        /// <returns>The metadata version. The first indexing has a version of 1; if no document was added, changed or removed, the old version is returned</returns>
         public int GenerateMetadata(IEnumerable<string> files, string rootDirectory, bool removeUselessImages = true) {
             metadata metadata = new metadata();
 
@@ -155,12 +155,12 @@ namespace MineTro.Connect {
                     deleteImages(deletedDocItem);
                 }
 
-                //If no new document was indexed, keep the old version
-                if (!docs.Any(e => !oldMetadata.document.Any(d => d.url == e.url)) && oldMetadata.versionSpecified) {
+                //If no document was added, changed or removed, keep the old version
+                if (docs.Count == oldMetadata.document.Length && !docs.Any(e => !oldMetadata.document.Contains(e)) && oldMetadata.versionSpecified) {
                     // This is reached only when removeUselessImages is true and an old manifest
-                    // with documents exists. The test looks only at urls: if every current url was
-                    // already listed, the old version number is returned and the manifest file is
-                    // not rewritten.
+                    // with documents exists. buildDocumentInfo hands back the old entry itself for
+                    // an unchanged file: if every current entry is one and as many as before, the
+                    // old version number is returned and the manifest file is not rewritten.
                     return oldMetadata.version;
                 }
             }
@@ -187,8 +187,8 @@ namespace MineTro.Connect {
         /// <returns>The <see cref="documentinfo"/> instance, reused from the old metadata if the file is unchanged</returns>
         private documentinfo buildDocumentInfo(string file, string rootDirectory) {
 
-            // The old entry is matched on the path relative to rootDirectory, the same form
-            // getUrlPath produces here.
+            // The old entry is matched on the url as it is stored below: the path relative to
+            // rootDirectory, run through the callback.
             var oldDocInfo = GetOldDocumentInfo(file, rootDirectory); //Get the metadata for the document in the previous version of the metadata
             // Every file is read in full and hashed even when it turns out to be unchanged,
             // because the hash is the only change test.
@@ -311,9 +311,9 @@ namespace MineTro.Connect {
             if (oldMetadata == null || oldMetadata.document == null) {
                 return null;
             }
-            // This is a plain string comparison of relative paths, so a path that differs only in
+            // This is a plain string comparison of stored urls, so a path that differs only in
             // letter case does not match and is indexed as new.
-            return oldMetadata.document.FirstOrDefault(e => e.url == getUrlPath(filePath, rootDirectory));
+            return oldMetadata.document.FirstOrDefault(e => e.url == generateRightUrlPath(getUrlPath(filePath, rootDirectory), false));
         }
 
         /// <summary>
@@ -339,6 +339,10 @@ namespace MineTro.Connect {
         /// <param name="map">The map to process</param>
         /// <param name="mapInfo">The map info instance to update</param>
         void ProcessMap(Map map, mapinfo mapInfo) {
+
+            // The hash folder that holds both images is made for every map, since deleteImages
+            // later deletes both paths in it; an existing folder is left as it is.
+            Directory.CreateDirectory(Path.GetDirectoryName(GetAbsolutePath(mapInfo.previewimage)));
 
             // A map without thumbnail data gets no image files and no thumbnail size, yet keeps
             // the image paths assigned in buildDocumentInfo.
