@@ -53,6 +53,7 @@ namespace MineTro.Gui.ViewModel.NodeParts
 
         private void OnItemAdded(object sender, MineTro.Utils.GenericEventArgs<UIElement> genericEventArgs)
         {
+            _sizeDirty = true;
             _sizeChange.RaiseEvent(this, new EventArgs());
             var frmewm = genericEventArgs.Value as FrameworkElement;
             if (frmewm != null)
@@ -60,8 +61,6 @@ namespace MineTro.Gui.ViewModel.NodeParts
                 frmewm.Height = ACTION_ITEM_SIZE;
                 frmewm.Width = ACTION_ITEM_SIZE;
             }
-
-            _sizeDirty = true;
         }
 
         private void ChildOnSizeChanged(object sender, EventArgs args)
