@@ -209,9 +209,9 @@ internal class OffscreenNodeVisual : TopicNodePart
         if (isOutlineVisible && _richTextView != null)
         {
             var outlineNumberTextBox = Parts[PartsEnum.OutlineNumber] as System.Windows.Controls.TextBlock;
-            // The outline number text takes the brush that the rich text view reports, so it is
+            // The outline number text takes the rich text's colour, so it is
             // updated whenever the text changes.
-            outlineNumberTextBox.Foreground = _richTextView.GetBackgroundBrush();
+            outlineNumberTextBox.Foreground = _richTextView.TextModel.Foreground;
         }
     }
 
