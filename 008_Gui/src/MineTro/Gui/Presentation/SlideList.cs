@@ -58,6 +58,7 @@ namespace MineTro.Gui.Presentation
         {
             AllowDrop = true;
             Loaded += Loaded_Handler;
+            IsVisibleChanged += (sender, e) => Loaded_Handler(sender, null);
             SelectionChanged += SlideList_SelectionChanged;
             DataContextChanged += SlideList_DataContextChanged;
             
