@@ -2112,7 +2112,8 @@ namespace MineTro.Gui.View
         private void SetZoom_CmdCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = MapVisual != null;
-            CommandTool.SetValue(e, ZoomFactor * 100);
+            if (e.CanExecute)
+                CommandTool.SetValue(e, ZoomFactor * 100);
         }
 
         private void IncreaseZoom_CmdExecuted(object sender, ExecutedRoutedEventArgs e)
