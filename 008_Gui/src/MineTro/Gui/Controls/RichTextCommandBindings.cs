@@ -253,7 +253,7 @@ namespace MineTro.Gui.Controls
 						{
 							var nmAttributes = NMTextAttributes.GetNMAttributes(run);
 							var nmAttributes2 = nmAttributes.Clone();
-							UndoManager.Add(preUndoManager, () => NMTextAttributes.SetNMAttributes(rtb.Selection, nmAttributes2));
+							UndoManager.Add(preUndoManager, () => run.Tag = nmAttributes2.Clone());
 							nmAttributes.FontSize = XmlHelper.GetStringValue(newSize);
 						}
 					}
@@ -308,7 +308,8 @@ namespace MineTro.Gui.Controls
 					if (nmAttributes != null)
 					{
 						var nmAttributes2 = nmAttributes.Clone();
-						UndoManager.Add(preUndoManager, () => NMTextAttributes.SetNMAttributes(rtb.Selection, nmAttributes2));
+						var runs = rtb.GetTextSelectionRuns().ToList();
+						UndoManager.Add(preUndoManager, () => runs.ForEach(run => run.Tag = nmAttributes2.Clone()));
 						if (isAutomatic)
 							nmAttributes.FontColor = "$Automatic";
 						else
@@ -555,7 +556,7 @@ namespace MineTro.Gui.Controls
 				{
 					var nmattributes = NMTextAttributes.GetNMAttributes(run);
 					var nmattributes2 = nmattributes.Clone();
-					UndoManager.Add(preUndoManager, () => NMTextAttributes.SetNMAttributes(rtb.Selection, nmattributes2));
+					UndoManager.Add(preUndoManager, () => run.Tag = nmattributes2.Clone());
 					nmattributes.UnderlineStyle = setUnderlineTo == 1 ? UnderlineStyle.Single : setUnderlineTo == 2 ? UnderlineStyle.Double : UnderlineStyle.None;
 				}
 			}
@@ -738,7 +739,7 @@ namespace MineTro.Gui.Controls
 				{
 					var nmattributes = NMTextAttributes.GetNMAttributes(run);
 					var nmattributes2 = nmattributes.Clone();
-					UndoManager.Add(preUndoManager, () => NMTextAttributes.SetNMAttributes(rtb.Selection, nmattributes2));
+					UndoManager.Add(preUndoManager, () => run.Tag = nmattributes2.Clone());
 					nmattributes.StrikethroughStyle = setStrikeThroughTo == 1 ? StrikethroughStyle.Single : setStrikeThroughTo == 2 ? StrikethroughStyle.Double : StrikethroughStyle.None;
 				}
 			}
@@ -807,7 +808,7 @@ namespace MineTro.Gui.Controls
 						{
 							var nmattributes = NMTextAttributes.GetNMAttributes(run);
 							var nmattributes2 = nmattributes.Clone();
-							UndoManager.Add(preUndoManager, () => NMTextAttributes.SetNMAttributes(rtb.Selection, nmattributes2));
+							UndoManager.Add(preUndoManager, () => run.Tag = nmattributes2.Clone());
 							nmattributes.UnderlineColor = selectedColor.StringValue;
 						}
 					}
@@ -854,7 +855,7 @@ namespace MineTro.Gui.Controls
 					{
 						var nmattributes = NMTextAttributes.GetNMAttributes(run);
 						var nmattributes2 = nmattributes.Clone();
-						UndoManager.Add(preUndoManager, () => NMTextAttributes.SetNMAttributes(rtb.Selection, nmattributes2));
+						UndoManager.Add(preUndoManager, () => run.Tag = nmattributes2.Clone());
 						nmattributes.StrikeThroughColor = selectedColor.StringValue;
 					}
 				}
@@ -1047,7 +1048,7 @@ namespace MineTro.Gui.Controls
 					{
 						var attributes = NMTextAttributes.GetNMAttributes(run);
 						var attributes2 = attributes.Clone();
-						UndoManager.Add(preUndoManager, () => NMTextAttributes.SetNMAttributes(rtb.Selection, attributes2));
+						UndoManager.Add(preUndoManager, () => run.Tag = attributes2.Clone());
 						attributes.BackgroundColor = param.StringValue;
 						if (string.IsNullOrEmpty(attributes.FontColor))
 						{

@@ -496,7 +496,7 @@ namespace MineTro.Gui.View.NodeParts
                     UndoManager.Add(this.LocalUndoManager, () =>
                     {
                         if (topicNode.EditTextBox != null)
-                            NMTextAttributes.SetNMAttributes(topicNode.EditTextBox.Selection, undo);
+                            run.Tag = undo.Clone();
                     });
 
                     if (newFontFamily.IsThemeFont)
@@ -629,9 +629,10 @@ namespace MineTro.Gui.View.NodeParts
 
                 NMTextAttributes attributes = NMTextAttributes.GetNMAttributes(topicNode.EditTextBox.Selection);
                 var tmp = attributes.Clone();
+                var runs = GetTextSelectionRuns(topicNode.EditTextBox).ToList();
                 UndoManager.Add(mgr, () =>
                 {
-                    NMTextAttributes.SetNMAttributes(topicNode.EditTextBox.Selection, tmp);
+                    runs.ForEach(run => run.Tag = tmp.Clone());
                 });
                 if (attributes != null)
                 {
@@ -1054,7 +1055,7 @@ namespace MineTro.Gui.View.NodeParts
                     var tmp = attributes.Clone();
                     UndoManager.Add(this.LocalUndoManager, () =>
                     {
-                        NMTextAttributes.SetNMAttributes(textBox.Selection, tmp);
+                        run.Tag = tmp.Clone();
                     });
 
                     attributes.UnderlineStyle = style;
@@ -1111,7 +1112,7 @@ namespace MineTro.Gui.View.NodeParts
                         var tmp = attributes.Clone();
                         UndoManager.Add(this.LocalUndoManager, () =>
                         {
-                            NMTextAttributes.SetNMAttributes(topicNode.EditTextBox.Selection, tmp);
+                            run.Tag = tmp.Clone();
                         });
 
                         attributes.StrikeThroughColor = color.StringValue;
@@ -1318,7 +1319,7 @@ namespace MineTro.Gui.View.NodeParts
                     var tmp = attributes.Clone();
                     UndoManager.Add(this.LocalUndoManager, () =>
                     {
-                        NMTextAttributes.SetNMAttributes(textBox.Selection, tmp);
+                        run.Tag = tmp.Clone();
                     });
 
                     attributes.StrikethroughStyle = style;
@@ -1426,7 +1427,7 @@ namespace MineTro.Gui.View.NodeParts
                         var tmp = attributes.Clone();
                         UndoManager.Add(this.LocalUndoManager, () =>
                         {
-                            NMTextAttributes.SetNMAttributes(face.EditTextBox.Selection, tmp);
+                            run.Tag = tmp.Clone();
                         });
 
                         attributes.BackgroundColor = color.StringValue;
@@ -1774,7 +1775,7 @@ namespace MineTro.Gui.View.NodeParts
                                 var tmp = attributes.Clone();
                                 UndoManager.Add(this.LocalUndoManager, () =>
                                 {
-                                    NMTextAttributes.SetNMAttributes(item.EditTextBox.Selection, tmp);
+                                    run.Tag = tmp.Clone();
                                 });
 
                                 attributes.UnderlineColor = color.StringValue;
@@ -1995,7 +1996,7 @@ namespace MineTro.Gui.View.NodeParts
                     NMTextAttributes undo = attributes.Clone();
                     UndoManager.Add(this.LocalUndoManager, () =>
                     {
-                        NMTextAttributes.SetNMAttributes(topicNode.EditTextBox.Selection, undo);
+                        run.Tag = undo.Clone();
                     });
 
                     attributes.FontSize = XmlHelper.GetStringValue(size);
