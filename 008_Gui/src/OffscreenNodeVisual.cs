@@ -512,9 +512,10 @@ internal class OffscreenNodeVisual : TopicNodePart
         if (ViewModel.ParentViewModel == null)
             return;
 
-        // Subtracting this node's position moves the parent's coordinates into this node's local
-        // frame. For example, position (300,200) with parent centre (100,100) gives (-200,-100).
-        var diff = -ViewModel.LayoutNode.Location.ToVector();
+        // Subtracting this node's place in the parent (its location less its anchor) moves the
+        // parent's coordinates into this node's local frame. For example, place (300,200) with parent
+        // centre (100,100) gives (-200,-100).
+        var diff = -ViewModel.LayoutNode.RelativeLocation.ToVector();
 
         var otherShape = ViewModel.ParentViewModel.LayoutNode.Center  + diff;
         var thisShape = ViewModel.LayoutNode.Center;

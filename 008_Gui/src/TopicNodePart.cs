@@ -867,7 +867,7 @@ abstract partial class TopicNodePart
             return;
         }
 
-        Vector offset = -ViewModel.LayoutNode.Location.ToVector();
+        Vector offset = -ViewModel.LayoutNode.RelativeLocation.ToVector();
         Point parentCenter = ViewModel.ParentViewModel.LayoutNode.Center + offset;
         Point center = ViewModel.LayoutNode.Center;
         var parentPolygon = ViewModel.ParentViewModel.LayoutNode.ShapeOutline.GetTranslatedPolygon(
