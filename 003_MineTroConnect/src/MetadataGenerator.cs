@@ -280,11 +280,12 @@ namespace MineTro.Connect {
         /// </summary>
         /// <param name="info">The old <see cref="documentinfo"/> instance</param>
         private void deleteImages(documentinfo info) {
-            // Both files of every map in the entry are removed, with paths resolved the same way
-            // ProcessMap wrote them.
-            foreach (mapinfo item in info.map) {
-                File.Delete(GetAbsolutePath(item.previewimage));
-                File.Delete(GetAbsolutePath(item.thumbnailurl));
+            // Both files of every map in the entry are removed. The stored paths may be the
+            // callback's urls, so each file path is built again from the old hash and the map's
+            // position, as buildDocumentInfo built it for ProcessMap.
+            for (int index = 0; index < info.map.Length; index++) {
+                File.Delete(GetAbsolutePath(string.Format("{0}\\{1}.preview.bmp", info.filehash, index)));
+                File.Delete(GetAbsolutePath(string.Format("{0}\\{1}.thumbnail.png", info.filehash, index)));
             }
         }
 

@@ -5,8 +5,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Xml.Serialization;
 using ConnectService;
 using MineTro.Connect;
+using MineTro.DocumentMetadata;
 using Xunit;
 
 namespace MineTro.Tests
@@ -119,6 +121,27 @@ namespace MineTro.Tests
             Assert.Equal(1, index());
             Assert.Equal(1, index());
             Directory.Delete(root, true);
+        }
+
+        // The images of a template that left the folder go, though the callback stored their urls;
+        // they lie under the entry's hash, as ProcessMap wrote them. The old manifest is written
+        // here, since a map needs WPF.
+        [Fact]
+        public void IndexingWithAUrlCallbackDeletesTheImagesOfARemovedTemplate()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string[] images = { Path.Combine(folder, "H\\0.preview.bmp"), Path.Combine(folder, "H\\0.thumbnail.png") };
+            Directory.CreateDirectory(Path.GetDirectoryName(images[0]));
+            foreach (string image in images)
+                File.WriteAllText(image, "");
+            var old = new metadata { document = new[] { new documentinfo { url = "Templates/a.minetro", filehash = "H",
+                map = new[] { new mapinfo { previewimage = "Templates/H\\0.preview.bmp", thumbnailurl = "Templates/H\\0.thumbnail.png" } } } } };
+            using (var stream = File.Create(Path.Combine(folder, "manifest.xml")))
+                new XmlSerializer(typeof(metadata)).Serialize(stream, old);
+
+            new MetadataGenerator(folder) { GenerateFinalUrlCallback = (url, isImage) => "Templates/" + url }.GenerateMetadata(new string[0], folder);
+            Assert.False(images.Any(File.Exists));
+            Directory.Delete(folder, true);
         }
     }
 }
