@@ -149,9 +149,10 @@ namespace MineTro.Connect {
             //If the remove useless images setting is enabled and if there is an old metadata
             if (removeUselessImages && oldMetadata != null && oldMetadata.document != null) {
                 //Delete documents that no longer exist                
-                foreach (documentinfo deletedDocItem in oldMetadata.document.Where(e => !docs.Any(d => d.url == e.url))) {
+                foreach (documentinfo deletedDocItem in oldMetadata.document.Where(e => !docs.Any(d => d.url == e.url || d.filehash == e.filehash))) {
                     // An old entry whose url matches no current entry belongs to a file that is no
-                    // longer in the list, so both images of each of its maps are removed.
+                    // longer in the list, so both images of each of its maps are removed, unless a
+                    // current entry has the same hash (a renamed file) and so uses those images.
                     deleteImages(deletedDocItem);
                 }
 
