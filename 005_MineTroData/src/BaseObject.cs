@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
@@ -15,7 +16,7 @@ namespace MineTro.Data
 	{
 		private const string PluginDataElementName = "plugin-data";
 
-		private static readonly Dictionary<int, MineTro.Utils.WeakReference<BaseObject>> _objectCache = new Dictionary<int, MineTro.Utils.WeakReference<BaseObject>>();
+		private static readonly ConditionalWeakTable<XElement, MineTro.Utils.WeakReference<BaseObject>> _objectCache = new ConditionalWeakTable<XElement, MineTro.Utils.WeakReference<BaseObject>>();
 		private static Dictionary<IPlugin, List<AttachedProperty>> _pluginProperties = new Dictionary<IPlugin, List<AttachedProperty>>();
 
 		private BaseObject _parent;
@@ -52,7 +53,8 @@ namespace MineTro.Data
 		{
 			PersistedData = new XmlBackedDictionary(this, node);
 			HookPersistedData();
-			_objectCache[node.GetHashCode()] = new MineTro.Utils.WeakReference<BaseObject>(this);
+			_objectCache.Remove(node);
+			_objectCache.Add(node, new MineTro.Utils.WeakReference<BaseObject>(this));
 		}
 
 		private void HookPersistedData()
@@ -67,12 +69,12 @@ namespace MineTro.Data
 				return null;
 			}
 
-			if (!_objectCache.ContainsKey(node.GetHashCode()))
+			MineTro.Utils.WeakReference<BaseObject> wr;
+			if (!_objectCache.TryGetValue(node, out wr))
 			{
 				return null;
 			}
 
-			MineTro.Utils.WeakReference<BaseObject> wr = _objectCache[node.GetHashCode()];
 			return wr.IsAlive ? (BaseObject)wr.Target : null;
 		}
 
